@@ -150,7 +150,7 @@ namespace DralaRo {
         }
 
         static float StyleWork(ServiceStyle style) {
-            return style == ServiceStyle.Attentive ? 1.5f : style == ServiceStyle.SelfService ? 0.6f : 1f;
+            return style == ServiceStyle.Attentive ? 1.5f : style == ServiceStyle.Self ? 0.6f : 1f;
         }
         static int Price(float value, int minimum = 0, int maximum = 100000) {
             return Mathf.Clamp(Mathf.RoundToInt(Mathf.Clamp(value, minimum, maximum) / 100f) * 100, minimum, maximum);
@@ -206,7 +206,7 @@ namespace DralaRo {
 
             float peak = guests * 1.15f;
             ServiceStyle initialStyle = mode == ServicePolicyMode.Premium ? ServiceStyle.Attentive :
-                mode == ServicePolicyMode.Budget ? ServiceStyle.SelfService : ServiceStyle.Standard;
+                mode == ServicePolicyMode.Budget ? ServiceStyle.Self : ServiceStyle.Standard;
             ServiceStyle style = initialStyle;
 
             bool MealFits(int quality, bool morning, bool evening) {
@@ -226,7 +226,7 @@ namespace DralaRo {
             int roomRate(BuildingKind kind) { return Price(roomRate0 * GuestRoomRules.BaseRateMultiplier(kind), 2000, 100000); }
             // Availability comes before cost. Never choose a style that would
             // knowingly publish an unavailable reception promise.
-            while(style > ServiceStyle.SelfService && (reception < peak * StyleWork(style) * 1.15f ||
+            while(style > ServiceStyle.Self && (reception < peak * StyleWork(style) * 1.15f ||
                                                       waiting < peak * .35f * StyleWork(style))) {
                 style--;
             }
@@ -252,15 +252,15 @@ namespace DralaRo {
             else if(targetQuality < target) notes.Add("厨房・給仕の余裕に合わせて、料理を" + (targetQuality == 0 ? "定食" : "季節の御膳") + "に調整します。");
             else notes.Add(mode == ServicePolicyMode.Budget ? "朝食を基本に、気軽な滞在を案内します。品評会は宿泊客の街での食事も評価します。" : "朝夕の食事を、設備と担当者が支えられる内容で提供します。");
 
-            result.settings.amenities = mode == ServicePolicyMode.Budget ? AmenityPolicy.CoinWellness : AmenityPolicy.Standard;
+            result.settings.amenities = mode == ServicePolicyMode.Budget ? AmenityPolicy.OnRequest : AmenityPolicy.Included;
             result.amenityQuality = target;
             result.settings.partyTarget = mode == ServicePolicyMode.Premium ? PartyTarget.Couple : PartyTarget.Any;
-            result.settings.purposeTarget = mode == ServicePolicyMode.Budget ? ServicePurposeTarget.Short :
-                (mode == ServicePolicyMode.Premium && foundDinner && targetQuality == 2) ? ServicePurposeTarget.Couple :
-                bath ? ServicePurposeTarget.Family : townPrograms ? ServicePurposeTarget.Workation : ServicePurposeTarget.Leisure;
+            result.settings.purposeTarget = mode == ServicePolicyMode.Budget ? ServicePurposeTarget.Value :
+                (mode == ServicePolicyMode.Premium && foundDinner && targetQuality == 2) ? ServicePurposeTarget.Food :
+                bath ? ServicePurposeTarget.HotSpring : townPrograms ? ServicePurposeTarget.Walking : ServicePurposeTarget.Any;
 
             roomRate0 = new[] { 7000f, 9500f, 12500f }[target];
-            if(style != initialStyle) roomRate0 *= style == ServiceStyle.SelfService ? .92f : .96f;
+            if(style != initialStyle) roomRate0 *= style == ServiceStyle.Self ? .92f : .96f;
             if(!bath) roomRate0 *= .96f;
             roomRate0 *= rateFactor * seasonFactor * reputationFactor;
             result.settings.roomRate = roomRate(BuildingKind.Room);

@@ -210,6 +210,7 @@ namespace DralaRo {
   [RequireComponent(typeof(CanvasRenderer))]
   public sealed class StudyUiIcon:MaskableGraphic {
     public const int SymbolCount=30;
+    public const int Close=20,Paper=14,Coin=10,Hammer=0,Back=21;
     public int symbol;public bool monochrome;
     protected override void OnPopulateMesh(VertexHelper mesh){mesh.Clear();
       var r=GetPixelAdjustedRect();float side=Mathf.Min(r.width,r.height);

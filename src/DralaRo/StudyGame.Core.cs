@@ -899,7 +899,7 @@ namespace DralaRo
             Hud.Refresh();
             if (!removed)
                 Hud.Info("撤去できません", Message);
-            StudyAudio.Play(removed ? StudySound.Complete : StudySound.Error);
+            StudyAudio.Play(removed ? StudySound.Demolish : StudySound.Error);
         }
 
         public void Policy(int field, int direction)
@@ -1285,7 +1285,7 @@ namespace DralaRo
         {
             reason = "";
             if (Locked) { reason = "営業前に変更できます。"; return false; }
-            if (mode < ServicePolicyMode.Cost || mode > ServicePolicyMode.Customer) { reason = "3つの方針から選んでください。"; return false; }
+            if (mode < ServicePolicyMode.Budget || mode > ServicePolicyMode.Premium) { reason = "3つの方針から選んでください。"; return false; }
             var oldPolicy = Save.servicePolicy;
             var oldMode = Save.servicePolicyMode;
             var oldAssessment = Save.serviceAssessmentStyle;
@@ -1531,7 +1531,7 @@ namespace DralaRo
 
         public bool ContinueTutorial()
         {
-            if (!Ready || StudyLoading.Active || !TutorialRules.Active(Save) || Save.tutorial.step != TutorialStep.Welcome || Phase != StudyPhase.Planning)
+            if (!Ready || StudyLoading.Active || !TutorialRules.Active(Save) || Save.tutorial.step != TutorialStep.Goal || Phase != StudyPhase.Planning)
                 return false;
             var next = TutorialRules.Copy(Save.tutorial);
             next.step = TutorialStep.BuildRoom;

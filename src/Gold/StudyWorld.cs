@@ -250,13 +250,13 @@ namespace DralaRo
                 var a = new Actor { model = MountainInn.InnArt.Person(e.id, true), offset = e.id * 1.37f, wait = e.id * .35f };
                 PrepareActor(a); a.model.name = $"従業員 {e.name} / {e.role}";
                 a.model.transform.position = NodePoint(center); a.route.Add(NodePoint(center));
-                if (e.role == StaffRole.Administration && connected.Any(b => b.kind == BuildingKind.DirectBookingCenter && !b.fireDamaged))
+                if (e.role == StaffRole.Reception && connected.Any(b => b.kind == BuildingKind.DirectBookingCenter && !b.fireDamaged))
                     Visit(a, ref current, connected.First(b => b.kind == BuildingKind.DirectBookingCenter && !b.fireDamaged), GuestPose.Work);
-                else if (e.role == StaffRole.Administration && connected.Any(b => b.kind == BuildingKind.ReceptionLobby))
+                else if (e.role == StaffRole.Reception && connected.Any(b => b.kind == BuildingKind.ReceptionLobby))
                     Visit(a, ref current, connected.First(b => b.kind == BuildingKind.ReceptionLobby), GuestPose.Greet);
-                else if (e.role == StaffRole.Administration)
+                else if (e.role == StaffRole.Reception)
                     a.uses[0] = new Use { indoors = true, floor = 0, buildingId = -e.id, slot = 0, duration = 4.2f, pose = GuestPose.Greet, facing = Vector3.back };
-                else if (task != null) Visit(a, ref current, task, e.role == StaffRole.Rest ? GuestPose.Rest : e.role == StaffRole.Service ? GuestPose.Serve : GuestPose.Work);
+                else if (task != null) Visit(a, ref current, task, e.role == StaffRole.Rest ? GuestPose.Rest : e.role == StaffRole.Service ? GuestPose.Greet : GuestPose.Work);
                 if (canteen != null && canteen != task) Visit(a, ref current, canteen, GuestPose.Rest);
                 a.route.AddRange(Travel(a, current, center)); if (a.route.Count == 0) a.route.Add(Position(5, 0));
             }

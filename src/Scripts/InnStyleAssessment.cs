@@ -60,7 +60,7 @@ namespace DralaRo
                 case ServicePolicyMode.Budget:
                     return 1f;
                 case ServicePolicyMode.Standard:
-                    return actual != ServiceStyle.SelfService ? 1f : StandardSelfFactor;
+                    return actual != ServiceStyle.Self ? 1f : StandardSelfFactor;
                 default:
                     return actual == ServiceStyle.Attentive ? 1f
                         : actual == ServiceStyle.Standard ? PremiumStandardFactor
@@ -105,13 +105,13 @@ namespace DralaRo
             float roomConsistency = ((fairQualityTarget == 0 ? 1 : Unit(roomQualityRatio / fairQualityTarget))
                 + Unit((report.satisfaction - 40) / (satisfactionTarget - 40))) * 0.5f;
             float amenityConsistency = Unit((serving.amenityQuality + 1f) / (promise + 1f));
-            if (mode != ServicePolicyMode.Budget && settings.amenities != AmenityPolicy.Complimentary)
+            if (mode != ServicePolicyMode.Budget && settings.amenities != AmenityPolicy.Included)
                 amenityConsistency *= 0.5f;
             if (mode == ServicePolicyMode.Budget && settings.amenities == AmenityPolicy.Paid)
                 amenityConsistency *= 0.5f;
             float expectedAdr = (12500 + save.reputation * 35 + Math.Max(0f, roomQualityRatio) * 15f * 160f
                 + (settings.breakfastEnabled ? 600 : 0) + (settings.dinnerEnabled ? 1800 : 0)
-                + (settings.service == ServiceStyle.Attentive ? 1200 : settings.service == ServiceStyle.SelfService ? -900 : 0))
+                + (settings.service == ServiceStyle.Attentive ? 1200 : settings.service == ServiceStyle.Self ? -900 : 0))
                 * (report.market?.spending ?? 1f);
             var beds = StudyRules.Connected(save).Where(b => GuestRoomRules.IsRoom(b.kind)).ToArray();
             int bedCount = beds.Sum(b => StudyRules.Def(b.kind).beds);

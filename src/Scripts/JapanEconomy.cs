@@ -127,7 +127,7 @@ namespace DralaRo
         {
             long c = EconomyTuning.Money(Scale(StudyRules.Def(k).cost, Current(s).construction),
                 EconomyTuning.Current(s).construction);
-            return floor > 0 && k == BuildingKind.Entrance ? c / 2 : c;
+            return floor > 0 && k == BuildingKind.Path ? c / 2 : c;
         }
         public static long Upkeep(StudySave s, BuildingKind k, EconomySnapshot m = null, float solarReduction = -1f)
         {

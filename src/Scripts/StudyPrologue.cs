@@ -394,7 +394,7 @@ namespace DralaRo
             {
                 backdrop = beat.background; background.texture = textures[backdrop];
                 var w = (float)background.texture.width / background.texture.height;
-                var uw = Mathf.Min(1, (16f / 9) / w), uh = Mathf.Min(1, w / (16f / 9));
+                float uw = Mathf.Min(1, (16f / 9) / w), uh = Mathf.Min(1, w / (16f / 9));
                 background.uvRect = new Rect((1 - uw) / 2, (1 - uh) / 2, uw, uh);
             }
             if (!string.IsNullOrEmpty(beat.location)) place.text = beat.location;
@@ -563,7 +563,7 @@ namespace DralaRo
             backdrop = beat.background; layout = "event";
             background.texture = textures[backdrop];
             var w = (float)background.texture.width / background.texture.height;
-            var uw = Mathf.Min(1, (16f / 9f) / w), uh = Mathf.Min(1, w / (16f / 9f));
+            float uw = Mathf.Min(1, (16f / 9f) / w), uh = Mathf.Min(1, w / (16f / 9f));
             background.uvRect = new Rect((1 - uw) / 2, (1 - uh) / 2, uw, uh);
             background.color = Color.white;
             place.text = string.IsNullOrEmpty(eventContext) ? beat.location : eventContext + "　" + beat.location;

@@ -4,6 +4,7 @@ namespace DralaRo {
 public static class StudyRules {
     public const int Width=70,Height=54,MinX=-29,MinZ=-22,Floors=3,LastMonth=36;
     public const int MaxRecordedMonth=12000;
+    public const int W=Width,H=Height;
     public static int MonthLimit(StudySave save) => SurvivalRules.Active(save)?13:save!=null&&save.sandbox?MaxRecordedMonth:LastMonth;
     public const float BasinHalfWidth=80f, BasinHalfDepth=60f;
     public const int TownAppealGoal=75; public const int TownVisitGoal=15000;
@@ -24,6 +25,8 @@ public static class StudyRules {
     public static bool Inside(int x,int z){if(x<MinX||z<MinZ||x>=MinX+Width||z>=MinZ+Height)return false;
         float u=(Mathf.Abs(x-5.5f)+.5f)*CellSize/79.5f,v=(Mathf.Abs(z-4.5f)+.5f)*CellSize/59.5f;return u*u+v*v<=1f;}
     public static bool Unlocked(StudySave s,int x,int z)=>Inside(x,z);
+    public static bool PlotUsable(int x,int z)=>Inside(x,z);
+    public static bool PlotEditable(int x,int z,int floor)=>floor>=0&&floor<Floors&&Inside(x,z);
     public static Building At(StudySave s,int x,int z,int floor=0)=>s.buildings.FirstOrDefault(b=>b.floor<=floor&&b.floor+b.Storeys>floor&&b.Contains(x,z));
     public static HashSet<Vector2Int> Paths(StudySave s)=> FloorRules.OnFloor(FloorRules.Reachable(s),0);
     public static List<Vector2Int> Doors(Building b,HashSet<Vector2Int> paths){var doors=new List<Vector2Int>();
@@ -111,7 +114,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         float LoadRatio(float capacity,float workload)=>workload<.001f?1:Mathf.Clamp01(capacity/workload);
         float localDemand=(1+Mathf.Min(2,connected.Count(b=>b.kind==BuildingKind.OpenBath))*.10f+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.Shop))*.025f)*(1+TownEconomy.DemandBonus(s));
         float modestRate=(14000+s.reputation*35+(s.meal-1)*1800+quality*160)*market.spending;
-        if(policyActive)modestRate=(12500+s.reputation*35+quality*160+(policy.breakfastEnabled?600:0)+(policy.dinnerEnabled?1800:0)+(policy.service==ServiceStyle.Attentive?1200:policy.service==ServiceStyle.Economy?-900:0))*market.spending;
+        if(policyActive)modestRate=(12500+s.reputation*35+quality*160+(policy.breakfastEnabled?600:0)+(policy.dinnerEnabled?1800:0)+(policy.service==ServiceStyle.Attentive?1200:policy.service==ServiceStyle.Self?-900:0))*market.spending;
         float priceFactor=policyActive?ServicePolicyRules.PriceFactor(s,connected,modestRate):TownEconomy.LodgingPriceFactor(s,market.spending,modestRate);
         float attraction=(105+s.reputation*2.6f+s.advertising*55)*Season(s.month)*priceFactor*localDemand;
         if(policyActive)attraction*=ServicePolicyRules.DemandMultiplier(s,connected);
@@ -208,6 +211,29 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         SurvivalRules.Commit(s,r,survivalRound);
 
         s.month++;
+    }
+    // Every save and load: repairs lists and ranges, migrates older versions, and throws on an unusable save.
+    public static void Validate(StudySave s){
+        System.IO.InvalidDataException Invalid(string m)=>new System.IO.InvalidDataException(m);
+        if(s==null||s.version<1||s.version>7||s.month<0||s.month>MonthLimit(s)||!Enum.IsDefined(typeof(EconomyEra),s.era)||!Enum.IsDefined(typeof(EconomyDifficulty),s.difficulty))throw Invalid("保存データの形式が異なります。");
+        s.buildings??=new List<Building>();s.staff??=new List<Employee>();s.history??=new List<MonthReport>();s.readNews??=new List<string>();s.readNews.RemoveAll(string.IsNullOrEmpty);
+        if(s.buildings.Any(b=>b==null||!Enum.IsDefined(typeof(BuildingKind),b.kind)||b.floor<0||b.floor+b.Storeys>Floors||!Inside(b.x,b.z))||s.buildings.Select(b=>b.id).Distinct().Count()!=s.buildings.Count)throw Invalid("施設の情報が不正です。");
+        if(s.staff.Any(e=>e==null||!Enum.IsDefined(typeof(StaffRole),e.role))||s.staff.Select(e=>e.id).Distinct().Count()!=s.staff.Count)throw Invalid("従業員の情報が不正です。");
+        if(s.history.Any(r=>r==null||r.month<0||r.month>=s.month)||s.history.Select(r=>r.month).Distinct().Count()!=s.history.Count)throw Invalid("営業記録が不正です。");
+        LegacyWingMigration.Convert(s);
+        s.nextBuilding=Math.Max(s.nextBuilding,s.buildings.Select(b=>b.id+1).DefaultIfEmpty(1).Max());
+        s.reputation=Mathf.Clamp(s.reputation,0,100);s.price=Mathf.Clamp(s.price,8000,30000);s.meal=Mathf.Clamp(s.meal,0,2);s.amenities=Mathf.Clamp(s.amenities,0,2);s.advertising=Mathf.Clamp(s.advertising,0,3);s.training=Mathf.Clamp(s.training,0,2);
+        if(!Enum.IsDefined(typeof(GuestTarget),s.guestTarget))s.guestTarget=GuestTarget.Everyone;
+        // A town saved before construction reactions has already built what it holds.
+        if(!s.hasConstructionReactionHistory){s.firstConstructionKinds=s.buildings.Select(b=>b.kind).Distinct().ToList();s.hasConstructionReactionHistory=true;}
+        s.firstConstructionKinds??=new List<BuildingKind>();
+        if(s.terrain==null)s.terrain=InnBasinGenerator.Legacy();InnBasinGenerator.Validate(s.terrain);
+        if(s.access==null)s.access=TownAccess.Generate(s);TownAccess.Validate(s);
+        s.version=7;
+        StudyDemo.Validate(s);RecruitmentRules.Validate(s);TutorialRules.Validate(s);ServicePolicyRules.ValidateState(s);SimpleServicePolicyRules.ValidateState(s);CampaignRules.Validate(s);
+        RoadTransportRules.ValidateAndMigrate(s);HorseGameBoomRules.Validate(s);SurvivalRules.Validate(s);RacingRules.Validate(s);TownFireRules.ValidateState(s);SpecialInfrastructure.ValidateState(s);
+        foreach(var r in s.history){FinanceRules.Validate(r);ServicePolicyRules.ValidateReport(r);TownFireRules.ValidateReport(r);TownSafetyRules.Validate(r.town);RoadTransportRules.ValidateReport(r.town?.transport);}
+        StoryRules.Normalize(s);ContentPacks.Normalize(s);
     }
     public static StudySave Clone(StudySave s)=> UnityEngine.JsonUtility.FromJson<StudySave>(UnityEngine.JsonUtility.ToJson(s));
     public static readonly BuildingDef[] Definitions=new[]{

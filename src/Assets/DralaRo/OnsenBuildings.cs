@@ -13,7 +13,7 @@ namespace DralaRo
         {
             var offer = FacilityCatalogue.Offer(b.kind); var style = FacilityExteriorStyle.For(b.kind);
             var bath=offer!=null&&offer.group==BuildingKind.PublicBath;var tea=offer!=null&&offer.group==BuildingKind.TeaHouse;
-            var width=StudyRules.Def(b.kind).w*2.3f-0.6f,depth=StudyRules.Def(b.kind).h*2.3f-0.6f,height=style.height;
+            float width=StudyRules.Def(b.kind).w*2.3f-0.6f,depth=StudyRules.Def(b.kind).h*2.3f-0.6f,height=style.height;
             var root=new GameObject(StudyRules.Def(b.kind).name);var t=root.transform;
             var facade=OnsenStyle.Group(t,"外観の壁",Vector3.zero);var exterior=OnsenStyle.Group(t,"外観表示",Vector3.zero);
             var towardEntrance=Mathf.Abs(entrance.x)/(width*0.5f)>Mathf.Abs(entrance.z)/(depth*0.5f)?new Vector3(Mathf.Sign(entrance.x),0,0):new Vector3(0,0,Mathf.Sign(entrance.z));

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using static DralaRo.Town;
 
 namespace DralaRo
 {
@@ -36,7 +35,7 @@ namespace DralaRo
         public static float Preference(GuestProfile p, BuildingKind k)
         {
             if (MoreGuestFacilities.IsNew(k)) return MoreGuestFacilities.Preference(p, k);
-            return k switch { BuildingKind.TableTennis => p.partyKind == TravelPartyKind.Friends ? 2.5f : p.partyKind == TravelPartyKind.Pair ? 2.0f : p.partyKind == TravelPartyKind.Family ? 1.7f : 0.65f, BuildingKind.Karaoke => p.partyKind == TravelPartyKind.Friends ? 2.6f : p.partyKind == TravelPartyKind.Group ? 2.1f : p.groupInterest == TravelInterest.Quiet ? 0.3f : 1.0f, BuildingKind.KidsRoom => p.childrenInParty ? 4.0f : 0.1f, BuildingKind.WagashiWorkshop => p.partyKind == TravelPartyKind.Family ? 2.1f : p.partyKind == TravelPartyKind.Friends ? 1.8f : p.groupInterest == TravelInterest.Food ? 1.6f : 1.0f, BuildingKind.StoneSpa => p.groupInterest == TravelInterest.Quiet ? 2.1f : p.groupInterest == TravelInterest.Spa ? 1.8f : 1.0f, BuildingKind.RelaxSalon => p.groupInterest == TravelInterest.Quiet ? 2.5f : p.partyKind == TravelPartyKind.Solo || p.partyKind == TravelPartyKind.Pair ? 1.6f : 0.7f, BuildingKind.BanquetHall => p.partyKind == TravelPartyKind.Group ? 3.0f : p.partyKind == TravelPartyKind.Friends ? 1.9f : p.partyKind == TravelPartyKind.Solo ? 0.4f : 1.0f, _ => 1.0f };
+            return k switch { BuildingKind.TableTennis => p.partyKind == TravelPartyKind.Friends ? 2.5f : p.partyKind == TravelPartyKind.Pair ? 2.0f : p.partyKind == TravelPartyKind.Family ? 1.7f : 0.65f, BuildingKind.Karaoke => p.partyKind == TravelPartyKind.Friends ? 2.6f : p.partyKind == TravelPartyKind.Group ? 2.1f : p.groupInterest == TravelInterest.Quiet ? 0.3f : 1.0f, BuildingKind.KidsRoom => p.childrenInParty ? 4.0f : 0.1f, BuildingKind.WagashiWorkshop => p.partyKind == TravelPartyKind.Family ? 2.1f : p.partyKind == TravelPartyKind.Friends ? 1.8f : p.groupInterest == TravelInterest.Food ? 1.6f : 1.0f, BuildingKind.StoneSpa => p.groupInterest == TravelInterest.Quiet ? 2.1f : p.groupInterest == TravelInterest.Bath ? 1.8f : 1.0f, BuildingKind.RelaxSalon => p.groupInterest == TravelInterest.Quiet ? 2.5f : p.partyKind == TravelPartyKind.Solo || p.partyKind == TravelPartyKind.Pair ? 1.6f : 0.7f, BuildingKind.BanquetHall => p.partyKind == TravelPartyKind.Group ? 3.0f : p.partyKind == TravelPartyKind.Friends ? 1.9f : p.partyKind == TravelPartyKind.Solo ? 0.4f : 1.0f, _ => 1.0f };
         }
         public static float[] BookingWeights(IReadOnlyCollection<Building> connected)
         {

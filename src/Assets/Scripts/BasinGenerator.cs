@@ -89,7 +89,7 @@ namespace DralaRo
                 water = Mathf.Max(water, (1.08f - oval) * 22f);
                 floor = Mathf.Lerp(-0.95f, floor, Smooth(Mathf.Clamp01((water + 1f) / 3.2f)));
                 terrain.heights[index] = floor;
-                terrain.cells[index] = floor < -0.32f ? BasinLandKind.Water : floor > 2.3f ? BasinLandKind.Mountain : N(x, z, 16) > 0.48f ? BasinLandKind.UpperTerrace : BasinLandKind.Bottom;
+                terrain.cells[index] = floor < -0.32f ? BasinLandKind.Water : floor > 2.3f ? BasinLandKind.Mountain : N(x, z, 16) > 0.48f ? BasinLandKind.Meadow : BasinLandKind.Fertile;
             }
             return terrain;
         }

@@ -34,7 +34,7 @@ namespace DralaRo
             new TownOffer(BuildingKind.FestivalSquare,BuildingKind.ShootingGallery,"festival-square",700,900,30,280,21,true),
             new TownOffer(BuildingKind.RiverTerrace,BuildingKind.Footbath,"river-terrace",0,900,18,15,16,true)
         };
-        static BuildingDef D(BuildingKind k,string n,int w,int h,float c,float u,float s,int a,string d) { return new BuildingDef(k,n,w,h,(long)c,(long)u,(long)s,a,d); }
+        static BuildingDef D(BuildingKind k,string n,int w,int h,float c,float u,float s,int a,string d) { return new BuildingDef(k,n,w,h,(long)c,(long)u,(int)s,a,d); }
         public static bool IsNew(BuildingKind k) { return k >= BuildingKind.ReceptionLobby && k <= BuildingKind.Elevator; }
         public static bool Route(BuildingKind k) { return k >= BuildingKind.WideCorridor && k <= BuildingKind.Elevator; }
         public static bool Passage(BuildingKind k) { return k >= BuildingKind.WideCorridor && k <= BuildingKind.Skywalk; }

@@ -36,6 +36,11 @@ namespace DralaRo
                 welfareKey = Math.Max(0, source.welfareKey)
             };
         }
+        public static RecruitmentTerms Defaults() => new RecruitmentTerms();
+        public static long ClampWage(StudySave s, long wage) => Math.Clamp(wage, MinimumWage, MaximumWage);
+        public static int SanitizeHours(int v) => Mathf.Clamp(v, 4, 10);
+        public static int SanitizeHolidays(int v) => Mathf.Clamp(v, 1, 4);
+        public static int SanitizeRole(int v) => Mathf.Clamp(v, 0, TargetNames.Length - 1);
         public static RecruitmentTerms Current(StudySave s)
         {
             RecruitmentTerms t = Normalize(s.recruitment);

@@ -14,8 +14,7 @@ namespace DralaRo
         static readonly FacilitySpec Spec = new FacilitySpec(
             BuildingKind.WatermillSoba, BuildingKind.TeaHouse, "watermill-soba",
             2, "水車そば処", 3, 2, 5500000, 82000, 1600, 360, 40, 700, 22,
-            "川岸の水車でそばをひく小さな名物店。建物は陸地、水車は自然の水面へ。ほかの飲食店と需要を分け合います。",
-            includedAtStart: false);
+            "川岸の水車でそばをひく小さな名物店。建物は陸地、水車は自然の水面へ。ほかの飲食店と需要を分け合います。");
         public static readonly BuildingDef[] Definitions = { Spec.definition };
         public static readonly TownOffer[] Offers = { Spec.offer };
     }

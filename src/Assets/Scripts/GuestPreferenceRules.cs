@@ -150,7 +150,7 @@ namespace DralaRo
             {
                 p.age =
                     index < children
-                        ? GuestAge.Youth
+                        ? GuestAge.Young
                         : GuestAge.Adult;
             }
             else if (

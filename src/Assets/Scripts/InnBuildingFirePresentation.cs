@@ -376,7 +376,7 @@ namespace DralaRo
             Mesh m = new Mesh { name = "共有する小さな低ポリ炎" }; m.SetVertices(v); m.SetTriangles(i, 0); m.RecalculateNormals(); m.RecalculateBounds(); return m;
         }
 
-        private bool CanPlay() => game && world && game.Hud && !game.Hud.ModalOpen && game.Phase != Phase.Title && !StudyLoading.Active && !StudyPrologue.Active && !world.OfficeViewActive && !world.Interior;
+        private bool CanPlay() => game && world && game.Hud && !game.Hud.ModalOpen && game.Phase != StudyPhase.Title && !StudyLoading.Active && !StudyPrologue.Active && !world.OfficeViewActive && !world.Interior;
         private void SetVisibility()
         {
             bool visible = Damaged && world && !world.Interior;

@@ -68,7 +68,7 @@ namespace DralaRo
         private static readonly Vector2Int[] Directions = { Vector2Int.down, Vector2Int.up, Vector2Int.left, Vector2Int.right };
         private const float Step = 0.2875f;
         public IReadOnlyDictionary<Vector2Int, int> Levels => levels;
-        public static bool Enclosed(BuildingKind kind) => kind != BuildingKind.Yard && !InnExpansion.Passage(kind) && !FloorRules.Outdoor(kind) && !GuestRoomRules.HasOwnRoof(kind);
+        public static bool Enclosed(BuildingKind kind) => kind != BuildingKind.Path && !InnExpansion.Passage(kind) && !FloorRules.Outdoor(kind) && !GuestRoomRules.HasOwnRoof(kind);
         private static GameObject Box(Transform p, string n, Vector3 at, Vector3 size, string material, Color color) => InnArt.Box(p, n, at, size, "Complex" + material, color);
         public void Create(StudySave save, TMP_FontAsset font, int floor = -1)
         {
@@ -79,9 +79,9 @@ namespace DralaRo
                     for (int z = b.z; z < b.z + b.H; z++) for (int x = b.x; x < b.x + b.W; x++) coveredCells.Add(new Vector2Int(x, z));
             }
             foreach (Building b in save.buildings)
-                if ((floor < 0 || (b.floor <= floor && b.floor + b.Storeys > floor)) && (Enclosed(b.kind) || b.kind == BuildingKind.Yard || InnExpansion.Passage(b.kind)))
+                if ((floor < 0 || (b.floor <= floor && b.floor + b.Storeys > floor)) && (Enclosed(b.kind) || b.kind == BuildingKind.Path || InnExpansion.Passage(b.kind)))
                 {
-                    int l = b.kind == BuildingKind.Yard || InnExpansion.Passage(b.kind) ? 0 : b.kind == BuildingKind.Lodge && floor < 0 ? 2 : 1;
+                    int l = b.kind == BuildingKind.Path || InnExpansion.Passage(b.kind) ? 0 : b.kind == BuildingKind.Lodge && floor < 0 ? 2 : 1;
                     for (int z = b.z; z < b.z + b.H; z++) for (int x = b.x; x < b.x + b.W; x++) levels[new Vector2Int(x, z)] = l;
                 }
             bool filled; do { filled = false;

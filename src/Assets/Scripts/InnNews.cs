@@ -157,7 +157,7 @@ public static class InnNews {
    string body=$"【来訪と施設利用は別の数字】\n日帰りの来訪は {town.dayVisitors:N0}人、施設利用は延べ {town.totalVisits:N0}回。複数の施設を使った客は {town.multiStopVisitors:N0}人だった。利用回数には、同じ客の別施設への立ち寄りも含まれる。\n\n"+
     $"【街で生まれた売上】\n街の施設売上は {StudyRules.Money(town.revenue)}。これは利益ではなく、旅館の宿泊売上とも別の集計になる。維持費などを含む全体の採算は月次帳簿で確認できる。\n\n"+
     "客の人数と利用回数を同じものとして数えると、にぎわいを大きく見積もってしまう。今月の記録を残し、次の配置変更と見比べたい。";
-   if(report.horseGameBoom?.Valid==true && report.horseGameBoom.phase!=InnHorseGameBoomPhase.None) body += $"\n\n【競走少女ゲームからの客足】\nゲームをきっかけにした日帰り来訪は {report.horseGameBoom.dayFans:N0}人。上記の日帰り来訪に含まれる人数です。";
+   if(report.horseGameBoom?.Valid==true && report.horseGameBoom.phase!=HorseGameBoomPhase.None) body += $"\n\n【競走少女ゲームからの客足】\nゲームをきっかけにした日帰り来訪は {report.horseGameBoom.dayFans:N0}人。上記の日帰り来訪に含まれる人数です。";
    edition.articles.Add(Article(s,report.month,"town-walk-"+report.month,2,lead,StudyRules.Date(report.month)+"の確定記録。施設売上 "+StudyRules.Money(town.revenue)+"。",body,"自分の営業記録",5));
   }
  }

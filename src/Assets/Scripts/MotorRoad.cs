@@ -60,11 +60,11 @@ namespace DralaRo
                         var opposite = Openings(save, new Building { kind = BuildingKind.MotorRoad, x = x, z = z }, TownAccess.Reserved(save, x, z)); opposite.Add(-direction); 
                         if (opposite.Count >= 3) continue; 
                     } 
-                    var along = (Vector2)direction; var across = new Vector2(direction.y, -direction.x); 
-                    PaintPath(p, new[] { along * .98f, along * 1.15f }, .035f, top, Line); 
-                    foreach (int side in new[] { -1, 1 }) PaintPath(p, new[] { along * .94f + across * (side * .84f), along * 1.15f + across * (side * .84f) }, .026f, top, White); 
-                    for (var piece = -2; piece <= 2; piece++) PaintPath(p, new[] { along * .59f + across * (piece * .24f), along * .86f + across * (piece * .24f) }, .14f, top, White); 
-                    PaintPath(p, new[] { along * 1.015f + across * .09f, along * 1.015f + across * .77f }, .045f, top, White); 
+                    var alongOpen = (Vector2)direction; var acrossOpen = new Vector2(direction.y, -direction.x); 
+                    PaintPath(p, new[] { alongOpen * .98f, alongOpen * 1.15f }, .035f, top, Line); 
+                    foreach (int side in new[] { -1, 1 }) PaintPath(p, new[] { alongOpen * .94f + acrossOpen * (side * .84f), alongOpen * 1.15f + acrossOpen * (side * .84f) }, .026f, top, White); 
+                    for (var piece = -2; piece <= 2; piece++) PaintPath(p, new[] { alongOpen * .59f + acrossOpen * (piece * .24f), alongOpen * .86f + acrossOpen * (piece * .24f) }, .14f, top, White); 
+                    PaintPath(p, new[] { alongOpen * 1.015f + acrossOpen * .09f, alongOpen * 1.015f + acrossOpen * .77f }, .045f, top, White); 
                 } 
                 return; 
             } 

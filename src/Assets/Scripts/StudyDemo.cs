@@ -23,7 +23,7 @@ namespace DralaRo
 
         public static bool DifficultyAllowed(EconomyDifficulty d)
         {
-            return d == EconomyDifficulty.Easy || d == EconomyDifficulty.Standard;
+            return d == EconomyDifficulty.Relaxed || d == EconomyDifficulty.Standard;
         }
 
         public static readonly BuildingKind[] Buildings = new BuildingKind[] {

@@ -134,7 +134,7 @@ public sealed partial class StudyHud : MonoBehaviour {
         policyStatus=Text("PolicyStatus",panel,publicity?"変更は「適用」で保存します。":
             (SimpleServicePolicyRules.Active(game.Save)?"詳細の適用で手動へ。審査基準は「"+SimpleServicePolicyRules.Name(SimpleServicePolicyRules.AssessmentStyle(game.Save))+"」を維持します。":
             (!ServicePolicyRules.Active(game.Save)?"旧記録は無変更なら維持。内容を変えると、部屋ごとの予約・受入条件による営業へ移行します。":
-            (SimpleServicePolicyRules.AssessmentStyle(game.Save)!=ServicePolicyMode.Balanced?"審査基準：「"+SimpleServicePolicyRules.Name(SimpleServicePolicyRules.AssessmentStyle(game.Save))+"」。変更は「適用」で保存します。":"変更は「適用」で保存します。"))),
+            (SimpleServicePolicyRules.AssessmentStyle(game.Save)!=ServicePolicyMode.Standard?"審査基準：「"+SimpleServicePolicyRules.Name(SimpleServicePolicyRules.AssessmentStyle(game.Save))+"」。変更は「適用」で保存します。":"変更は「適用」で保存します。"))),
             Vector2.zero,new Vector2(1,0),new Vector2(32,78),new Vector2(-32,110),16,Muted,TextAlignmentOptions.MidlineLeft);
         Button("CloseServicePolicy",panel,"戻る",Vector2.zero,Vector2.zero,new Vector2(30,23),new Vector2(217,68),()=>{servicePolicyOpen=false;CloseModal();});
         Button("PolicyLastResult",panel,"前月の実績",Vector2.zero,Vector2.zero,new Vector2(234,23),new Vector2(452,68),()=>ShowPolicyResults(game.Last,publicity),game.Last!=null);

@@ -48,7 +48,7 @@ namespace DralaRo
                 Button("OperatingStaff" + item.index, row, $"{item.name}担当を確認", Vector2.zero, new Vector2(namedFacility ? .5f : 1, 1), new Vector2(4, 3), new Vector2(-4, -3), () => OpenOperatingDepartment((StaffRole)item.index));
             if (namedFacility)
             {
-                var kind = item.index == 1 ? BuildingKind.Dining : item.index == 2 ? BuildingKind.Reception : item.index == 4 ? BuildingKind.Shower : BuildingKind.Bath;
+                var kind = item.index == 1 ? BuildingKind.Kitchen : item.index == 2 ? BuildingKind.Laundry : item.index == 4 ? BuildingKind.Bath : BuildingKind.Dining;
                 Button("OperatingFacility" + item.index, row,
                     $"{StudyRules.Def(kind).name}を確認", new Vector2(namedRole ? .5f : 0, 0), Vector2.one, new Vector2(4, 3), new Vector2(-4, -3),
                     () => OpenOperatingFacility(kind));

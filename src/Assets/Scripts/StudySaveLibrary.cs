@@ -42,12 +42,13 @@ namespace DralaRo
    if(!IsId(save.townId))save.townId=Hash(original??JsonUtility.ToJson(save)).Substring(0,32);
    save.innName=CleanName(save.innName);
   }
+  public static bool IsId(string id)=>id!=null&&id.Length==32&&id.All(c=>c>='0'&&c<='9'||c>='a'&&c<='f');
   public static string CleanName(string name)
   {
    name=(name??"").Replace("\n","").Replace("\r","").Trim();
    return name.Length==0?"山あいの宿":name.Substring(0,Math.Min(24,name.Length));
   }
-  public static StudySave Snapshot(StudySave source,string kind,string reason,long ordinal)
+  public static StudySave Snapshot(StudySave source,string kind=null,string reason=null,long ordinal=0)
   {
    NormalizeIdentity(source);StudySave c=StudyRules.Clone(source);c.saveId=null;c.savedUtc=null;c.saveKind=null;c.saveReason=null;c.saveFingerprint=null;c.saveOrdinal=0;
    c.saveFingerprint=Hash(JsonUtility.ToJson(c));c.saveId=Guid.NewGuid().ToString("N");c.savedUtc=DateTime.UtcNow.ToString("O");
@@ -64,7 +65,7 @@ namespace DralaRo
    return Path.Combine(StudyStorage.RootFolder,"Auto",townId);
   }
   static string Token(string path)=>File.Exists(path)?Hash(File.ReadAllText(path)):"empty";
-  public static StudySaveEntry Entry(string path,int slot,bool automatic)
+  public static StudySaveEntry Entry(string path,int slot,bool automatic=false)
   {
    StudySaveEntry e=new StudySaveEntry{path=path,slot=slot,automatic=automatic,exists=File.Exists(path)};
    try{e.token=Token(path);if(e.exists)e.save=StudyStorage.ReadValidated(path);}catch(Exception x){e.error=x.Message;}

@@ -35,6 +35,22 @@ namespace DralaRo
             Normalize(save);
             if (save.storyEvents.openingPending) BusinessReports.Remember(save.storyEvents, BusinessReports.Create("reception-practice", save));
         }
+        /// <summary>記録の欠けた一覧を補い、重複や空の項目を除く。古い記録は精算済みの月報から手紙を一度だけ補う。</summary>
+        public static void Normalize(StudySave save)
+        {
+            StoryEventProgress p = save.storyEvents ?? (save.storyEvents = new StoryEventProgress());
+            p.seen ??= new List<string>(); p.unlocked ??= new List<string>(); p.bookmarks ??= new List<StoryBookmark>(); p.reports ??= new List<BusinessReport>();
+            foreach (List<string> ids in new[] { p.seen, p.unlocked }) { ids.RemoveAll(string.IsNullOrEmpty); for (int i = ids.Count - 1; i >= 0; i--) if (ids.IndexOf(ids[i]) != i) ids.RemoveAt(i); }
+            p.bookmarks.RemoveAll(b => b == null || string.IsNullOrEmpty(b.id) || b.beat < 0);
+            for (int i = p.bookmarks.Count - 1; i >= 0; i--) if (p.bookmarks.FindLastIndex(b => b.id == p.bookmarks[i].id) != i) p.bookmarks.RemoveAt(i);
+            p.reports.RemoveAll(r => r == null || string.IsNullOrEmpty(r.id));
+            if (p.resumeId != null && !HasBookmark(p, p.resumeId)) { StoryBookmark last = p.bookmarks.LastOrDefault(); p.resumeId = last?.id; p.resumeBeat = last?.beat ?? 0; }
+            if (p.autoShownMonth < -1 || p.autoShownMonth > save.month) p.autoShownMonth = -1;
+            if (p.schema >= 3) return;
+            foreach (MonthReport r in (save.history ?? new List<MonthReport>()).Where(r => r != null && r.month < save.month))
+                foreach (BusinessReport report in BusinessReports.Monthly(r)) BusinessReports.Remember(p, report);
+            p.schema = 3;
+        }
         public static bool HasBookmark(StoryEventProgress p, string id) { return p.bookmarks.Any(b => b.id == id); }
         public static int ResumeBeat(StoryEventProgress p, string id) { return p.bookmarks.FirstOrDefault(b => b.id == id)?.beat ?? 0; }
         public static void Bookmark(StoryEventProgress p, string id, int beat)

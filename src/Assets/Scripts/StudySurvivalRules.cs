@@ -78,7 +78,7 @@ namespace DralaRo
     {
         public const int GraceMonths=3,FinalMonth=13;
         public static bool Active(StudySave s){return s!=null && s.survival!=null && s.survival.schema==1;}
-        public static bool Ended(StudySave s){return Active(s)?s.survival.outcome!=SurvivalOutcome.None:s!=null && !s.sandbox && s.month>=36;}
+        public static bool Ended(StudySave s){return Active(s)?s.survival.outcome!=SurvivalOutcome.Running:s!=null && !s.sandbox && s.month>=36;}
         public static SurvivalRound Last(StudySave s){return Active(s)?s.history.LastOrDefault()?.survival:null;}
         public static int Remaining(StudySave s){return Active(s)?s.survival.rivals.Count(r=>r.eliminatedMonth==0)+(Ended(s)&&s.survival.outcome!=SurvivalOutcome.Winner?0:1):0;}
         public static string Status(StudySave s)
@@ -97,7 +97,7 @@ namespace DralaRo
         internal static StudySave Create(int? seed, int balanceVersion)
         {
             var s=StudySave.New(seed);
-            JapanEconomy.Configure(s,EconomyEra.Contemporary,balanceVersion>=2?EconomyDifficulty.Storm:EconomyDifficulty.Steady);
+            JapanEconomy.Configure(s,EconomyEra.Contemporary,balanceVersion>=2?EconomyDifficulty.Storm:EconomyDifficulty.Standard);
             s.cash=10000000;s.innName="挑戦者の宿";
             s.survival=new SurvivalState{schema=1,balanceVersion=balanceVersion};
             var rng=new System.Random(seed??s.terrain.seed);
@@ -182,7 +182,7 @@ namespace DralaRo
             bad=bad||Enumerable.Range(0,6).Any(i=>v.lostStyles[i]!=v.rivals.Count(r=>r.style==i && r.eliminatedMonth>0));
             bad=bad||s.history.Count!=s.month || s.history.Where((r,i)=>r.month!=i || r.survival?.schema!=1 || r.survival.month!=i || r.survival.entries==null || r.survival.entries.Count<1).Any();
             if(!bad && s.month>0){var last=Last(s);bad|=last.outcome!=v.outcome || last.entries.Count(e=>e.id==0)!=1 || last.entries.Any(e=>e.points?.Length!=6 || e.points.Any(p=>p<0 || p>100)) || last.remaining!=Remaining(s);}
-            bad|=(s.month==FinalMonth && v.outcome==SurvivalOutcome.None) || (s.month==0 && v.outcome!=SurvivalOutcome.None);
+            bad|=(s.month==FinalMonth && v.outcome==SurvivalOutcome.Running) || (s.month==0 && v.outcome!=SurvivalOutcome.Running);
             if(!bad)
             {
                 var alive=Enumerable.Range(0,100).ToHashSet();
@@ -198,8 +198,8 @@ namespace DralaRo
                     int cutoff=round.final?ranked[0].Total:round.grace?0:ranked[Math.Max(1,ranked.Length-10)-1].Total;
                     bad=round.cutoff!=cutoff || round.entries.Any(e=>e.rank!=1+round.entries.Count(other=>other.Total>e.Total) || e.eliminated!=(!round.grace && e.Total<cutoff || e.id==0 && !(e.cash>0)));
                     if(bad)break;
-                    var player=round.Player;SurvivalOutcome expected=player.cash<=0?SurvivalOutcome.Bankrupt:round.final?(player.rank==1?SurvivalOutcome.Winner:SurvivalOutcome.Finalist):player.eliminated?SurvivalOutcome.Eliminated:SurvivalOutcome.None;
-                    bad=round.outcome!=expected || (i<s.month-1 && round.outcome!=SurvivalOutcome.None) || round.eliminated!=round.entries.Count(e=>e.eliminated) || round.remaining!=round.before-round.eliminated;
+                    var player=round.Player;SurvivalOutcome expected=player.cash<=0?SurvivalOutcome.Bankrupt:round.final?(player.rank==1?SurvivalOutcome.Winner:SurvivalOutcome.Finalist):player.eliminated?SurvivalOutcome.Eliminated:SurvivalOutcome.Running;
+                    bad=round.outcome!=expected || (i<s.month-1 && round.outcome!=SurvivalOutcome.Running) || round.eliminated!=round.entries.Count(e=>e.eliminated) || round.remaining!=round.before-round.eliminated;
                     alive=round.entries.Where(e=>!e.eliminated).Select(e=>e.id).ToHashSet();
                 }
                 if(!bad && s.month>0)foreach(var source in v.rivals)

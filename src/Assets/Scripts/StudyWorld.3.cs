@@ -123,7 +123,7 @@ namespace DralaRo {
     public void Zoom(float delta) { zoom = Mathf.Clamp(zoom + delta, 9, 120); CameraPose(); }
     private void KeyboardCamera() {
       // モーダル・文字入力中・準備中・キー操作の抑止中はカメラを動かさない。
-      if(game.Hud.ModalOpen || game.Hud.TextInputFocused || game.Phase==StudyPhase.Prepare ||
+      if(game.Hud.ModalOpen || game.Hud.TextInputFocused || game.Phase==StudyPhase.Title ||
          StudyKeyBindings.Suppressed) return;
       if(StudyKeyBindings.Pressed(StudyCommand.TurnLeft)) Rotate(-1);
       if(StudyKeyBindings.Pressed(StudyCommand.TurnRight)) Rotate(1);
@@ -167,7 +167,7 @@ namespace DralaRo {
       if(game == null || game.Hud == null || StudyLoading.Active ||
          StudyPrologue.GameplayBlocked) { HideConstructionPreview(); return; }
       if(OfficeViewActive) { HideConstructionPreview(); TickOfficeView(); return; }  // 事務所表示中はその操作だけを進める。
-      if(game.Phase==StudyPhase.Prepare) return;  // 準備中は何もしない。
+      if(game.Phase==StudyPhase.Title) return;  // 準備中は何もしない。
       RefreshFacilityStates(false); RefreshGuides();
       bool guided=game.Hud.TutorialSpotlightActive;
       if(game.Hud.TeachingRotation) {   // 回転を習う間は案内した位置にだけプレビューを出す。
@@ -177,7 +177,7 @@ namespace DralaRo {
       if(!guided) KeyboardCamera();
       var mouse = Mouse.current;
       if(mouse == null || !mouse.added) { HideConstructionPreview(); return; }
-      if(game.Hud.ModalOpen || game.Phase==StudyPhase.Prepare || (EventSystem.current != null &&
+      if(game.Hud.ModalOpen || game.Phase==StudyPhase.Title || (EventSystem.current != null &&
          EventSystem.current.IsPointerOverGameObject())) { worldDrag=false; ShowGuidedRoomOrHide(); return; }  // UI上では足元のマスを想像させない
       Vector2 pos = mouse.position.ReadValue();
       if(!cam.pixelRect.Contains(pos)) { worldDrag=false; HideConstructionPreview(); return; }  // 黒い帯をHUD領域に重ねて数えない

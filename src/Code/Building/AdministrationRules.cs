@@ -12,6 +12,7 @@ namespace DralaRo
             return choice;
         }
         public static bool Available(StudySave save) { return (save != null && save.sandbox) || Office(save) != null; }
+        public static bool CanOpenComputer(BuildingKind kind) => kind == BuildingKind.Office;
         public static string Requirement(StudySave save)
         {
             return save.buildings.Any(b => b.kind == BuildingKind.Office) ? "事務室が未接続です。玄関から通路をつなぎ、上階なら階段も接続してください。" : "事務室を建て、玄関から道や通路をつなぐと使えます。";

@@ -207,7 +207,7 @@ namespace DralaRo
                     || b.nights > 4 || b.arrivalDay + b.nights > usage.days
                     || b.people < 1 || b.people > 6 || b.children < 0 || b.children > b.people - 1
                     || b.pets < 0 || b.pets > 1 || !Enum.IsDefined(typeof(PartyTarget), b.party)
-                    || b.party == PartyTarget.None
+                    || b.party == PartyTarget.Any
                     || !Enum.IsDefined(typeof(GuestPurpose), b.purpose)
                     || b.rooms == null || b.rooms.Count == 0 || b.rooms.Count > 6
                     || b.rooms.Any(v => v == null) || b.extensionHours < 0

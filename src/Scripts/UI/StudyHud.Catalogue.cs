@@ -180,7 +180,7 @@ namespace DralaRo
 
             catalogueFootprint.text = string.Format("{0} × {1} 区画", def.w, def.h);
             long cost = JapanEconomy.ConstructionCost(game.Save, def.kind, game.World.CurrentFloor);
-            catalogueCost.text = StudyRules.Money(cost) + (def.kind == BuildingKind.Road && game.World.CurrentFloor > 0 ? "（半額）" : "");
+            catalogueCost.text = StudyRules.Money(cost) + (def.kind == BuildingKind.Path && game.World.CurrentFloor > 0 ? "（半額）" : "");
             catalogueCost.color = cost > game.Save.cash ? Red : Ink;
             catalogueUpkeep.text = FinanceRules.FacilityCostLabel(game.Save, def.kind);
             catalogueRole.text = FacilityCatalogue.Role(def);

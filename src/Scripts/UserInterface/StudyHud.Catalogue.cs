@@ -108,7 +108,7 @@ namespace DralaRo
                 TutorialStep step = game.Save.tutorial.step;
                 if (step == TutorialStep.BuildRoom || step == TutorialStep.ConnectRoom)
                 {
-                    BuildingKind kind = step == TutorialStep.BuildRoom ? BuildingKind.Room : BuildingKind.Corridor;
+                    BuildingKind kind = step == TutorialStep.BuildRoom ? BuildingKind.Room : BuildingKind.Path;
                     catalogueQuery = ""; catalogueAffordable = false; cataloguePreview = kind;
                     ShowBuildCatalogue((int)ConstructionCatalogue.PrimarySection(kind),
                         ConstructionArea.Inn);

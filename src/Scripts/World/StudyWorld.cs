@@ -94,7 +94,7 @@ namespace DralaRo
 				float speed = (a.visitor && TownAccess.Reserved(game.Save, cell.x, cell.y) ? 3f : 2.2f) *
 					Mathf.Lerp(.88f, 1.12f, WalkingVariation(a, 1));
 				if (a.guest != null && !TownAccess.Reserved(game.Save, cell.x, cell.y))
-					speed *= a.guest.age == GuestAge.Senior ? .82f : a.guest.age == GuestAge.Child ? 1.05f : 1f;
+					speed *= a.guest.age == GuestAge.Senior ? .82f : a.guest.age == GuestAge.Young ? 1.05f : 1f;
 				speed = PartyWalkingSpeed(a, speed);
 				if (a.visitor) speed *= 1.4f;
 				Vector3 p = a.model.transform.position, approach = target - p;

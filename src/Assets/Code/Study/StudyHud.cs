@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Guests;
-using InnPark;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

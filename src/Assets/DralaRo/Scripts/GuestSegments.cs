@@ -109,8 +109,8 @@ namespace DralaRo
 		public static float Noise(BuildingKind kind) { return kind == BuildingKind.FestivalSquare ? 0.9f : GuestFacilities.IsNew(kind) ? GuestFacilities.Noise(kind) : kind == BuildingKind.AirshipPort ? 0.65f : kind == BuildingKind.Racecourse ? 1.25f : kind == BuildingKind.ShootingGallery || kind == BuildingKind.SmartballHall ? 1 : kind == BuildingKind.Izakaya ? 0.55f : 0; }
 		public static float Affinity(BuildingKind kind,GuestAge age)
 		{
-			var offer=FacilityCatalogue.Offer(kind); if(offer==null)return IsRest(kind)?1.3f:1; if(GuestFacilities.IsNew(kind))return GuestFacilities.Affinity(kind,age); if(kind==BuildingKind.WatermillSoba)return age!=GuestAge.Youth?1.6f:1.05f; if(OddFacilities.IsNew(kind))return OddFacilities.Affinity(kind,age);
-			if(age==GuestAge.Youth){if(kind==BuildingKind.ShootingGallery||kind==BuildingKind.SmartballHall)return 1.85f;if(kind==BuildingKind.ManjuShop||kind==BuildingKind.ConvenienceStore||kind==BuildingKind.MangaLibrary)return 1.65f;if(kind==BuildingKind.YukataRental)return 1.25f;return offer.price<=1600?(offer.group==BuildingKind.TeaHouse?1.3f:1f):.62f;}
+			var offer=FacilityCatalogue.Offer(kind); if(offer==null)return IsRest(kind)?1.3f:1; if(GuestFacilities.IsNew(kind))return GuestFacilities.Affinity(kind,age); if(kind==BuildingKind.WatermillSoba)return age!=GuestAge.Young?1.6f:1.05f; if(OddFacilities.IsNew(kind))return OddFacilities.Affinity(kind,age);
+			if(age==GuestAge.Young){if(kind==BuildingKind.ShootingGallery||kind==BuildingKind.SmartballHall)return 1.85f;if(kind==BuildingKind.ManjuShop||kind==BuildingKind.ConvenienceStore||kind==BuildingKind.MangaLibrary)return 1.65f;if(kind==BuildingKind.YukataRental)return 1.25f;return offer.price<=1600?(offer.group==BuildingKind.TeaHouse?1.3f:1f):.62f;}
 			if(age==GuestAge.Adult){if(kind==BuildingKind.PrivateBathhouse||kind==BuildingKind.SteamRestaurant||kind==BuildingKind.SobaShop)return 1.7f;if(kind==BuildingKind.CraftShop||kind==BuildingKind.Izakaya||kind==BuildingKind.CoffeeShop)return 1.45f;return offer.group==BuildingKind.PublicBath?1.25f:1f;}
 			return offer.group==BuildingKind.PublicBath?1.7f:offer.group==BuildingKind.ViewDeck||IsRest(kind)?1.5f:kind==BuildingKind.ShootingGallery||kind==BuildingKind.SmartballHall?.4f:kind==BuildingKind.TeaHouse||kind==BuildingKind.ProduceShop||kind==BuildingKind.SobaShop?1.35f:1f;
 		}
@@ -164,9 +164,9 @@ namespace DralaRo
 			if (g.lostNoise > Mathf.Max(2, g.visitors / 5)) return "静かに過ごしたかったので、遊技場の近くの施設は見送りました。";
 			if (g.lostTime > Mathf.Max(2, g.visitors / 5)) return "時間が足りず寄れない店がありました。短時間で使える店が近くにあると助かります。";
 			if (g.lostCapacity > Mathf.Max(2, g.visitors / 5)) return "行きたい店が混んでいました。別の店にも寄りたかったです。";
-			if (g.lostUnavailable > g.visitors / 2) return g.age != GuestAge.Youth ? "旅の目的に合う、温泉や散策の行き先がもう少しほしいです。" : "食べ歩きのほかに、遊べる場所もあるとまた来たくなります。";
+			if (g.lostUnavailable > g.visitors / 2) return g.age != GuestAge.Young ? "旅の目的に合う、温泉や散策の行き先がもう少しほしいです。" : "食べ歩きのほかに、遊べる場所もあるとまた来たくなります。";
 			if (g.restVisits > 0) return "途中で腰を下ろせたので、少し先のお店まで歩けました。";
-			return g.age == GuestAge.Youth ? "手頃な店を回って、温泉街を楽しめました。" : g.age == GuestAge.Adult ? "食事とお風呂を、自分の時間で楽しめました。" : "温泉と散歩を、無理のない距離で楽しめました。";
+			return g.age == GuestAge.Young ? "手頃な店を回って、温泉街を楽しめました。" : g.age == GuestAge.Adult ? "食事とお風呂を、自分の時間で楽しめました。" : "温泉と散歩を、無理のない距離で楽しめました。";
 		}
 	}
 	// Pure routing helpers.

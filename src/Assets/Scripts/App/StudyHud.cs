@@ -57,7 +57,7 @@ var step=game.Save.tutorial.step;
 var blockingModal=ModalOpen||managementOpen||managementAmount>=.01f||StudyLoading.Active||StudyPrologue.GameplayBlocked;
 tutorialCard.gameObject.SetActive(!blockingModal);LayoutTutorialGoal(!blockingModal);
 if(!blockingModal){
-var copy=TutorialCopy(step);bool review=step==TutorialStep.Review;string tutorialSpeaker="夏希";ReportExpression tutorialExpression=review?ReportExpression.Warm:(step==TutorialStep.Operate?ReportExpression.Happy:ReportExpression.Warm);string steptext=tutorialSpeaker+"\u3000"+Mathf.Clamp((int)step+1,1,5)+" / 5";if(tutorialStepLabel.text!=steptext){tutorialStepLabel.text=steptext;SetReportPortrait(tutorialHost,tutorialSpeaker,tutorialExpression);}tutorialTitle.text=copy.title;tutorialBody.text=copy.body;tutorialActionLabel.text=copy.next;
+var copy=TutorialCopy(step);bool review=step==TutorialStep.Review;string tutorialSpeaker="夏希";ReportExpression tutorialExpression=review?ReportExpression.Normal:(step==TutorialStep.Operate?ReportExpression.Smile:ReportExpression.Normal);string steptext=tutorialSpeaker+"\u3000"+Mathf.Clamp((int)step+1,1,5)+" / 5";if(tutorialStepLabel.text!=steptext){tutorialStepLabel.text=steptext;SetReportPortrait(tutorialHost,tutorialSpeaker,tutorialExpression);}tutorialTitle.text=copy.title;tutorialBody.text=copy.body;tutorialActionLabel.text=copy.next;
 tutorialAction.interactable=step==TutorialStep.Goal||step==TutorialStep.Review||game.Phase==StudyPhase.Planning||game.Phase==StudyPhase.Operating;
 tutorialShowSite.gameObject.SetActive(false);
 if(tutorialShowSite.gameObject.activeSelf)tutorialShowSite.interactable=game.TutorialGuide?.Plan?.valid==true;
@@ -180,7 +180,7 @@ closeButton.onClick.AddListener(()=>{
 }
 }
 tutorialReviewPage=page;
-SetReportPortrait(tutorialBookHost, "琴音", page==2&&game.Save.tutorial.reviewAdjusted?ReportExpression.Happy:ReportExpression.Warm);
+SetReportPortrait(tutorialBookHost, "琴音", page==2&&game.Save.tutorial.reviewAdjusted?ReportExpression.Smile:ReportExpression.Normal);
 label.text=page==1 ? "琴音\u30002 / 3\u3000いくら残った？" : page==0 ? "琴音\u30001 / 3\u3000何人泊まった？" : "琴音\u30003 / 3\u3000来月の準備";
 label.lineSpacing=0;label.alignment=TextAlignmentOptions.MidlineLeft;
 label.rectTransform.offsetMin=new Vector2(62,-45);label.rectTransform.offsetMax=new Vector2(-15,-8);

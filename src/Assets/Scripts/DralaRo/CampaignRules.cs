@@ -29,8 +29,8 @@ namespace DralaRo {
                 schema = 1,
                 media = Defined(p.media) ? p.media : CampaignMedia.None,
                 budget = Math.Max(0, Math.Min(MaximumBudget, p.budget)),
-                purpose = Defined(p.purpose) ? p.purpose : CampaignPurpose.Overall,
-                target = Defined(p.target) ? p.target : GuestTarget.All,
+                purpose = Defined(p.purpose) ? p.purpose : CampaignPurpose.General,
+                target = Defined(p.target) ? p.target : GuestTarget.Everyone,
                 tieUp = Defined(p.tieUp) ? p.tieUp : CampaignTieUp.None,
                 startMonth = start,
                 months = Mathf.Clamp(p.months, 1, Math.Min(MaximumMonths, monthLimit - start)),
@@ -39,7 +39,7 @@ namespace DralaRo {
         }
         static bool Defined<T>(T value) where T : struct => Enum.IsDefined(typeof(T), value);
         static bool Empty(CampaignPlan p) => p == null || p.media == CampaignMedia.None && p.budget == 0 &&
-            p.purpose == CampaignPurpose.Overall && p.target == GuestTarget.All &&
+            p.purpose == CampaignPurpose.General && p.target == GuestTarget.Everyone &&
             p.tieUp == CampaignTieUp.None && p.startMonth == 0 && p.months <= 1 && p.months >= 0 && p.scale <= 1 &&
             p.scale >= 0;
         public static CampaignPlan Current(StudySave s) => Normalize(s?.campaign, StudyRules.MonthLimit(s));
@@ -67,7 +67,7 @@ namespace DralaRo {
         public static float AudienceWeight(StudySave s, GuestAge age) {
             if (!HasAdvertising(s)) return 1;
             var p = Current(s);
-            if (p.target == GuestTarget.All || p.target != (GuestTarget)((int)age + 1)) return 1;
+            if (p.target == GuestTarget.Everyone || p.target != (GuestTarget)((int)age + 1)) return 1;
             return 1 + Mathf.Min(.8f, .4f * Mathf.Sqrt(p.budget / 300000f));
         }
         public static bool Active(StudySave s) {
@@ -176,7 +176,7 @@ namespace DralaRo {
             float roadEfficiency = p.scale > 1 && !q.road ? .55f : 1;
             q.venueCapacity = Mathf.Clamp(Mathf.FloorToInt(Math.Min(space, pool * p.scale) * q.officeFactor * roadEfficiency), 0, MaximumParticipants);
             if (!q.accepts) q.venueCapacity = 0;
-            if (p.target != GuestTarget.All) {
+            if (p.target != GuestTarget.Everyone) {
                 GuestAge age = (GuestAge)((int)p.target - 1);
                 BuildingKind[] support = open.Where(b => TownEconomy.IsTownFacility(b.kind))
                     .Select(b => b.kind).Distinct().ToArray();
@@ -242,7 +242,7 @@ namespace DralaRo {
                 };
                 c.requestedParticipants = Math.Min(arrived, Mathf.RoundToInt(arrived * appeal * q.fit));
                 int days = StudyRules.Days(r.month);
-                int arrivalsForService = r.servicePolicy?.Valid == true
+                float arrivalsForService = r.servicePolicy?.Valid == true
                     ? r.servicePolicy.serviceWork : r.nights;
                 int spare = Mathf.Max(0, Mathf.FloorToInt((StudyRules.StaffDailyCapacity(s,StaffRole.Service)*days-arrivalsForService) * 2));
                 c.capacity = Math.Min(q.venueCapacity, spare);

@@ -14,7 +14,7 @@ namespace DralaRo
         static bool Same(TutorialProgress a, TutorialProgress b) => a.schema == b.schema && a.active == b.active && a.completed == b.completed && a.step == b.step && a.startMonth == b.startMonth && a.startBuildingId == b.startBuildingId && a.targetRoomId == b.targetRoomId && a.reviewPage == b.reviewPage && a.reviewAdjusted == b.reviewAdjusted;
         public static TutorialProgress Observe(StudySave s, StudyPhase phase)
         {
-            var current = s?.tutorial; if (!Active(s) || phase == StudyPhase.Building) return current;
+            var current = s?.tutorial; if (!Active(s) || phase == StudyPhase.Title) return current;
             var next = Copy(current);
             if (Result(s)!=null) next.step=TutorialStep.Review; else if (phase==StudyPhase.Operating) next.step=TutorialStep.Operate;
             else if (current.step==TutorialStep.Goal || phase!=StudyPhase.Planning) return current;
@@ -26,7 +26,7 @@ namespace DralaRo
                 else {
                     var connected=StudyRules.Connected(s).Select(b=>b.id).ToHashSet();
                     var joined=rooms.FirstOrDefault(b=>connected.Contains(b.id));
-                    target=joined??target;next.targetRoomId=target.id;next.step=joined==null?TutorialStep.BuildHall:TutorialStep.Reserve;
+                    target=joined??target;next.targetRoomId=target.id;next.step=joined==null?TutorialStep.ConnectRoom:TutorialStep.Operate;
                 }
             }
             return Same(current,next)?current:next;

@@ -145,7 +145,7 @@ public sealed partial class StudyHud:MonoBehaviour{
         Button("BackToResults",modal,"月末帳簿へ戻る",new Vector2(.5f,0),new Vector2(.5f,0),new Vector2(-200,28),new Vector2(200,82),()=>ShowResults(r));
     }
     public void ShowRecruitment() {
-        if(game.Phase==Phase.Title||StudyLoading.Active)return;
+        if(game.Phase==StudyPhase.Title||StudyLoading.Active)return;
         if(!RequireOffice())return;
         recruitmentDraft=RecruitmentRules.Current(game.Save);
         var modal=Modal("採用・募集条件",1120,820);
@@ -179,9 +179,9 @@ public sealed partial class StudyHud:MonoBehaviour{
         Button("RecruitmentSalaryPlus",salary,"＋",new Vector2(1,0),new Vector2(1,0),new Vector2(-76,6),new Vector2(-29,50),
             ()=>{ReadRecruitmentSalary();recruitmentDraft.monthlyWage=RecruitmentRules.ClampWage(game.Save,recruitmentDraft.monthlyWage+5000);recruitmentSalary.SetTextWithoutNotify(recruitmentDraft.monthlyWage.ToString());RefreshRecruitment();},!game.Locked);
         Text("SalaryUnit",salary,"円",new Vector2(1,0),new Vector2(1,0),new Vector2(-26,7),new Vector2(-1,48),17,Ink,TextAlignmentOptions.Center);
-        Option("RecruitmentHours","1日の勤務時間",1,v=>{recruitmentDraft.workHours=RecruitmentRules.SanitizeHours(v);RefreshRecruitment();},out recruitmentHours);
-        Option("RecruitmentDays","週休の日数",2,v=>{recruitmentDraft.weeklyHolidays=RecruitmentRules.SanitizeHolidays(v);RefreshRecruitment();},out recruitmentDays);
-        Option("RecruitmentRole","募集する職種",3,v=>{recruitmentDraft.role=RecruitmentRules.SanitizeRole(v);RefreshRecruitment();},out recruitmentRole);
+        Option("RecruitmentHours","1日の勤務時間",1,v=>{recruitmentDraft.dailyHours=RecruitmentRules.SanitizeHours(v);RefreshRecruitment();},out recruitmentHours);
+        Option("RecruitmentDays","週休の日数",2,v=>{recruitmentDraft.weeklyDaysOff=RecruitmentRules.SanitizeHolidays(v);RefreshRecruitment();},out recruitmentDays);
+        Option("RecruitmentRole","募集する職種",3,v=>{recruitmentDraft.targetRole=RecruitmentRules.SanitizeRole(v);RefreshRecruitment();},out recruitmentRole);
         recruitmentPay=Text("RecruitmentPayEstimate",terms,"",new Vector2(0,1),Vector2.one,new Vector2(12,-446),new Vector2(-12,-400),15,Ink,TextAlignmentOptions.TopLeft);
         recruitmentPay.lineSpacing=0;
         recruitmentWork=Text("RecruitmentWorkEstimate",terms,"",new Vector2(0,1),Vector2.one,new Vector2(12,-528),new Vector2(-12,-452),15,Muted,TextAlignmentOptions.TopLeft);

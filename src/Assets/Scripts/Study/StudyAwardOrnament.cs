@@ -4,8 +4,6 @@ using UnityEngine.UI;
 
 namespace DralaRo
 {
-    public enum AwardOrnamentKind { CertificateFrame, Laurel, Seal, Crest }
-
     /// <summary>
     /// Vector ornaments for awarded certificates: ruled frames with corner marks, laurel branches,
     /// seals and crests.

@@ -28,7 +28,8 @@ namespace DralaRo
         { public int buildingId, visits, capacity, menVisits, womenVisits, menCapacity, womenCapacity; public bool genderBath; public int declinedWalk, declinedChildrenWalk, declinedBudget, declinedTime, declinedNoise, declinedCapacity; public long revenue, variableCost, staffCost, securityCost; public string issue; public bool connected, fireDamaged; public long contribution; }
     [Serializable] public sealed class TownTrip
         { public bool overnight, innDayBath, hasInnMeals, privateRoomBath, missedInnMeal, byBus; public int bookingId,roomBuildingId,bookingMember,mealDay,transportBuildingId; public bool mealMorning; public Vector3Int arrivalNode; public string purpose; public int budget,timeBudget,spent,timeSpent,remainingBudget,remainingTime,travelTime;
-      public GuestProfile guest; public int walkSinceRest, satisfaction, ropewayRides; public List<int> stops=new(), paid=new(), itinerary=new(), rests=new(); public string feedback; }
+      public GuestProfile guest; public int walkSinceRest, satisfaction, ropewayRides; public List<int> stops=new(), paid=new(), itinerary=new(), rests=new(); public string feedback;
+      public int guests => overnight ? 1 : 0; public List<int> facilityIds => stops; }
     [Serializable] public sealed class TownReport
     {
         public int dayVisitors, overnightVisitors, totalVisits, lostVisits, appeal, buyers, multiStopVisitors, lostBudget, lostTime, lostCapacity, lostUnavailable, amenitySupport, guestVersion, lostWalk, lostBath, lostNoise, restVisits, preferenceVersion, overnightSatisfaction;

@@ -96,6 +96,14 @@ namespace DralaRo
         public SurvivalRound survival;
         public int survivalExtraDemand;
         public List<string> comments = new List<string>();
+        public MonthState state => new MonthState(month);
+    }
+
+    // 帳簿の月の目印。同じ月の報告（BusinessReport.chartThemeIndex）と照らし合わせる。
+    public readonly struct MonthState
+    {
+        public readonly int themeIndex;
+        public MonthState(int themeIndex) { this.themeIndex = themeIndex; }
     }
 
     [Serializable]

@@ -564,7 +564,7 @@ namespace DralaRo
         {
             var p = r.settings; var economy = JapanEconomy.Current(save); var tuning = EconomyTuning.Current(save);
             int days = usage.days;
-            float serviceFactor = p.service == ServiceStyle.Minimal ? .6f :
+            float serviceFactor = p.service == ServiceStyle.Self ? .6f :
                 p.service == ServiceStyle.Attentive ? 1.5f : 1f;
             float[] mealFactors = { .8f, 1, 1.3f };
             float[] foodFactors = { .75f, 1, 1.55f };
@@ -745,7 +745,7 @@ namespace DralaRo
             float residentDining = (InnExpansion.DiningCapacity(connected) > 0 ?
                 connected.Count(b => b.kind == BuildingKind.PrivateDining && !b.fireDamaged) * 8f / InnExpansion.DiningCapacity(connected) : 0) * 2f *
                 Mathf.Clamp01((r.breakfastMeals + r.dinnerMeals) / (float)Math.Max(1, totalBreakfast + totalDinner));
-            float standard = r.settings.service == ServiceStyle.Attentive ? 3 : r.settings.service == ServiceStyle.Minimal ? (r.settings.purposeTarget == ServicePurposeTarget.Value ? 1 : -2) : 0;
+            float standard = r.settings.service == ServiceStyle.Attentive ? 3 : r.settings.service == ServiceStyle.Self ? (r.settings.purposeTarget == ServicePurposeTarget.Value ? 1 : -2) : 0;
             float amenityExpectation = r.settings.amenities == AmenityPolicy.Included ? 2 :
                 (r.settings.amenities == AmenityPolicy.Paid && r.settings.amenityRentalPrice > 1000 ? -3 : 0);
             float averageNoise = r.personNights == 0 ? 0 : noiseTotal / r.personNights;

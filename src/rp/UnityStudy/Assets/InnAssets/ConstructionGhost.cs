@@ -75,7 +75,7 @@ namespace DralaRo
             this.candidate = Clone(candidate); Valid = valid;
             var center = StudyWorld.Position(candidate.x + (candidate.W - 1) * 0.5f, candidate.z + (candidate.H - 1) * 0.5f);
             var rotation = Quaternion.Euler(0f,
-                candidate.kind == BuildingKind.Street || candidate.kind == BuildingKind.MotorRoad || candidate.kind == BuildingKind.Genkan
+                candidate.kind == BuildingKind.Street || candidate.kind == BuildingKind.MotorRoad || candidate.kind == BuildingKind.Path
                     ? 0f : candidate.QuarterTurns * 90f, 0f);
             var entry = Vector3.back * (StudyRules.Def(candidate.kind).h * 2.3f * 0.5f - 0.09f);
             if (EntrancePlacement.HasEntrance(candidate.kind))
@@ -178,7 +178,7 @@ namespace DralaRo
                 else if (bridge) model = TownArt.Bridge(0f, b.kind == BuildingKind.Street
                     ? RoadSurface.Openings(save, b.x, b.z) : null, RoadSurface.BridgeContinuations(save, b, true));
                 else if (b.kind == BuildingKind.Street) model = TownArt.Street(save, b);
-                else if (b.kind == BuildingKind.Genkan)
+                else if (b.kind == BuildingKind.Path)
                 {
                     model = new GameObject("通路の建設見本");
                     MountainInn.InnArt.Box(model.transform, "木の通路", Vector3.zero, new Vector3(2.28f, 0.16f, 2.28f), "RyokanDeck",
