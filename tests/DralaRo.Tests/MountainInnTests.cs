@@ -111,5 +111,49 @@ namespace DralaRo.Tests
             Assert.Equal(InnPhase.Title, Game.Phase);
             Assert.Contains("読み込めませんでした", p.Show());
         }
+
+        [Fact]
+        public void HowToPlayOpensTheGuideAndGoesBackToTitle()
+        {
+            Player p = Boot();
+            Click(p, "遊び方");
+            Assert.Contains("旅館のしおり", p.Show());
+            Click(p, "戻る");
+            Assert.Contains("新しく始める", p.Show());
+        }
+
+        [Fact]
+        public void QuitEndsTheGame()
+        {
+            Player p = Boot();
+            p.Click("終了");
+            Assert.True(p.Quit);
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        [Fact]
+        public void CameraTurnsAndZoomsAndSpacePausesTheDay()
+        {
+            Player p = NewInn();
+            Transform cam = Camera.main.transform; Quaternion turned = cam.rotation; float distance = cam.position.magnitude;
+            Click(p, "左");
+            Assert.NotEqual(turned, cam.rotation);
+            Click(p, "ZoomIn");
+            Assert.True(cam.position.magnitude < distance);
+            Click(p, "営業を始める →");
+            p.Key("Space"); p.Seconds(.2f);
+            Assert.True(Game.Paused);
+            Assert.Contains("営業・停止中", p.Show());
+        }
+
+        [Fact]
+        public void ADayThatKeepsTheGoalShowsTheGoalReport()
+        {
+            Player p = Boot("{\"version\":1,\"day\":9,\"reputation\":90,\"price\":14000,\"meal\":1,\"front\":1,\"cooks\":1,\"totalGuests\":40,\"profitStreak\":5,\"cash\":650000,\"plots\":[1,1,0,2,0,0,0,0,3,0],\"history\":[]}");
+            Click(p, "つづきから");
+            Click(p, "営業を始める →"); Click(p, "StartDay");
+            for (int i = 0; i < 200 && Game.Phase == InnPhase.Operating; i++) p.Seconds(1);
+            Assert.Contains("また来たい、評判の宿に。", p.Show());
+        }
     }
 }
