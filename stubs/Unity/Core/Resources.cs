@@ -101,13 +101,18 @@ namespace UnityEngine
             return Object.NewPlaceholder<Object>(type, name);
         }
 
+        // Unity hands out one object per asset: loading it again gives the same object until it is destroyed.
+        static readonly Dictionary<(string, Type), Object> s_loaded = new Dictionary<(string, Type), Object>();
+        static Object Loaded(string file, Type type) => s_loaded.TryGetValue((file, type), out var o) && o != null ? o : s_loaded[(file, type)] = LoadFile(file, type);
+        internal static void ResetStatics() => s_loaded.Clear();
+
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
         public static Object Load(string path, Type systemTypeInstance)
         {
             var type = systemTypeInstance ?? typeof(Object);
             var file = Candidates(path).FirstOrDefault(f => Fits(f, type));
-            return file == null ? null : LoadFile(file, type);
+            return file == null ? null : Loaded(file, type);
         }
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
@@ -128,7 +133,7 @@ namespace UnityEngine
                 var folder = Path.Combine(root, path);
                 if (!Directory.Exists(folder)) continue;
                 foreach (var f in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal))
-                    if (Fits(f, type) && LoadFile(f, type) is Object o) list.Add(o);
+                    if (Fits(f, type) && Loaded(f, type) is Object o) list.Add(o);
             }
             return list.ToArray();
         }

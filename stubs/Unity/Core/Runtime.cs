@@ -85,7 +85,7 @@ namespace UnityEngine.StandIn
                 s_coroutines.Clear(); s_startQueue.Clear(); s_updaters.Clear(); s_lateUpdaters.Clear(); s_all.Clear();
                 Quit = false; ExitCode = 0; s_quitSent = false;
                 Time.ResetStatics(); Screen.ResetStatics(); Application.ResetStatics(); PlayerPrefs.ResetStatics();
-                QualitySettings.ResetStatics(); SceneManagement.SceneManager.ResetStatics();
+                QualitySettings.ResetStatics(); SceneManagement.SceneManager.ResetStatics(); Resources.ResetStatics();
                 Raise(Reset);
 
                 var methods = InitializeMethods();
