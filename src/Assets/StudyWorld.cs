@@ -262,7 +262,7 @@ namespace DralaRo
 
             Transform Build(bool outer)
             {
-                var cyan = MountainInn.InnArt.Mat("StudyGuide", new Color(.18f, .43f, .50f, .34f), true, Color.black);
+                var cyan = MountainInn.InnArt.Mat("StudyGuide", new Color(.18f, .43f, .50f, .34f));
                 var outline = MountainInn.InnArt.Mat("StudyOutline", new Color(.15f, .17f, .18f, .68f));
                 var root = new GameObject(outer ? $"{(CurrentFloor + 1)}階、緑に見える外側のお世話する場所" : "小道の隣、青色で見えている中の見取り線".Replace("小道の隣、青色で見えている", $"{(CurrentFloor + 1)}階、青い線で見えている"));
                 root.transform.SetParent(plotGuides, false);

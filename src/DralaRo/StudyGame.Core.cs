@@ -17,6 +17,7 @@ namespace DralaRo
         public StudyPhase Phase { get; private set; }
         public StudyWorld World { get; private set; }
         public StudyHud Hud { get; private set; }
+        public StudyAudio Sound => GetComponent<StudyAudio>();
         public TMP_FontAsset Font;
         public BuildingKind? Tool;
         public bool Rotated;

@@ -10,9 +10,9 @@ namespace DralaRo
 {
 public sealed partial class StudyHud : MonoBehaviour
 {
-    public Button Button(string name,Transform parent,string label,Vector2 min,Vector2 max,Vector2 a,Vector2 b,Action action,bool enabled=true,Color? color=null)
+    public Button Button(string name,Transform parent,string label,Vector2 min,Vector2 max,Vector2 a,Vector2 b,Action action,bool enabled=true,Color? color=null,bool primary=false)
     {
-        bool primary=name=="StartMonth"||name=="PlaceFacility"||name=="NewGame"||name=="ConfirmNew"||name=="NextMonth"||name=="EndingStory";
+        primary|=name=="StartMonth"||name=="PlaceFacility"||name=="NewGame"||name=="ConfirmNew"||name=="NextMonth"||name=="EndingStory";
         var fill=color??(primary?Vermilion:ButtonRest);
         var r = Rect(name,parent,min,max,a,b);
         r.gameObject.AddComponent<Image>().color=Color.clear;

@@ -89,11 +89,11 @@ namespace DralaRo
             var resume=Button("Resume",c,game.Phase==StudyPhase.Operating?"営業へ戻る":"街へ戻る",new(0,1),Vector2.one,new(386,-176),new(-44,-116),CloseModal,true,JournalRed);PaperButton(resume);
             MenuEntry("記録をつづる",-190,"MenuSave","記録を保存",18,()=>{CloseModal();ShowSave(false);},"MenuLoad","記録を読み込む",6,()=>{CloseModal();ShowSave(true);});
             MenuEntry("自分のペースで",-310,"MenuSettings","設定・キー割り当て",15,ShowSettings,"Help","遊び方",14,ShowHelp);
-            MenuEntry("街の歩みを読む",-430,"MenuFinance","月次収支を見る",11,()=>ShowMonthlyFinance(),"MenuAchievements","実績を見る",27,ShowAchievements);
+            MenuEntry("街の歩みを読む",-430,"MenuFinance","月次収支を見る",11,()=>ShowFinance(),"MenuAchievements","実績を見る",27,ShowAchievements);
             JournalRule("MenuFooterRule",c,Vector2.zero,new(1,0),new(44,151),new(-44,152),new(.6f,.53f,.38f,.24f));
             var note=Text("SaveNote",c,"手動保存10枠・自動保存あり\n営業途中の保存は、月初の計画から再開します。",Vector2.zero,new(1,0),new(48,88),new(-44,140),17,JournalGrey,TextAlignmentOptions.TopLeft);note.lineSpacing=3;
             JournalText("MenuSignature",c,"湯けむりリスタート",Vector2.zero,Vector2.zero,new(48,29),new(480,70),17,JournalGrey);
-            var saveTitle=SettingsButton("ToTitle",c,"保存してタイトルへ　→",new(1,0),new(1,0),new(-385,26),new(-44,78),()=>SaveAndTitle(),false,true,false);PaperButton(saveTitle,false);StyleMenuJournalButton(saveTitle);
+            var saveTitle=SettingsButton("ToTitle",c,"保存してタイトルへ　→",new(1,0),new(1,0),new(-385,26),new(-44,78),()=>ReturnToTitle(),false,true,false);PaperButton(saveTitle,false);StyleMenuJournalButton(saveTitle);
         }
         void MenuJournalEntry(string id,string label,int icon,Transform parent,Vector2 a,Vector2 b,System.Action action)
         {
@@ -101,6 +101,22 @@ namespace DralaRo
             var icn=Rect("MenuEntryIcon",buttonObject.transform,new(0,.5f),new(0,.5f),new(17,-19),new(55,19)).gameObject.AddComponent<StudyUiIcon>();icn.symbol=icon;icn.raycastTarget=false;
             var title=JournalText("MenuEntryTitle",buttonObject.transform,label,Vector2.zero,Vector2.one,new(69,8),new(-18,-8),21,Green);title.fontStyle=FontStyles.Bold;
         }
+        void MenuEntry(string heading,int top,string nameA,string labelA,int iconA,System.Action actionA,string nameB,string labelB,int iconB,System.Action actionB)
+        {
+            var c=(RectTransform)modal.Find("Card");
+            JournalText("MenuHeading"+nameA,c,heading,new(0,1),new(0,1),new(390,top-30),new(1076,top),17,JournalRed);
+            MenuJournalEntry(nameA,labelA,iconA,c,new(386,top-112),new(721,top-36),()=>OpenMenuChild(nameA,actionA));
+            MenuJournalEntry(nameB,labelB,iconB,c,new(741,top-112),new(1076,top-36),()=>OpenMenuChild(nameB,actionB));
+        }
+        void MenuLedgerRow(string label,string value,int icon,int top)
+        {
+            var box=Rect("MenuLedger"+icon,modal.Find("Card"),new(0,1),new(0,1),new(44,top-72),new(330,top));
+            var mark=Rect("MenuLedgerIcon",box,new(0,1),new(0,1),new(0,-28),new(26,-2)).gameObject.AddComponent<StudyUiIcon>();mark.symbol=icon;mark.raycastTarget=false;
+            JournalText("MenuLedgerLabel",box,label,new(0,1),Vector2.one,new(34,-28),new(0,-2),16,JournalGrey);
+            var amount=JournalText("MenuLedgerValue",box,value,Vector2.zero,Vector2.one,new(4,8),new(0,-32),24,Ink);amount.fontStyle=FontStyles.Bold;amount.enableAutoSizing=true;amount.fontSizeMin=17;amount.fontSizeMax=24;
+            JournalRule("MenuLedgerRule",box,Vector2.zero,new(1,0),new(0,0),new(0,1),new(.6f,.53f,.38f,.24f));
+        }
+        void ShowSave(bool load)=>RequestSaveBrowser(!load,load);
         void StyleMenuJournalButton(Button button)
         {
             var colors=button.colors;

@@ -104,6 +104,12 @@ namespace DralaRo
             var close=SettingsButton("CloseHelp",root,"戻る",new Vector2(1,0),new Vector2(1,0),new Vector2(-232,20),new Vector2(-44,64),CloseHelp);PaperButton(close,false);
             SelectHelpBookPage(page);FocusModalControl("CloseHelp");
         }
+        void ShowTutorialHelp()
+        {
+            if(game.Phase!=StudyPhase.Title&&TutorialRules.Active(game.Save)||game.Phase==StudyPhase.Planning&&game.StartTutorial()){CloseModal();Refresh();return;}
+            Info("最初の1か月の案内",game.Phase==StudyPhase.Title?"街を始めると、最初の1か月の案内を開けます。":game.Save.tutorial?.completed==true?"最初の1か月の案内は終えています。\n操作はこの手引きの各項目で確かめられます。":
+                StudyDemo.Complete(game.Save)?"体験版の営業期間を終えたため、案内は開けません。":"案内は月初の計画中に開けます。\n今月の営業を終えてから開いてください。");
+        }
         void SelectHelpBookPage(int page)
         {
             helpBookPage=Mathf.Clamp(page,0,6);

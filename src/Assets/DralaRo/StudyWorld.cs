@@ -35,6 +35,21 @@ namespace DralaRo
             if(missing.Count>0){var p=missing[0];TraceLine("接続候補",traceRed,.21f,false,new[]{Ground(p.x-.33f,p.y-.33f),Ground(p.x+.33f,p.y+.33f)});TraceLine("接続候補",traceRed,.21f,false,new[]{Ground(p.x-.33f,p.y+.33f),Ground(p.x+.33f,p.y-.33f)});}
             ConnectionLegend=$"{b.floor+1}階　{StudyRules.Def(b.kind).name}　｜　"+(reachable.Count==0?"この階に届く階段・昇降口を確認":missing.Count==0?"赤枠の隣に通路を置ける区画が必要":"緑の通路から赤い×までつなぐ");
         }
+        // 診断中の階の床板より少し上の点（1階は地面・道の上）。
+        Vector3 Ground(float x,float z){var p=Position(x,z);int f=tracedBuilding?.floor??CurrentFloor;p.y=f>0?f*StudyRules.FloorHeight+.36f:RoadSurface.WalkHeight(Landscape,p.x,p.z)+.05f;return p;}
+        // 点列を平らな帯にして診断線として置く。closed なら最後の点から最初へも結ぶ。
+        void TraceLine(string name,Material material,float width,bool closed,Vector3[] points){
+            var go=new GameObject(name,typeof(MeshFilter),typeof(MeshRenderer));go.transform.SetParent(connectionTrace,false);
+            var vertices=new List<Vector3>();var triangles=new List<int>();
+            for(int i=0;i+1<points.Length||closed&&i<points.Length&&points.Length>2;i++){
+                Vector3 a=points[i],b=points[(i+1)%points.Length],along=b-a;along.y=0;along=along.normalized*width*.5f;var side=Vector3.Cross(Vector3.up,along);int s=vertices.Count;
+                foreach(var v in new[]{a-along-side,a-along+side,b+along+side,b+along-side})vertices.Add(go.transform.InverseTransformPoint(v));
+                triangles.AddRange(new[]{s,s+1,s+2,s,s+2,s+3,s,s+2,s+1,s,s+3,s+2});
+            }
+            var mesh=new Mesh{name=name};mesh.SetVertices(vertices);mesh.SetTriangles(triangles,0);mesh.RecalculateNormals();mesh.RecalculateBounds();
+            go.GetComponent<MeshFilter>().sharedMesh=mesh;go.AddComponent<InnMeshOwner>().mesh=mesh;
+            var r=go.GetComponent<MeshRenderer>();r.sharedMaterial=material;r.shadowCastingMode=UnityEngine.Rendering.ShadowCastingMode.Off;r.receiveShadows=false;
+        }
 
         public int RobotMovingFrames{get;private set;}
         public int RobotPatrolCount=>robotPatrols.Count;

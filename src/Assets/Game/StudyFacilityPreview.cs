@@ -32,7 +32,7 @@ public sealed class StudyFacilityPreview:MonoBehaviour {
   texture.Create();return texture;}
  void Render(BuildingKind kind,RenderTexture texture){var game=GetComponent<StudyGame>(); var b=new Building{kind=kind}; var def=StudyRules.Def(kind);
   GameObject model;
-  if(kind==BuildingKind.MotorRoad)model=MotorRoadArt.Create(game.Save,b);else if(kind==BuildingKind.Street)model=TownArt.Street(game.Save,b);else if(kind==BuildingKind.Bridge)model=TownArt.Bridge();
+  if(kind==BuildingKind.MotorRoad)model=MotorRoadArt.Create(game.Save,b);else if(kind==BuildingKind.Street)model=TownArt.Street(game.Save,b);else if(kind==BuildingKind.Bridge)model=TownArt.Bridge(0f);
   else if(kind==BuildingKind.Path){model=new GameObject("通路の見本");InnArt.Box(model.transform,"通路",Vector3.zero,new Vector3(2.28f,.16f,2.28f),"RyokanDeck",new Color(.58f,.40f,.24f));}
   else model=TownEconomy.IsTownFacility(kind)? TownArt.Create(b,Vector3.back*def.h*1.15f,game.Font) :InnArchitecture.Create(b);
   model.transform.position=new Vector3(1200,0,1200);

@@ -1238,7 +1238,7 @@ namespace DralaRo
                 new(.53f, .9f, .035f), CableNavy).transform;
             visual.liftLight = Box(liftBay, "昇降口の表示灯", new(0, 1.4f, -.46f),
                 new(.35f, .05f, .035f), Green).transform;
-            visual.SetCable(RopewayMinimumCableHeight, Quaternion.identity);
+            visual.SetCable(RopewayMinimumCableHeight, Quaternion.identity, false);
             return root;
         }
 

@@ -29,7 +29,7 @@ namespace DralaRo
                 "Onsen" + material, color);
         }
 
-        public static Transform Group(Transform p, string name, Vector3 pos)
+        public static Transform Group(Transform p, string name, Vector3 pos = default)
         {
             var group = new GameObject(name).transform;
             group.SetParent(p, false);

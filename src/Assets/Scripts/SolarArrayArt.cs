@@ -15,7 +15,7 @@ namespace DralaRo {
                 "Solar" + ColorUtility.ToHtmlStringRGB(color), color);
         }
 
-        public static GameObject Create(Building building, Vector3 entrance, TMP_FontAsset font) {
+        public static GameObject Create(Building building, Vector3 entrance, TMP_FontAsset font = null) {
             BuildingDef d = StudyRules.Def(building.kind);
             float w = d.w * 2.3f - .3f, dz = d.h * 2.3f - .3f;
             GameObject root = new GameObject(d.name);

@@ -494,7 +494,7 @@ namespace DralaRo
 
         public void ShowSandboxOptions()
         {
-            if (game.Phase != StudyGame.FlowPhase.Title) return;
+            if (game.Phase != StudyPhase.Title) return;
             bool unlocked = SandboxUnlock.Available();
             var panel = Modal(unlocked ? "自由建築" : "自由建築・解放条件",
                 870, 570);

@@ -53,10 +53,19 @@ namespace DralaRo
             void Apply()
             {
                 DialogueBeat beat = beats[page];
-                SetReportPortrait(face, beat.speaker, beat.portrait);
-                place.text = beat.location;
+                SetReportPortrait(face, beat.speaker, beat.expression);
+                art.texture = (page == beats.Length - 1 ? finalIllustration : null) ?? Resources.Load<Texture2D>("StoryScenery/" + beat.scenery) ?? Resources.Load<Texture2D>(beat.scenery);
+                if (art.texture != null) cover.aspectRatio = (float)art.texture.width / art.texture.height;
+                if (standing != null)
+                {
+                    string figure = beat.standingPortrait ?? (beat.speaker == "夏希" ? "Natsuki" : beat.speaker == "琴音" ? "Kotone" : null) + "Standing" + beat.expression;
+                    standing.texture = figure.StartsWith("Standing") ? null : Resources.Load<Texture2D>("Innkeepers/" + figure);
+                    standing.enabled = standing.texture != null; ((Behaviour)face).enabled = false;
+                    if (standing.enabled) standing.GetComponent<AspectRatioFitter>().aspectRatio = (float)standing.texture.width / standing.texture.height;
+                }
+                place.text = beat.place;
                 speaker.text = beat.speaker;
-                line.text = beat.text;
+                line.text = beat.line;
                 count.text = (page == beats.Length - 1 ? "　" : (page + 1) + " / " + beats.Length);
                 Canvas.ForceUpdateCanvases(); viewport.verticalNormalizedPosition = 1;
                 ((Selectable)next).interactable = true;

@@ -42,7 +42,7 @@ namespace DralaRo
 
         void ShowTownLoan(long limit)
         {
-            StudySave s = game.CurrentSave;
+            StudySave s = game.Save;
             string unavailable = s.difficulty == EconomyDifficulty.Tailwind ? "追い風モードでは借入できません。"
                 : (limit == 0 ? "今月の売上見込が0円のため借入できません。" : "");
             OpenModal("融資を受ける", 1230, 760);

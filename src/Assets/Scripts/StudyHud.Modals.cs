@@ -41,7 +41,7 @@ namespace DralaRo
                             WelfareRules.Cycle(p, k);
                             game.SetWelfarePlan(p);
                             RefreshStaffWelfare();
-                        }, interactable: !game.Locked);
+                        }, enabled: !game.Locked);
                 }
             }
             welfareTotal = Text("WelfareTotal", m, "", Vector2.zero, new Vector2(1, 0),
@@ -260,6 +260,8 @@ namespace DralaRo
         private void OpenNationalGuide() { ShowNationalGuide(false); }
 
         private void ReturnToTitle() { game.RequestTitle(); }
+
+        private struct mr { public List<string> k, l; public List<long> m; }
 
         private static void InsertRowBefore(string before, string key, string label, long delta, ref mr rows)
         {

@@ -50,7 +50,7 @@ foreach(Transform c in footer)if(c.name!="Message"&&c.name!="Phase"&&c.name!="Ga
 if(game.Phase==StudyPhase.Operating){
 Button("Pause",footer,game.Paused?"▶ 再開":"Ⅱ 停止",new Vector2(1,0),new Vector2(1,0),new Vector2(-290,58),new Vector2(-160,98),()=>{game.Paused=!game.Paused;Refresh();});
 Button("Speed",footer,game.Speed==1?"3倍速へ":"1倍速へ",new Vector2(1,0),new Vector2(1,0),new Vector2(-152,58),new Vector2(-18,98),()=>{game.Speed=game.Speed==1?3:1;Refresh();});
-Button("Settle",footer,"月末へ　→",new Vector2(1,0),new Vector2(1,0),new Vector2(-290,12),new Vector2(-18,52),game.RequestSettle,true,Gold);
+Button("Settle",footer,"月末へ　→",new Vector2(1,0),new Vector2(1,0),new Vector2(-290,12),new Vector2(-18,52),()=>game.RequestSettle(),true,Gold);
 RectTransform monthGauge=Panel("MonthProgress",footer,new Vector2(0,1),Vector2.one,new Vector2(10,-7),new Vector2(-10,-3),Light);
 monthGauge.GetComponent<Image>().raycastTarget=false;
 RectTransform fill=Panel("MonthFill",monthGauge,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero,Gold);
@@ -81,7 +81,7 @@ foreach(TownFacilityResult f in town.facilities){Building building=game.Save.bui
 RectTransform row=Row(body,"Locate"+id,44);Button("Locate"+id,row,"この施設を見る",Vector2.zero,Vector2.one,new Vector2(8,5),new Vector2(-8,-5),()=>{game.World.Focus(id);Refresh();});}}
 void Stepper(string label,string value,int field,bool enabled=true){RectTransform row=Row(body,"Policy"+field,94);Text("Title",row,label,new Vector2(0,1),Vector2.one,new Vector2(10,-38),new Vector2(-10,-5),19);
 Button("Minus"+field,row,"－",Vector2.zero,new Vector2(0,0),new Vector2(10,8),new Vector2(50,45),()=>game.Policy(field,-1),!game.Locked&&enabled,Paper);
-Text("Value",row,value,Vector2.zero,Vector2.one,new Vector2(58,8),new Vector2(-58,-42),18,alignment:TextAlignmentOptions.Center);
+Text("Value",row,value,Vector2.zero,Vector2.one,new Vector2(58,8),new Vector2(-58,-42),18,align:TextAlignmentOptions.Center);
 Button("Plus"+field,row,"＋",new Vector2(1,0),new Vector2(1,0),new Vector2(-50,8),new Vector2(-10,45),()=>game.Policy(field,1),!game.Locked&&enabled,Paper);
 }
 void Policy(){SectionHeading("おもてなしの方針");Line("現在の方針",SimpleServicePolicyRules.Active(game.Save)?SimpleServicePolicyRules.Name(game.Save.servicePolicyMode)+"：料金とサービスを毎月調整。":ServicePolicyRules.Active(game.Save)?"個別に料金とサービスを設定中。":"これまでの料金・料理・備品で営業中。",84);

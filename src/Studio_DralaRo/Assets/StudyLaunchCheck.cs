@@ -96,7 +96,7 @@ namespace DralaRo
             }
             yield return null;
             yield return null;
-            if (game.Phase != StudyGame.TitleMode.Normal) errors.Add("Expected normal title screen.");
+            if (game.Phase != StudyPhase.Title) errors.Add("Expected normal title screen.");
             // Require continued progress, not an exact three-frame delta.
             if (Time.frameCount <= firstFrame + 2) errors.Add("Rendering frames did not advance.");
             if (!StudyStorage.IsIsolated ||

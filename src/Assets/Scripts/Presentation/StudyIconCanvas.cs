@@ -27,6 +27,9 @@ namespace DralaRo
             ? new Color(tint.r, tint.g, tint.b, c.a * tint.a)
             : c * tint;
 
+        // 64 units square, y up, centred in the rect.
+        private Vector3 P(Vector2 p) => new Vector3(rect.center.x + (p.x - 32) * Mathf.Min(rect.width, rect.height) / 64, rect.center.y + (p.y - 32) * Mathf.Min(rect.width, rect.height) / 64);
+
         private int V(Vector2 p, Color c)
         {
             int index = mesh.currentVertCount;

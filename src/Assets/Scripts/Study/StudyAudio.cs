@@ -36,6 +36,7 @@ namespace DralaRo
         }
         public static void ResetVolumes() { SetVolume(true, DefaultBgm); SetVolume(false, DefaultEffects); }
         public static void Play(StudySound sound) { if (Current != null) Current.PlayEffect(sound); }
+        public void Sfx(int sound) { PlayEffect((StudySound)sound); }
         public static StudySound PlacementSound(BuildingKind kind)
         {
             var def = StudyRules.Def(kind);

@@ -65,7 +65,7 @@ namespace DralaRo
 
         Button PictureButton(string name, Transform parent, string label, Vector2 a, Vector2 b, Action action, Color? fill = null)
         {
-            var all = Button(name, parent, label, Vector2.zero, Vector2.zero, a, b, action, fill: fill);
+            var all = Button(name, parent, label, Vector2.zero, Vector2.zero, a, b, action, color: fill);
             var text = all.GetComponentInChildren<TextMeshProUGUI>();
             text.rectTransform.anchorMax = new Vector2(1f, 0f);
             text.rectTransform.offsetMin = new Vector2(3f, 7f);
@@ -102,7 +102,8 @@ namespace DralaRo
             if (selected == null && !game.Tool.HasValue) return;
             var racecourse = selected?.kind == BuildingKind.Racecourse;
             var repair = selected?.fireDamaged ?? false;
-            var showsLoan = racecourse || repair || selected?.kind == BuildingKind.TownLender;
+            var office = selected != null && AdministrationRules.CanOpenComputer(selected.kind);
+            var showsLoan = racecourse || repair || office || selected?.kind == BuildingKind.TownLender;
             selectionPlaque = Panel("SelectionCard", root, Vector2.zero, Vector2.zero, new Vector2(18f, 195f), new Vector2(450f, showsLoan ? 540 : 495), Paper);
             var placementKind = selected != null ? selected.kind : game.Tool.Value;
             Preview(selectionPlaque, placementKind, Vector2.zero, new Vector2(0, 1), new Vector2(2, showsLoan ? 143 : 93), new Vector2(120, -6));
@@ -142,9 +143,11 @@ namespace DralaRo
             if (repair)
                 Button("RepairFire", selectionPlaque, "\u4fee\u7e55\u3057\u3066\u55b6\u696d\u518d\u958b\u3000\u2192", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { if (!game.RepairFireDamage(selected.id)) Refresh(); }, active && game.Save.cash >= selected.fireRepairCost, Gold);
             else if (selected?.kind == BuildingKind.TownLender)
-                Button("LoanCounter", selectionPlaque, "\u878d\u8cc7\u7a93\u53e3\u3092\u958b\u304f", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { ShowTownLoan(); }, active, Gold);
+                Button("LoanCounter", selectionPlaque, "\u878d\u8cc7\u7a93\u53e3\u3092\u958b\u304f", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { ShowTownLoan(TownLoan.Limit(StudyRules.Forecast(game.Save).Sales)); }, active, Gold);
             else if (racecourse)
                 Button("OpenRacecourse", selectionPlaque, "\u30ec\u30fc\u30b9\u30fb\u99ac\u5238\u3000\u2192", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { ShowRacecourse(selected.id); }, true, Gold);
+            else if (office)
+                Button("EnterOffice", selectionPlaque, game.World.OfficeViewActive ? "\u4e8b\u52d9\u5ba4\u304b\u3089\u51fa\u308b" : "\u4e8b\u52d9\u5ba4\u306b\u5165\u308b\u3000\u2192", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { if (game.World.OfficeViewActive) game.World.LeaveOffice(); else game.World.EnterOffice(selected.id); Refresh(); }, true, Gold);
 
             if (selected != null)
             {
@@ -179,7 +182,7 @@ namespace DralaRo
             worldNameTag.anchoredPosition = localPoint;
         }
 
-        void Face(string name, Transform parent, Vector2 a, Vector2 b, int variant, int mood)
+        void Face(string name, Transform parent, Vector2 a, Vector2 b, int variant = 0, int mood = 0)
         {
             var r = Rect(name, parent, Vector2.zero, Vector2.zero, a, b);
             r.gameObject.AddComponent<CanvasRenderer>();
