@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using DralaRo;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace DralaRo.Tests
+{
+    // DralaRo as its title scene starts it: a data folder of its own, the scene booted through the stand-in player, then
+    // driven by the controls a player clicks.
+    static class Town
+    {
+        public static StudyGame Game => UnityEngine.Object.FindAnyObjectByType<StudyGame>();
+
+        public static Player Boot(string data = null)
+        {
+            data ??= Path.Combine(Path.GetTempPath(), "dralaro-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("STANDIN_DATA", data);
+            Player p = Player.Start(StudyEntry.TitleScene);
+            Until(p, () => Game != null && Game.Ready && !StudyLoading.Active && UnityEngine.Object.FindAnyObjectByType<StudyTitleSequence>() is { Complete: true }, "the title");
+            return p;
+        }
+
+        public static void Until(Player p, Func<bool> done, string what, float seconds = 60)
+        {
+            for (float t = 0; t < seconds && !done() && !p.Quit; t += .25f) p.Seconds(.25f);
+            Assert.True(done(), "waited in vain for " + what);
+        }
+
+        // A click, then a moment for the screen it opens, as a player's next click would come.
+        public static void Click(Player p, string name) { p.Click(name); p.Seconds(.25f); }
+
+        // 新しく始める with the trial's first difficulty, through the opening story, to the first planning month.
+        public static Player NewTown(bool tutorial = true)
+        {
+            Player p = Boot();
+            Click(p, "NewGame"); Click(p, "Difficulty0");
+            if (!tutorial) Click(p, "ScenarioTutorial");
+            Click(p, "StartScenario"); Click(p, "StorySkip");
+            Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the first planning month");
+            return p;
+        }
+    }
+}
