@@ -108,7 +108,7 @@ namespace DralaRo {
     static float ChoiceWidth(TextMeshProUGUI label,float font,float unit)=>Mathf.Max(.052f*unit,label.text.Length*font+.02f*unit);
   }
   static class TownCalendar{
-    internal static int Season(int index)=>StudyRules.CalendarMonth(index)%12/3 switch{1=>0,2=>1,3=>2,_=>3};
+    internal static int Season(int index)=>(StudyRules.CalendarMonth(index)%12/3) switch{1=>0,2=>1,3=>2,_=>3};
     internal static string Label(int index)=>$"<size=65%>{index/12+1}年目</size> {StudyRules.CalendarMonth(index)}月 <size=65%>{Names[Season(index)]}</size>";
     static readonly string[] Names={"春","夏","秋","冬"};
   }

@@ -156,7 +156,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
             market=market,economicTuning=EconomyTuning.Normalize(tuning),
             domesticDemand=market.Valid?domestic:baseDemand,inboundDemand=market.Valid?inbound:0,inboundNights=market.Valid&&baseDemand>0?Mathf.RoundToInt((float)(nights*inbound)/baseDemand):0,
             receptionRatio=reception,cookingRatio=cooking,cleaningRatio=cleaning,serviceRatio=service,bathRatio=bath,diningRatio=dining};
-        r.disconnected=s.buildings.Count(b=>!FloorRules.Walkable(b.kind)&&!TownAmenities.IsLandscape(b.kind))-connected.Count(b=>!TownAmenities.IsLandscape(b.kind));
+        r.disconnected=s.buildings.Count(b=>!FloorRules.Walkable(b.kind)&&!TownAmenities.IsLandscape(b.kind))-connected.Count(b=>!FloorRules.Walkable(b.kind)&&!TownAmenities.IsLandscape(b.kind));
         r.horseGameBoom=boom;
         r.roomUsage=roomUse;r.servicePolicy=policyReport;r.servicePolicyMode=s.servicePolicyMode;r.serviceAssessmentStyle=SimpleServicePolicyRules.AssessmentStyle(s);r.servicePolicyAdjustments=serviceAdjustments;r.operatingCapacity=OperatingCapacitySnapshot.Capture(s);r.specialFacilities=SpecialFacilities.Create(s,r,connected,campaignDemand);
         r.town=TownEconomy.Forecast(s,policyReport!=null?policyReport.arrivalPeople:nights,policyReport,boom);if(nights>0&&r.town.cohorts!=null){float overnight=r.town.overnightSatisfaction;satisfaction=Mathf.Clamp(Mathf.RoundToInt(satisfaction*.9f+overnight*.1f),10,98);r.satisfaction=satisfaction;}

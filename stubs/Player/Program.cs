@@ -24,4 +24,5 @@ Console.OutputEncoding = utf8;
 var player = UnityEngine.StandIn.Player.Start(scene);
 using (TextReader script = input != null ? new StreamReader(input, utf8) : new StreamReader(Console.OpenStandardInput(), utf8))
     player.Run(script, Console.Out);
+if (!player.Quit) UnityEngine.Application.Quit();   // the window closes: behaviours get OnApplicationQuit, as in Unity
 return player.ExitCode;

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using DralaRo;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 namespace DralaRo.Tests
@@ -13,9 +15,12 @@ namespace DralaRo.Tests
     {
         public static StudyGame Game => UnityEngine.Object.FindAnyObjectByType<StudyGame>();
 
+        // A data folder of a test's own (what STANDIN_DATA points Application.persistentDataPath at).
+        public static string Data(string prefix = "") => Path.Combine(Path.GetTempPath(), "dralaro-tests", prefix + Guid.NewGuid().ToString("N"));
+
         public static Player Boot(string data = null)
         {
-            data ??= Path.Combine(Path.GetTempPath(), "dralaro-tests", Guid.NewGuid().ToString("N"));
+            data ??= Data();
             Environment.SetEnvironmentVariable("STANDIN_DATA", data);
             Player p = Player.Start(StudyEntry.TitleScene);
             Until(p, () => Game != null && Game.Ready && !StudyLoading.Active && UnityEngine.Object.FindAnyObjectByType<StudyTitleSequence>() is { Complete: true }, "the title");
@@ -26,6 +31,16 @@ namespace DralaRo.Tests
         {
             for (float t = 0; t < seconds && !done() && !p.Quit; t += .25f) p.Seconds(.25f);
             Assert.True(done(), "waited in vain for " + what);
+        }
+
+        public static Button Control(string name) =>
+            UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).SingleOrDefault(b => b.name == name && b.isActiveAndEnabled);
+
+        // A left click on a cell, where the player's mouse would aim at it (the ground, or an upper floor's plane).
+        public static void PickCell(Player p, int x, int z, int floor = 0)
+        {
+            Vector3 at = StudyWorld.Position(x, z); at.y = floor == 0 ? TownAccess.Ground(Game.Save, x, z) : .13f + floor * StudyRules.FloorHeight;
+            p.Aim(at); p.Frames(2); p.Press("left"); p.Seconds(.5f);
         }
 
         // A click, then a moment for the screen it opens, as a player's next click would come.

@@ -70,7 +70,7 @@ namespace DralaRo
                 Canvas.ForceUpdateCanvases(); viewport.verticalNormalizedPosition = 1;
                 ((Selectable)next).interactable = true;
             }
-            void Go(int offset) { page = Mathf.Clamp(page + offset, 0, beats.Length - 1); Apply(); }
+            void Go(int offset) { int from = page; page = Mathf.Clamp(page + offset, 0, beats.Length - 1); if (tableCurtain != null && beats[from].scenery != beats[page].scenery) tableCurtain.ChangeScene(Apply, 0.35f, 0.18f, 0.68f); else Apply(); }
             void Previous()
             {
                 if (page == 0) { back?.Invoke(); return; }

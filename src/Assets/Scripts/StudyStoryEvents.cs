@@ -44,6 +44,7 @@ namespace DralaRo
             p.bookmarks.RemoveAll(b => b == null || string.IsNullOrEmpty(b.id) || b.beat < 0);
             for (int i = p.bookmarks.Count - 1; i >= 0; i--) if (p.bookmarks.FindLastIndex(b => b.id == p.bookmarks[i].id) != i) p.bookmarks.RemoveAt(i);
             p.reports.RemoveAll(r => r == null || string.IsNullOrEmpty(r.id));
+            if (p.openingPending && !p.unlocked.Contains("reception-practice")) p.unlocked.Add("reception-practice");
             if (p.resumeId != null && !HasBookmark(p, p.resumeId)) { StoryBookmark last = p.bookmarks.LastOrDefault(); p.resumeId = last?.id; p.resumeBeat = last?.beat ?? 0; }
             if (p.autoShownMonth < -1 || p.autoShownMonth > save.month) p.autoShownMonth = -1;
             if (p.schema >= 3) return;

@@ -45,18 +45,20 @@ namespace UnityEngine
         }
 
         static string s_repo;
-        // The folder that holds src/DralaRo.csproj, found from the binaries' folder or the current folder.
+        // The folder that holds src/DralaRo.csproj, found from the binaries' folder, the current folder or (binaries built
+        // elsewhere, e.g. --artifacts-path) the folder this file was compiled from.
         internal static string Repo
         {
             get
             {
                 if (s_repo != null) return s_repo;
-                foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+                foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory(), SourceFolder() })
                     for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
                         if (File.Exists(Path.Combine(d.FullName, "src", "DralaRo.csproj"))) return s_repo = d.FullName;
                 return null;
             }
         }
+        static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file) ?? "";
         public static string dataPath => Path.Combine(Repo ?? Directory.GetCurrentDirectory(), "src", "Assets").Replace('\\', '/');
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath

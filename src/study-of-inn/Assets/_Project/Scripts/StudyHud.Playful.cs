@@ -138,7 +138,7 @@ namespace DralaRo
             constructionReason.fontSizeMin = 12;
             constructionReason.fontSizeMax = 14;
             constructionReason.raycastTarget = false;
-            Button("Remove", selectionPlaque, "\u6490\u53bb", new Vector2(selected == null ? .65f : .69f, 0), new Vector2(1, 0), new Vector2(5, 10), new Vector2(-12, 43),
+            Button("Remove", selectionPlaque, "\u64a4\u53bb", new Vector2(selected == null ? .65f : .69f, 0), new Vector2(1, 0), new Vector2(5, 10), new Vector2(-12, 43),
                 delegate { game.RequestRemoveSelection(); }, active && canRemove && !game.Tool.HasValue, new Color(.98f, .72f, .59f));
             if (repair)
                 Button("RepairFire", selectionPlaque, "\u4fee\u7e55\u3057\u3066\u55b6\u696d\u518d\u958b\u3000\u2192", Vector2.zero, new Vector2(1,0), new Vector2(12,48), new Vector2(-12,90), delegate { if (!game.RepairFireDamage(selected.id)) Refresh(); }, active && game.Save.cash >= selected.fireRepairCost, Gold);

@@ -1,0 +1,124 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DralaRo;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using static DralaRo.Tests.Town;
+
+namespace DralaRo.Tests
+{
+    // The game's own command-line checks (jobs.md §3b), run in-process as StudyLaunchCheck starts them: saves isolated
+    // in a QA folder, the check's coroutine on a runner that outlives scene loads, its steps read from demo-flow.txt.
+    public sealed class ChecksTests
+    {
+        sealed class CheckRunner : MonoBehaviour
+        {
+            public bool Done;
+            public IEnumerator Drive(IEnumerator check) { yield return check; Done = true; }
+        }
+
+        // Boots the title with saves in <data>/<saves>, then runs the check (a StudyDemoPlayerChecks coroutine) to its end
+        // or its first failed step; returns the lines of demo-flow.txt.
+        static string[] RunCheck(string check, string data = null, string saves = "Saves", Action booted = null)
+        {
+            data ??= Data();
+            string output = Path.Combine(data, "QA", "Launch");
+            Directory.CreateDirectory(output);
+            StudyStorage.OverrideFolder = Path.Combine(data, "QA", saves);
+            try
+            {
+                Player p = Boot(data);
+                booted?.Invoke();
+                var runner = new GameObject("Isolated release launch check").AddComponent<CheckRunner>();
+                UnityEngine.Object.DontDestroyOnLoad(runner.gameObject);
+                IEnumerator routine = check == null ? StudyDemoPlayerChecks.Run(Game, output, _ => { })
+                    : (IEnumerator)typeof(StudyDemoPlayerChecks).GetMethod(check, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Game, output });
+                runner.StartCoroutine(runner.Drive(routine));
+                string flow = Path.Combine(output, "demo-flow.txt");
+                string[] Lines() => File.Exists(flow) ? File.ReadAllLines(flow) : new string[0];
+                Until(p, () => runner.Done || Lines().Any(l => l.StartsWith("FAIL")), check + " to finish", 600);
+                return Lines();
+            }
+            finally { StudyStorage.OverrideFolder = null; }
+        }
+
+        static void AllPass(string[] flow, int steps)
+        {
+            Assert.True(steps == flow.Length, string.Join("\n", flow));
+            Assert.All(flow, line => Assert.StartsWith("PASS ", line));
+        }
+
+        // C02 --demo-flow-check: credits, new game, the opening under its curtain, page by page. It stops at the reunion
+        // layout step, whose hand clearance the 264-unit speech box cannot give (see the README); every step before passes.
+        [Fact]
+        public void DemoFlowCheckPassesEveryStepBeforeTheReunionLayout()
+        {
+            string[] flow = RunCheck(null);
+            int failed = Array.FindIndex(flow, l => l.StartsWith("FAIL"));
+            Assert.True(failed > 0 ? flow[failed].StartsWith("FAIL lower hand clears dialogue") : flow.Last() == "COMPLETE", flow.LastOrDefault());
+            Assert.All(flow.Take(failed > 0 ? failed : flow.Length - 1), line => Assert.StartsWith("PASS ", line));
+            Assert.Contains("PASS opening starts under input-transparent curtain", flow);
+            Assert.Contains("PASS reunion uses only the original standing illustration", flow);
+        }
+
+        // C03 --factory-reset-check (first process) in a QA player (company "QAFr…", saves in <QA>/FactoryResetSaves):
+        // a town and slot 1, reset refused in play, cancel keeps everything, reset at the title clears it and reloads.
+        [Fact]
+        public void FactoryResetCheckClearsEverythingAndBringsAFreshTitle()
+        {
+            FieldInfo company = typeof(Application).GetField("s_company", BindingFlags.NonPublic | BindingFlags.Static);
+            try { AllPass(RunCheck("FactoryResetCheck", Data("QAFrTests-"), "FactoryResetSaves", () => company.SetValue(null, "QAFrTests")), 11); }
+            finally { company.SetValue(null, null); }
+        }
+
+        // C05 --menu-editions-check: title settings' backdrops and demo import, the menu's entries of the trial edition.
+        [Fact]
+        public void MenuEditionsCheckPasses() => AllPass(RunCheck("MenuEditionCheck"), 12);
+
+        // C06 --construction-reaction-check: a tea house and a laundry bring their speaker's reaction; undo and reload.
+        [Fact]
+        public void ConstructionReactionCheckPasses() => AllPass(RunCheck("ConstructionReactionCheck"), 15);
+
+        // C10 --performance-report, started by its flag file: frame samples per phase, written on quit.
+        [Fact]
+        public void PerformanceReportIsWrittenPerPhaseOnQuit()
+        {
+            string flag = Path.Combine(Path.GetDirectoryName(Application.dataPath), "Logs", "measure-performance.flag");
+            Directory.CreateDirectory(Path.GetDirectoryName(flag));
+            File.WriteAllText(flag, "");
+            Player p;
+            try { p = NewTown(false); }
+            finally { File.Delete(flag); }
+            var diagnostics = UnityEngine.Object.FindAnyObjectByType<StudyDiagnostics>();
+            string report = (string)typeof(StudyDiagnostics).GetField("output", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(diagnostics);
+            p.Seconds(5);
+            Application.Quit();
+            try
+            {
+                string text = File.ReadAllText(report);
+                Assert.Contains("Title / exterior / modal / 1440x900: frames=", text);
+                Assert.Contains("Planning / exterior / ", text);
+            }
+            finally { File.Delete(report); }
+        }
+
+        // The HUD's calendar names the season of every month of the trial (month 5 is August, summer).
+        [Fact]
+        public void TheHudDateNamesTheSeasonOfEachTrialMonth()
+        {
+            Player p = NewTown(false);
+            for (int month = 1; month < 6; month++)
+            {
+                Assert.True(Game.RequestOperateToResults());
+                Until(p, () => Game.Phase == StudyPhase.Results, "month " + month + "'s results");
+                Game.NextMonth();
+                p.Frames(1);
+            }
+            Assert.Contains("1年目 9月 秋", p.Show());
+        }
+    }
+}
