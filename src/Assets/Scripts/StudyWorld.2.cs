@@ -375,6 +375,8 @@ public sealed partial class StudyWorld : MonoBehaviour {
         officeScene = enclosure?.GetComponentInChildren<OfficeRoomScene>();
         if (officeScene != null) {
             officeScene.Enter(game);
+            if (!officeScene.TryGetComponent(out OfficePaintProjection paint)) paint = officeScene.gameObject.AddComponent<OfficePaintProjection>();
+            paint.Enter(cam, officeScene, eyeSpace);
         }
         OpenOfficeComputer();
         return true;
@@ -457,6 +459,7 @@ public sealed partial class StudyWorld : MonoBehaviour {
         officeHidden.Clear();
         if (officeScene != null) {
             officeScene.Exit();
+            if (officeScene.TryGetComponent(out OfficePaintProjection paint)) paint.Exit();
         }
         officeScene = null;
         if (officeEnclosure != null) {
