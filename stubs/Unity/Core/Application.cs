@@ -18,10 +18,8 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isFocused => true;
-        public static bool isBatchMode => false;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string unityVersion => "6000.0.58f2";
-        public static string version => "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
@@ -71,7 +69,6 @@ namespace UnityEngine
                 return Path.Combine(home, ".config", "unity3d", companyName, productName);
             }
         }
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), companyName, productName);
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -93,15 +90,10 @@ namespace UnityEngine
     public static partial class Debug
     {
         public static bool isDebugBuild => false;
-        public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
         {
@@ -129,11 +121,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => (float)s_real;
-        public static double realtimeSinceStartupAsDouble => s_real;
-        public static float timeSinceLevelLoad => time - s_levelLoad;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         static double s_real, s_time, s_unscaled;
         static float s_levelLoad;
@@ -164,7 +153,6 @@ namespace UnityEngine
         public static int height { get; private set; } = 900;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1440, height = 900 }, new Resolution { width = 1920, height = 1080 } };
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { Set(width, height); fullScreenMode = fullscreenMode; }
@@ -178,7 +166,6 @@ namespace UnityEngine
         public static string graphicsDeviceName => "Null Device";
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int processorCount => Environment.ProcessorCount;
         public static string processorType
         {
             get
@@ -199,7 +186,6 @@ namespace UnityEngine
         public static string[] names => new[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         static int s_level = 5;
         public static int GetQualityLevel() => s_level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_level = Math.Clamp(index, 0, names.Length - 1);
         public static int vSyncCount { get; set; } = 1;
         public static Rendering.RenderPipelineAsset renderPipeline { get; set; }
         internal static void ResetStatics() { s_level = 5; vSyncCount = 1; renderPipeline = null; }

@@ -11,13 +11,9 @@ namespace UnityEngine
         public Component() { m_gameObject = GameObject.s_constructing; }
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject?.transform;
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
-        public bool CompareTag(string tag) => m_gameObject.CompareTag(tag);
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_gameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_gameObject.GetComponentInChildren(type, includeInactive);
@@ -25,7 +21,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => m_gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public partial class Behaviour : Component
@@ -81,11 +76,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in StandIn.Runtime.s_coroutines.ToArray()) if (c.m_owner == this && c.m_root == routine) c.Stop();
-        }
         public void StopAllCoroutines()
         {
             foreach (var c in StandIn.Runtime.s_coroutines.ToArray()) if (c.m_owner == this) c.Stop();
@@ -104,7 +94,6 @@ namespace UnityEngine
     public sealed partial class WaitForSeconds : YieldInstruction
     {
         internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
@@ -120,18 +109,6 @@ namespace UnityEngine
                 m_until = -1; return false;
             }
         }
-    }
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
     }
 
     public sealed partial class Coroutine : YieldInstruction

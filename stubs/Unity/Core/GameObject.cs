@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     public sealed partial class GameObject : Object
@@ -40,7 +38,6 @@ namespace UnityEngine
         internal static GameObject Quiet(string name, Type transformType) => new GameObject(name, transformType, true);
 
         public Transform transform => m_components.Count > 0 ? m_components[0] as Transform : null;
-        public GameObject gameObject => this;
         public bool activeSelf => m_activeSelf;
         public bool activeInHierarchy
         {
@@ -51,7 +48,6 @@ namespace UnityEngine
             }
         }
         public string tag { get => m_tag; set => m_tag = value ?? "Untagged"; }
-        public bool CompareTag(string tag) => m_tag == tag;
 
         public void SetActive(bool value)
         {
@@ -167,7 +163,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in m_components) if (c is T t) return t; return default; }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_components.Where(type.IsInstanceOfType).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); Gather(l, includeInactive, null, true); return l.Count > 0 ? l[0] : default; }
         public Component GetComponentInChildren(Type type, bool includeInactive = false) { var l = new List<Component>(); Gather(l, includeInactive, null, true, type); return l.FirstOrDefault(); }
@@ -179,13 +174,6 @@ namespace UnityEngine
             for (var g = this; g != null; g = g.transform.m_parent?.m_gameObject)
                 if (includeInactive || g.activeInHierarchy) foreach (var c in g.m_components) if (c is T t) return t;
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var g = this; g != null; g = g.transform.m_parent?.m_gameObject)
-                if (includeInactive || g.activeInHierarchy) l.AddRange(g.m_components.OfType<T>());
-            return l.ToArray();
         }
         // Unity searches the object it is asked on whatever its own and its parents' state; only inactive objects below it are left out.
         bool Gather<T>(List<T> into, bool includeInactive, bool? parentActive, bool first, Type type = null)

@@ -40,7 +40,6 @@ namespace UnityEngine
             FromJsonOverwrite(json, obj, type);
             return obj;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => FromJsonOverwrite(json, objectToOverwrite, objectToOverwrite.GetType());
         static void FromJsonOverwrite(string json, object target, Type type)
         {
             if (string.IsNullOrEmpty(json)) return;

@@ -28,7 +28,6 @@ namespace UnityEngine
         public override int GetHashCode() => m_id;
         public override bool Equals(object other) => other is Object o ? this == o : other is null && m_destroyed;
         public override string ToString() => name + " (" + GetType().FullName + ")";
-        internal bool Alive => !m_destroyed;
         // Hook for other areas: called once when the object is really destroyed.
         internal virtual void Destroyed() { }
 
@@ -83,7 +82,6 @@ namespace UnityEngine
 
         // ---- finding
         public static T FindAnyObjectByType<T>() where T : Object => Find(typeof(T), false).OfType<T>().FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => Find(typeof(T), false).OfType<T>().FirstOrDefault();
         public static T[] FindObjectsByType<T>() where T : Object => Find(typeof(T), false).OfType<T>().ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Sorted(Find(typeof(T), false).OfType<T>(), sortMode);
         public static Object FindAnyObjectByType(Type type) => Find(type, false).FirstOrDefault();

@@ -50,7 +50,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) s_dirty = true; }
-        public static void DeleteAll() { Values.Clear(); s_dirty = true; }
         public static void Save()
         {
             var values = Values;

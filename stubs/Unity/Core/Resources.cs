@@ -12,14 +12,6 @@ namespace UnityEngine
     {
         internal bool m_done;
         public bool isDone => m_done;
-        public float progress => m_done ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_done) value?.Invoke(this); else m_completed += value; }
-            remove { m_completed -= value; }
-        }
         Action<AsyncOperation> m_completed;
         internal void Complete() { m_done = true; var c = m_completed; m_completed = null; c?.Invoke(this); }
     }
@@ -45,8 +37,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(b, skip, b.Length - skip);
             }
         }
-        public byte[] bytes => (byte[])m_bytes.Clone();
-        public long dataSize => m_bytes.Length;
         public override string ToString() => text;
     }
 
@@ -122,25 +112,8 @@ namespace UnityEngine
             r.Complete();
             return r;
         }
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).OfType<T>().ToArray();
-        public static Object[] LoadAll(string path, Type type)
-        {
-            path = (path ?? "").Replace('\\', '/').Trim('/');
-            var list = new List<Object>();
-            foreach (var root in Roots())
-            {
-                var folder = Path.Combine(root, path);
-                if (!Directory.Exists(folder)) continue;
-                foreach (var f in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal))
-                    if (Fits(f, type) && Loaded(f, type) is Object o) list.Add(o);
-            }
-            return list.ToArray();
-        }
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
         public static Object GetBuiltinResource(Type type, string path) => Object.NewPlaceholder<Object>(type, Path.GetFileNameWithoutExtension(path));
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 }
 
@@ -152,8 +125,6 @@ namespace UnityEngine.SceneManagement
     {
         internal string m_name;
         public string name => m_name;
-        public bool isLoaded => m_name != null;
-        public bool IsValid() => m_name != null;
         public override string ToString() => m_name;
     }
 
@@ -162,20 +133,12 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         static string s_active, s_pending;
         static AsyncOperation s_pendingOp;
-        public static Scene GetActiveScene() => new Scene { m_name = s_active };
-        public static int sceneCount => s_active == null ? 0 : 1;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (Runtime.s_starting) Load(sceneName);
             else { s_pending = sceneName; s_pendingOp = null; }
-        }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var op = new AsyncOperation();
-            s_pending = sceneName; s_pendingOp = op;
-            return op;
         }
 
         internal static void LoadPending()

@@ -34,7 +34,6 @@ namespace UnityEngine
             get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
 
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
@@ -63,9 +62,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(m_localRotation) * (p - m_localPosition), m_localScale);
         }
         public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v)
         {
             var local = m_localRotation * Vector3.Scale(m_localScale, v);
@@ -84,9 +80,6 @@ namespace UnityEngine
         }
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.rotation = rotation; this.position = position; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { m_localPosition = localPosition; this.localRotation = localRotation; }
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);
@@ -97,12 +90,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
@@ -164,7 +151,6 @@ namespace UnityEngine
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
         public Transform Find(string n)
         {
             var t = this;

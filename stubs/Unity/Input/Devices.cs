@@ -34,13 +34,6 @@ namespace UnityEngine.StandIn
             InputSystem.InputSystem.Queue(k, 2, () => control.Set(false));
         }
 
-        internal static void HoldKey(Key key, bool down)
-        {
-            var k = Keys; if (k == null) return;
-            var control = k[key];
-            InputSystem.InputSystem.Queue(k, 1, () => control.Set(down));
-        }
-
         internal static void Point(Vector2 screen)
         {
             var m = HardwareMouse; if (m == null) return;

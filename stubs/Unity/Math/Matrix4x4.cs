@@ -13,14 +13,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
-            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
-            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
-            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
-        }
-
         public float this[int row, int column] { get => this[row + column * 4]; set => this[row + column * 4] = value; }
         public float this[int index]
         {
@@ -45,14 +37,8 @@ namespace UnityEngine
 
         public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-        public bool isIdentity => this == identity;
 
         public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-        public Vector4 GetRow(int i) => new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-        public void SetColumn(int i, Vector4 c) { this[0, i] = c.x; this[1, i] = c.y; this[2, i] = c.z; this[3, i] = c.w; }
-        public void SetRow(int i, Vector4 r) { this[i, 0] = r.x; this[i, 1] = r.y; this[i, 2] = r.z; this[i, 3] = r.w; }
-        public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-        public void SetPosition(Vector3 p) { m03 = p.x; m13 = p.y; m23 = p.z; }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -69,18 +55,6 @@ namespace UnityEngine
             m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
             m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
 
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.GetColumn(0) == b.GetColumn(0) && a.GetColumn(1) == b.GetColumn(1) && a.GetColumn(2) == b.GetColumn(2) && a.GetColumn(3) == b.GetColumn(3);
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03,
             m10 * p.x + m11 * p.y + m12 * p.z + m13,
@@ -146,7 +120,6 @@ namespace UnityEngine
             };
         }
 
-        public static Matrix4x4 Translate(Vector3 v) { Matrix4x4 m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
         public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
         public static Matrix4x4 Rotate(Quaternion q)
         {
@@ -169,26 +142,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-        public bool ValidTRS() => m30 == 0f && m31 == 0f && m32 == 0f && m33 == 1f && Math.Abs(determinant) > 1e-12f;
-
-        public Quaternion rotation
-        {
-            get
-            {
-                Vector3 f = new Vector3(m02, m12, m22), u = new Vector3(m01, m11, m21);
-                return Quaternion.LookRotation(f, u);
-            }
-        }
-        public Vector3 lossyScale
-        {
-            get
-            {
-                float sx = new Vector3(m00, m10, m20).magnitude, sy = new Vector3(m01, m11, m21).magnitude, sz = new Vector3(m02, m12, m22).magnitude;
-                if (determinant < 0f) sx = -sx;
-                return new Vector3(sx, sy, sz);
-            }
-        }
 
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
@@ -201,30 +154,10 @@ namespace UnityEngine
             };
         }
 
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar) => new Matrix4x4
-        {
-            m00 = 2f / (right - left), m03 = -(right + left) / (right - left),
-            m11 = 2f / (top - bottom), m13 = -(top + bottom) / (top - bottom),
-            m22 = -2f / (zFar - zNear), m23 = -(zFar + zNear) / (zFar - zNear),
-            m33 = 1f
-        };
-
-        public static Matrix4x4 Frustum(float left, float right, float bottom, float top, float zNear, float zFar) => new Matrix4x4
-        {
-            m00 = 2f * zNear / (right - left), m02 = (right + left) / (right - left),
-            m11 = 2f * zNear / (top - bottom), m12 = (top + bottom) / (top - bottom),
-            m22 = -(zFar + zNear) / (zFar - zNear), m23 = -2f * zFar * zNear / (zFar - zNear),
-            m32 = -1f
-        };
-
-        // Object-to-world matrix at `from` whose +Z looks at `to`.
-        public static Matrix4x4 LookAt(Vector3 from, Vector3 to, Vector3 up) => TRS(from, Quaternion.LookRotation(to - from, up), Vector3.one);
-
         public bool Equals(Matrix4x4 o) { for (int i = 0; i < 16; i++) if (!this[i].Equals(o[i])) return false; return true; }
         public override bool Equals(object o) => o is Matrix4x4 m && Equals(m);
         public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
         public string ToString(string format, IFormatProvider provider)
         {
             if (string.IsNullOrEmpty(format)) format = "F5";

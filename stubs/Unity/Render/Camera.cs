@@ -34,12 +34,10 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current => null;
         public static Camera[] allCameras
         {
             get { var r = new List<Camera>(); foreach (var c in Live()) if (c.isActiveAndEnabled) r.Add(c); r.Sort((a, b) => a.depth.CompareTo(b.depth)); return r.ToArray(); }
         }
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -52,10 +50,6 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture { get; set; }
         public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
-        public int targetDisplay { get; set; }
 
         public Rect rect
         {
@@ -72,10 +66,7 @@ namespace UnityEngine
             get { var s = TargetSize; return new Rect(viewport.x * s.x, viewport.y * s.y, viewport.width * s.x, viewport.height * s.y); }
             set { var s = TargetSize; rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y); }
         }
-        public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
         public float aspect
         {
             get { if (fixedAspect.HasValue) return fixedAspect.Value; var r = pixelRect; return r.height > 0 ? r.width / r.height : 1f; }
@@ -85,10 +76,6 @@ namespace UnityEngine
 
         public Matrix4x4 worldToCameraMatrix =>
             Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
-        public Matrix4x4 projectionMatrix => orthographic
-            ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane)
-            : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
 
         // Half extents of the view at distance 1 (perspective) or absolute (orthographic).
         Vector2 Half => orthographic
@@ -121,7 +108,6 @@ namespace UnityEngine
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
         }
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Ray ViewportPointToRay(Vector3 position)
         {
             var origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -157,16 +143,7 @@ namespace UnityEngine
             if (!targetTexture.IsCreated()) targetTexture.Create();
             if (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox) targetTexture.fill = backgroundColor;
         }
-        public void CopyFrom(Camera other)
-        {
-            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic;
-            orthographicSize = other.orthographicSize; depth = other.depth; cullingMask = other.cullingMask; clearFlags = other.clearFlags;
-            backgroundColor = other.backgroundColor; targetTexture = other.targetTexture; viewport = other.viewport; fixedAspect = other.fixedAspect;
-            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
-        }
     }
-
-    [System.Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public sealed partial class Light : Behaviour
     {
@@ -174,16 +151,10 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float innerSpotAngle { get; set; } = 21.8f;
         public LightShadows shadows { get; set; } = LightShadows.None;
         public float shadowStrength { get; set; } = 1f;
         public float shadowBias { get; set; } = 0.05f;
         public float shadowNormalBias { get; set; } = 0.4f;
-        public float bounceIntensity { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
-        public float colorTemperature { get; set; } = 6570f;
-        public bool useColorTemperature { get; set; }
     }
 
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
@@ -224,10 +195,6 @@ namespace UnityEngine
             if (!clearColor) return;
             if (RenderTexture.active != null) RenderTexture.active.fill = backgroundColor; else ScreenPixels.fill = backgroundColor;
         }
-        public static void Flush() { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
     }
 
     // The back buffer's contents: nothing is drawn, so a flat colour (black unless GL.Clear set one).

@@ -62,10 +62,8 @@ namespace UnityEngine
     {
         public static Dictionary<int, object> Clone(this Dictionary<int, object> d) => new Dictionary<int, object>(d);
         public static void Set(this Dictionary<int, object> d, int id, object v) => d[id] = v;
-        public static T Get<T>(this Dictionary<int, object> d, int id, T fallback) => d.TryGetValue(id, out var v) && v is T t ? t : fallback;
         public static bool Has(this Dictionary<int, object> d, int id) => d.ContainsKey(id);
         public static int Scale(int id) => Shader.PropertyToID(Shader.NameOf(id) + "_ST.scale");
-        public static int Offset(int id) => Shader.PropertyToID(Shader.NameOf(id) + "_ST.offset");
     }
 
     public partial class Material : Object
@@ -86,13 +84,6 @@ namespace UnityEngine
         public int renderQueue { get => queue >= 0 ? queue : shader != null ? shader.renderQueue : 2000; set => queue = value; }
         public bool enableInstancing { get; set; }
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-        public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) keywords.UnionWith(value); } }
-
-        bool Urp => shader != null && shader.name != null && shader.name.StartsWith("Universal Render Pipeline/");
-        public Color color { get => GetColor(Urp ? "_BaseColor" : "_Color"); set => SetColor(Urp ? "_BaseColor" : "_Color", value); }
-        public Texture mainTexture { get => GetTexture(Urp ? "_BaseMap" : "_MainTex"); set => SetTexture(Urp ? "_BaseMap" : "_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale(Urp ? "_BaseMap" : "_MainTex"); set => SetTextureScale(Urp ? "_BaseMap" : "_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset(Urp ? "_BaseMap" : "_MainTex"); set => SetTextureOffset(Urp ? "_BaseMap" : "_MainTex", value); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => props.Has(nameID) || (shader != null && shader.Declares(nameID));
@@ -103,34 +94,13 @@ namespace UnityEngine
         public Color GetColor(int nameID) => props.TryGetValue(nameID, out var v) ? v is Color c ? c : v is Vector4 w ? (Color)w : Color.clear : HasProperty(nameID) ? Color.white : Color.clear;
         public void SetFloat(string name, float value) => props.Set(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => props.Set(nameID, value);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => props.TryGetValue(nameID, out var v) ? v is int i ? i : v is float f ? f : 0f : 0f;
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-        public void SetInteger(string name, int value) => props.Set(Shader.PropertyToID(name), value);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public void SetVector(string name, Vector4 value) => props.Set(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => props.TryGetValue(nameID, out var v) ? v is Color c ? (Vector4)c : v is Vector4 w ? w : Vector4.zero : Vector4.zero;
         public void SetMatrix(string name, Matrix4x4 value) => props.Set(Shader.PropertyToID(name), value);
         public void SetMatrix(int nameID, Matrix4x4 value) => props.Set(nameID, value);
-        public Matrix4x4 GetMatrix(string name) => props.Get(Shader.PropertyToID(name), Matrix4x4.identity);
         public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => props.Get<Texture>(nameID, null);
         public void SetTextureScale(string name, Vector2 value) => props.Set(ShaderValues.Scale(Shader.PropertyToID(name)), value);
-        public Vector2 GetTextureScale(string name) => props.Get(ShaderValues.Scale(Shader.PropertyToID(name)), Vector2.one);
-        public void SetTextureOffset(string name, Vector2 value) => props.Set(ShaderValues.Offset(Shader.PropertyToID(name)), value);
-        public Vector2 GetTextureOffset(string name) => props.Get(ShaderValues.Offset(Shader.PropertyToID(name)), Vector2.zero);
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material mat) { props = mat.props.Clone(); keywords.Clear(); keywords.UnionWith(mat.keywords); }
     }
 
     [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
@@ -143,14 +113,5 @@ namespace UnityEngine
         public void Clear() => props.Clear();
         public void SetColor(string name, Color value) => props.Set(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => props.Set(nameID, value);
-        public Color GetColor(string name) => props.Get(Shader.PropertyToID(name), Color.clear);
-        public Color GetColor(int nameID) => props.Get(nameID, Color.clear);
-        public void SetFloat(string name, float value) => props.Set(Shader.PropertyToID(name), value);
-        public void SetFloat(int nameID, float value) => props.Set(nameID, value);
-        public float GetFloat(string name) => props.Get(Shader.PropertyToID(name), 0f);
-        public float GetFloat(int nameID) => props.Get(nameID, 0f);
-        public void SetVector(int nameID, Vector4 value) => props.Set(nameID, value);
-        public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
-        public bool HasProperty(int nameID) => props.Has(nameID);
     }
 }

@@ -30,15 +30,7 @@ namespace UnityEngine
         }
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => Assign(Copy(value)); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = Copy(value); }
-        public Vector4[] tangents { get => (Vector4[])tans.Clone(); set => tans = Copy(value); }
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => uv0 = Copy(value); }
-        public Vector2[] uv2 { get => (Vector2[])uv1.Clone(); set => uv1 = Copy(value); }
-        public Color[] colors { get => (Color[])cols.Clone(); set => cols = Copy(value); }
-        public Color32[] colors32
-        {
-            get { var r = new Color32[cols.Length]; for (int i = 0; i < r.Length; i++) r[i] = cols[i]; return r; }
-            set { var r = new Color[value?.Length ?? 0]; for (int i = 0; i < r.Length; i++) r[i] = value[i]; cols = r; }
-        }
         public int[] triangles
         {
             get { var all = new List<int>(); foreach (var s in subs) all.AddRange(s); return all.ToArray(); }
@@ -70,9 +62,6 @@ namespace UnityEngine
         }
         public void SetNormals(List<Vector3> inNormals) => norms = Copy(inNormals);
         public void SetNormals(Vector3[] inNormals) => norms = Copy(inNormals);
-        public void SetTangents(List<Vector4> inTangents) => tans = Copy(inTangents);
-        public void SetColors(List<Color> inColors) => cols = Copy(inColors);
-        public void SetColors(Color[] inColors) => cols = Copy(inColors);
         public void SetUVs(int channel, List<Vector2> uvs) => SetUVs(channel, Copy(uvs));
         public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv0 = Copy(uvs); else if (channel == 1) uv1 = Copy(uvs); }
         public void SetTriangles(List<int> tris, int submesh, bool calculateBounds = true) => SetTriangles(Copy(tris), submesh, calculateBounds);
@@ -89,16 +78,8 @@ namespace UnityEngine
             if (submesh >= 0 && submesh < subs.Length) return (int[])subs[submesh].Clone();
             Debug.LogError("Failed getting triangles. Submesh index is out of bounds."); return new int[0];
         }
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
 
-        public void Clear(bool keepVertexLayout = true)
-        {
-            verts = new Vector3[0]; norms = new Vector3[0]; tans = new Vector4[0]; uv0 = new Vector2[0]; uv1 = new Vector2[0];
-            cols = new Color[0]; subs = new[] { new int[0] }; box = default; bvh = null;
-        }
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
 
         public void RecalculateBounds()
         {
@@ -151,38 +132,8 @@ namespace UnityEngine
             tans = result;
         }
 
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
-        {
-            var v = new List<Vector3>(); var nn = new List<Vector3>(); var u = new List<Vector2>(); var parts = new List<int[]>(); var merged = new List<int>();
-            foreach (var ci in combine)
-            {
-                if (ci.mesh == null) continue;
-                var m = useMatrices ? ci.transform : Matrix4x4.identity; var nm = m.inverse.transpose;
-                int first = v.Count; var src = ci.mesh;
-                foreach (var p in src.verts) v.Add(m.MultiplyPoint3x4(p));
-                for (int i = 0; i < src.verts.Length; i++) nn.Add(i < src.norms.Length ? nm.MultiplyVector(src.norms[i]).normalized : Vector3.zero);
-                for (int i = 0; i < src.verts.Length; i++) u.Add(i < src.uv0.Length ? src.uv0[i] : Vector2.zero);
-                for (int s = 0; s < src.subs.Length; s++)
-                {
-                    if (!mergeSubMeshes && s != ci.subMeshIndex) continue;
-                    var t = new int[src.subs[s].Length];
-                    for (int i = 0; i < t.Length; i++) t[i] = src.subs[s][i] + first;
-                    if (mergeSubMeshes) merged.AddRange(t); else parts.Add(t);
-                }
-            }
-            Clear(); verts = v.ToArray(); norms = nn.ToArray(); uv0 = u.ToArray();
-            subs = mergeSubMeshes ? new[] { merged.ToArray() } : parts.Count > 0 ? parts.ToArray() : new[] { new int[0] };
-            RecalculateBounds();
-        }
-
         internal Vector3[] Verts => verts;
         internal int[][] Subs => subs;
-
-        internal Mesh Copy() => new Mesh
-        {
-            name = name + " Instance", verts = verts, norms = norms, tans = tans, uv0 = uv0, uv1 = uv1, cols = cols, subs = subs,
-            box = box, bvh = bvh, indexFormat = indexFormat
-        };
 
         // Unity's built-in primitive meshes: same sizes and facing, coarser tessellation.
         internal static Mesh Primitive(PrimitiveType type)
@@ -296,13 +247,6 @@ namespace UnityEngine
                     }
             }
         }
-    }
-
-    public partial struct CombineInstance
-    {
-        public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
-        public Matrix4x4 transform { get; set; }
     }
 
     // Bounding-volume tree over a mesh's triangles, in the mesh's own space, for ray tests.

@@ -14,7 +14,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public int triangleIndex { get; internal set; }
         public Collider collider => hitCollider;
-        public Transform transform => hitCollider != null ? hitCollider.transform : null;
     }
 
     // Ray tests are done in the collider's own space (so scale and rotation are exact) and reported in world space.
@@ -28,12 +27,9 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
 
         internal bool Active => enabled && gameObject.activeInHierarchy;
 
-        public Bounds bounds => Active ? RenderMath.Transform(LocalBounds(), transform.localToWorldMatrix) : new Bounds(Vector3.zero, Vector3.zero);
-        internal virtual Bounds LocalBounds() => new Bounds(Vector3.zero, Vector3.zero);
         internal virtual bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle) { t = 0; normal = default; triangle = -1; return false; }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -52,8 +48,6 @@ namespace UnityEngine
             };
             return true;
         }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
     }
 
     public partial class BoxCollider : Collider
@@ -68,8 +62,6 @@ namespace UnityEngine
         }
         public Vector3 center { get { Fit(); return c; } set { fitted = true; c = value; } }
         public Vector3 size { get { Fit(); return s; } set { fitted = true; s = value; } }
-
-        internal override Bounds LocalBounds() => new Bounds(center, size);
 
         internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle)
         {
@@ -103,9 +95,6 @@ namespace UnityEngine
             }
             set { assigned = true; mesh = value; }
         }
-        public bool convex { get; set; }
-
-        internal override Bounds LocalBounds() => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
 
         internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle)
         {
@@ -123,10 +112,7 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesHitBackfaces { get; set; }
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         static bool Wants(Collider c, int mask, QueryTriggerInteraction q)
         {
@@ -142,8 +128,6 @@ namespace UnityEngine
                 if (Wants(c, layerMask, queryTriggerInteraction) && c.Raycast(ray, out var hit, maxDistance)) hits.Add(hit);
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction);
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {

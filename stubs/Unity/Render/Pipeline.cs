@@ -15,7 +15,6 @@ namespace UnityEngine.Rendering
     public static partial class GraphicsSettings
     {
         public static RenderPipelineAsset defaultRenderPipeline { get; set; }
-        public static RenderPipelineAsset renderPipelineAsset { get => defaultRenderPipeline; set => defaultRenderPipeline = value; }
         // Unity: the quality level's pipeline if it has one, else the default one.
         public static RenderPipelineAsset currentRenderPipeline => QualitySettings.renderPipeline ?? defaultRenderPipeline;
     }
@@ -23,9 +22,6 @@ namespace UnityEngine.Rendering
     public static partial class SplashScreen
     {
         public static bool isFinished => true;
-        public static void Begin() { }
-        public static void Stop(StopBehavior stopBehavior) { }
-        public enum StopBehavior { StopImmediate = 0, FadeOut = 1 }
     }
 }
 
@@ -37,7 +33,6 @@ namespace UnityEngine.Rendering.Universal
         public int msaaSampleCount { get; set; } = 1;
         public float shadowDistance { get; set; } = 50f;
         public int mainLightShadowmapResolution { get; set; } = 2048;
-        public bool supportsHDR { get; set; } = true;
     }
 }
 

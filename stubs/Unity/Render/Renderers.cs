@@ -11,12 +11,6 @@ namespace UnityEngine
     {
         Mesh shared; bool owned;
         public Mesh sharedMesh { get => shared; set { shared = value; owned = false; } }
-        // Unity: reading `mesh` gives this filter its own copy of the shared mesh, once.
-        public Mesh mesh
-        {
-            get { if (shared != null && !owned) { shared = shared.Copy(); owned = true; } return shared; }
-            set { shared = value; owned = true; }
-        }
     }
 
     public partial class Renderer : Component
@@ -33,11 +27,6 @@ namespace UnityEngine
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public uint renderingLayerMask { get; set; } = 1;
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
-        public bool isPartOfStaticBatch { get; internal set; }
 
         public Material sharedMaterial
         {
@@ -45,25 +34,7 @@ namespace UnityEngine
             set { if (shared.Length == 0) shared = new Material[1]; else shared = (Material[])shared.Clone(); shared[0] = value; }
         }
         public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = value == null ? new Material[0] : (Material[])value.Clone(); }
-        public Material material { get => Instance(0); set => sharedMaterial = value; }
-        public Material[] materials
-        {
-            get { for (int i = 0; i < shared.Length; i++) Instance(i); return sharedMaterials; }
-            set => sharedMaterials = value;
-        }
 
-        Material Instance(int i)
-        {
-            if (i >= shared.Length || shared[i] == null) return null;
-            if (!instances.Contains(shared[i]))
-            {
-                var copy = new Material(shared[i]) { name = shared[i].name + " (Instance)" };
-                shared = (Material[])shared.Clone(); shared[i] = copy; instances.Add(copy);
-            }
-            return shared[i];
-        }
-
-        public bool HasPropertyBlock() => blocks.Count > 0;
         public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
         {
@@ -80,11 +51,6 @@ namespace UnityEngine
         {
             var filter = GetComponent<MeshFilter>();
             return filter != null ? filter.sharedMesh : null;
-        }
-
-        public Bounds localBounds
-        {
-            get { var m = ShapeMesh(); return m != null ? m.bounds : default; }
         }
 
         // World-space box around the mesh's bounds carried through the transform.
@@ -113,7 +79,6 @@ namespace UnityEngine
 
     public partial class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
     }
 
     public static partial class StaticBatchingUtility
@@ -125,21 +90,6 @@ namespace UnityEngine
     public sealed partial class ParticleSystem : Component
     {
         bool playing = true, paused;
-        public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
-        public bool isStopped => !playing;
-        public bool isEmitting => playing && !paused;
-        public int particleCount => 0;
-        public float time { get; set; }
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { playing = true; paused = false; }
-        public void Pause() => Pause(true);
-        public void Pause(bool withChildren) { if (playing) paused = true; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { playing = false; paused = false; }
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren) { }
-        public void Emit(int count) { }
     }
 
     internal static class RenderMath

@@ -8,7 +8,6 @@ namespace UnityEngine.Video
     public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
     public enum VideoSource { VideoClip = 0, Url = 1 }
     public enum VideoTimeUpdateMode { DSPTime = 0, GameTime = 1, UnscaledGameTime = 2 }
-    public enum VideoTimeReference { Freerun = 0, InternalTime = 1, ExternalTime = 2 }
 
     public sealed partial class VideoClip : Object
     {
@@ -16,10 +15,6 @@ namespace UnityEngine.Video
         public double length => frameRate > 0 ? frameCount / frameRate : 0;
         public ulong frameCount { get; internal set; }
         public double frameRate { get; internal set; } = 30;
-        public uint width { get; internal set; } = 1280;
-        public uint height { get; internal set; } = 720;
-        public string originalPath { get; internal set; } = "";
-        public ushort audioTrackCount => 0;
     }
 
     // No decoding: Prepare completes on the next frame, playing advances `time` with the game clock,
@@ -28,8 +23,6 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public delegate void TimeEventHandler(VideoPlayer source, double seconds);
 
         public event EventHandler prepareCompleted, loopPointReached, started, seekCompleted;
         public event ErrorEventHandler errorReceived;
@@ -44,11 +37,8 @@ namespace UnityEngine.Video
         public VideoSource source { get; set; }
         public VideoClip clip { get => clipValue; set { clipValue = value; Unprepare(); } }
         VideoClip clipValue; string urlValue = "";
-        public string url { get => urlValue; set { urlValue = value ?? ""; Unprepare(); } }
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
         public RenderTexture targetTexture { get; set; }
-        public Camera targetCamera { get; set; }
-        public float targetCameraAlpha { get; set; } = 1f;
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitVertically;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.AudioSource;
         public VideoTimeUpdateMode timeUpdateMode { get; set; } = VideoTimeUpdateMode.GameTime;
@@ -56,17 +46,12 @@ namespace UnityEngine.Video
         public bool isLooping { get; set; }
         public bool waitForFirstFrame { get; set; } = true;
         public bool skipOnDrop { get; set; } = true;
-        public bool sendFrameReadyEvents { get; set; }
         public float playbackSpeed { get; set; } = 1f;
 
         public bool isPrepared => prepared;
         public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
         public double length => source == VideoSource.VideoClip && clipValue != null ? clipValue.length : 0;
         public double frameRate => source == VideoSource.VideoClip && clipValue != null ? (float)clipValue.frameRate : 0f;
-        public ulong frameCount => source == VideoSource.VideoClip && clipValue != null ? clipValue.frameCount : 0;
-        public uint width => clipValue != null ? clipValue.width : 0;
-        public uint height => clipValue != null ? clipValue.height : 0;
         public double time { get => clock; set => clock = System.Math.Max(0, value); }
         public long frame { get => prepared ? (long)(clock * (frameRate > 0 ? frameRate : 30)) : -1; set => clock = frameRate > 0 ? value / frameRate : 0; }
 
@@ -82,7 +67,6 @@ namespace UnityEngine.Video
         }
         public void Pause() { if (!prepared) { Prepare(); wantsPlay = false; return; } playing = true; paused = true; }
         public void Stop() { playing = paused = preparing = prepared = wantsPlay = false; clock = 0; }
-        public void StepForward() { if (prepared) clock += 1.0 / (frameRate > 0 ? frameRate : 30); }
 
         double Now => timeUpdateMode == VideoTimeUpdateMode.GameTime ? Time.time : Time.unscaledTime;
 

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> m_Calls = new List<Delegate>();
         public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetPersistentEventCount() => 0;
         internal Delegate[] Calls() => m_Calls.ToArray();
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
         public void Invoke() { foreach (var c in Calls()) ((UnityAction)c)(); }
     }
 
@@ -40,7 +38,6 @@ namespace UnityEngine.Events
     public partial class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => m_Calls.Remove(call);
         public void Invoke(T0 arg0, T1 arg1) { foreach (var c in Calls()) ((UnityAction<T0, T1>)c)(arg0, arg1); }
     }
 }
@@ -56,7 +53,7 @@ namespace UnityEngine.EventSystems
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { }
 
     public abstract partial class UIBehaviour : MonoBehaviour
     {
@@ -67,17 +64,12 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
         protected internal virtual void OnRectTransformDimensionsChange() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public partial class BaseEventData
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public void Use() => used = true;
-        public void Reset() => used = false;
-        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value, this); }
     }
 
     public partial class PointerEventData : BaseEventData
@@ -91,20 +83,13 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public int clickCount { get; set; }
         public float clickTime { get; set; }
-        public int pointerId { get; set; }
         public bool eligibleForClick { get; set; }
-        public bool dragging { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered { get; } = new List<GameObject>();
-        public Camera enterEventCamera => null;
-        public Camera pressEventCamera => null;
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0;
-        public bool IsScrolling() => scrollDelta.sqrMagnitude > 0;
     }
 
     public partial struct RaycastResult
@@ -119,8 +104,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public bool isValid => module != null && gameObject != null;
-        public void Clear() { gameObject = null; module = null; distance = 0; index = 0; depth = 0; sortingOrder = 0; }
         public override string ToString() => "Name: " + (gameObject != null ? gameObject.name : "null");
     }
 
@@ -140,11 +123,9 @@ namespace UnityEngine.EventSystems
             set { if (value == null) return; s_Systems.Remove(value); s_Systems.Add(value); }
         }
         public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
         public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject => m_Selected != null ? m_Selected : null;
         public bool alreadySelecting => m_Selecting;
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
@@ -197,7 +178,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, e) => h.OnScroll((PointerEventData)e);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, e) => h.OnSubmit(e);
 
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
         {
@@ -244,7 +224,6 @@ namespace UnityEngine.InputSystem.UI
         Vector2 m_Last; bool m_HasLast; int m_RayGen = -1; RaycastResult m_Hit;
 
         public void AssignDefaultActions() { }
-        public float deselectOnBackgroundClick { get; set; }
 
         protected virtual void Update()
         {

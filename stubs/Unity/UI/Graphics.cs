@@ -16,7 +16,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public Vector4 raycastPadding { get; set; }
         public RectTransform rectTransform
         {
             get
@@ -27,17 +26,11 @@ namespace UnityEngine.UI
         }
         public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer { get { var c = GetComponent<CanvasRenderer>(); return c != null ? c : gameObject.AddComponent<CanvasRenderer>(); } }
-        public virtual Material defaultMaterial => null;
-        public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
-        public virtual Texture mainTexture => null;
-        public int depth => -1;
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() => UiRuntime.s_Gen++;
         public virtual void SetVerticesDirty() { UiRuntime.s_Dirty.Add(this); UiRuntime.s_Gen++; }
         public virtual void SetMaterialDirty() { }
-        public virtual void Rebuild(CanvasUpdate update) => Rebuild();
 
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
@@ -56,7 +49,6 @@ namespace UnityEngine.UI
         }
 
         public Rect GetPixelAdjustedRect() => rectTransform.rect;
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
 
         // Unity's walk up the hierarchy: canvas groups that block raycasts, masks the point is outside of.
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
@@ -87,18 +79,13 @@ namespace UnityEngine.UI
             var r = canvasRenderer; var cur = r.GetColor();
             r.SetColor(new Color(useRGB ? targetColor.r : cur.r, useRGB ? targetColor.g : cur.g, useRGB ? targetColor.b : cur.b, useAlpha ? targetColor.a : cur.a));
         }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         protected internal override void OnRectTransformDimensionsChange() => SetVerticesDirty();
     }
 
-    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
-
     public abstract partial class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
-        public bool isMaskingGraphic { get; set; }
     }
 
     public partial class VertexHelper : IDisposable
@@ -108,7 +95,6 @@ namespace UnityEngine.UI
         readonly List<Vector4> m_Uv0 = new List<Vector4>();
         readonly List<int> m_Indices = new List<int>();
         public int currentVertCount => m_Positions.Count;
-        public int currentIndexCount => m_Indices.Count;
         public void Clear() { m_Positions.Clear(); m_Colors.Clear(); m_Uv0.Clear(); m_Indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) { m_Positions.Add(position); m_Colors.Add(color); m_Uv0.Add(uv0); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => AddVert(position, color, new Vector4(uv0.x, uv0.y, 0, 0));
@@ -120,32 +106,17 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
         public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
         Sprite m_Sprite; float m_FillAmount = 1, m_Ppu = 1;
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite != value) { m_Sprite = value; SetAllDirty(); } } }
-        public Sprite overrideSprite { get => m_Sprite; set => sprite = value; }
         public Type type { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public int fillOrigin { get; set; }
-        public bool fillClockwise { get; set; } = true;
-        public bool fillCenter { get; set; } = true;
-        public bool preserveAspect { get; set; }
-        public bool useSpriteMesh { get; set; }
         public float pixelsPerUnitMultiplier { get => m_Ppu; set => m_Ppu = Mathf.Max(.01f, value); }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public override Texture mainTexture => m_Sprite != null ? m_Sprite.texture : null;
         internal float PreferredSize(int axis)
         {
             if (m_Sprite == null || m_Sprite.texture == null) return 0;
             return axis == 0 ? m_Sprite.texture.width : m_Sprite.texture.height;
-        }
-        public virtual void SetNativeSize()
-        {
-            if (m_Sprite == null || m_Sprite.texture == null) return;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(m_Sprite.texture.width, m_Sprite.texture.height);
         }
     }
 
@@ -154,7 +125,6 @@ namespace UnityEngine.UI
         Texture m_Texture;
         public Texture texture { get => m_Texture; set { if (m_Texture != value) { m_Texture = value; SetAllDirty(); } } }
         public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-        public override Texture mainTexture => m_Texture;
     }
 
     public partial class Text : MaskableGraphic
@@ -167,7 +137,6 @@ namespace UnityEngine.UI
         public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
         public bool supportRichText { get; set; } = true;
         public float lineSpacing { get; set; } = 1;
-        public bool resizeTextForBestFit { get; set; }
         public virtual float preferredWidth => TMPro.TextMetrics.Measure(Visible, fontSize, 0, 0, float.PositiveInfinity).width;
         public virtual float preferredHeight => TMPro.TextMetrics.Measure(Visible, fontSize, 0, (lineSpacing - 1) * 120, rectTransform.rect.width).height;
         internal string Visible => supportRichText ? TMPro.TextMetrics.Strip(m_Text, out _) : m_Text;
@@ -175,7 +144,6 @@ namespace UnityEngine.UI
 
     public abstract partial class BaseMeshEffect : UIBehaviour
     {
-        public virtual void ModifyMesh(VertexHelper vh) { }
     }
 
     public partial class Shadow : BaseMeshEffect
@@ -188,15 +156,9 @@ namespace UnityEngine.UI
     public partial class Mask : UIBehaviour
     {
         public bool showMaskGraphic { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
-        public Graphic graphic => GetComponent<Graphic>();
     }
 
     public partial class RectMask2D : UIBehaviour
     {
-        public Vector4 padding { get; set; }
-        public Vector2Int softness { get; set; }
-        public RectTransform rectTransform => transform as RectTransform;
-        public Rect canvasRect => rectTransform.rect;
     }
 }

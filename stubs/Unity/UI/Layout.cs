@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         public ScreenMatchMode screenMatchMode { get => m_Match; set { m_Match = value; RectTransform.s_RootEpoch++; } }
         public float matchWidthOrHeight { get => m_Weight; set { m_Weight = value; RectTransform.s_RootEpoch++; } }
         public float scaleFactor { get => m_Factor; set { m_Factor = value; RectTransform.s_RootEpoch++; } }
-        public float referencePixelsPerUnit { get; set; } = 100;
 
         internal float Factor()
         {
@@ -37,7 +36,6 @@ namespace UnityEngine.UI
 
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public bool ignoreReversedGraphics { get; set; } = true;
     }
 
     public abstract partial class LayoutGroup : UIBehaviour
@@ -145,7 +143,6 @@ namespace UnityEngine.UI
     }
 
     public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { internal override bool Vertical => true; }
-    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { internal override bool Vertical => false; }
 
     public partial class LayoutElement : UIBehaviour
     {
@@ -202,7 +199,6 @@ namespace UnityEngine.UI
     public static partial class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { if (layoutRoot != null) new UiLayout().Run(layoutRoot); }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     // One layout pass: per axis, sizes asked bottom-up (memoised), then fitters and groups set rects top-down.

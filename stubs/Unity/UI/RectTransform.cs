@@ -14,7 +14,6 @@ namespace UnityEngine
     public partial class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 m_AnchorMin = new Vector2(.5f, .5f), m_AnchorMax = new Vector2(.5f, .5f), m_AnchoredPosition, m_SizeDelta = new Vector2(100, 100), m_Pivot = new Vector2(.5f, .5f);
         Vector3 m_PushedLocal; Vector2 m_PushedRef; Transform m_PushedParent; bool m_Rooting, m_Pushing;
@@ -27,11 +26,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get => m_SizeDelta; set { if (m_SizeDelta != value) Change(() => m_SizeDelta = value); } }
         public Vector2 pivot { get => m_Pivot; set { if (m_Pivot != value) Change(() => m_Pivot = value); } }
         public Vector2 anchoredPosition { get { Sync(); return m_AnchoredPosition; } set => Change(() => m_AnchoredPosition = value); }
-        public Vector3 anchoredPosition3D
-        {
-            get { Sync(); return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, localPosition.z); }
-            set { var lp = localPosition; lp.z = value.z; localPosition = lp; m_PushedLocal = localPosition; anchoredPosition = new Vector2(value.x, value.y); }
-        }
         public Vector2 offsetMin
         {
             get { Sync(); return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
@@ -68,15 +62,6 @@ namespace UnityEngine
         {
             int i = (int)axis; var ps = ParentSize();
             var sd = m_SizeDelta; sd[i] = size - ps[i] * (m_AnchorMax[i] - m_AnchorMin[i]); sizeDelta = sd;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0; bool end = edge == Edge.Top || edge == Edge.Right;
-            Change(() =>
-            {
-                float a = end ? 1 : 0; m_AnchorMin[i] = a; m_AnchorMax[i] = a; m_SizeDelta[i] = size;
-                m_AnchoredPosition[i] = end ? -inset - size * (1 - m_Pivot[i]) : inset + size * m_Pivot[i];
-            });
         }
         public void GetLocalCorners(Vector3[] corners)
         {
@@ -217,7 +202,6 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(world);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
             => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
 
@@ -252,9 +236,6 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100;
-        public bool pixelPerfect { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100;
         public float scaleFactor
         {
             get { if (!isRootCanvas) return rootCanvas.scaleFactor; if (transform is RectTransform rt) _ = rt.rect; return m_ScaleFactor; }
@@ -280,11 +261,7 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
-        public void Clear() { }
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -54,7 +53,6 @@ namespace UnityEngine.UI
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get => m_Colors; set { m_Colors = value; ApplyState(); } }
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         public bool interactable
         {
             get => m_Interactable;
@@ -80,12 +78,6 @@ namespace UnityEngine.UI
             }
             return true;
         }
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-        protected bool IsPressed() => IsActive() && isPointerDown;
 
         void ApplyState()
         {
@@ -119,7 +111,6 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
         void Press() { if (IsActive() && IsInteractable()) onClick.Invoke(); }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
     public partial class Slider : Selectable
@@ -177,7 +168,6 @@ namespace UnityEngine.UI
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public int numberOfSteps { get; set; }
-        public float value { get => m_Value; set => Set(value, true); }
         public float size { get => m_Size; set { m_Size = Mathf.Clamp01(value); Visual(); } }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float input, bool notify)
@@ -211,23 +201,15 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = .1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = .135f;
         public float scrollSensitivity { get; set; } = 1;
         public Vector2 velocity { get; set; }
         public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public Scrollbar horizontalScrollbar { get => m_H; set { if (m_H != null) m_H.onValueChanged.RemoveListener(SetH); m_H = value; if (m_H != null) m_H.onValueChanged.AddListener(SetH); } }
         public Scrollbar verticalScrollbar { get => m_V; set { if (m_V != null) m_V.onValueChanged.RemoveListener(SetV); m_V = value; if (m_V != null) m_V.onValueChanged.AddListener(SetV); } }
-        void SetH(float v) => SetNormalized(v, 0);
         void SetV(float v) => SetNormalized(v, 1);
 
         public RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
-        public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalized(value, 0); }
         public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(value, 1); }
         public Vector2 normalizedPosition { get => new Vector2(GetNormalized(0), GetNormalized(1)); set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); } }
         public void StopMovement() => velocity = Vector2.zero;
@@ -343,10 +325,8 @@ namespace UnityEngine.UI
         public int characterLimit { get; set; }
         public bool isFocused { get; private set; }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public string text { get => m_Text; set => Set(value, true); }
-        public void SetTextWithoutNotify(string input) => Set(input, false);
         void Set(string value, bool notify)
         {
             value ??= "";

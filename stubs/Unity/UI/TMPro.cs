@@ -33,7 +33,6 @@ namespace TMPro
         public static int ID_FaceDilate = Shader.PropertyToID("_FaceDilate");
         public static int ID_UnderlayColor = Shader.PropertyToID("_UnderlayColor");
         public static string ShaderTag_ZTestMode = "unity_GUIZTestMode";
-        public static string ShaderTag_CullMode = "_CullMode";
     }
 
     public partial class TMP_Asset : UnityEngine.Object
@@ -184,10 +183,8 @@ namespace TMPro
         public event Action<TMP_TextInfo> OnPreRenderText;
 
         public virtual string text { get => m_Text; set { value ??= ""; if (m_Text == value) return; m_Text = value; havePropertiesChanged = true; SetVerticesDirty(); } }
-        public void SetText(string sourceText) => text = sourceText;
         public TMP_FontAsset font { get => m_Font; set { if (m_Font == value) return; m_Font = value; m_SharedMaterial = null; havePropertiesChanged = true; SetVerticesDirty(); } }
         public virtual Material fontSharedMaterial { get => m_SharedMaterial != null ? m_SharedMaterial : m_Font != null ? m_Font.material : null; set { m_SharedMaterial = value; SetMaterialDirty(); } }
-        public virtual Material fontMaterial { get => fontSharedMaterial; set => fontSharedMaterial = value; }
         public float fontSize { get => m_Auto ? Fitted() : m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
         public float fontSizeMin { get => m_Min; set { m_Min = value; SetVerticesDirty(); } }
         public float fontSizeMax { get => m_Max; set { m_Max = value; SetVerticesDirty(); } }
@@ -197,22 +194,15 @@ namespace TMPro
         public FontStyles fontStyle { get; set; }
         TextWrappingModes m_textWrappingMode = TextWrappingModes.Normal;
         public TextWrappingModes textWrappingMode { get => m_textWrappingMode; set { m_textWrappingMode = value; SetVerticesDirty(); } }
-        public bool enableWordWrapping { get => textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace; set => textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; }
         public TextOverflowModes overflowMode { get; set; }
         bool m_richText = true;
         public bool richText { get => m_richText; set { m_richText = value; SetVerticesDirty(); } }
-        public Vector4 margin { get; set; }
         float m_lineSpacing;
         public float lineSpacing { get => m_lineSpacing; set { m_lineSpacing = value; SetVerticesDirty(); } }
         float m_characterSpacing;
         public float characterSpacing { get => m_characterSpacing; set { m_characterSpacing = value; SetVerticesDirty(); } }
-        public float wordSpacing { get; set; }
         public bool extraPadding { get; set; }
-        public bool isRightToLeftText { get; set; }
         public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public Color outlineColor { get; set; } = Color.black;
-        public float outlineWidth { get; set; }
         public bool havePropertiesChanged { get; set; }
         public bool isTextOverflowing { get { var r = rectTransform.rect; var m = Measure(fontSize, Wrap ? r.width : float.PositiveInfinity); return m.height > r.height + .01f || (!Wrap && m.width > r.width + .01f); } }
 
@@ -234,8 +224,6 @@ namespace TMPro
 
         public float preferredWidth => Measure(LayoutSize, float.PositiveInfinity).width;
         public float preferredHeight => Measure(LayoutSize, Wrap ? rectTransform.rect.width : float.PositiveInfinity).height;
-        public float renderedWidth => Measure(fontSize, Wrap ? rectTransform.rect.width : float.PositiveInfinity).width;
-        public float renderedHeight => Measure(fontSize, Wrap ? rectTransform.rect.width : float.PositiveInfinity).height;
         public Vector2 GetPreferredValues() => GetPreferredValues(m_Text, float.PositiveInfinity, float.PositiveInfinity);
         public Vector2 GetPreferredValues(float width, float height) => GetPreferredValues(m_Text, width, height);
         public Vector2 GetPreferredValues(string text) => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
@@ -350,7 +338,6 @@ namespace TMPro
         string m_Text = ""; TMP_Text m_TextComponent; Graphic m_Placeholder; TMP_FontAsset m_Font; bool m_SelectAll;
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
@@ -420,7 +407,6 @@ namespace TMPro
             m_SelectAll = false;
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
-        public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable() && !isFocused) ActivateInputField(); }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); onDeselect.Invoke(m_Text); }
         protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
