@@ -11,33 +11,6 @@ namespace DralaRo.Tests
     // the town loan and the racecourse, and the opening guide (開業ガイド) followed click by click.
     public sealed class ManagementTests
     {
-        // The nearest free site around the inn where a building of this kind joins the entrance.
-        static Vector2Int Site(BuildingKind kind)
-        {
-            for (int r = 0; r < 20; r++)
-                for (int x = 5 - r; x <= 5 + r; x++)
-                    for (int z = 4 - r; z <= 4 + r; z++)
-                    {
-                        if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) != r) continue;
-                        StudySave c = StudyRules.Clone(Game.Save);
-                        if (StudyRules.Place(c, kind, x, z, false, out _) && StudyRules.Connected(c).Contains(c.buildings.Last())) return new Vector2Int(x, z);
-                    }
-            throw new Xunit.Sdk.XunitException("no site joins a " + kind);
-        }
-
-        // 従業員 without an office shows the requirement; 事務室を建てる opens the catalogue on the office; a click places it.
-        static Building BuildOffice(Player p)
-        {
-            Click(p, "StaffQuick");
-            Assert.Contains("事務室が必要です", p.Show());
-            Click(p, "BuildOffice"); Click(p, "PlaceFacility");
-            Vector2Int site = Site(BuildingKind.Office);
-            PickCell(p, site.x, site.y);
-            p.Key("Escape"); p.Seconds(.25f);
-            Assert.True(AdministrationRules.Available(Game.Save), Game.Message);
-            return Game.Save.buildings.Single(b => b.kind == BuildingKind.Office);
-        }
-
         // Full-edition buildings (not in the trial's list) set into the running town as a full-edition save holds them.
         static Building Hold(BuildingKind kind)
         {

@@ -12,20 +12,6 @@ namespace DralaRo.Tests
     // game, and the road permit that three settled months open.
     public sealed class StoryTests
     {
-        // The nearest free site around the inn where a building of this kind joins the entrance.
-        static Vector2Int Site(BuildingKind kind)
-        {
-            for (int r = 0; r < 20; r++)
-                for (int x = 5 - r; x <= 5 + r; x++)
-                    for (int z = 4 - r; z <= 4 + r; z++)
-                    {
-                        if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) != r) continue;
-                        StudySave c = StudyRules.Clone(Game.Save);
-                        if (StudyRules.Place(c, kind, x, z, false, out _) && StudyRules.Connected(c).Contains(c.buildings.Last())) return new Vector2Int(x, z);
-                    }
-            throw new Xunit.Sdk.XunitException("no site joins a " + kind);
-        }
-
         static void SettleAndGoOn(Player p)
         {
             int month = Game.Save.month;
@@ -41,11 +27,7 @@ namespace DralaRo.Tests
         public void OfficeViewPaintsTheRoomWithItsPictureAndLeavingRestoresIt()
         {
             Player p = NewTown(false);
-            Click(p, "StaffQuick"); Click(p, "BuildOffice"); Click(p, "PlaceFacility");
-            Vector2Int site = Site(BuildingKind.Office);
-            PickCell(p, site.x, site.y);
-            p.Key("Escape"); p.Seconds(.25f);
-            Building office = Game.Save.buildings.Single(b => b.kind == BuildingKind.Office);
+            Building office = BuildOffice(p);
             PickCell(p, office.x, office.z);
             Click(p, "EnterOffice"); p.Seconds(1);
             Assert.Contains("[EnterOffice] 事務室から出る", p.Show());

@@ -43,6 +43,33 @@ namespace DralaRo.Tests
             p.Aim(at); p.Frames(2); p.Press("left"); p.Seconds(.5f);
         }
 
+        // The nearest free site around the inn where a building of this kind joins the entrance.
+        public static Vector2Int Site(BuildingKind kind)
+        {
+            for (int r = 0; r < 20; r++)
+                for (int x = 5 - r; x <= 5 + r; x++)
+                    for (int z = 4 - r; z <= 4 + r; z++)
+                    {
+                        if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) != r) continue;
+                        StudySave c = StudyRules.Clone(Game.Save);
+                        if (StudyRules.Place(c, kind, x, z, false, out _) && StudyRules.Connected(c).Contains(c.buildings.Last())) return new Vector2Int(x, z);
+                    }
+            throw new Xunit.Sdk.XunitException("no site joins a " + kind);
+        }
+
+        // 従業員 without an office shows the requirement; 事務室を建てる opens the catalogue on the office; a click places it.
+        public static Building BuildOffice(Player p)
+        {
+            Click(p, "StaffQuick");
+            Assert.Contains("事務室が必要です", p.Show());
+            Click(p, "BuildOffice"); Click(p, "PlaceFacility");
+            Vector2Int site = Site(BuildingKind.Office);
+            PickCell(p, site.x, site.y);
+            p.Key("Escape"); p.Seconds(.25f);
+            Assert.True(AdministrationRules.Available(Game.Save), Game.Message);
+            return Game.Save.buildings.Single(b => b.kind == BuildingKind.Office);
+        }
+
         // A click, then a moment for the screen it opens, as a player's next click would come.
         public static void Click(Player p, string name) { p.Click(name); p.Seconds(.25f); }
 
