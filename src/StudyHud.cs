@@ -230,7 +230,7 @@ namespace DralaRo
         RectTransform MountainBand(string name,Transform parent,Vector2 min,Vector2 max,Vector2 a,Vector2 b)
         {
             var rect=Rect(name,parent,min,max,a,b);
-            var print=rect.gameObject.AddComponent<StudyMountainPrint>();
+            var print=rect.gameObject.AddComponent<StudyUiLandscape>();
             print.raycastTarget=false;
             return rect;
         }
