@@ -18,12 +18,12 @@ namespace DralaRo.Tests
         sealed class CheckRunner : MonoBehaviour
         {
             public bool Done;
-            public IEnumerator Drive(IEnumerator check) { yield return check; Done = true; }
+            public IEnumerator Drive(IEnumerator check, IEnumerator then) { yield return check; if (then != null) yield return then; Done = true; }
         }
 
         // Boots the title with saves in <data>/<saves>, then runs the check (a StudyDemoPlayerChecks coroutine) to its end
-        // or its first failed step; returns the lines of demo-flow.txt.
-        static string[] RunCheck(string check, string data = null, string saves = "Saves", Action booted = null)
+        // or its first failed step, and then what follows it; returns the lines of demo-flow.txt.
+        static string[] RunCheck(string check, string data = null, string saves = "Saves", Action booted = null, Func<string, IEnumerator> then = null)
         {
             data ??= Data();
             string output = Path.Combine(data, "QA", "Launch");
@@ -33,11 +33,13 @@ namespace DralaRo.Tests
             {
                 Player p = Boot(data);
                 booted?.Invoke();
+                Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);   // as StudyLaunchCheck leaves the window for the checks
+                p.Frames(2);
                 var runner = new GameObject("Isolated release launch check").AddComponent<CheckRunner>();
                 UnityEngine.Object.DontDestroyOnLoad(runner.gameObject);
                 IEnumerator routine = check == null ? StudyDemoPlayerChecks.Run(Game, output, _ => { })
                     : (IEnumerator)typeof(StudyDemoPlayerChecks).GetMethod(check, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Game, output });
-                runner.StartCoroutine(runner.Drive(routine));
+                runner.StartCoroutine(runner.Drive(routine, then?.Invoke(output)));
                 string flow = Path.Combine(output, "demo-flow.txt");
                 string[] Lines() => File.Exists(flow) ? File.ReadAllLines(flow) : new string[0];
                 Until(p, () => runner.Done || Lines().Any(l => l.StartsWith("FAIL")), check + " to finish", 600);
@@ -52,17 +54,28 @@ namespace DralaRo.Tests
             Assert.All(flow, line => Assert.StartsWith("PASS ", line));
         }
 
-        // C02 --demo-flow-check: credits, new game, the opening under its curtain, page by page. It stops at the reunion
-        // layout step, whose hand clearance the 264-unit speech box cannot give (see the README); every step before passes.
+        // C02 --demo-flow-check: credits, new game, the opening under its curtain page by page (the reunion's figure clear of
+        // the speech box), the tutorial, six trial months, the demo end and its reload; every step passes.
+        // C08 --figure-review then runs as the flow runs it with the flag (a test host's command line can't carry it).
         [Fact]
-        public void DemoFlowCheckPassesEveryStepBeforeTheReunionLayout()
+        public void DemoFlowCheckPassesEveryStepAndTheFigureReviewChecksTheRig()
         {
-            string[] flow = RunCheck(null);
-            int failed = Array.FindIndex(flow, l => l.StartsWith("FAIL"));
-            Assert.True(failed > 0 ? flow[failed].StartsWith("FAIL lower hand clears dialogue") : flow.Last() == "COMPLETE", flow.LastOrDefault());
-            Assert.All(flow.Take(failed > 0 ? failed : flow.Length - 1), line => Assert.StartsWith("PASS ", line));
-            Assert.Contains("PASS opening starts under input-transparent curtain", flow);
-            Assert.Contains("PASS reunion uses only the original standing illustration", flow);
+            string data = Data();
+            string[] flow = RunCheck(null, data, then: FigureReview);
+            Assert.True(flow.LastOrDefault() == "COMPLETE", string.Join("\n", flow));
+            Assert.All(flow.SkipLast(1), line => Assert.StartsWith("PASS ", line));
+            Assert.Contains("PASS lower hand clears dialogue on right; head and sleeve fit 1920x1080", flow.Single(l => l.Contains("lower hand")));
+            Assert.StartsWith("PASS:", File.ReadAllText(Path.Combine(data, "QA", "Launch", "people-rig.txt")));
+        }
+
+        // The flow's --figure-review steps: a new Standard town in operation, then StudyFigureChecks.Capture.
+        static IEnumerator FigureReview(string output)
+        {
+            if (!Game.RequestNewDifficulty(EconomyDifficulty.Standard, 604461949, false, true)) yield break;
+            while (StudyLoading.Active || Game.Phase != StudyPhase.Planning) yield return null;
+            if (!Game.RequestStartMonth()) yield break;
+            while (StudyLoading.Active || Game.Phase != StudyPhase.Operating) yield return null;
+            yield return typeof(StudyGame).Assembly.GetType("DralaRo.StudyFigureChecks").GetMethod("Capture").Invoke(null, new object[] { Game, output });
         }
 
         // C03 --factory-reset-check (first process) in a QA player (company "QAFr…", saves in <QA>/FactoryResetSaves):

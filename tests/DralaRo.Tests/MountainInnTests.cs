@@ -135,11 +135,13 @@ namespace DralaRo.Tests
         public void CameraTurnsAndZoomsAndSpacePausesTheDay()
         {
             Player p = NewInn();
-            Transform cam = Camera.main.transform; Quaternion turned = cam.rotation; float distance = cam.position.magnitude;
+            Transform cam = Camera.main.transform; Quaternion turned = cam.rotation; float size = Camera.main.orthographicSize;
             Click(p, "左");
             Assert.NotEqual(turned, cam.rotation);
+            p.Point(1000, 490).Scroll(3).Seconds(.2f);   // a wheel notch zooms .65, a ＋ click 1
+            Assert.Equal(size - 1.95f, Camera.main.orthographicSize, 3);
             Click(p, "ZoomIn");
-            Assert.True(cam.position.magnitude < distance);
+            Assert.Equal(size - 2.95f, Camera.main.orthographicSize, 3);
             Click(p, "営業を始める →");
             p.Key("Space"); p.Seconds(.2f);
             Assert.True(Game.Paused);

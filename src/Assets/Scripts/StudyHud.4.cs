@@ -30,7 +30,7 @@ namespace DralaRo
                 AspectRatioFitter standingFit = ((Component)portrait).gameObject.AddComponent<AspectRatioFitter>();
                 standingFit.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
-            RectTransform box = Rect("SpeechBox", modal, new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 0), new Vector2(0, 264));
+            RectTransform box = Rect("SpeechBox", modal, new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 0), new Vector2(0, 196));
             ((Graphic)((Component)box).gameObject.AddComponent<DialogueInkWash>()).raycastTarget = false;
             RectTransform stage = Rect("StoryStage", box, new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(-605, 0), new Vector2(605, 228));
             RawImage face = ReportPortrait(stage, Vector2.zero, new Vector2(0, -1), 240);

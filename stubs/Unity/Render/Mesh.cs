@@ -317,8 +317,9 @@ namespace UnityEngine
                     var p = Vector3.Cross(d, e2); float det = Vector3.Dot(e1, p);
                     if (Math.Abs(det) < 1e-12f) continue;
                     float id = 1f / det; var s = o - a;
-                    float u = Vector3.Dot(s, p) * id; if (u < 0 || u > 1) continue;
-                    var q = Vector3.Cross(s, e1); float w = Vector3.Dot(d, q) * id; if (w < 0 || u + w > 1) continue;
+                    const float edge = 1e-5f;   // a ray along a shared edge hits one of its triangles whatever the rounding
+                    float u = Vector3.Dot(s, p) * id; if (u < -edge || u > 1 + edge) continue;
+                    var q = Vector3.Cross(s, e1); float w = Vector3.Dot(d, q) * id; if (w < -edge || u + w > 1 + edge) continue;
                     float t = Vector3.Dot(e2, q) * id;
                     if (t >= 0 && t <= best) { best = t; face = f; normal = fn; }
                 }
