@@ -107,9 +107,8 @@ namespace UnityEngine
         static void Write(LogType type, object message)
         {
             var text = message is null ? "Null" : message is Object o && o == null ? "null" : message.ToString();
-            var trace = type == LogType.Log ? "" : Environment.StackTrace;
-            Console.Error.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
-            Application.Log(text, trace, type);
+            Console.Error.WriteLine("[" + type + "] " + text);
+            Application.Log(text, Environment.StackTrace, type);
         }
     }
 
@@ -122,21 +121,19 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float realtimeSinceStartup => (float)s_real;
+        public static float realtimeSinceStartup => unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        static double s_real, s_time, s_unscaled;
-        static float s_levelLoad;
+        static double s_time, s_unscaled;
         internal static void Step()
         {
             frameCount++;
             unscaledDeltaTime = Step60; deltaTime = Step60 * timeScale;
-            s_real += Step60; s_unscaled += Step60; s_time += deltaTime;
+            s_unscaled += Step60; s_time += deltaTime;
             unscaledTime = (float)s_unscaled; time = (float)s_time;
         }
-        internal static void LevelLoaded() => s_levelLoad = time;
         internal static void ResetStatics()
         {
-            frameCount = 0; time = unscaledTime = deltaTime = unscaledDeltaTime = 0; timeScale = 1; s_real = s_time = s_unscaled = 0; s_levelLoad = 0; fixedDeltaTime = 0.02f;
+            frameCount = 0; time = unscaledTime = deltaTime = unscaledDeltaTime = 0; timeScale = 1; s_time = s_unscaled = 0; fixedDeltaTime = 0.02f;
         }
     }
 

@@ -91,10 +91,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-    public sealed partial class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-    }
     public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float m_until = -1;
@@ -113,17 +109,15 @@ namespace UnityEngine
 
     public sealed partial class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Seconds, EndOfFrame, Async, Routine }
+        internal enum Wait { Frame, EndOfFrame, Async, Routine }
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
         readonly Stack<IEnumerator> m_stack = new();
         internal bool m_done;
         internal Wait m_wait;
         internal int m_frame;
-        float m_until;
         object m_on;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_root = routine; m_stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }
         internal void Stop() { m_done = true; m_stack.Clear(); }
 
         internal void Step()
@@ -142,7 +136,6 @@ namespace UnityEngine
                 switch (y)
                 {
                     case WaitForEndOfFrame: m_wait = Wait.EndOfFrame; m_frame = StandIn.Runtime.s_inEndOfFrame ? Time.frameCount + 1 : Time.frameCount; break;
-                    case WaitForSeconds w: m_wait = Wait.Seconds; m_until = Time.time + w.m_Seconds; break;
                     case AsyncOperation: m_wait = Wait.Async; break;
                     case Coroutine: m_wait = Wait.Routine; break;
                     default: m_wait = Wait.Frame; break;
@@ -158,7 +151,6 @@ namespace UnityEngine
             if (endOfFrame != (m_wait == Wait.EndOfFrame) || Time.frameCount < m_frame) return false;
             switch (m_wait)
             {
-                case Wait.Seconds: return Time.time >= m_until;
                 case Wait.Async: return ((AsyncOperation)m_on).isDone;
                 case Wait.Routine: return ((Coroutine)m_on).m_done;
                 default: return true;

@@ -52,8 +52,7 @@ namespace UnityEngine
         internal static bool Serialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsLiteral || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
-            if (f.IsPublic) return true;
-            return f.GetCustomAttributes(false).Any(a => a.GetType().Name == "SerializeField" || a.GetType().Name == "SerializeReference");
+            return f.IsPublic;
         }
 #pragma warning disable SYSLIB0050
         internal static bool IsSerializableType(Type t) =>

@@ -211,14 +211,14 @@ namespace UnityEngine
             return null;
         }
 
-        internal static T NewPlaceholder<T>(Type type, string name) where T : Object
+        internal static Object NewPlaceholder(Type type, string name)
         {
             Object o;
-            if (type == typeof(GameObject)) { var g = GameObject.Quiet(name, typeof(Transform)); g.m_isAsset = true; GameObject.s_live.Remove(g.m_id); return g as T; }
+            if (type == typeof(GameObject)) { var g = GameObject.Quiet(name, typeof(Transform)); g.m_isAsset = true; GameObject.s_live.Remove(g.m_id); return g; }
             try { o = (Object)Activator.CreateInstance(type, true); }
             catch (MissingMethodException) { o = (Object)RuntimeHelpers.GetUninitializedObject(type); o.m_id = ++s_nextId; o.m_name = ""; }
             o.name = name;
-            return o as T;
+            return o;
         }
 
         internal static void ResetStatics() { s_pendingDestroy.Clear(); }

@@ -12,8 +12,7 @@ namespace UnityEngine
     {
         internal bool m_done;
         public bool isDone => m_done;
-        Action<AsyncOperation> m_completed;
-        internal void Complete() { m_done = true; var c = m_completed; m_completed = null; c?.Invoke(this); }
+        internal void Complete() { m_done = true; }
     }
 
     public partial class ResourceRequest : AsyncOperation
@@ -45,11 +44,14 @@ namespace UnityEngine
         static readonly string[] s_text = { ".txt", ".json", ".bytes", ".csv", ".xml", ".yaml", ".html", ".htm", ".fnt", ".md" };
         static readonly string[] s_image = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".exr", ".tif", ".tiff", ".bmp" };
 
+        // The Resources folders under src/, found once: walking all of src/ for every load is slow.
+        static string[] s_roots;
         static IEnumerable<string> Roots()
         {
+            if (s_roots != null) return s_roots;
             var src = Path.GetDirectoryName(Application.dataPath);
-            if (!Directory.Exists(src)) return Array.Empty<string>();
-            return Directory.EnumerateDirectories(src, "Resources", SearchOption.AllDirectories).OrderBy(d => d, StringComparer.Ordinal);
+            if (!Directory.Exists(src)) return s_roots = Array.Empty<string>();
+            return s_roots = Directory.EnumerateDirectories(src, "Resources", SearchOption.AllDirectories).OrderBy(d => d, StringComparer.Ordinal).ToArray();
         }
 
         static IEnumerable<string> Candidates(string path)
@@ -88,7 +90,7 @@ namespace UnityEngine
                 return tex;
             }
             if (type == typeof(Object) || type.IsAbstract) return null;
-            return Object.NewPlaceholder<Object>(type, name);
+            return Object.NewPlaceholder(type, name);
         }
 
         // Unity hands out one object per asset: loading it again gives the same object until it is destroyed.
@@ -113,7 +115,7 @@ namespace UnityEngine
             return r;
         }
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
-        public static Object GetBuiltinResource(Type type, string path) => Object.NewPlaceholder<Object>(type, Path.GetFileNameWithoutExtension(path));
+        public static Object GetBuiltinResource(Type type, string path) => Object.NewPlaceholder(type, Path.GetFileNameWithoutExtension(path));
     }
 }
 
@@ -131,37 +133,33 @@ namespace UnityEngine.SceneManagement
     public static partial class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        static string s_active, s_pending;
-        static AsyncOperation s_pendingOp;
+        static string s_pending;
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             if (Runtime.s_starting) Load(sceneName);
-            else { s_pending = sceneName; s_pendingOp = null; }
+            else s_pending = sceneName;
         }
 
         internal static void LoadPending()
         {
             if (s_pending == null) return;
-            var name = s_pending; var op = s_pendingOp;
-            s_pending = null; s_pendingOp = null;
+            var name = s_pending;
+            s_pending = null;
             Load(name);
-            op?.Complete();
         }
 
         static void Load(string name)
         {
             foreach (var g in GameObject.s_live.Values.Where(g => g.transform.m_parent == null && !g.m_dontDestroy && (g.hideFlags & HideFlags.DontSave) != HideFlags.DontSave).OrderBy(g => g.m_id).ToList())
                 Object.DestroyNow(g);
-            s_active = name;
-            Time.LevelLoaded();
             var h = sceneLoaded;
             if (h != null)
                 foreach (Action<Scene, LoadSceneMode> cb in h.GetInvocationList())
                     try { cb(new Scene { m_name = name }, LoadSceneMode.Single); } catch (Exception e) { Debug.LogException(e); }
         }
 
-        internal static void ResetStatics() { sceneLoaded = null; s_active = s_pending = null; s_pendingOp = null; }
+        internal static void ResetStatics() { sceneLoaded = null; s_pending = null; }
     }
 }

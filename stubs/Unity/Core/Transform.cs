@@ -112,8 +112,9 @@ namespace UnityEngine
             if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot make a transform the child of itself or of its own child."); return; }
             var g = m_gameObject;
             bool was = g != null && g.activeInHierarchy;
-            Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
-            bool wasDdol = root.m_gameObject?.m_dontDestroy ?? false;
+            Vector3 pos = default, scale = default; Quaternion rot = default;
+            if (worldPositionStays) { pos = position; scale = lossyScale; rot = rotation; }
+            bool wasDdol = p == null && (root.m_gameObject?.m_dontDestroy ?? false);
             SetParentQuiet(p);
             if (p == null && g != null) g.m_dontDestroy = wasDdol;
             if (worldPositionStays)

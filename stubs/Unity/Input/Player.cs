@@ -71,12 +71,10 @@ namespace UnityEngine.StandIn
             return Frames(1);
         }
 
-        // n wheel notches. Unity reports 120 per notch only on Windows with KeepPlatformSpecificInputRange, else 1.
+        // n wheel notches. The stand-in runs as LinuxPlayer, where Unity reports 1 per notch (120 only on Windows).
         public Player Scroll(float n)
         {
-            bool windows = Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor;
-            bool platformRange = InputSystem.InputSystem.settings.scrollDeltaBehavior == InputSettings.ScrollDeltaBehavior.KeepPlatformSpecificInputRange;
-            Devices.Scroll(n * (windows && platformRange ? 120f : 1f));
+            Devices.Scroll(n);
             return Frames(1);
         }
 

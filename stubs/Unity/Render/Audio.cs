@@ -15,8 +15,8 @@ namespace UnityEngine
 
     public sealed partial class AudioSource : Behaviour
     {
-        AudioClip current; bool playing, paused; double start, end = double.PositiveInfinity, oneShotEnd = double.NegativeInfinity;
-        float pausedAt, pending;
+        AudioClip current; bool playing; double start, end = double.PositiveInfinity, oneShotEnd = double.NegativeInfinity;
+        float pending;
 
         public AudioClip clip { get => current; set { current = value; } }
         public float volume { get; set; } = 1f;
@@ -36,11 +36,10 @@ namespace UnityEngine
             get
             {
                 if (!playing || current == null) return pending;
-                if (paused) return pausedAt;
                 double t = Math.Max(0, Now - start) * Speed;
                 return (float)(loop && ClipSeconds > 0 ? t % ClipSeconds : Math.Min(t, ClipSeconds > 0 ? ClipSeconds : t));
             }
-            set { if (!playing) pending = value; else if (paused) pausedAt = value; else start = Now - value / Speed; }
+            set { if (!playing) pending = value; else start = Now - value / Speed; }
         }
         public int timeSamples
         {
@@ -52,7 +51,6 @@ namespace UnityEngine
         {
             get
             {
-                if (paused) return false;
                 double now = Now;
                 if (now < oneShotEnd) return true;
                 if (!playing) return false;
@@ -67,11 +65,11 @@ namespace UnityEngine
         public void PlayScheduled(double time) { PlayAt(Math.Max(time, Now), time > Now ? 0f : (float)(Now - time)); }
         void PlayAt(double at, float offset)
         {
-            playing = true; paused = false; end = double.PositiveInfinity;
+            playing = true; end = double.PositiveInfinity;
             start = at - (offset + pending) / Speed; pending = 0;
         }
         public void SetScheduledEndTime(double time) { if (playing) end = time; }
-        public void Stop() { playing = false; pending = 0; paused = false; oneShotEnd = double.NegativeInfinity; end = double.PositiveInfinity; }
+        public void Stop() { playing = false; pending = 0; oneShotEnd = double.NegativeInfinity; end = double.PositiveInfinity; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {

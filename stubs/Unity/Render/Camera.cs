@@ -64,7 +64,6 @@ namespace UnityEngine
         public Rect pixelRect
         {
             get { var s = TargetSize; return new Rect(viewport.x * s.x, viewport.y * s.y, viewport.width * s.x, viewport.height * s.y); }
-            set { var s = TargetSize; rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y); }
         }
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
         public float aspect
@@ -161,26 +160,26 @@ namespace UnityEngine
 
     public sealed partial class RenderSettings : Object
     {
-        static readonly Color defaultAmbient = new Color(0.212f, 0.227f, 0.259f, 1f);
         public static AmbientMode ambientMode { get; set; }
         public static Color ambientLight { get => ambientSkyColor; set => ambientSkyColor = value; }
-        public static Color ambientSkyColor { get; set; } = defaultAmbient;
-        public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
-        public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
-        public static float ambientIntensity { get; set; } = 1f;
-        public static float reflectionIntensity { get; set; } = 1f;
+        public static Color ambientSkyColor { get; set; }
+        public static Color ambientEquatorColor { get; set; }
+        public static Color ambientGroundColor { get; set; }
+        public static float ambientIntensity { get; set; }
+        public static float reflectionIntensity { get; set; }
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogDensity { get; set; } = 0.01f;
+        public static Color fogColor { get; set; }
+        public static FogMode fogMode { get; set; }
+        public static float fogDensity { get; set; }
         public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
+        public static float fogEndDistance { get; set; }
         public static Material skybox { get; set; }
         public static Light sun { get; set; }
 
+        static RenderSettings() => ResetAll();
         internal static void ResetAll()
         {
-            ambientMode = AmbientMode.Skybox; ambientSkyColor = defaultAmbient; ambientEquatorColor = new Color(0.114f, 0.125f, 0.133f, 1f);
+            ambientMode = AmbientMode.Skybox; ambientSkyColor = new Color(0.212f, 0.227f, 0.259f, 1f); ambientEquatorColor = new Color(0.114f, 0.125f, 0.133f, 1f);
             ambientGroundColor = new Color(0.047f, 0.043f, 0.035f, 1f); ambientIntensity = 1f; reflectionIntensity = 1f;
             fog = false; fogColor = new Color(0.5f, 0.5f, 0.5f, 1f); fogMode = FogMode.ExponentialSquared; fogDensity = 0.01f;
             fogStartDistance = 0f; fogEndDistance = 300f; skybox = null; sun = null;

@@ -28,7 +28,7 @@ namespace UnityEngine
         {
             if (tex == null) throw new ArgumentNullException(nameof(tex));
             int w = tex.width, h = tex.height;
-            bool alpha = tex.format != TextureFormat.RGB24 && tex.format != TextureFormat.RGB565;
+            bool alpha = Texture2D.HasAlpha(tex.format);
             int ch = alpha ? 4 : 3, stride = w * ch;
             var px = tex.Pixels;
             var raw = new byte[(stride + 1) * h];
@@ -82,7 +82,7 @@ namespace UnityEngine
             int w, h; Color32[] pixels;
             try { if (!DecodePng(data, out w, out h, out pixels)) return false; }
             catch (Exception e) when (e is InvalidDataException || e is IndexOutOfRangeException || e is OverflowException) { return false; }
-            tex.Replace(w, h, pixels, TextureFormat.ARGB32, !markNonReadable);
+            tex.Replace(w, h, pixels, TextureFormat.ARGB32);
             return true;
         }
 

@@ -63,20 +63,18 @@ namespace UnityEngine
         public static Dictionary<int, object> Clone(this Dictionary<int, object> d) => new Dictionary<int, object>(d);
         public static void Set(this Dictionary<int, object> d, int id, object v) => d[id] = v;
         public static bool Has(this Dictionary<int, object> d, int id) => d.ContainsKey(id);
-        public static int Scale(int id) => Shader.PropertyToID(Shader.NameOf(id) + "_ST.scale");
     }
 
     public partial class Material : Object
     {
         internal Dictionary<int, object> props = new Dictionary<int, object>();
-        readonly HashSet<string> keywords = new HashSet<string>();
         int queue = -1;
 
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             if (source == null) throw new ArgumentNullException(nameof(source));
-            shader = source.shader; props = source.props.Clone(); keywords = new HashSet<string>(source.keywords); queue = source.queue;
+            shader = source.shader; props = source.props.Clone(); queue = source.queue;
             name = source.name; enableInstancing = source.enableInstancing; globalIlluminationFlags = source.globalIlluminationFlags;
         }
 
@@ -98,9 +96,9 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 value) => props.Set(nameID, value);
         public void SetTexture(string name, Texture value) => props.Set(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => props.Set(nameID, value);
-        public void SetTextureScale(string name, Vector2 value) => props.Set(ShaderValues.Scale(Shader.PropertyToID(name)), value);
+        public void SetTextureScale(string name, Vector2 value) => props.Set(Shader.PropertyToID(name + "_ST.scale"), value);
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void EnableKeyword(string keyword) { }
     }
 
     [Flags] public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }

@@ -11,9 +11,7 @@ namespace UnityEngine
     public sealed partial class Mesh : Object
     {
         Vector3[] verts = new Vector3[0], norms = new Vector3[0];
-        Vector4[] tans = new Vector4[0];
-        Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
-        Color[] cols = new Color[0];
+        Vector2[] uv0 = new Vector2[0];
         int[][] subs = { new int[0] };
         Bounds box;
         internal MeshBvh bvh;
@@ -63,7 +61,7 @@ namespace UnityEngine
         public void SetNormals(List<Vector3> inNormals) => norms = Copy(inNormals);
         public void SetNormals(Vector3[] inNormals) => norms = Copy(inNormals);
         public void SetUVs(int channel, List<Vector2> uvs) => SetUVs(channel, Copy(uvs));
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv0 = Copy(uvs); else if (channel == 1) uv1 = Copy(uvs); }
+        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv0 = Copy(uvs); }
         public void SetTriangles(List<int> tris, int submesh, bool calculateBounds = true) => SetTriangles(Copy(tris), submesh, calculateBounds);
         public void SetTriangles(int[] tris, int submesh, bool calculateBounds = true)
         {
@@ -103,37 +101,9 @@ namespace UnityEngine
             norms = n;
         }
 
-        public void RecalculateTangents()
-        {
-            int count = verts.Length;
-            var tan = new Vector3[count]; var bit = new Vector3[count]; var result = new Vector4[count];
-            if (uv0.Length == count)
-                foreach (var s in subs)
-                    for (int i = 0; i + 2 < s.Length; i += 3)
-                    {
-                        int a = s[i], b = s[i + 1], c = s[i + 2];
-                        Vector3 e1 = verts[b] - verts[a], e2 = verts[c] - verts[a];
-                        Vector2 d1 = uv0[b] - uv0[a], d2 = uv0[c] - uv0[a];
-                        float det = d1.x * d2.y - d2.x * d1.y;
-                        if (Mathf.Abs(det) < 1e-12f) continue;
-                        float r = 1f / det;
-                        var t = (e1 * d2.y - e2 * d1.y) * r; var bt = (e2 * d1.x - e1 * d2.x) * r;
-                        tan[a] += t; tan[b] += t; tan[c] += t; bit[a] += bt; bit[b] += bt; bit[c] += bt;
-                    }
-            for (int i = 0; i < count; i++)
-            {
-                var n = i < norms.Length ? norms[i] : Vector3.up;
-                var t = tan[i] - n * Vector3.Dot(n, tan[i]);
-                if (t.sqrMagnitude < 1e-12f) t = Vector3.Cross(n, Mathf.Abs(n.y) < 0.99f ? Vector3.up : Vector3.right);
-                t = t.normalized;
-                float w = Vector3.Dot(Vector3.Cross(n, t), bit[i]) < 0f ? -1f : 1f;
-                result[i] = new Vector4(t.x, t.y, t.z, w);
-            }
-            tans = result;
-        }
+        public void RecalculateTangents() { }
 
         internal Vector3[] Verts => verts;
-        internal int[][] Subs => subs;
 
         // Unity's built-in primitive meshes: same sizes and facing, coarser tessellation.
         internal static Mesh Primitive(PrimitiveType type)
@@ -193,7 +163,7 @@ namespace UnityEngine
             }
             var mesh = new Mesh { name = type.ToString() };
             mesh.verts = b.V.ToArray(); mesh.norms = b.N.ToArray(); mesh.uv0 = b.U.ToArray(); mesh.subs = new[] { b.T.ToArray() };
-            mesh.RecalculateBounds(); mesh.RecalculateTangents();
+            mesh.RecalculateBounds();
             return mesh;
         }
 
@@ -257,9 +227,7 @@ namespace UnityEngine
 
         public MeshBvh(Mesh mesh)
         {
-            v = mesh.Verts; var t = new List<int>();
-            foreach (var s in mesh.Subs) for (int i = 0; i + 2 < s.Length; i += 3) { t.Add(s[i]); t.Add(s[i + 1]); t.Add(s[i + 2]); }
-            tri = t.ToArray(); int n = tri.Length / 3;
+            v = mesh.Verts; tri = mesh.triangles; int n = tri.Length / 3;
             order = new int[n]; for (int i = 0; i < n; i++) order[i] = i;
             nodes = new Node[Math.Max(1, 2 * n)]; cent = new Vector3[n]; keys = new float[n];
             for (int i = 0; i < n; i++) cent[i] = (v[tri[i * 3]] + v[tri[i * 3 + 1]] + v[tri[i * 3 + 2]]) / 3f;

@@ -30,7 +30,7 @@ namespace UnityEngine
 
         internal bool Active => enabled && gameObject.activeInHierarchy;
 
-        internal virtual bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle) { t = 0; normal = default; triangle = -1; return false; }
+        internal virtual bool LocalRaycast(Vector3 o, Vector3 d, float max, bool mirrored, out float t, out Vector3 normal, out int triangle) { t = 0; normal = default; triangle = -1; return false; }
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -38,9 +38,9 @@ namespace UnityEngine
             if (!Active) return false;
             var dir = ray.direction;
             if (dir.sqrMagnitude < 1e-12f) return false;
-            var toLocal = transform.worldToLocalMatrix;
+            var toWorld = transform.localToWorldMatrix; var toLocal = toWorld.inverse;
             Vector3 o = toLocal.MultiplyPoint3x4(ray.origin), d = toLocal.MultiplyVector(dir);
-            if (!LocalRaycast(o, d, maxDistance, out float t, out var n, out int tri) || t > maxDistance) return false;
+            if (!LocalRaycast(o, d, maxDistance, toWorld.determinant < 0, out float t, out var n, out int tri) || t > maxDistance) return false;
             hitInfo = new RaycastHit
             {
                 hitCollider = this, point = ray.origin + dir * t, distance = t, triangleIndex = tri,
@@ -63,7 +63,7 @@ namespace UnityEngine
         public Vector3 center { get { Fit(); return c; } set { fitted = true; c = value; } }
         public Vector3 size { get { Fit(); return s; } set { fitted = true; s = value; } }
 
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle)
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, bool mirrored, out float t, out Vector3 normal, out int triangle)
         {
             triangle = -1; normal = default; t = 0;
             Vector3 lo = center - size * 0.5f, hi = center + size * 0.5f;
@@ -96,13 +96,12 @@ namespace UnityEngine
             set { assigned = true; mesh = value; }
         }
 
-        internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 normal, out int triangle)
+        internal override bool LocalRaycast(Vector3 o, Vector3 d, float max, bool mirrored, out float t, out Vector3 normal, out int triangle)
         {
             t = 0; normal = default; triangle = -1;
             var m = sharedMesh;
             if (m == null) return false;
             m.bvh ??= new MeshBvh(m);
-            bool mirrored = transform.localToWorldMatrix.determinant < 0;
             if (!m.bvh.Raycast(o, d, max, mirrored, out t, out triangle, out normal)) return false;
             return true;
         }

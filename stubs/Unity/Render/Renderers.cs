@@ -9,14 +9,13 @@ namespace UnityEngine
 
     public sealed partial class MeshFilter : Component
     {
-        Mesh shared; bool owned;
-        public Mesh sharedMesh { get => shared; set { shared = value; owned = false; } }
+        Mesh shared;
+        public Mesh sharedMesh { get => shared; set => shared = value; }
     }
 
     public partial class Renderer : Component
     {
         Material[] shared = new Material[0];
-        readonly HashSet<Material> instances = new HashSet<Material>();
         readonly Dictionary<int, Dictionary<int, object>> blocks = new Dictionary<int, Dictionary<int, object>>();
 
         public bool enabled { get; set; } = true;
@@ -89,7 +88,6 @@ namespace UnityEngine
 
     public sealed partial class ParticleSystem : Component
     {
-        bool playing = true, paused;
     }
 
     internal static class RenderMath

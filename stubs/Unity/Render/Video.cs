@@ -24,7 +24,7 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
 
-        public event EventHandler prepareCompleted, loopPointReached, started, seekCompleted;
+        public event EventHandler prepareCompleted, loopPointReached, started;
         public event ErrorEventHandler errorReceived;
 
         static readonly List<VideoPlayer> players = new List<VideoPlayer>();
@@ -36,7 +36,7 @@ namespace UnityEngine.Video
 
         public VideoSource source { get; set; }
         public VideoClip clip { get => clipValue; set { clipValue = value; Unprepare(); } }
-        VideoClip clipValue; string urlValue = "";
+        VideoClip clipValue;
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.CameraFarPlane;
         public RenderTexture targetTexture { get; set; }
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitVertically;
@@ -56,7 +56,7 @@ namespace UnityEngine.Video
         public long frame { get => prepared ? (long)(clock * (frameRate > 0 ? frameRate : 30)) : -1; set => clock = frameRate > 0 ? value / frameRate : 0; }
 
         void Unprepare() { preparing = prepared = playing = paused = wantsPlay = false; clock = 0; }
-        bool HasSource => source == VideoSource.VideoClip ? clipValue != null : urlValue.Length > 0;
+        bool HasSource => source == VideoSource.VideoClip && clipValue != null;
 
         public void Prepare() { if (!prepared) preparing = true; }
         public void Play()

@@ -115,15 +115,12 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         GameObject m_Selected; bool m_Selecting;
 
-        public EventSystem() { UiHooks.Ensure(); }
-
         public static EventSystem current
         {
             get { s_Systems.RemoveAll(s => s == null); return s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null; }
             set { if (value == null) return; s_Systems.Remove(value); s_Systems.Add(value); }
         }
         public bool sendNavigationEvents { get; set; } = true;
-        public GameObject firstSelectedGameObject { get; set; }
         public GameObject currentSelectedGameObject => m_Selected != null ? m_Selected : null;
         public bool alreadySelecting => m_Selecting;
 
@@ -160,7 +157,6 @@ namespace UnityEngine.EventSystems
         {
             base.OnEnable();
             s_Systems.Remove(this); s_Systems.Add(this);
-            if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject);
         }
         protected override void OnDisable() { s_Systems.Remove(this); base.OnDisable(); }
         internal static void ClearSystems() => s_Systems.Clear();
@@ -179,11 +175,11 @@ namespace UnityEngine.EventSystems
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
 
-        static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
+        internal static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
         {
             var list = new List<T>();
             if (target == null || !target.activeInHierarchy) return list;
-            foreach (var c in UiUtil.Components<Component>(target))
+            foreach (var c in target.GetComponents<Component>())
                 if (c is T h && (c is not Behaviour b || b.isActiveAndEnabled)) list.Add(h);
             return list;
         }

@@ -12,8 +12,6 @@ namespace UnityEngine.UI
         Color m_Color = Color.white; bool m_RaycastTarget = true; Material m_Material;
         internal int m_VertexCount;
 
-        protected Graphic() { UiHooks.Ensure(); }
-
         public virtual Color color { get => m_Color; set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform
@@ -54,21 +52,14 @@ namespace UnityEngine.UI
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
         {
             if (!isActiveAndEnabled) return false;
-            bool ignoreParentGroups = false;
             for (var t = transform; t != null; t = t.parent)
             {
                 var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled && !ignoreParentGroups)
-                {
-                    if (!group.blocksRaycasts) return false;
-                    if (group.ignoreParentGroups) ignoreParentGroups = true;
-                }
+                if (group != null && group.enabled && !group.blocksRaycasts) return false;
                 var mask = t.GetComponent<Mask>();
                 if (mask != null && mask.isActiveAndEnabled && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, sp, eventCamera)) return false;
                 var mask2 = t.GetComponent<RectMask2D>();
                 if (mask2 != null && mask2.isActiveAndEnabled && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, sp, eventCamera)) return false;
-                var c = t.GetComponent<Canvas>();
-                if (c != null && c.overrideSorting) break;
             }
             return true;
         }

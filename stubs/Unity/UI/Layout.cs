@@ -41,7 +41,6 @@ namespace UnityEngine.UI
     public abstract partial class LayoutGroup : UIBehaviour
     {
         public RectOffset padding { get => m_padding; set { m_padding = value; UiRuntime.s_Gen++; } } RectOffset m_padding = new RectOffset();
-        public TextAnchor childAlignment { get => m_childAlignment; set { m_childAlignment = value; UiRuntime.s_Gen++; } } TextAnchor m_childAlignment;
         internal readonly Vector3[] m_Total = new Vector3[2];
         internal abstract void Calc(int axis, UiLayout pass);
         internal abstract void Place(int axis, UiLayout pass);
@@ -49,20 +48,8 @@ namespace UnityEngine.UI
         {
             var list = new List<RectTransform>(); var t = transform;
             for (int i = 0; i < t.childCount; i++)
-            {
-                if (t.GetChild(i) is not RectTransform c || !c.gameObject.activeInHierarchy) continue;
-                var le = c.GetComponent<LayoutElement>();
-                if (le != null && le.enabled && le.ignoreLayout) continue;
-                list.Add(c);
-            }
+                if (t.GetChild(i) is RectTransform c && c.gameObject.activeInHierarchy) list.Add(c);
             return list;
-        }
-        internal float Alignment(int axis) => axis == 0 ? ((int)childAlignment % 3) * .5f : ((int)childAlignment / 3) * .5f;
-        internal float StartOffset(int axis, float required)
-        {
-            float need = required + (axis == 0 ? padding.horizontal : padding.vertical);
-            float surplus = ((RectTransform)transform).rect.size[axis] - need;
-            return (axis == 0 ? padding.left : padding.top) + surplus * Alignment(axis);
         }
     }
 
@@ -73,8 +60,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get => m_childForceExpandHeight; set { m_childForceExpandHeight = value; UiRuntime.s_Gen++; } } bool m_childForceExpandHeight = true;
         public bool childControlWidth { get => m_childControlWidth; set { m_childControlWidth = value; UiRuntime.s_Gen++; } } bool m_childControlWidth = true;
         public bool childControlHeight { get => m_childControlHeight; set { m_childControlHeight = value; UiRuntime.s_Gen++; } } bool m_childControlHeight = true;
-        public bool reverseArrangement { get => m_reverseArrangement; set { m_reverseArrangement = value; UiRuntime.s_Gen++; } } bool m_reverseArrangement;
-        internal abstract bool Vertical { get; }
 
         Vector3 ChildSizes(RectTransform child, int axis, UiLayout pass)
         {
@@ -89,7 +74,7 @@ namespace UnityEngine.UI
         {
             float pad = axis == 0 ? padding.horizontal : padding.vertical;
             float min = pad, pref = pad, flex = 0;
-            bool other = Vertical ^ (axis == 1);
+            bool other = axis == 0;   // x runs across the vertical stack: the widest child counts
             var kids = Children();
             foreach (var c in kids)
             {
@@ -105,61 +90,43 @@ namespace UnityEngine.UI
             var self = (RectTransform)transform;
             float size = self.rect.size[axis];
             bool control = axis == 0 ? childControlWidth : childControlHeight;
-            float align = Alignment(axis);
-            bool other = Vertical ^ (axis == 1);
             var kids = Children();
-            if (reverseArrangement) kids.Reverse();
-            if (other)
+            if (axis == 0)
             {
-                float inner = size - (axis == 0 ? padding.horizontal : padding.vertical);
+                float inner = size - padding.horizontal;
                 foreach (var c in kids)
                 {
                     var s = ChildSizes(c, axis, pass);
-                    float need = Mathf.Clamp(inner, s.x, s.z > 0 ? size : s.y);
-                    float start = StartOffset(axis, need);
-                    if (control) c.Drive(axis, start, need);
-                    else c.Drive(axis, start + (need - c.sizeDelta[axis]) * align, c.sizeDelta[axis]);
+                    c.Drive(axis, padding.left, control ? Mathf.Clamp(inner, s.x, s.z > 0 ? size : s.y) : c.sizeDelta[axis]);
                 }
                 return;
             }
-            float pos = axis == 0 ? padding.left : padding.top, mult = 0;
+            float pos = padding.top, mult = 0;
             var total = m_Total[axis];
             float surplus = size - total.y;
-            if (surplus > 0)
-            {
-                if (total.z == 0) pos = StartOffset(axis, total.y - (axis == 0 ? padding.horizontal : padding.vertical));
-                else if (total.z > 0) mult = surplus / total.z;
-            }
+            if (surplus > 0 && total.z > 0) mult = surplus / total.z;
             float lerp = total.x != total.y ? Mathf.Clamp01((size - total.x) / (total.y - total.x)) : 0;
             foreach (var c in kids)
             {
                 var s = ChildSizes(c, axis, pass);
                 float childSize = Mathf.Lerp(s.x, s.y, lerp) + s.z * mult;
-                if (control) c.Drive(axis, pos, childSize);
-                else c.Drive(axis, pos + (childSize - c.sizeDelta[axis]) * align, c.sizeDelta[axis]);
+                c.Drive(axis, pos, control ? childSize : c.sizeDelta[axis]);
                 pos += childSize + spacing;
             }
         }
     }
 
-    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { internal override bool Vertical => true; }
+    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public partial class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get => m_ignoreLayout; set { m_ignoreLayout = value; UiRuntime.s_Gen++; } } bool m_ignoreLayout;
-        public float minWidth { get => m_minWidth; set { m_minWidth = value; UiRuntime.s_Gen++; } } float m_minWidth = -1;
-        public float minHeight { get => m_minHeight; set { m_minHeight = value; UiRuntime.s_Gen++; } } float m_minHeight = -1;
         public float preferredWidth { get => m_preferredWidth; set { m_preferredWidth = value; UiRuntime.s_Gen++; } } float m_preferredWidth = -1;
         public float preferredHeight { get => m_preferredHeight; set { m_preferredHeight = value; UiRuntime.s_Gen++; } } float m_preferredHeight = -1;
-        public float flexibleWidth { get => m_flexibleWidth; set { m_flexibleWidth = value; UiRuntime.s_Gen++; } } float m_flexibleWidth = -1;
-        public float flexibleHeight { get => m_flexibleHeight; set { m_flexibleHeight = value; UiRuntime.s_Gen++; } } float m_flexibleHeight = -1;
-        public int layoutPriority { get => m_layoutPriority; set { m_layoutPriority = value; UiRuntime.s_Gen++; } } int m_layoutPriority = 1;
     }
 
     public partial class ContentSizeFitter : UIBehaviour
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get => m_horizontalFit; set { m_horizontalFit = value; UiRuntime.s_Gen++; } } FitMode m_horizontalFit;
         public FitMode verticalFit { get => m_verticalFit; set { m_verticalFit = value; UiRuntime.s_Gen++; } } FitMode m_verticalFit;
     }
 
@@ -183,7 +150,7 @@ namespace UnityEngine.UI
                     case AspectMode.WidthControlsHeight: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / m_Ratio); break;
                     case AspectMode.FitInParent:
                     case AspectMode.EnvelopeParent:
-                        var ps = rt.parent is RectTransform p ? p.rect.size : Vector2.zero;
+                        var ps = rt.ParentSize();
                         rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.anchoredPosition = Vector2.zero;
                         var sd = Vector2.zero;
                         if ((ps.y * m_Ratio < ps.x) ^ (m_Mode == AspectMode.FitInParent)) sd.y = ps.x / m_Ratio - ps.y;
@@ -215,17 +182,16 @@ namespace UnityEngine.UI
         void Place(RectTransform rt, int axis)
         {
             if (!rt.gameObject.activeInHierarchy) return;
-            var fit = rt.GetComponent<ContentSizeFitter>();
-            if (fit != null && fit.enabled)
+            if (axis == 1)
             {
-                var mode = axis == 0 ? fit.horizontalFit : fit.verticalFit;
-                if (mode != ContentSizeFitter.FitMode.Unconstrained)
+                var fit = rt.GetComponent<ContentSizeFitter>();
+                if (fit != null && fit.enabled && fit.verticalFit != ContentSizeFitter.FitMode.Unconstrained)
                 {
                     var p = Props(rt, axis);
-                    rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, mode == ContentSizeFitter.FitMode.MinSize ? p.x : p.y);
+                    rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, fit.verticalFit == ContentSizeFitter.FitMode.MinSize ? p.x : p.y);
                 }
+                var ar = rt.GetComponent<AspectRatioFitter>(); if (ar != null) ar.Apply();
             }
-            if (axis == 1) { var ar = rt.GetComponent<AspectRatioFitter>(); if (ar != null) ar.Apply(); }
             var group = rt.GetComponent<LayoutGroup>();
             if (group != null && group.enabled)
             {
@@ -235,7 +201,7 @@ namespace UnityEngine.UI
             for (int i = 0; i < rt.childCount; i++) if (rt.GetChild(i) is RectTransform c) Place(c, axis);
         }
 
-        // (min, preferred, flexible) on one axis, chosen as Unity does: the highest layoutPriority wins, ties take the max.
+        // (min, preferred, flexible) on one axis, chosen as Unity does: the highest priority wins (a LayoutElement's 1 over the rest's 0), ties take the max.
         internal Vector3 Props(RectTransform rt, int axis)
         {
             if (m_Props[axis].TryGetValue(rt, out var v)) return v;
@@ -253,8 +219,7 @@ namespace UnityEngine.UI
             var image = rt.GetComponent<Image>();
             if (image != null && image.enabled) Offer(0, 0, image.PreferredSize(axis), -1);
             var le = rt.GetComponent<LayoutElement>();
-            if (le != null && le.enabled)
-                Offer(le.layoutPriority, axis == 0 ? le.minWidth : le.minHeight, axis == 0 ? le.preferredWidth : le.preferredHeight, axis == 0 ? le.flexibleWidth : le.flexibleHeight);
+            if (le != null && le.enabled) Offer(1, -1, axis == 0 ? le.preferredWidth : le.preferredHeight, -1);
             v = new Vector3(min, Mathf.Max(min, pref), flex);
             m_Props[axis][rt] = v;
             return v;
@@ -272,25 +237,11 @@ namespace UnityEngine.StandIn
 {
     internal static class UiHooks
     {
-        static bool s_Hooked;
-        internal static void Ensure()
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Hook()
         {
-            if (s_Hooked) return;
-            s_Hooked = true;
             Runtime.BeforeRender += UiRuntime.BeforeRender;
             Runtime.Reset += UiRuntime.Reset;
-        }
-        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.SubsystemRegistration)]
-        static void Init() => Ensure();
-    }
-
-    internal static class UiUtil
-    {
-        internal static void Safe(Action a) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
-        internal static IEnumerable<T> Components<T>(GameObject go) where T : class
-        {
-            if (go is null) return Array.Empty<T>();
-            return go.GetComponents<Component>().OfType<T>();
         }
     }
 
@@ -330,12 +281,12 @@ namespace UnityEngine.StandIn
             {
                 s_Screen = screen;
                 foreach (var c in roots) (c.transform as RectTransform)?.EnsureRoot();
-                foreach (var c in roots) if (c.transform is RectTransform rt) UiUtil.Safe(() => new UnityEngine.UI.UiLayout().Run(rt));
+                foreach (var c in roots) if (c.transform is RectTransform rt) Object.Safe(() => new UnityEngine.UI.UiLayout().Run(rt));
                 s_LaidOut = s_Gen;
             }
-            UiUtil.Safe(Canvas.RaiseWillRender);
+            Object.Safe(Canvas.RaiseWillRender);
             var dirty = s_Dirty.ToList(); s_Dirty.Clear();
-            foreach (var g in dirty) if (g != null && g.isActiveAndEnabled) UiUtil.Safe(g.Rebuild);   // inactive ones are made dirty again by OnEnable
+            foreach (var g in dirty) if (g != null && g.isActiveAndEnabled) Object.Safe(g.Rebuild);   // inactive ones are made dirty again by OnEnable
         }
     }
 }

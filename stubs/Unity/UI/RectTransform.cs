@@ -19,8 +19,6 @@ namespace UnityEngine
         Vector3 m_PushedLocal; Vector2 m_PushedRef; Transform m_PushedParent; bool m_Rooting, m_Pushing;
         Rect m_Rect; bool m_RectValid; Transform m_RectParent; Vector2 m_RectParentSize; long m_RootStamp = -1;
 
-        public RectTransform() { UiHooks.Ensure(); }
-
         public Vector2 anchorMin { get => m_AnchorMin; set { if (m_AnchorMin != value) Change(() => m_AnchorMin = value); } }
         public Vector2 anchorMax { get => m_AnchorMax; set { if (m_AnchorMax != value) Change(() => m_AnchorMax = value); } }
         public Vector2 sizeDelta { get => m_SizeDelta; set { if (m_SizeDelta != value) Change(() => m_SizeDelta = value); } }
@@ -85,7 +83,7 @@ namespace UnityEngine
             Change(() => { m_AnchorMin = corner; m_AnchorMax = corner; m_SizeDelta[axis] = size; m_AnchoredPosition[axis] = ap; });
         }
 
-        Vector2 ParentSize() => parent is RectTransform p ? p.rect.size : Vector2.zero;
+        internal Vector2 ParentSize() => parent is RectTransform p ? p.rect.size : Vector2.zero;
         Vector2 AnchorRef()
         {
             if (parent is not RectTransform p) return Vector2.zero;
@@ -131,7 +129,7 @@ namespace UnityEngine
         {
             for (int i = 0; i < childCount; i++)
                 if (GetChild(i) is RectTransform c) c.ParentResized();
-            foreach (var b in UiUtil.Components<UIBehaviour>(gameObject)) UiUtil.Safe(b.OnRectTransformDimensionsChange);
+            foreach (var b in gameObject.GetComponents<UIBehaviour>()) Safe(b.OnRectTransformDimensionsChange);
         }
         void ParentResized()
         {
@@ -229,19 +227,17 @@ namespace UnityEngine
         internal float m_ScaleFactor = 1;
         internal int m_Order = ++s_Count; static int s_Count;
 
-        public Canvas() { UiHooks.Ensure(); s_All.Add(this); RectTransform.s_RootEpoch++; }
+        public Canvas() { s_All.Add(this); RectTransform.s_RootEpoch++; }
 
         RenderMode m_Mode;
         public RenderMode renderMode { get => m_Mode; set { m_Mode = value; RectTransform.s_RootEpoch++; } }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public Camera worldCamera { get; set; }
         public float scaleFactor
         {
-            get { if (!isRootCanvas) return rootCanvas.scaleFactor; if (transform is RectTransform rt) _ = rt.rect; return m_ScaleFactor; }
+            get { var root = rootCanvas; if (!ReferenceEquals(root, this)) return root.scaleFactor; if (transform is RectTransform rt) _ = rt.rect; return m_ScaleFactor; }
             set { m_ScaleFactor = value; RectTransform.s_RootEpoch++; }
         }
-        public bool isRootCanvas { get { for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null && c.enabled) return false; } return true; } }
+        public bool isRootCanvas => ReferenceEquals(rootCanvas, this);
         public Canvas rootCanvas { get { Canvas r = this; for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null && c.enabled) r = c; } return r; } }
 
         public static void ForceUpdateCanvases() => UiRuntime.Update();
@@ -254,13 +250,11 @@ namespace UnityEngine
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public partial class CanvasRenderer : Component
     {
         Color m_Color = Color.white;
-        public bool cull { get; set; }
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
     }

@@ -65,16 +65,14 @@ namespace UnityEngine.UI
             }
         }
 
-        // Interactable unless switched off here or by a CanvasGroup up the tree (ignoreParentGroups stops the walk).
+        // Interactable unless switched off here or by a CanvasGroup up the tree.
         public virtual bool IsInteractable()
         {
             if (!m_Interactable) return false;
             for (var t = transform; t != null; t = t.parent)
             {
                 var g = t.GetComponent<CanvasGroup>();
-                if (g == null || !g.enabled) continue;
-                if (!g.interactable) return false;
-                if (g.ignoreParentGroups) break;
+                if (g != null && g.enabled && !g.interactable) return false;
             }
             return true;
         }
@@ -124,8 +122,7 @@ namespace UnityEngine.UI
         public RectTransform handleRect { get; set; }
         public float minValue { get => m_Min; set { m_Min = value; Set(m_Value, true); } }
         public float maxValue { get => m_Max; set { m_Max = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get; set; }
-        public virtual float value { get => wholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
+        public virtual float value { get => m_Value; set => Set(value, true); }
         public float normalizedValue
         {
             get => Mathf.Approximately(m_Min, m_Max) ? 0 : Mathf.InverseLerp(m_Min, m_Max, value);
@@ -135,7 +132,6 @@ namespace UnityEngine.UI
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_Min, m_Max), Mathf.Max(m_Min, m_Max));
-            if (wholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             int axis = direction == Direction.LeftToRight || direction == Direction.RightToLeft ? 0 : 1;
@@ -167,13 +163,11 @@ namespace UnityEngine.UI
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
-        public int numberOfSteps { get; set; }
         public float size { get => m_Size; set { m_Size = Mathf.Clamp01(value); Visual(); } }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float input, bool notify)
         {
             float v = Mathf.Clamp01(input);
-            if (numberOfSteps > 1) v = Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
             if (m_Value == v) return;
             m_Value = v; Visual();
             if (notify) onValueChanged.Invoke(v);
@@ -194,7 +188,7 @@ namespace UnityEngine.UI
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         public partial class ScrollRectEvent : UnityEvent<Vector2> { }
-        Scrollbar m_H, m_V; Vector2 m_PrevPos; Vector2 m_PrevContent, m_PrevView; bool m_HasPrev;
+        Scrollbar m_V; Vector2 m_PrevPos; Vector2 m_PrevContent, m_PrevView; bool m_HasPrev;
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
@@ -203,7 +197,6 @@ namespace UnityEngine.UI
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1;
         public Vector2 velocity { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Scrollbar verticalScrollbar { get => m_V; set { if (m_V != null) m_V.onValueChanged.RemoveListener(SetV); m_V = value; if (m_V != null) m_V.onValueChanged.AddListener(SetV); } }
@@ -215,12 +208,12 @@ namespace UnityEngine.UI
         public void StopMovement() => velocity = Vector2.zero;
 
         // View and content bounds in the view's space; content smaller than the view is grown around its pivot (Unity's AdjustBounds).
-        void Bounds(out Vector2 vmin, out Vector2 vmax, out Vector2 cmin, out Vector2 cmax)
+        (Vector2 vmin, Vector2 vmax, Vector2 cmin, Vector2 cmax) Bounds()
         {
-            var vr = viewRect; var r = vr.rect; vmin = r.min; vmax = r.max;
-            if (content == null) { cmin = vmin; cmax = vmax; return; }
+            var vr = viewRect; var r = vr.rect; Vector2 vmin = r.min, vmax = r.max;
+            if (content == null) return (vmin, vmax, vmin, vmax);
             var corners = new Vector3[4]; content.GetWorldCorners(corners);
-            cmin = new Vector2(float.MaxValue, float.MaxValue); cmax = new Vector2(float.MinValue, float.MinValue);
+            Vector2 cmin = new Vector2(float.MaxValue, float.MaxValue), cmax = new Vector2(float.MinValue, float.MinValue);
             foreach (var c in corners) { Vector2 p = vr.InverseTransformPoint(c); cmin = Vector2.Min(cmin, p); cmax = Vector2.Max(cmax, p); }
             for (int i = 0; i < 2; i++)
             {
@@ -229,10 +222,12 @@ namespace UnityEngine.UI
                 float center = (cmin[i] + cmax[i]) / 2 - excess * (content.pivot[i] - .5f);
                 cmin[i] = center - vs / 2; cmax[i] = center + vs / 2;
             }
+            return (vmin, vmax, cmin, cmax);
         }
-        float GetNormalized(int axis)
+        float GetNormalized(int axis) => Normalized(Bounds(), axis);
+        static float Normalized((Vector2 vmin, Vector2 vmax, Vector2 cmin, Vector2 cmax) b, int axis)
         {
-            Bounds(out var vmin, out var vmax, out var cmin, out var cmax);
+            var (vmin, vmax, cmin, cmax) = b;
             float vs = vmax[axis] - vmin[axis], cs = cmax[axis] - cmin[axis];
             if (cs <= vs) return vmin[axis] > cmin[axis] + .001f ? 1 : 0;
             return (vmin[axis] - cmin[axis]) / (cs - vs);
@@ -240,7 +235,7 @@ namespace UnityEngine.UI
         void SetNormalized(float value, int axis)
         {
             if (content == null) return;
-            Bounds(out var vmin, out var vmax, out var cmin, out var cmax);
+            var (vmin, vmax, cmin, cmax) = Bounds();
             float hidden = (cmax[axis] - cmin[axis]) - (vmax[axis] - vmin[axis]);
             float delta = vmin[axis] - value * hidden - cmin[axis];
             if (Mathf.Abs(delta) <= .01f) return;
@@ -253,11 +248,11 @@ namespace UnityEngine.UI
             Vector3 d = content.parent != null ? content.parent.InverseTransformVector(viewRect.TransformVector(viewDelta)) : (Vector3)viewDelta;
             content.anchoredPosition += new Vector2(d.x, d.y);
         }
-        Vector2 Offset(Vector2 delta)
+        Vector2 Offset(Vector2 delta, (Vector2 vmin, Vector2 vmax, Vector2 cmin, Vector2 cmax) b)
         {
             var offset = Vector2.zero;
             if (movementType == MovementType.Unrestricted) return offset;
-            Bounds(out var vmin, out var vmax, out var cmin, out var cmax);
+            var (vmin, vmax, cmin, cmax) = b;
             if (horizontal)
             {
                 float maxOff = vmax.x - (cmax.x + delta.x), minOff = vmin.x - (cmin.x + delta.x);
@@ -278,7 +273,7 @@ namespace UnityEngine.UI
             if (vertical && !horizontal) { if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x; delta.x = 0; }
             if (horizontal && !vertical) { if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y; delta.y = 0; }
             delta *= scrollSensitivity;
-            if (movementType != MovementType.Unrestricted) delta += Offset(delta);
+            if (movementType != MovementType.Unrestricted) delta += Offset(delta, Bounds());
             if (!horizontal) delta.x = 0;
             if (!vertical) delta.y = 0;
             if (delta != Vector2.zero) Move(delta);
@@ -287,26 +282,26 @@ namespace UnityEngine.UI
         protected virtual void LateUpdate()
         {
             if (content == null) return;
+            // the bounds are measured once, and again only after a move
+            var b = Bounds();
             if (movementType != MovementType.Unrestricted)
             {
-                var off = Offset(Vector2.zero);
+                var off = Offset(Vector2.zero, b);
                 if (!horizontal) off.x = 0;
                 if (!vertical) off.y = 0;
-                if (off != Vector2.zero) Move(off);
+                if (off != Vector2.zero) { Move(off); b = Bounds(); }
             }
-            Bounds(out var vmin, out var vmax, out var cmin, out var cmax);
-            var pos = content.anchoredPosition; var cs = cmax - cmin; var vs = vmax - vmin;
+            var pos = content.anchoredPosition; var cs = b.cmax - b.cmin; var vs = b.vmax - b.vmin;
             if (m_HasPrev && pos == m_PrevPos && cs == m_PrevContent && vs == m_PrevView) return;
             m_HasPrev = true; m_PrevPos = pos; m_PrevContent = cs; m_PrevView = vs;
-            Bar(m_H, horizontalScrollbarVisibility, 0, vs.x, content.rect.width);
-            Bar(m_V, verticalScrollbarVisibility, 1, vs.y, content.rect.height);
-            onValueChanged.Invoke(normalizedPosition);
+            Bar(m_V, verticalScrollbarVisibility, vs.y, content.rect.height, Normalized(b, 1));
+            onValueChanged.Invoke(new Vector2(Normalized(b, 0), Normalized(b, 1)));
         }
-        void Bar(Scrollbar bar, ScrollbarVisibility visibility, int axis, float viewSize, float contentSize)
+        void Bar(Scrollbar bar, ScrollbarVisibility visibility, float viewSize, float contentSize, float normalized)
         {
             if (bar == null) return;
             bar.size = contentSize > 0 ? Mathf.Clamp01(viewSize / contentSize) : 1;
-            bar.SetValueWithoutNotify(GetNormalized(axis));
+            bar.SetValueWithoutNotify(normalized);
             if (visibility != ScrollbarVisibility.Permanent)
             {
                 bool show = contentSize > viewSize + .01f;

@@ -100,7 +100,7 @@ namespace TMPro
             s ??= "";
             int n = s.Length; var r = new Result { x = new float[n], w = new float[n], line = new int[n] };
             float extra = em * charSpacing * .01f;
-            for (int i = 0; i < n; i++) r.w[i] = Advance(s[i], em) + (Advance(s[i], em) > 0 ? extra : 0);
+            for (int i = 0; i < n; i++) { float a = Advance(s[i], em); r.w[i] = a + (a > 0 ? extra : 0); }
             bool wrap = !float.IsInfinity(wrapWidth) && !float.IsNaN(wrapWidth);
             float limit = wrapWidth + .001f;
             int ln = 0; float cx = 0;
@@ -333,13 +333,10 @@ namespace TMPro
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public partial class SubmitEvent : UnityEvent<string> { }
         public partial class OnChangeEvent : UnityEvent<string> { }
-        public partial class SelectionEvent : UnityEvent<string> { }
 
         string m_Text = ""; TMP_Text m_TextComponent; Graphic m_Placeholder; TMP_FontAsset m_Font; bool m_SelectAll;
 
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public RectTransform textViewport { get; set; }
         public TMP_Text textComponent { get => m_TextComponent; set { m_TextComponent = value; Refresh(); } }
@@ -353,8 +350,6 @@ namespace TMPro
         public LineType lineType { get; set; }
         public int characterLimit { get; set; }
         public bool richText { get; set; } = true;
-        public bool readOnly { get; set; }
-        public bool onFocusSelectAll { get; set; } = true;
         public bool isFocused { get; private set; }
         public bool multiLine => lineType != LineType.SingleLine;
         public string text { get => m_Text; set => Set(value, true); }
@@ -390,8 +385,8 @@ namespace TMPro
 
         public void ActivateInputField()
         {
-            if (!IsActive() || !IsInteractable() || readOnly || isFocused) return;
-            isFocused = true; m_SelectAll = onFocusSelectAll;
+            if (!IsActive() || !IsInteractable() || isFocused) return;
+            isFocused = true; m_SelectAll = true;
         }
         public void DeactivateInputField(bool clearSelection = false)
         {
@@ -407,8 +402,8 @@ namespace TMPro
             m_SelectAll = false;
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
-        public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); ActivateInputField(); }
-        public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); onDeselect.Invoke(m_Text); }
+        public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
+        public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
     }
 }

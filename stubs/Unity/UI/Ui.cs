@@ -29,16 +29,13 @@ namespace UnityEngine.StandIn
             {
                 var raycaster = canvas.GetComponent<GraphicRaycaster>();
                 if (raycaster == null || !raycaster.isActiveAndEnabled) continue;
-                var cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
                 var drawn = canvas.GetComponentsInChildren<Graphic>();
                 for (int i = drawn.Length - 1; i >= 0; i--)
                 {
                     var g = drawn[i];
                     if (!g.raycastTarget || !g.isActiveAndEnabled) continue;
-                    var cr = g.GetComponent<CanvasRenderer>();
-                    if (cr != null && cr.cull) continue;
-                    if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, cam)) continue;
-                    bool valid; try { valid = g.Raycast(screen, cam); } catch (Exception e) { Debug.LogException(e); valid = false; }
+                    if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, screen, null)) continue;
+                    bool valid; try { valid = g.Raycast(screen, null); } catch (Exception e) { Debug.LogException(e); valid = false; }
                     if (!valid) continue;
                     hits.Add(new RaycastResult { gameObject = g.gameObject, module = raycaster, depth = i, sortingOrder = canvas.sortingOrder, index = hits.Count, screenPosition = screen, worldPosition = new Vector3(screen.x, screen.y, 0) });
                 }
@@ -48,11 +45,10 @@ namespace UnityEngine.StandIn
 
         internal static bool PointerOverUi(Vector2 screen) => Raycast(screen).Count > 0;
 
-        static string Clean(string s, bool rich) => (rich ? TextMetrics.Strip(s, out _) : s ?? "").Trim();
         static string TextOf(Component c) => c switch
         {
-            TMP_Text t => Clean(t.text, t.richText),
-            Text t => Clean(t.text, t.supportRichText),
+            TMP_Text t => t.Visible.Trim(),
+            Text t => t.Visible.Trim(),
             _ => ""
         };
         static List<string> Texts(GameObject root)
@@ -61,7 +57,7 @@ namespace UnityEngine.StandIn
             Walk(root.transform, t =>
             {
                 if (Hidden(t)) return false;
-                foreach (var g in UiUtil.Components<Graphic>(t.gameObject))
+                foreach (var g in t.gameObject.GetComponents<Graphic>())
                     if ((g is TMP_Text || g is Text) && g.isActiveAndEnabled) { var s = TextOf(g); if (s.Length > 0) list.Add(s); }
                 return true;
             });
@@ -124,7 +120,7 @@ namespace UnityEngine.StandIn
                 {
                     if (found != null) return false;
                     if (t.gameObject.name == name && (!reachableOnly || Reachable(t)))
-                        found = UiUtil.Components<Component>(t.gameObject).FirstOrDefault(c => c is IPointerClickHandler && (c is not Behaviour b || b.isActiveAndEnabled));
+                        found = (Component)ExecuteEvents.Handlers<IPointerClickHandler>(t.gameObject).FirstOrDefault();
                     return found == null;
                 });
                 if (found != null) return found;
@@ -174,16 +170,8 @@ namespace UnityEngine.StandIn
                 {
                     if (Hidden(t)) return false;
                     var s = t.GetComponent<Selectable>();
-                    if (s != null && s.isActiveAndEnabled)
-                    {
-                        sb.Append('[').Append(t.gameObject.name).Append(']');
-                        var label = Flat(Label(s));
-                        if (label.Length > 0) sb.Append(' ').Append(label);
-                        sb.Append('\n');
-                        ShowControls(t, sb);
-                        return false;
-                    }
-                    foreach (var g in UiUtil.Components<Graphic>(t.gameObject))
+                    if (s != null && s.isActiveAndEnabled) { ShowControls(t, sb); return false; }
+                    foreach (var g in t.gameObject.GetComponents<Graphic>())
                     {
                         if (!(g is TMP_Text || g is Text) || !g.isActiveAndEnabled || g.color.a <= 0) continue;
                         var text = TextOf(g);
@@ -194,21 +182,20 @@ namespace UnityEngine.StandIn
                 });
             return sb.ToString();
         }
-        // Controls nested inside a control are listed too; their texts are the outer control's label.
-        static void ShowControls(Transform parent, StringBuilder sb)
+        // A control, and the controls nested inside it too; their texts are the outer control's label.
+        static void ShowControls(Transform control, StringBuilder sb)
         {
-            for (int i = 0; i < parent.childCount; i++)
-                Walk(parent.GetChild(i), t =>
+            Walk(control, t =>
+            {
+                if (Hidden(t)) return false;
+                var s = t.GetComponent<Selectable>();
+                if (s != null && s.isActiveAndEnabled)
                 {
-                    if (Hidden(t)) return false;
-                    var s = t.GetComponent<Selectable>();
-                    if (s != null && s.isActiveAndEnabled)
-                    {
-                        var label = Flat(Label(s));
-                        sb.Append('[').Append(t.gameObject.name).Append(']').Append(label.Length > 0 ? " " + label : "").Append('\n');
-                    }
-                    return true;
-                });
+                    var label = Flat(Label(s));
+                    sb.Append('[').Append(t.gameObject.name).Append(']').Append(label.Length > 0 ? " " + label : "").Append('\n');
+                }
+                return true;
+            });
         }
         static string Flat(string s) => s.Replace("\r", "").Replace("\n", " / ");
     }
