@@ -22,7 +22,7 @@ namespace DralaRo
             while (land.MoveNext()) yield return land.Current;
             Landscape.SetSeason(save.month);
             Landscape.SurfacePlan = new BridgeSurfacePlan(save, Landscape);
-            paths = StudyRules.Paths(save); walkGraph = FloorRules.Graph(save, true); entrances = FloorRules.Entrances(save);
+            walkGraph = FloorRules.Graph(save, true); entrances = FloorRules.Entrances(save, walkGraph, out var reachable); paths = FloorRules.OnFloor(reachable, 0);
             yield return null;
 
             for (var floor = 0; floor < StudyRules.Floors; floor++)

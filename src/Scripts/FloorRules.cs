@@ -13,7 +13,7 @@ public static class FloorRules {
     // A roofed building carries the floor above it.
     public static bool Roofed(Building b)=>!Outdoor(b.kind)&&!GuestRoomRules.HasOwnRoof(b.kind);
     public static IEnumerable<Vector3Int> Occupied(Building b){for(int y=b.floor;y<b.floor+b.Storeys;y++)for(int z=b.z;z<b.z+b.H;z++)for(int x=b.x;x<b.x+b.W;x++)yield return new Vector3Int(x,y,z);}
-    public static HashSet<Vector2Int> OnFloor(HashSet<Vector3Int> cells,int floor)=>cells.Where(c=>c.y==floor).Select(c=>new Vector2Int(c.x,c.z)).ToHashSet();
+    public static HashSet<Vector2Int> OnFloor(IEnumerable<Vector3Int> cells,int floor)=>cells.Where(c=>c.y==floor).Select(c=>new Vector2Int(c.x,c.z)).ToHashSet();
     public static Vector3 Point(Vector3Int cell)=>StudyWorld.Position(cell.x,cell.z)+Vector3.up*(cell.y*StudyRules.FloorHeight);
     public static bool CanReach(HashSet<Vector3Int> reachable,Vector3Int cell)=>reachable.Contains(cell);
 
@@ -44,8 +44,8 @@ public static class FloorRules {
         if(walking)foreach(var l in RopewayRules.Links(s,new HashSet<Vector3Int>(g.Keys)))Link(l.from,l.to);
         return g;
     }
-    // Walking steps from the inn's genkan and the town's entry road.
-    static Dictionary<Vector3Int,int> Steps(StudySave s){var g=Graph(s,true);var steps=new Dictionary<Vector3Int,int>();var q=new Queue<Vector3Int>();
+    // Walking steps from the inn's genkan and the town's entry road, over the given walking graph or a fresh one.
+    static Dictionary<Vector3Int,int> Steps(StudySave s,Dictionary<Vector3Int,List<Vector3Int>> g=null){g??=Graph(s,true);var steps=new Dictionary<Vector3Int,int>();var q=new Queue<Vector3Int>();
         foreach(var r in new[]{Genkan,TownAccess.Root(s)})if(g.ContainsKey(r)&&steps.TryAdd(r,0))q.Enqueue(r);
         while(q.Count>0){var c=q.Dequeue();foreach(var n in g[c])if(steps.TryAdd(n,steps[c]+1))q.Enqueue(n);}
         return steps;}
@@ -66,7 +66,10 @@ public static class FloorRules {
         var best=Fronts(b).Where(steps.ContainsKey).OrderBy(c=>steps[c]).ThenBy(c=>c.y).ThenBy(c=>c.x).ThenBy(c=>c.z).ToArray();
         door=best.FirstOrDefault();return best.Length>0;}
     public static bool TryEntrance(StudySave s,Building b,out Vector3Int door)=>Door(b,Steps(s),out door);
-    public static Dictionary<int,Vector3Int> Entrances(StudySave s){var steps=Steps(s);var doors=new Dictionary<int,Vector3Int>();
+    public static Dictionary<int,Vector3Int> Entrances(StudySave s)=>Entrances(s,Graph(s,true),out _);
+    // For a caller holding the walking graph: one search gives both the reachable cells and the entrances.
+    public static Dictionary<int,Vector3Int> Entrances(StudySave s,Dictionary<Vector3Int,List<Vector3Int>> graph,out ICollection<Vector3Int> reachable){
+        var steps=Steps(s,graph);reachable=steps.Keys;var doors=new Dictionary<int,Vector3Int>();
         foreach(var b in s.buildings)if(!Walkable(b.kind)&&!TownAmenities.IsLandscape(b.kind)&&b.kind!=BuildingKind.Stairs&&Door(b,steps,out var d))doors[b.id]=d;
         return doors;}
     // Landscape needs no access; stairs and lifts count once the walk reaches them; anything else needs a reachable cell beside it.

@@ -11,15 +11,17 @@ namespace DralaRo
         readonly Dictionary<Transform, (Vector3 position, Quaternion rotation)> rest = new();
 
         public void Track(Transform t) => rest[t] = (t.localPosition, t.localRotation);
+        // 覚えていない部品(荷台)は最初に動かす時の位置を静止位置にする。
+        (Vector3 position, Quaternion rotation) Rest(Transform t) { if (!rest.ContainsKey(t)) Track(t); return rest[t]; }
 
         void LateUpdate()
         {
             float time = Time.unscaledTime, shuttle = Mathf.SmoothStep(0, 1, Mathf.PingPong(time * .18f, 1));
-            if (carriage != null && rest.TryGetValue(carriage, out var c)) carriage.localPosition = c.position + Vector3.forward * travel * shuttle;
-            if (lift != null) { if (!rest.ContainsKey(lift)) Track(lift); lift.localPosition = rest[lift].position + Vector3.up * .96f * Mathf.SmoothStep(0, 1, Mathf.PingPong(time * .31f, 1)); }
-            if (load != null && rest.TryGetValue(load, out var l)) load.localPosition = l.position + Vector3.forward * beltTravel * Mathf.Repeat(time * .22f, 1);
-            if (dockRobot != null && rest.TryGetValue(dockRobot, out var r)) dockRobot.localPosition = r.position + Vector3.back * .45f * Mathf.SmoothStep(0, 1, Mathf.PingPong(time * .15f, 1));
-            if (arm != null && rest.TryGetValue(arm, out var a)) arm.localRotation = a.rotation * Quaternion.Euler(0, Mathf.Sin(time * .7f) * 40, 0);
+            if (carriage != null) carriage.localPosition = Rest(carriage).position + Vector3.forward * travel * shuttle;
+            if (lift != null) lift.localPosition = Rest(lift).position + Vector3.up * .96f * Mathf.SmoothStep(0, 1, Mathf.PingPong(time * .31f, 1));
+            if (load != null) load.localPosition = Rest(load).position + Vector3.forward * beltTravel * Mathf.Repeat(time * .22f, 1);
+            if (dockRobot != null) dockRobot.localPosition = Rest(dockRobot).position + Vector3.back * .45f * Mathf.SmoothStep(0, 1, Mathf.PingPong(time * .15f, 1));
+            if (arm != null) arm.localRotation = Rest(arm).rotation * Quaternion.Euler(0, Mathf.Sin(time * .7f) * 40, 0);
         }
     }
 }

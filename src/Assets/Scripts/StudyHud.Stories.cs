@@ -30,6 +30,8 @@ namespace DralaRo
 
         // ---------------- Construction reactions ----------------
 
+        float reactionHeight; // 札の高さ。幅・文字の大きさ・行が変わったときだけ測り直す。
+
         // 初めて建てた施設への、夏希と琴音のひとこと。建てた順に一行ずつ、操作を妨げない札で出す。
         public void QueueConstructionReaction(BuildingKind kind)
         {
@@ -83,11 +85,11 @@ namespace DralaRo
                 reactionWidth = width; reactionPoints = StudyPreferences.DialoguePoints; reactionText.fontSize = reactionPoints;
                 reactionName.rectTransform.offsetMin = new Vector2(reactionInset, -34);
                 reactionText.rectTransform.offsetMin = new Vector2(reactionInset, 10);
+                reactionHeight = Mathf.Max(107f, reactionText.GetPreferredValues(reactionText.text, width - reactionInset - 20f, float.PositiveInfinity).y + 58f);
             }
-            float height = Mathf.Max(107f, reactionText.GetPreferredValues(reactionText.text, width - reactionInset - 20f, float.PositiveInfinity).y + 58f);
             float bottom = BusinessSubtitleBusy && businessSubtitle != null && businessSubtitle.gameObject.activeSelf ? businessSubtitle.offsetMax.y + 12f : 195f;
             reactionPanel.offsetMin = new Vector2(-width / 2f, bottom);
-            reactionPanel.offsetMax = new Vector2(width / 2f, bottom + height);
+            reactionPanel.offsetMax = new Vector2(width / 2f, bottom + reactionHeight);
             reactionPanel.SetAsLastSibling();
             reactionSeconds -= Time.unscaledDeltaTime;
             if (reactionSeconds <= 0f) NextConstructionReaction();

@@ -140,11 +140,11 @@ namespace DralaRo {
       int zoomDirection=(StudyKeyBindings.Held(StudyCommand.ZoomOut)?1:0)-(StudyKeyBindings.Held(StudyCommand.ZoomIn)?1:0);
       if(zoomDirection!=0) Zoom(zoomDirection*zoom*Time.unscaledDeltaTime*StudyPreferences.Zoom);   // 注視点は変えず、ズームだけなめらかに増減する
     }
+    // Windowsで機種ごとの範囲を保つ設定では1段が120になるため、段数へ揃えてから指数でズームする。
+    public static float WheelNotch=>(Application.platform==RuntimePlatform.WindowsEditor||Application.platform==RuntimePlatform.WindowsPlayer)&&
+      InputSystem.settings.scrollDeltaBehavior==InputSettings.ScrollDeltaBehavior.KeepPlatformSpecificInputRange?120f:1f;
     public void WheelZoom(float delta) {
-      // Windowsで機種ごとの範囲を保つ設定では1段が120になるため、段数へ揃えてから指数でズームする。
-      float notch=(Application.platform==RuntimePlatform.WindowsEditor||Application.platform==RuntimePlatform.WindowsPlayer)&&
-        InputSystem.settings.scrollDeltaBehavior==InputSettings.ScrollDeltaBehavior.KeepPlatformSpecificInputRange?120f:1f;
-      zoom=Mathf.Clamp(zoom*Mathf.Exp(-Mathf.Clamp(delta/notch,-6,6)*0.15f*StudyPreferences.Zoom*
+      zoom=Mathf.Clamp(zoom*Mathf.Exp(-Mathf.Clamp(delta/WheelNotch,-6,6)*0.15f*StudyPreferences.Zoom*
         (StudyPreferences.InvertZoom?-1:1)),9,120);
       CameraPose();
     }

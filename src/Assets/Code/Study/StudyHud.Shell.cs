@@ -28,7 +28,6 @@ namespace DralaRo {
 			var report = LatestOperatingReport;
 			receptionOccupancy.text = report == null ? "営業実績はまだありません" : $"{StudyRules.Date(report.month)}　稼働 {report.occupancy}%　{report.nights:#,0}人泊";
 			receptionAction.interactable = !StudyLoading.Active;
-			RefreshReceptionGoal();
 		}
 
 		void TickReception() {
@@ -60,9 +59,9 @@ namespace DralaRo {
 			if (!receptionGoal) return;
 			var s = game.Save;
 			if (SurvivalRules.Active(s)) { RefreshSurvivalGoal(receptionGoalCaption); return; }
-			var review = InnCompetition.Review(s);
 			receptionGoalCaption.text = s.sandbox ? "参考採点（自由建築）" : "山里温泉品評会";
 			bool scored = s.history.Any(r => r.assessment?.Valid == true);
+			var review = scored ? InnCompetition.Review(s) : null;
 			leagueBadge.text = scored ? LeagueRank(review, review.Player) + $" <size=16>/ {review.entries.Count}軒</size>" : "営業後に採点";
 			leagueForecast.text = scored ? $"{InnCompetition.ReviewName(review)}　{review.Player.Total}点 / 600点" : "6部門・総合600点で競います";
 			int next = InnCompetition.NextReview(s);
@@ -101,7 +100,7 @@ namespace DralaRo {
 			tutorialActionLabel = tutorialAction.GetComponentInChildren<TextMeshProUGUI>();
 			tutorialShowSite = Button("TutorialShowSite", tutorialCard, "場所を映す", Vector2.zero, new Vector2(.5f, 0), new Vector2(12, 56), new Vector2(-4, 88), ShowTutorialSite);
 			tutorialShowSite.gameObject.SetActive(false);
-			tutorialFocus = Rect("TutorialFocus", root, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
+			tutorialFocus = Rect("TutorialFocus", root, new Vector2(.5f, .5f), new Vector2(.5f, .5f), Vector2.zero, Vector2.zero);
 			tutorialFocus.gameObject.AddComponent<CanvasRenderer>(); tutorialFocus.gameObject.AddComponent<StudyTutorialOutline>().color = Gold;
 			tutorialMetricFocus = Rect("TutorialMetricFocus", root, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
 			tutorialMetricFocus.gameObject.AddComponent<CanvasRenderer>(); tutorialMetricFocus.gameObject.AddComponent<StudyTutorialOutline>().color = Gold;
@@ -132,7 +131,6 @@ namespace DralaRo {
 
 		void RefreshAll() {
 			Refresh();
-			RefreshTutorialHud();
 		}
 	}
 }

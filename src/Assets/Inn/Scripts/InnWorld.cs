@@ -118,8 +118,7 @@ namespace MountainInn
             if (!game.Hud.BlocksWorld && mouse != null && !(EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()))
             {
                 float y = mouse.scroll.ReadValue().y;
-                float notch = (Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.WindowsPlayer) && InputSystem.settings.scrollDeltaBehavior == InputSettings.ScrollDeltaBehavior.KeepPlatformSpecificInputRange ? 120 : 1;
-                if (y != 0) { zoom = Mathf.Clamp(zoom - y / notch * .65f, 8.3f, 15.5f); UpdateCamera(); }
+                if (y != 0) { zoom = Mathf.Clamp(zoom - y / DralaRo.StudyWorld.WheelNotch * .65f, 8.3f, 15.5f); UpdateCamera(); }
                 if (mouse.leftButton.wasPressedThisFrame && Physics.Raycast(cam.ScreenPointToRay(mouse.position.ReadValue()), out RaycastHit hit, 200)) { InnPlot plot = hit.collider.GetComponentInParent<InnPlot>(); if (plot != null) game.Pick(plot.index); }
             }
             if (!game.Hud.BlocksWorld && keys != null) { if (keys.qKey.isPressed) { yaw -= Time.unscaledDeltaTime * 40; UpdateCamera(); } if (keys.eKey.isPressed) { yaw += Time.unscaledDeltaTime * 40; UpdateCamera(); } }

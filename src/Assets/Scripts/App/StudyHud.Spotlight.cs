@@ -41,6 +41,7 @@ void CreateTutorialSpotlight(){
 tutorialShade=Rect("TutorialShade",root,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero).gameObject.AddComponent<StudyTutorialShade>();
 tutorialShade.color=new Color(.03f,.08f,.07f,.46f);tutorialShade.raycastTarget=true;
 tutorialShade.gameObject.SetActive(false);}
+static readonly Vector3[] GuideTileOffsets={new Vector3(-1.15f,0,-1.15f),new Vector3(-1.15f,0,1.15f),new Vector3(1.15f,0,1.15f),new Vector3(1.15f,0,-1.15f)};
 void UpdateTutorialSpotlight(TutorialStep step,bool visible){
 if(StudyLoading.Active||StudyPrologue.GameplayBlocked||game.World==null||game.World.OfficeViewActive||game.Phase==StudyPhase.Title){HideTutorialSpotlight();return;}
 bool modalOpen=ModalOpen;
@@ -55,21 +56,20 @@ shade.BeginFrame();
 if(!modalOpen&&tutorialCard&&tutorialCard.gameObject.activeInHierarchy)shade.Window(ShadeRect(tutorialCard),true);
 if(modalOpen)shade.Window(ShadeRect((RectTransform)tutorialModalExit.transform),true);
 Button target=focus==null?null:(modalOpen?modal:root).GetComponentsInChildren<Button>().FirstOrDefault(b=>b.name==focus&&b.gameObject.activeInHierarchy);
-if(target!=null)shade.Window(ShadeRect((RectTransform)target.transform),true);
+Rect targetRect=target!=null?ShadeRect((RectTransform)target.transform):default;
+if(target!=null)shade.Window(targetRect,true);
 if(modalOpen&&tutorialCatalogueHint&&tutorialCatalogueHint.gameObject.activeInHierarchy)shade.Window(ShadeRect(tutorialCatalogueHint.rectTransform),false);
 tutorialFocusButton=target;tutorialFocusName=target!=null?focus:null;
 guidePlot=plot;
 if(plot.HasValue){
 var plan=game.TutorialGuide.Plan;var cam=game.World.Camera;var center=StudyWorld.Position(plot.Value.x,plot.Value.y);
 center.y=game.World.Interior?.13f+plan.floor*2.8f:game.World.Landscape.Height(center.x,center.z);
-Vector3[] offsets={new Vector3(-1.15f,0,-1.15f),new Vector3(-1.15f,0,1.15f),new Vector3(1.15f,0,1.15f),new Vector3(1.15f,0,-1.15f)};
-for(int i=0;i<4;i++){Vector3 screen=cam.WorldToScreenPoint(center+offsets[i]);
+for(int i=0;i<4;i++){Vector3 screen=cam.WorldToScreenPoint(center+GuideTileOffsets[i]);
 RectTransformUtility.ScreenPointToLocalPointInRectangle(shade.rectTransform,screen,null,out guideTile[i]);}
 shade.Tile(guideTile);}
 shade.EndFrame();
 if(tutorialFocus){tutorialFocus.gameObject.SetActive(target!=null);
-if(target!=null){var r=ShadeRect((RectTransform)target.transform);tutorialFocus.anchorMin=tutorialFocus.anchorMax=tutorialFocus.pivot=new Vector2(.5f,.5f);
-tutorialFocus.position=shade.rectTransform.TransformPoint(r.center);tutorialFocus.sizeDelta=r.size;var outline=tutorialFocus.GetComponent<Graphic>();if(outline)outline.raycastTarget=false;}}}
+if(target!=null){tutorialFocus.position=shade.rectTransform.TransformPoint(targetRect.center);tutorialFocus.sizeDelta=targetRect.size;}}}
 void ShowTutorialSite(){
 var plan=game.TutorialGuide?.Plan;if(plan==null)return;
 tutorialSitePrepared=true;

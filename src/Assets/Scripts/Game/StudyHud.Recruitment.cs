@@ -22,9 +22,8 @@ public sealed partial class StudyHud : MonoBehaviour {
     IEnumerator RecruitmentTask(){
         ReadRecruitmentSalary();
         recruitmentDraft.monthlyWage=RecruitmentRules.ClampWage(game.Save,recruitmentDraft.monthlyWage);
-        RecruitmentTerms terms=RecruitmentRules.Normalize(recruitmentDraft);
         yield return null;
-        if(!game.SetRecruitmentTerms(terms))throw new InvalidOperationException(game.SaveError??"営業前に事務室で更新できます。");
+        if(!game.SetRecruitmentTerms(recruitmentDraft))throw new InvalidOperationException(game.SaveError??"営業前に事務室で更新できます。");
         recruitmentDraft=RecruitmentRules.Current(game.Save);
     }
 }}

@@ -40,11 +40,10 @@ public sealed partial class StudyHud : MonoBehaviour {
         Text("NewsNote",m,"記事は本作の架空の紙面です（史実の記事は独自要約）。",Vector2.zero,new(1,0),new(24,62),new(-24,92),14,Muted,TextAlignmentOptions.MidlineLeft);
         Button("CloseNews",m,game.Phase==StudyPhase.Results?"月末帳簿へ戻る":game.Phase==StudyPhase.Ending?"結果へ戻る":"街へ戻る",new(.5f,0),new(.5f,0),new(-190,14),new(190,58),CloseNews,true,Gold);
         Canvas.ForceUpdateCanvases();newsList.GetComponentInParent<ScrollRect>().verticalNormalizedPosition=reading?newsPosition:1;
-        RefreshNewsBadge();
     }
     void ReadNewsArticle(InnArticle a) {
         if(newsList!=null)newsPosition=newsList.GetComponentInParent<ScrollRect>().verticalNormalizedPosition;
-        if(InnNews.MarkRead(game.Save,a.id))game.SaveNow();
+        if(InnNews.MarkRead(game.Save,a.id)){game.SaveNow();RefreshNewsBadge();}
         int month=newsMonth,category=newsCategory;
         var m=Modal(a.title,1060,800);newsOpen=true;newsReading=true;newsMonth=month;newsCategory=category;
         Text("ArticleLabel",m,$"{JapanEconomy.Current(game.Save,a.month).Date}　{InnNews.Categories[Mathf.Clamp(a.category,0,InnNews.Categories.Length-1)]}　{a.label}",new(0,1),Vector2.one,new(28,-108),new(-28,-74),16,Muted,TextAlignmentOptions.TopLeft);
@@ -55,7 +54,6 @@ public sealed partial class StudyHud : MonoBehaviour {
         Button("CloseArticle",m,"紙面へ戻る",new(.5f,0),new(.5f,0),new(-190,30),new(190,82),CloseNews,true,Gold);
         if(a.key=="market")Button("ArticleMarket",m,"外部市場を見る →",new(1,0),new(1,0),new(-300,30),new(-28,82),()=>{marketFromNews=true;ShowMarket();},true);
         else if(a.category==3)Button("ArticleGuide",m,"全国旅館名鑑へ →",new(1,0),new(1,0),new(-300,30),new(-28,82),()=>ShowNationalGuide(true),true);
-        RefreshNewsBadge();
     }
     void NewsMonthRow(RectTransform parent,MonthReport r) {
         r=RecordedReport(r);if(r==null||r.month>NewsCurrent)return;
@@ -103,7 +101,7 @@ public sealed partial class StudyHud : MonoBehaviour {
         economyOpen=false;
         if(marketFromNews){marketFromNews=false;ShowNews(newsMonth,newsCategory,true);return;}
         if(ReturnToMenuCaller())return;
-        if(game.Phase==StudyPhase.Results)ShowResults(game.Pending??game.Last);else if(game.Phase==StudyPhase.Ending)ShowEnding();else CloseModal();
+        ReturnFromInfo();
     }
     void MarketMonthRow(RectTransform parent,MonthReport r) {
         r=RecordedReport(r);if(r?.market?.Valid!=true)return;var x=r.market;
