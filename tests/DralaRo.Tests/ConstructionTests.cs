@@ -12,8 +12,6 @@ namespace DralaRo.Tests
     // selection card, the footer's rate sheet and upper-floor check, and the view bar.
     public sealed class ConstructionTests
     {
-        // 建てる (key B) → the catalogue card → この施設を建てる.
-        static void Choose(Player p, string item) { p.Key("B"); p.Seconds(.25f); Click(p, item); Click(p, "PlaceFacility"); }
         static Building At(int x, int z, int floor = 0) => StudyRules.At(Game.Save, x, z, floor);
 
         [Fact]
@@ -93,8 +91,7 @@ namespace DralaRo.Tests
         public void FireDamagedFacilityIsRepairedFromItsCardAndADamagedOneRemovedForNothing()
         {
             // No fire breaks out on cue: the town is saved after month 1 with its tea house and public bath burnt.
-            string data = Path.Combine(Path.GetTempPath(), "dralaro-tests", System.Guid.NewGuid().ToString("N"));
-            System.Environment.SetEnvironmentVariable("STANDIN_DATA", data);
+            string data = UseData();
             StudySave s = StudySave.New(7);
             DifficultyPresets.Configure(s, EconomyDifficulty.Relaxed); StoryRules.StartNew(s);
             s.month = 1;
@@ -105,7 +102,7 @@ namespace DralaRo.Tests
 
             Player p = Boot(data);
             Click(p, "Continue"); Click(p, "SaveRecordAction");
-            Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the saved town");
+            Planning(p, "the saved town");
             long cash = Game.Save.cash;
             PickCell(p, tea.x, tea.z);
             Assert.Contains("現在：火災休業中・修繕が必要", p.Show());

@@ -15,24 +15,22 @@ namespace DralaRo.Tests
         static Building Hold(BuildingKind kind)
         {
             StudySave s = Game.Save;
-            for (int r = 0; r < 40; r++)
-                for (int x = 5 - r; x <= 5 + r; x++)
-                    for (int z = 4 - r; z <= 4 + r; z++)
-                        foreach (bool rotated in new[] { false, true })
-                        {
-                            if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) != r || !StudyRules.Inside(x, z)) continue;
-                            var b = new Building { id = s.nextBuilding, kind = kind, x = x, z = z, rotated = rotated };
-                            if (!FloorRules.CanBuild(s, b, out _) || !MoreGuestFacilities.CanSite(s, b, out _) || !InnExpansion.CanSite(s, b, out _)) continue;
-                            s.buildings.Add(b);
-                            if (StudyRules.Connected(s).Contains(b)) { s.nextBuilding++; Game.World.Rebuild(); Game.Hud.Refresh(); return b; }
-                            s.buildings.Remove(b);
-                        }
+            foreach (Vector2Int at in Rings(40))
+                foreach (bool rotated in new[] { false, true })
+                {
+                    if (!StudyRules.Inside(at.x, at.y)) continue;
+                    var b = new Building { id = s.nextBuilding, kind = kind, x = at.x, z = at.y, rotated = rotated };
+                    if (!FloorRules.CanBuild(s, b, out _) || !MoreGuestFacilities.CanSite(s, b, out _) || !InnExpansion.CanSite(s, b, out _)) continue;
+                    s.buildings.Add(b);
+                    if (StudyRules.Connected(s).Contains(b)) { s.nextBuilding++; Game.World.Rebuild(); Game.Hud.Refresh(); return b; }
+                    s.buildings.Remove(b);
+                }
             throw new Xunit.Sdk.XunitException("no site joins a " + kind);
         }
 
         static void SettleMonth(Player p)
         {
-            Click(p, "StartAndSettleMonth");
+            ToResults(p);
             Until(p, () => Game.Phase == StudyPhase.Results && Game.Hud.ModalOpen, "the month-end report");
         }
 

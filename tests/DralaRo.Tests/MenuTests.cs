@@ -29,17 +29,17 @@ namespace DralaRo.Tests
 
             Click(p, "MenuSave"); Click(p, "SaveRecordAction"); Settled(p, "the manual save");
             Assert.Contains("スロット 01 に保存しました。", p.Show());
-            Assert.Equal(0, StudyStorage.DecodeValidated(File.ReadAllText(StudySaveLibrary.ManualPath(1))).month);
+            Assert.Equal(0, StudyStorage.ReadValidated(StudySaveLibrary.ManualPath(1)).month);
             p.Key("Escape"); p.Seconds(.25f);
 
-            Click(p, "StartAndSettleMonth"); Until(p, () => Game.Phase == StudyPhase.Results, "the first month's results");
-            Click(p, "NextMonth"); Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the second month");
+            ToResults(p);
+            Click(p, "NextMonth"); Planning(p, "the second month");
             Assert.Equal(1, Game.Save.month);
             p.Key("F5"); p.Seconds(.25f);
             Click(p, "SaveSlot0"); Click(p, "SaveRecordAction");
             Assert.Contains("この枠を上書きしますか？", p.Show());
             Click(p, "ConfirmSaveRecord"); Settled(p, "the overwrite");
-            Assert.Equal(1, StudyStorage.DecodeValidated(File.ReadAllText(StudySaveLibrary.ManualPath(1))).month);
+            Assert.Equal(1, StudyStorage.ReadValidated(StudySaveLibrary.ManualPath(1)).month);
             p.Key("Escape"); p.Seconds(.25f);
 
             p.Key("Escape"); p.Seconds(.25f);
@@ -52,10 +52,10 @@ namespace DralaRo.Tests
             Assert.Contains("1年目 5月", p.Show());
             Click(p, "ManageSaveRecords"); Click(p, "RecoverRecord"); Click(p, "ConfirmSaveRecord");
             Assert.Contains("復元しました。", p.Show());
-            Assert.Equal(0, StudyStorage.DecodeValidated(File.ReadAllText(StudySaveLibrary.ManualPath(1))).month);
+            Assert.Equal(0, StudyStorage.ReadValidated(StudySaveLibrary.ManualPath(1)).month);
             Click(p, "SaveRecordAction");
             Assert.Contains("この記録から再開しますか？", p.Show());
-            Click(p, "ConfirmSaveRecord"); Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the loaded town");
+            Click(p, "ConfirmSaveRecord"); Planning(p, "the loaded town");
             Assert.Equal(0, Game.Save.month);
             Assert.Equal(0, StudyStorage.Load().month);
         }
@@ -74,7 +74,7 @@ namespace DralaRo.Tests
             Game.LoadGame();
             p.Seconds(.25f);
             Assert.Contains("読み込めませんでした", p.Show());
-            Click(p, "RestoreBackup"); Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the restored town");
+            Click(p, "RestoreBackup"); Planning(p, "the restored town");
             Assert.Contains("1年目 4月", p.Show());
             Assert.Equal(Game.Save.townId, StudyStorage.Load().townId);
         }

@@ -14,14 +14,6 @@ namespace DralaRo.Tests
     // the full edition's ending is reached from behind the trial's check, as the game's ending-dialogue check does.
     public sealed class MonthTests
     {
-        static Player ToResults(Player p, string button = "StartAndSettleMonth")
-        {
-            int month = Game.Save.month;
-            Click(p, button);
-            Until(p, () => Game.Phase == StudyPhase.Results && Game.Save.month == month + 1, "the month-end report");
-            return p;
-        }
-
         // Opens a control and checks its screen, then leaves it by the named way back and checks the report is there again.
         static void Visit(Player p, string open, string shows, string back)
         {
@@ -164,9 +156,8 @@ namespace DralaRo.Tests
             Until(p, () => Named("ReportSpeaker") == "夏希 ／ 開業の日", "the opening subtitle");
             Assert.Contains("reception-practice", Game.Save.storyEvents.seen);
             Game.Choose(BuildingKind.TeaHouse);
-            var plot = Enumerable.Range(-22, 54).SelectMany(z => Enumerable.Range(-29, 70).Select(x => (x, z)))
-                .First(c => StudyRules.CanPlace(Game.Save, BuildingKind.TeaHouse, c.x, c.z, Game.Rotated, out _));
-            Game.Pick(plot.x, plot.z);
+            Vector2Int plot = Site(BuildingKind.TeaHouse);
+            Game.Pick(plot.x, plot.y);
             p.Key("Escape");
             Until(p, () => Named("ReactionSpeaker")?.StartsWith("琴音") == true, "the construction reaction");
             Assert.Contains("甘味処", Named("ReactionSpeaker"));

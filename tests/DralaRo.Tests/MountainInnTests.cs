@@ -28,6 +28,8 @@ namespace DralaRo.Tests
             InnPlot plot = Object.FindObjectsByType<InnPlot>(FindObjectsSortMode.None).First(x => x.index == index);
             p.Aim(plot.transform.position + Vector3.up * .5f); p.Press("left"); p.Seconds(.2f);
         }
+        // The operating day left to run to its report, for up to 200 seconds.
+        static void RunOutTheDay(Player p) { for (int i = 0; i < 200 && Game.Phase == InnPhase.Operating; i++) p.Seconds(1); }
 
         [Fact]
         public void NewInnPlaceRoomRunDayAndGoOnToNextDay()
@@ -47,7 +49,7 @@ namespace DralaRo.Tests
             Assert.Equal(InnPhase.Operating, Game.Phase);
             Click(p, "StartDay");
             Assert.Equal(3, Game.Speed);
-            for (int i = 0; i < 200 && Game.Phase == InnPhase.Operating; i++) p.Seconds(1);
+            RunOutTheDay(p);
             Assert.Contains("第1営業日のご報告", p.Show());
             Assert.Equal(2, Game.Save.day);
             Click(p, "次の日の準備へ →");
@@ -154,7 +156,7 @@ namespace DralaRo.Tests
             Player p = Boot("{\"version\":1,\"day\":9,\"reputation\":90,\"price\":14000,\"meal\":1,\"front\":1,\"cooks\":1,\"totalGuests\":40,\"profitStreak\":5,\"cash\":650000,\"plots\":[1,1,0,2,0,0,0,0,3,0],\"history\":[]}");
             Click(p, "つづきから");
             Click(p, "営業を始める →"); Click(p, "StartDay");
-            for (int i = 0; i < 200 && Game.Phase == InnPhase.Operating; i++) p.Seconds(1);
+            RunOutTheDay(p);
             Assert.Contains("また来たい、評判の宿に。", p.Show());
         }
     }

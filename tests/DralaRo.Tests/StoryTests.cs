@@ -14,9 +14,7 @@ namespace DralaRo.Tests
     {
         static void SettleAndGoOn(Player p)
         {
-            int month = Game.Save.month;
-            Click(p, "StartAndSettleMonth");
-            Until(p, () => Game.Phase == StudyPhase.Results && Game.Save.month == month + 1, "the month-end report");
+            ToResults(p);
             Click(p, "NextMonth");
             Until(p, () => Game.Phase == StudyPhase.Planning, "the next planning month");
         }

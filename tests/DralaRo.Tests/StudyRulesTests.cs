@@ -106,7 +106,7 @@ namespace DralaRo.Tests
         [Fact]
         public void SaveThenLoadPassesValidateAndATamperedSaveIsRefused()
         {
-            Environment.SetEnvironmentVariable("STANDIN_DATA", Path.Combine(Path.GetTempPath(), "dralaro-rules", Guid.NewGuid().ToString("N")));
+            Town.UseData();
             StudySave s = NewTown();
             Assert.True(StudyRules.Place(s, BuildingKind.Room, 11, 4, false, out string reason), reason);
             StudyRules.Apply(s, StudyRules.Forecast(s));

@@ -36,9 +36,7 @@ namespace DralaRo.Tests
             Assert.NotNull(hit.collider.GetComponentInParent<InnLandscape>());
             Assert.True(Mathf.Abs(hit.point.x) < 8 && Mathf.Abs(hit.point.z + 4) < 12, "centre ray lands at " + hit.point);
 
-            Click(p, "OpenCatalogue"); Click(p, "CatalogueItem" + (int)BuildingKind.Room); Click(p, "PlaceFacility");
-            Vector3 at = StudyWorld.Position(11, 4); at.y = Game.World.Landscape.Height(at.x, at.z);
-            p.Aim(at); p.Press("left"); p.Seconds(.25f);
+            Choose(p, "CatalogueItem" + (int)BuildingKind.Room); PickCell(p, 11, 4);
             Building room = Game.Save.buildings.Last();
             Assert.Equal((BuildingKind.Room, 11, 4), (room.kind, room.x, room.z));
             Assert.Contains("1階に和室を建設しました。", p.Show());
@@ -46,8 +44,7 @@ namespace DralaRo.Tests
             Assert.Single(UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "和室 #" + inn[0].id);
 
             // A room on the 2nd floor over the first starter room has no stairs: the footer traces its missing connection.
-            p.Key("Escape"); Click(p, "Floor1"); Click(p, "OpenCatalogue"); Click(p, "CatalogueItem" + (int)BuildingKind.Room); Click(p, "PlaceFacility");
-            p.Aim(StudyWorld.Position(inn[0].x, inn[0].z) + Vector3.up * StudyRules.FloorHeight); p.Press("left"); p.Seconds(.25f);
+            p.Key("Escape"); Click(p, "Floor1"); Choose(p, "CatalogueItem" + (int)BuildingKind.Room); PickCell(p, inn[0].x, inn[0].z, 1);
             Assert.Equal((1, inn[0].x, inn[0].z), (Game.Save.buildings.Last().floor, Game.Save.buildings.Last().x, Game.Save.buildings.Last().z));
             p.Key("Escape"); Click(p, "上階の未接続　1件");
             Assert.Contains("2階　和室　｜　この階に届く階段・昇降口を確認", p.Show());
@@ -57,8 +54,7 @@ namespace DralaRo.Tests
         [Fact]
         public void TheTitleShowsTheSavedTownAsItsBackdrop()
         {
-            string data = Path.Combine(Path.GetTempPath(), "dralaro-tests", Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("STANDIN_DATA", data);
+            string data = UseData();
             StudySave saved = StudySave.New(7);
             Assert.True(StudyRules.Place(saved, BuildingKind.Room, 11, 4, false, out string reason), reason);
             StudyStorage.Save(saved);

@@ -42,10 +42,10 @@ namespace DralaRo.Tests
         [Fact]
         public void BootShowsTheLoadingOverlayThenTheTitle()
         {
-            Environment.SetEnvironmentVariable("STANDIN_DATA", Path.Combine(Path.GetTempPath(), "dralaro-tests", Guid.NewGuid().ToString("N")));
+            UseData();
             Player p = Player.Start(StudyEntry.TitleScene).Frames(2);
             Assert.True(StudyLoading.Active && StudyLoading.Visible);
-            Until(p, () => Game.Ready && !StudyLoading.Active && Sequence is { Complete: true }, "the title");
+            Until(p, TitleReady, "the title");
             string title = p.Show();
             Assert.Contains("湯けむりリスタート", title);
             Assert.Contains("体験版", title);
@@ -60,11 +60,10 @@ namespace DralaRo.Tests
         [Fact]
         public void StartupFailureShowsTheFailurePageAndExitQuits()
         {
-            string data = Path.Combine(Path.GetTempPath(), "dralaro-tests", Guid.NewGuid().ToString("N"));
+            string data = UseData();
             string root = Path.Combine(data, "DemoSaveLibrary-v1");
             Directory.CreateDirectory(Path.Combine(root, "reset-generation.txt")); // the interrupted reset cannot finish
             File.WriteAllText(Path.Combine(root, "reset-pending.txt"), "x");
-            Environment.SetEnvironmentVariable("STANDIN_DATA", data);
             Player p = Player.Start(StudyEntry.TitleScene);
             Until(p, () => p.Show().Contains("INITIALIZATION FAILED"), "the failure page", 20);
             Assert.False(Game.Ready);
@@ -90,7 +89,7 @@ namespace DralaRo.Tests
             Click(p, "StartScenario");
             Assert.Contains("1 / 14", p.Show());
             Click(p, "StorySkip");
-            Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the first planning month");
+            Planning(p, "the first planning month");
             Assert.Equal(EconomyDifficulty.Relaxed, Game.Save.difficulty);
             Assert.Null(Game.Save.tutorial);
             Assert.DoesNotContain(Game.Save.buildings, b => b.kind == BuildingKind.PublicBath);
@@ -157,13 +156,13 @@ namespace DralaRo.Tests
             Assert.True(Sequence.town);
             StudyGame old = Game;
             SceneManager.LoadScene(StudyEntry.TitleScene);
-            Until(p, () => Game != null && Game != old && Game.Ready && !StudyLoading.Active && Sequence is { Complete: true }, "the reloaded title");
+            Until(p, () => Game != old && TitleReady(), "the reloaded title");
             Assert.True(Sequence.town);
             Assert.True(Control("Continue").interactable);
             Click(p, "Continue");
             Assert.Contains("もう一度、訪れる街をえらぶ", p.Show());
             Click(p, "SaveRecordAction");
-            Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the continued town");
+            Planning(p, "the continued town");
             Assert.Equal(town, Game.Save.townId);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DralaRo;
@@ -18,12 +19,22 @@ namespace DralaRo.Tests
         // A data folder of a test's own (what STANDIN_DATA points Application.persistentDataPath at).
         public static string Data(string prefix = "") => Path.Combine(Path.GetTempPath(), "dralaro-tests", prefix + Guid.NewGuid().ToString("N"));
 
-        public static Player Boot(string data = null)
+        // Points STANDIN_DATA at the given data folder, or at a new one of the test's own; returns the folder.
+        public static string UseData(string data = null)
         {
             data ??= Data();
             Environment.SetEnvironmentVariable("STANDIN_DATA", data);
+            return data;
+        }
+
+        // The title is up: the game ready, no loading overlay, the title sequence played through.
+        public static bool TitleReady() => Game != null && Game.Ready && !StudyLoading.Active && UnityEngine.Object.FindAnyObjectByType<StudyTitleSequence>() is { Complete: true };
+
+        public static Player Boot(string data = null)
+        {
+            UseData(data);
             Player p = Player.Start(StudyEntry.TitleScene);
-            Until(p, () => Game != null && Game.Ready && !StudyLoading.Active && UnityEngine.Object.FindAnyObjectByType<StudyTitleSequence>() is { Complete: true }, "the title");
+            Until(p, TitleReady, "the title");
             return p;
         }
 
@@ -43,19 +54,41 @@ namespace DralaRo.Tests
             p.Aim(at); p.Frames(2); p.Press("left"); p.Seconds(.5f);
         }
 
+        // 建てる (key B) → the catalogue card → この施設を建てる.
+        public static void Choose(Player p, string item) { p.Key("B"); p.Seconds(.25f); Click(p, item); Click(p, "PlaceFacility"); }
+
+        // The cells around the inn ring by ring, nearest first: ring r is the cells r steps from (5,4), for r below reach.
+        public static IEnumerable<Vector2Int> Rings(int reach)
+        {
+            for (int r = 0; r < reach; r++)
+                for (int x = 5 - r; x <= 5 + r; x++)
+                    for (int z = 4 - r; z <= 4 + r; z++)
+                        if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) == r) yield return new Vector2Int(x, z);
+        }
+
         // The nearest free site around the inn where a building of this kind joins the entrance.
         public static Vector2Int Site(BuildingKind kind)
         {
-            for (int r = 0; r < 20; r++)
-                for (int x = 5 - r; x <= 5 + r; x++)
-                    for (int z = 4 - r; z <= 4 + r; z++)
-                    {
-                        if (Mathf.Max(Mathf.Abs(x - 5), Mathf.Abs(z - 4)) != r) continue;
-                        StudySave c = StudyRules.Clone(Game.Save);
-                        if (StudyRules.Place(c, kind, x, z, false, out _) && StudyRules.Connected(c).Contains(c.buildings.Last())) return new Vector2Int(x, z);
-                    }
+            foreach (Vector2Int at in Rings(20))
+            {
+                if (!StudyRules.CanPlace(Game.Save, kind, at.x, at.y, false, out _)) continue;
+                StudySave c = StudyRules.Clone(Game.Save);
+                if (StudyRules.Place(c, kind, at.x, at.y, false, out _) && StudyRules.Connected(c).Contains(c.buildings.Last())) return at;
+            }
             throw new Xunit.Sdk.XunitException("no site joins a " + kind);
         }
+
+        // StartAndSettleMonth (or the given button) and the wait for that month's report (月末帳簿).
+        public static Player ToResults(Player p, string button = "StartAndSettleMonth")
+        {
+            int month = Game.Save.month;
+            Click(p, button);
+            Until(p, () => Game.Phase == StudyPhase.Results && Game.Save.month == month + 1, "the month-end report");
+            return p;
+        }
+
+        // The wait for a planning month with no loading overlay.
+        public static void Planning(Player p, string what) => Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, what);
 
         // 従業員 without an office shows the requirement; 事務室を建てる opens the catalogue on the office; a click places it.
         public static Building BuildOffice(Player p)
@@ -80,7 +113,7 @@ namespace DralaRo.Tests
             Click(p, "NewGame"); Click(p, "Difficulty0");
             if (!tutorial) Click(p, "ScenarioTutorial");
             Click(p, "StartScenario"); Click(p, "StorySkip");
-            Until(p, () => Game.Phase == StudyPhase.Planning && !StudyLoading.Active, "the first planning month");
+            Planning(p, "the first planning month");
             return p;
         }
     }
