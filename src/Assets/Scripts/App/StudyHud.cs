@@ -67,7 +67,7 @@ PatchTutorialCatalogue(step);PatchTutorialResult();UpdateTutorialSpotlight(step,
 void TutorialPrimary(){
 if(!TutorialRules.Active(game.Save))return;
 var step=game.Save.tutorial.step;
-if(game.Phase == StudyPhase.Planning && (step == TutorialStep.BuildRoom || step == TutorialStep.ConnectRoom)){var plan=game.TutorialGuide?.Plan;if(plan != null && (!plan.valid || game.Save.cash < plan.roomCost + plan.pathCost)) {if(!game.RequestStartMonth() && !ModalOpen) Info("営業の準備",game.Message);return;}}
+if(game.Phase == StudyPhase.Planning && (step == TutorialStep.BuildRoom || step == TutorialStep.ConnectRoom)){var plan=game.TutorialGuide?.Plan;if(plan != null && (!plan.valid || game.Save.cash < (step == TutorialStep.ConnectRoom ? plan.pathCost : plan.roomCost + plan.pathCost))) {if(!game.RequestStartMonth() && !ModalOpen) Info("営業の準備",game.Message);return;}}
 switch(step){
 case TutorialStep.Goal:
     if(game.ContinueTutorial()){tutorialSitePrepared=true;Refresh();}
