@@ -97,7 +97,7 @@ public static class FacilityInteriorArt
         Soft(o,"座面のクッション",new Vector3(0,.67f,0),new Vector3(.49f,.1f,.45f),c);
         Soft(o,"椅子の背",new Vector3(0,.91f,.19f),new Vector3(.49f,.42f,.07f),c);
         BuildingKind here=t.GetComponentInParent<InnInteriorRoot>().kind;
-        GuestPose pose=here==BuildingKind.TeaHouse||here==BuildingKind.CoffeeShop?GuestPose.Eat:
+        GuestPose pose=here==BuildingKind.TeaHouse||here==BuildingKind.CoffeeShop||here==BuildingKind.SobaShop||here==BuildingKind.RamenShop||here==BuildingKind.Izakaya||here==BuildingKind.SteamRestaurant?GuestPose.Eat:
             here==BuildingKind.StaffRoom||here==BuildingKind.Training?GuestPose.Work:GuestPose.Rest;
         InnActivityPoint.Add(o,new Vector3(0,Floor,0),Vector3.back,pose,.5f,o);
     }
