@@ -469,7 +469,7 @@ namespace DralaRo
                     15,
                     StudyRules.Money(town.lenderPurchases),
                     safety.score), 18);
-            if (safety.venues.Count == 0) return;
+            if (!(safety.venues?.Count > 0)) return;
             FlowText(content, "SafetyGuestSummary", string.Format(
                 "<b>従来の競馬客 {0:#,0}人</b>"
                 + "（就労世代男性）\n", safety.extraDayVisitors)
