@@ -169,6 +169,8 @@ namespace DralaRo.Tests
             Click(p, "借りる");
             Assert.Equal((cash, 0L), (Game.Save.cash, Game.Save.loanBalance));
             Assert.Equal("体験版では利用できない施設が含まれています。", Game.SaveError);
+            Click(p, "上限額");
+            Assert.Contains("[ModalInput] " + StudyRules.Forecast(Game.Save).Sales * 2, p.Show());
             Click(p, "閉じる");
             Building course = Hold(BuildingKind.Racecourse);
             PickCell(p, course.x + 1, course.z + 1);

@@ -91,7 +91,7 @@ namespace DralaRo
                 if (game.Borrow(requested))
                     ShowTownLoan(requested);
                 else
-                    ShowTownLoan(600000);
+                    ShowTownLoan(limit);
             }, 190, 48);
             MakeButton(content, "閉じる", () =>
             {

@@ -296,7 +296,7 @@ namespace DralaRo
             {
                 if (game.Save.loanBalance > 0L || game.Save.buildings.Exists(b => b.kind == BuildingKind.TownLender))
                 {
-                    Button("FinanceLoan", card, "融資・返済残高", Vector2.zero, Vector2.zero, new Vector2(25f, 25f), new Vector2(257f, 77f), () => ShowTownLoan(600000L), true, null);
+                    Button("FinanceLoan", card, "融資・返済残高", Vector2.zero, Vector2.zero, new Vector2(25f, 25f), new Vector2(257f, 77f), () => ShowTownLoan(TownLoan.Limit(StudyRules.Forecast(game.Save).Sales)), true, null);
                 }
             }
 
