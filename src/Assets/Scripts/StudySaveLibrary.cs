@@ -186,7 +186,7 @@ namespace DralaRo
    {
     camera.rect=new Rect(0,0,1,1);camera.aspect=16f/9f;camera.targetTexture=tmp;camera.Render();RenderTexture.active=tmp;
     image=new Texture2D(640,360,TextureFormat.RGB24,false);image.ReadPixels(new Rect(0,0,640,360),0,0);image.Apply();return image.EncodeToPNG();
-   }finally{camera.targetTexture=oldTarget;camera.rect=oldRect;camera.aspect=oldAspect;RenderTexture.active=oldActive;RenderTexture.ReleaseTemporary(tmp);if(image!=null)UnityEngine.Object.Destroy(image);}
+   }finally{camera.targetTexture=oldTarget;camera.rect=oldRect;if(Mathf.Approximately(oldAspect,(float)camera.pixelWidth/camera.pixelHeight))camera.ResetAspect();else camera.aspect=oldAspect;RenderTexture.active=oldActive;RenderTexture.ReleaseTemporary(tmp);if(image!=null)UnityEngine.Object.Destroy(image);}
   }
  }
 }

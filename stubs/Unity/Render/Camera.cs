@@ -65,6 +65,7 @@ namespace UnityEngine
         {
             get { var s = TargetSize; return new Rect(viewport.x * s.x, viewport.y * s.y, viewport.width * s.x, viewport.height * s.y); }
         }
+        public int pixelWidth => Mathf.RoundToInt(pixelRect.width);
         public int pixelHeight => Mathf.RoundToInt(pixelRect.height);
         public float aspect
         {
