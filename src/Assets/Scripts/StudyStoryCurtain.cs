@@ -26,7 +26,7 @@ namespace DralaRo
             if (!Playing) return;
             elapsed += Time.unscaledDeltaTime;
             if (elapsed < darken) SetOpacity(Mathf.SmoothStep(initialAlpha, 1f, elapsed / darken));
-            else { Action pending = reveal; reveal = null; pending?.Invoke(); float r = elapsed - darken - hold; if (r >= lighten) Clear(); else SetOpacity(1f - Mathf.SmoothStep(0f, 1f, Mathf.Max(0f, r) / lighten)); }
+            else { Action pending = reveal; reveal = null; pending?.Invoke(); float r = elapsed - darken - hold; if (r >= lighten) Clear(); else SetOpacity(1f - Mathf.SmoothStep(0f, 1f, lighten > 0f ? Mathf.Max(0f, r) / lighten : 0f)); }
         }
         void SetOpacity(float value) { shade.color = new Color(0.028f, 0.037f, 0.041f, value); shade.enabled = value > 0f; }
     }
