@@ -271,7 +271,7 @@ namespace DralaRo
                     .Select(p => new Vector2Int(p % StudyRules.W, p / StudyRules.W)).ToHashSet();
                 IEnumerable<Vector2Int[]> Segments()
                 {
-                    var local = edges.Where(e => plots.Contains(e.Item1) != plots.Contains(e.Item2)).ToHashSet();
+                    var local = edges.Where(e => plots.Contains(Vector2Int.Min(e.Item1, e.Item2)) != plots.Contains(Vector2Int.Min(e.Item1, e.Item2) + (e.Item1.y == e.Item2.y ? Vector2Int.down : Vector2Int.left))).ToHashSet();
                     while (local.Count > 0)
                     {
                         var first = local.First(); local.Remove(first);
