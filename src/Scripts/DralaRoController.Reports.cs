@@ -45,7 +45,7 @@ namespace DralaRo
                 var ls=new List<string>(labels); var ns=new List<string>(notes); var fs=new List<long>(flow);
                 void LoanRow(string after,string label,string note,long amount){int p=ls.IndexOf(after);ls.Insert(p+1,label);ns.Insert(p+1,note);fs.Insert(p+1,amount);}
                 if(f.loanDraw>0)LoanRow("BeforeBusiness","LoanDraw","借入金の受取",f.loanDraw);
-                if(f.loanRepayment>0){LoanRow("ClosingCash","LoanInterest","借入利息",-f.loanInterest);LoanRow("ClosingCash","LoanPrincipal","借入元金の返済",-f.loanRepayment);}
+                if(f.loanRepayment>0){LoanRow(ls[ls.IndexOf("ClosingCash")-1],"LoanInterest","借入利息",-f.loanInterest);LoanRow(ls[ls.IndexOf("ClosingCash")-1],"LoanPrincipal","借入元金の返済",-f.loanRepayment);}
                 labels=ls.ToArray();notes=ns.ToArray();flow=fs.ToArray();
             }
             long balance=f.openingCash;
