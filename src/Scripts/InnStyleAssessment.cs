@@ -80,10 +80,11 @@ namespace DralaRo
             int kinds = trips.SelectMany(t => t.facilityIds.Where(foodIds.Contains).Distinct()
                 .Select(id => save.buildings.First(b => b.id == id).kind)).Distinct().Count();
             int visitors = Math.Max(0, report.town?.overnightVisitors ?? 0);
-            float coverage = visitors == 0 ? 0f : Unit(trips.Length / (visitors * DiningCoverageTarget));
+            int diners = trips.Sum(t => t.guests);
+            float coverage = visitors == 0 ? 0f : Unit(diners / (visitors * DiningCoverageTarget));
             float satisfactionCoverage = trips.Length == 0 ? 0f
                 : Unit(((float)trips.Average(t => t.satisfaction) - 40f) / 50f);
-            return (trips.Length, kinds, coverage, satisfactionCoverage);
+            return (diners, kinds, coverage, satisfactionCoverage);
         }
         public static void Apply(StudySave save, MonthReport report, InnAssessment score,
             float roomQualityRatio, float gardenRatio, float cookSkill)
