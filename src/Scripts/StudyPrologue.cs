@@ -559,8 +559,9 @@ namespace DralaRo
             BeatIndex = index; age = 0; autoAge = 0; revealed = 0;
             var beat = story.beats[index];
             episodeFlashArmed = beat.cue == "photo-shutter";
-            freshScene = backdrop != beat.background;
-            backdrop = beat.background; layout = "event";
+            freshScene = !string.IsNullOrEmpty(beat.background) && backdrop != beat.background;
+            if (!string.IsNullOrEmpty(beat.background)) backdrop = beat.background;
+            layout = "event";
             background.texture = textures[backdrop];
             var w = (float)background.texture.width / background.texture.height;
             float uw = Mathf.Min(1, (16f / 9f) / w), uh = Mathf.Min(1, w / (16f / 9f));
