@@ -53,6 +53,31 @@ namespace DralaRo
 
         IEnumerator Start()
         {
+            var steps = new Stack<IEnumerator>();
+            steps.Push(Check());
+            while (steps.Count > 0)
+            {
+                object step = null;
+                bool advanced;
+                try
+                {
+                    advanced = steps.Peek().MoveNext();
+                    if (advanced) step = steps.Peek().Current;
+                }
+                catch (System.Exception exception)
+                {
+                    errors.Add("Launch check failed: " + exception.GetType().Name + ": " + exception.Message);
+                    Finish(false, Time.frameCount);
+                    yield break;
+                }
+                if (!advanced) { steps.Pop(); continue; }
+                if (step is IEnumerator nested && !(step is CustomYieldInstruction)) { steps.Push(nested); continue; }
+                yield return step;
+            }
+        }
+
+        IEnumerator Check()
+        {
             // Tolerate OS scheduling without waiting for graphics artwork on a
             // high-latency CI renderer.
             float deadline = Time.realtimeSinceStartup + 45;
