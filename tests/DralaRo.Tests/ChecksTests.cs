@@ -11,7 +11,7 @@ using static DralaRo.Tests.Town;
 
 namespace DralaRo.Tests
 {
-    // The game's own command-line checks (jobs.md §3b), run in-process as StudyLaunchCheck starts them: saves isolated
+    // The game's own command-line checks, run in-process as StudyLaunchCheck starts them: saves isolated
     // in a QA folder, the check's coroutine on a runner that outlives scene loads, its steps read from demo-flow.txt.
     public sealed class ChecksTests
     {
@@ -54,9 +54,9 @@ namespace DralaRo.Tests
             Assert.All(flow, line => Assert.StartsWith("PASS ", line));
         }
 
-        // C02 --demo-flow-check: credits, new game, the opening under its curtain page by page (the reunion's figure clear of
+        // --demo-flow-check: credits, new game, the opening under its curtain page by page (the reunion's figure clear of
         // the speech box), the tutorial, six trial months, the demo end and its reload; every step passes.
-        // C08 --figure-review then runs as the flow runs it with the flag (a test host's command line can't carry it).
+        // --figure-review then runs as the flow runs it with the flag (a test host's command line can't carry it).
         [Fact]
         public void DemoFlowCheckPassesEveryStepAndTheFigureReviewChecksTheRig()
         {
@@ -78,7 +78,7 @@ namespace DralaRo.Tests
             yield return typeof(StudyGame).Assembly.GetType("DralaRo.StudyFigureChecks").GetMethod("Capture").Invoke(null, new object[] { Game, output });
         }
 
-        // C03 --factory-reset-check (first process) in a QA player (company "QAFr…", saves in <QA>/FactoryResetSaves):
+        // --factory-reset-check (first process) in a QA player (company "QAFr…", saves in <QA>/FactoryResetSaves):
         // a town and slot 1, reset refused in play, cancel keeps everything, reset at the title clears it and reloads.
         [Fact]
         public void FactoryResetCheckClearsEverythingAndBringsAFreshTitle()
@@ -88,15 +88,15 @@ namespace DralaRo.Tests
             finally { company.SetValue(null, null); }
         }
 
-        // C05 --menu-editions-check: title settings' backdrops and demo import, the menu's entries of the trial edition.
+        // --menu-editions-check: title settings' backdrops and demo import, the menu's entries of the trial edition.
         [Fact]
         public void MenuEditionsCheckPasses() => AllPass(RunCheck("MenuEditionCheck"), 12);
 
-        // C06 --construction-reaction-check: a tea house and a laundry bring their speaker's reaction; undo and reload.
+        // --construction-reaction-check: a tea house and a laundry bring their speaker's reaction; undo and reload.
         [Fact]
         public void ConstructionReactionCheckPasses() => AllPass(RunCheck("ConstructionReactionCheck"), 15);
 
-        // C10 --performance-report, started by its flag file: frame samples per phase, written on quit.
+        // --performance-report, started by its flag file: frame samples per phase, written on quit.
         [Fact]
         public void PerformanceReportIsWrittenPerPhaseOnQuit()
         {

@@ -146,7 +146,7 @@ namespace DralaRo.Tests
             float y = cam.transform.position.y;
             p.Key("Digit3"); p.Frames(2);
             Assert.Equal((2, true), (Game.World.CurrentFloor, Game.World.Interior));
-            Assert.Equal(y + 2 * 2.8f, cam.transform.position.y, 2);
+            Assert.Equal(y + 2 * StudyRules.FloorHeight, cam.transform.position.y, 2);
             Click(p, "Floor0");
             Assert.Equal(0, Game.World.CurrentFloor);
         }

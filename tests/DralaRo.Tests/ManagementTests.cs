@@ -104,7 +104,7 @@ namespace DralaRo.Tests
             Click(p, hire);
             Assert.Equal(5, Game.Save.staff.Count);
             Assert.Equal(7, Game.Save.staff.Last().contract.dailyHours);
-            Assert.Equal(cash - 100000, Game.Save.cash);
+            Assert.Equal(cash - RecruitmentRules.HiringFee, Game.Save.cash);
             Assert.Contains("今月の採用 1/3人", p.Show());
         }
 

@@ -15,7 +15,7 @@ namespace DralaRo.Tests
     {
         static void Settled(Player p, string what) => Until(p, () => !StudyLoading.Active, what);
 
-        // D45 menu, D04 manual save, D05 restore a slot's backup, D03 load a record, D47 achievements from the menu.
+        // Menu, manual save, restore a slot's backup, load a record, achievements from the menu.
         [Fact]
         public void MenuSavesToASlotRestoresItsBackupAndLoadsItBack()
         {
@@ -60,7 +60,7 @@ namespace DralaRo.Tests
             Assert.Equal(0, StudyStorage.Load().month);
         }
 
-        // D07 return to the title from the menu, then D06: a corrupt latest save, 読み込めませんでした → バックアップを復元.
+        // Return to the title from the menu, then a corrupt latest save, 読み込めませんでした → バックアップを復元.
         [Fact]
         public void ToTitleSavesAndALoadFailureRestoresTheBackup()
         {
@@ -79,7 +79,7 @@ namespace DralaRo.Tests
             Assert.Equal(Game.Save.townId, StudyStorage.Load().townId);
         }
 
-        // D44 help book from F1 and from the menu (back returns to the menu), and ShowTutorialHelp starting the tutorial.
+        // Help book from F1 and from the menu (back returns to the menu), and ShowTutorialHelp starting the tutorial.
         // While a town is open, the factory reset stays disabled.
         [Fact]
         public void HelpBookOpensFromF1AndTheMenuAndStartsTheTutorial()
@@ -105,8 +105,8 @@ namespace DralaRo.Tests
             Assert.Contains("宿をひと部屋広げよう", p.Show());
         }
 
-        // D46: a setting, a key binding (with a swap) and the volume changed at the title are kept after a restart;
-        // この分類を初期設定へ brings the keys back. D54: the trial only says import belongs to the full edition.
+        // A setting, a key binding (with a swap) and the volume changed at the title are kept after a restart;
+        // この分類を初期設定へ brings the keys back. The trial only says import belongs to the full edition.
         [Fact]
         public void SettingsKeyBindingsAndVolumeAreKeptAfterARestart()
         {
@@ -161,7 +161,7 @@ namespace DralaRo.Tests
             Assert.Contains("元の表示に戻しました。", p.Show());
         }
 
-        // D52 credits and D47 achievements from the title.
+        // Credits and achievements from the title.
         [Fact]
         public void TitleShowsCreditsAndAchievements()
         {
@@ -177,7 +177,7 @@ namespace DralaRo.Tests
             Assert.Contains("[TitleAchievements] 実績", p.Show());
         }
 
-        // D53: 全データを初期化 — cancelling keeps everything; executing clears saves, achievements and settings and
+        // 全データを初期化 — cancelling keeps everything; executing clears saves, achievements and settings and
         // reloads the title with a new game.
         [Fact]
         public void FactoryResetClearsAllDataAndReloadsTheTitle()

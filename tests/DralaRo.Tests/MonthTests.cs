@@ -186,7 +186,7 @@ namespace DralaRo.Tests
             save.cash = 50_000_000;
             // The trial settles no month past its sixth, so the later months' reports are forecast and filed as settled.
             while (save.month < StudyDemo.Months) StudyRules.Apply(save, StudyRules.Forecast(save));
-            while (save.month < 36) { save.history.Add(StudyRules.Forecast(save)); save.month++; }
+            while (save.month < StudyRules.LastMonth) { save.history.Add(StudyRules.Forecast(save)); save.month++; }
             foreach (MonthReport r in save.history.Where(r => r.month >= 33)) r.assessment.points = Enumerable.Repeat(100, 6).ToArray();
             // The trial's storage refuses such a record, so it goes straight to the handler LoadGame hands a read record to.
             typeof(StudyGame).GetMethod("ApplyLoaded", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Game, new object[] { save });

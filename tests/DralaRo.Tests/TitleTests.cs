@@ -38,7 +38,7 @@ namespace DralaRo.Tests
             Assert.Contains("宿をひと部屋広げよう", p.Show());
         }
 
-        // D01, D57: the loading overlay first, then the title with its choices; nothing to continue on a first start.
+        // The loading overlay first, then the title with its choices; nothing to continue on a first start.
         [Fact]
         public void BootShowsTheLoadingOverlayThenTheTitle()
         {
@@ -56,7 +56,7 @@ namespace DralaRo.Tests
             Assert.Equal(StudyPhase.Title, Game.Phase);
         }
 
-        // D57: a start that cannot open the save library shows the failure page, whose EXIT quits.
+        // A start that cannot open the save library shows the failure page, whose EXIT quits.
         [Fact]
         public void StartupFailureShowsTheFailurePageAndExitQuits()
         {
@@ -72,7 +72,7 @@ namespace DralaRo.Tests
             Assert.True(p.Quit);
         }
 
-        // D02: the trial's locked difficulties refuse; the chosen one starts without guide and opening bath when they are off.
+        // The trial's locked difficulties refuse; the chosen one starts without guide and opening bath when they are off.
         [Fact]
         public void NewGameStartsOnlyTheTrialDifficultiesWithTheChosenGuideAndBath()
         {
@@ -99,7 +99,7 @@ namespace DralaRo.Tests
             Assert.Contains(StudySaveLibrary.Autos(), e => e.Valid && e.save.townId == Game.Save.townId);
         }
 
-        // D48, D49: the title shows both modes locked and their handlers refuse, even with unlock records on disk.
+        // The title shows both modes locked and their handlers refuse, even with unlock records on disk.
         [Fact]
         public void SurvivalAndSandboxStayLockedInTheTrial()
         {
@@ -124,7 +124,7 @@ namespace DralaRo.Tests
             Assert.Equal(StudyPhase.Title, Game.Phase);
         }
 
-        // D48, D49 from behind the unlock check: each start builds its town (archive, world, HUD) up to the save, where the
+        // Survival and sandbox from behind the unlock check: each start builds its town (archive, world, HUD) up to the save, where the
         // trial's save rule refuses a tournament or sandbox town; the title and its record stay as they were.
         [Fact]
         public void SurvivalAndSandboxStartBehindTheUnlockCheckButTheTrialKeepsNoSuchTown()
@@ -144,7 +144,7 @@ namespace DralaRo.Tests
             Assert.False(File.Exists(StudyStorage.FileName));
         }
 
-        // D01: after a town, the title can show it as backdrop; reloading the title scene brings a new game that continues it.
+        // After a town, the title can show it as backdrop; reloading the title scene brings a new game that continues it.
         [Fact]
         public void ReloadedTitleShowsTheSavedTownAndContinuesIt()
         {

@@ -199,6 +199,6 @@ namespace UnityEngine.Profiling
 
 namespace UnityEngine.Rendering
 {
-    // Not in the game's Rendering rows; only read back through SystemInfo.graphicsDeviceType.
+    // The game never names this enum; it only reads a value back through SystemInfo.graphicsDeviceType.
     public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, Null = 4, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 }

@@ -23,12 +23,12 @@ namespace UnityEngine.StandIn
             mouse = (Mouse)InputSystem.InputSystem.AddDevice("Mouse");
         }
 
-        static Keyboard Keys => keyboard != null && keyboard.added ? keyboard : Keyboard.current;
+        static Keyboard HardwareKeyboard => keyboard != null && keyboard.added ? keyboard : Keyboard.current;
         static Mouse HardwareMouse => mouse != null && mouse.added ? mouse : Mouse.current;
 
         internal static void PressKey(Key key)
         {
-            var k = Keys; if (k == null) return;
+            var k = HardwareKeyboard; if (k == null) return;
             var control = k[key];
             InputSystem.InputSystem.Queue(k, 1, () => control.Set(true));
             InputSystem.InputSystem.Queue(k, 2, () => control.Set(false));

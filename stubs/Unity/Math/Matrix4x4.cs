@@ -75,7 +75,7 @@ namespace UnityEngine
         public float determinant => Determinant(this);
         public static float Determinant(Matrix4x4 m)
         {
-            Cofactors(m, out Matrix4x4 adj, out float det);
+            Cofactors(m, out _, out float det);
             return det;
         }
 

@@ -284,11 +284,11 @@ namespace UnityEngine
                     if (Vector3.Dot(fn, d) >= 0) continue; // back face: Unity's queries skip it
                     var p = Vector3.Cross(d, e2); float det = Vector3.Dot(e1, p);
                     if (Math.Abs(det) < 1e-12f) continue;
-                    float id = 1f / det; var s = o - a;
+                    float invDet = 1f / det; var s = o - a;
                     const float edge = 1e-5f;   // a ray along a shared edge hits one of its triangles whatever the rounding
-                    float u = Vector3.Dot(s, p) * id; if (u < -edge || u > 1 + edge) continue;
-                    var q = Vector3.Cross(s, e1); float w = Vector3.Dot(d, q) * id; if (w < -edge || u + w > 1 + edge) continue;
-                    float t = Vector3.Dot(e2, q) * id;
+                    float u = Vector3.Dot(s, p) * invDet; if (u < -edge || u > 1 + edge) continue;
+                    var q = Vector3.Cross(s, e1); float w = Vector3.Dot(d, q) * invDet; if (w < -edge || u + w > 1 + edge) continue;
+                    float t = Vector3.Dot(e2, q) * invDet;
                     if (t >= 0 && t <= best) { best = t; face = f; normal = fn; }
                 }
             }

@@ -139,7 +139,7 @@ namespace UnityEngine.EventSystems
             finally { m_Selecting = false; }
         }
 
-        // Contract: is the mouse over a raycast target of the UI.
+        // Whether the mouse is over a raycast target of the UI.
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId)
         {

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine.StandIn
 {
-    // The UI driver of the contract: clicks, typing, the screen as text, and the graphic raycast everything shares.
+    // The UI driver of the stand-in player: clicks, typing, the screen as text, and the graphic raycast everything shares.
     internal static partial class Ui
     {
         // Root canvases, topmost first.
