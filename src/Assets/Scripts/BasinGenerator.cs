@@ -14,7 +14,7 @@ namespace DralaRo
             TextAsset saved = Resources.Load<TextAsset>("MountainTownBasin");
             return saved != null
                 ? JsonUtility.FromJson<InnBasinTerrain>(saved.text)
-                : InnBasinTerrain.Generate(91, 64, 48);
+                : InnBasinTerrain.Generate(InnLandscape.Seed, 64, 48);
         }
 
         public static InnBasinTerrain Generate(int seed)
@@ -63,8 +63,8 @@ namespace DralaRo
             for (float z = -65f; z < 65f; z += 2.5f)
                 segments.Add((new Vector2(RiverX(z), z), new Vector2(RiverX(z + 2.5f), z + 2.5f), 3f + (Mathf.Sin(z * 0.08f + phase) + 1f) * 0.7f));
 
-            float bridgeLake = fieldSide * (18f + (float)random.NextDouble() * 9f);
-            float bridgeCenter = RiverX(bridgeLake), bridgeRx = 10f + (float)random.NextDouble() * 4f, bridgeRz = 8f + (float)random.NextDouble() * 4f;
+            float bridgeLakeZ = fieldSide * (18f + (float)random.NextDouble() * 9f);
+            float bridgeLakeX = RiverX(bridgeLakeZ), bridgeRx = 10f + (float)random.NextDouble() * 4f, bridgeRz = 8f + (float)random.NextDouble() * 4f;
             float pondX = -side * (38f + (float)random.NextDouble() * 5f), pondZ = -3f + fieldSide * (25f + (float)random.NextDouble() * 5f);
             float pondRx = 7f + (float)random.NextDouble() * 3f, pondRz = 6f + (float)random.NextDouble() * 3f;
             var road = new[] { new Vector2(pondX, pondZ), new Vector2(pondX, -3f + fieldSide * 36f), new Vector2(-side * 22f, -3f + fieldSide * 39f), new Vector2(0f, -3f + fieldSide * 38f), new Vector2(side * 23f, -3f + fieldSide * 35f), new Vector2(RiverX(-3f + fieldSide * 31f), -3f + fieldSide * 31f) };
@@ -74,8 +74,8 @@ namespace DralaRo
             for (int x = 0; x < 64; x++)
             {
                 int index = x + z * 64;
-                float X = (x - 31.5f) * 2.5f, Z = (z - 23.5f) * 2.5f;
-                float nx = X / 80f, nz = Z / 60f, radius = Mathf.Sqrt(nx * nx + nz * nz), angle = Mathf.Atan2(nz, nx);
+                float X = (x - 31.5f) * InnLandscape.Pitch, Z = (z - 23.5f) * InnLandscape.Pitch;
+                float nx = X / StudyRules.BasinHalfWidth, nz = Z / StudyRules.BasinHalfDepth, radius = Mathf.Sqrt(nx * nx + nz * nz), angle = Mathf.Atan2(nz, nx);
                 float mountainStart = 0.79f + Mathf.Sin(angle * 3f + phase) * 0.065f + (N(x, z, 4) - 0.5f) * 0.070f;
                 float mountain = Smooth(Mathf.Clamp01((radius - mountainStart) / 0.23f)) * (5.5f + N(x, z, 7) * 5f + Mathf.Sin(angle * 2f - phase) * 1.2f);
                 float oval = Mathf.Sqrt(X * X / (31f * 31f) + (Z + 3f) * (Z + 3f) / (30f * 30f));
@@ -84,7 +84,7 @@ namespace DralaRo
                 var point = new Vector2(X, Z);
                 float water = float.PositiveInfinity;
                 foreach (var segment in segments) water = Mathf.Min(water, Segment(point, segment.a, segment.b) - segment.width);
-                water = Mathf.Min(water, Lake(X, Z, bridgeCenter, bridgeLake, bridgeRx, bridgeRz, 0));
+                water = Mathf.Min(water, Lake(X, Z, bridgeLakeX, bridgeLakeZ, bridgeRx, bridgeRz, 0));
                 water = Mathf.Min(water, Lake(X, Z, pondX, pondZ, pondRx, pondRz, 2));
                 water = Mathf.Max(water, (1.08f - oval) * 22f);
                 floor = Mathf.Lerp(-0.95f, floor, Smooth(Mathf.Clamp01((water + 1f) / 3.2f)));

@@ -25,7 +25,7 @@ namespace DralaRo
    HashSet<int> wingIds = new();
    foreach (BuildingWing g in s.wings)
    {
-    if (g == null || !wingIds.Add(g.id) || g.w < 1 || g.h < 1 || g.w > 70 || g.h > 54 || g.storeys < 1 || g.storeys > 3 || (int)g.kind < 0 || (int)g.kind > 3 || g.kind == WingKind.Walkway && g.storeys != 1)
+    if (g == null || !wingIds.Add(g.id) || g.w < 1 || g.h < 1 || g.w > StudyRules.Width || g.h > StudyRules.Height || g.storeys < 1 || g.storeys > StudyRules.Floors || (int)g.kind < 0 || (int)g.kind > 3 || g.kind == WingKind.Walkway && g.storeys != 1)
      throw new InvalidDataException("棟の情報が不正です。");
     foreach (Vector2Int c in g.Cells())
      for (int y = 0; y < g.storeys; y++)
@@ -35,7 +35,7 @@ namespace DralaRo
    HashSet<Vector3Int> building = new();
    foreach (Building b in s.buildings)
    {
-    if (b == null || !Enum.IsDefined(typeof(BuildingKind), b.kind) || b.floor < 0 || b.floor + b.Storeys > 3) throw new InvalidDataException("施設の情報が不正です。");
+    if (b == null || !Enum.IsDefined(typeof(BuildingKind), b.kind) || b.floor < 0 || b.floor + b.Storeys > StudyRules.Floors) throw new InvalidDataException("施設の情報が不正です。");
     foreach (Vector3Int c in FloorRules.Occupied(b))
     {
      if (!StudyRules.Unlocked(s, c.x, c.z) || !building.Add(c)) throw new InvalidDataException("施設の重複または敷地外の施設があります。");

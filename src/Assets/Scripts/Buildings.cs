@@ -51,8 +51,8 @@ namespace DralaRo
         public static float DiningWork(IEnumerable<Building> sites)
         {
             var capacity = DiningCapacity(sites);
-            var grand = sites.Where(b => b.kind == BuildingKind.PrivateDining && !b.fireDamaged).Sum(b => Seats(b.kind));
-            return capacity == 0 ? 1 : 1 + .35f * grand / capacity;
+            var privateSeats = sites.Where(b => b.kind == BuildingKind.PrivateDining && !b.fireDamaged).Sum(b => Seats(b.kind));
+            return capacity == 0 ? 1 : 1 + .35f * privateSeats / capacity;
         }
         public static int StaffMeals(StudySave s)
         {
@@ -87,7 +87,7 @@ namespace DralaRo
         }
         public static FacilityDescription Description(BuildingKind k)
         {
-            var d = Definitions[(int)k - 109]; var o = Offers.FirstOrDefault(x => x.kind == k);
+            var d = Definitions[k - BuildingKind.ReceptionLobby]; var o = Offers.FirstOrDefault(x => x.kind == k);
             string effect = Route(k)
                 ? (k == BuildingKind.Elevator ? "3階分の区画を占有。Rで正面を4方向に変更できます。各階の正面の廊下だけが接続口です。" : "通路全体が経路になります。Rで向きを変更。上階は下階の支持が必要です。")
                 : Plaza(k) ? "1階の陸地に配置し、玄関へつながる街路を入口につなぎます。"
@@ -103,7 +103,7 @@ namespace DralaRo
         {
             if (b.kind == BuildingKind.Elevator) return InnLiftLanding.Create(Mathf.Max(0, displayFloor));
             BuildingDef def = StudyRules.Def(b.kind); GameObject root = new GameObject(def.name); Transform t = root.transform;
-            float w = def.w * 2.3f - .05f, d = def.h * 2.3f - .05f;
+            float w = def.w * StudyRules.CellSize - .05f, d = def.h * StudyRules.CellSize - .05f;
             if (InnExpansion.Passage(b.kind))
             {
                 Box(t, "連続した板張りの通路", new Vector3(0, .13f, 0), new Vector3(w, .14f, d), Plank);

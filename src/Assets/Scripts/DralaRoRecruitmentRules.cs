@@ -87,17 +87,17 @@ namespace DralaRo
             return Enumerable.Range(0, 16)
                 .Select(i =>
                 {
-                    int role = i % 4, copy = i / 4, wageJitter = Hash(s.month, i, 0) % 5;
-                    long expected = (long)Math.Ceiling((baseWages[role] + wageJitter * 5000) *
+                    int tier = i % 4, roleIndex = i / 4, wageJitter = Hash(s.month, i, 0) % 5;
+                    long expected = (long)Math.Ceiling((baseWages[tier] + wageJitter * 5000) *
                         (.45 + .55 * WorkFactor(terms)) * (1 - welfare.RecruitmentCredit));
-                    if (terms.monthlyWage < expected || terms.targetRole > 0 && copy != terms.targetRole - 1) return null;
+                    if (terms.monthlyWage < expected || terms.targetRole > 0 && roleIndex != terms.targetRole - 1) return null;
                     int[] stats = Enumerable.Range(0, 4).Select(k => 26 + Hash(s.month, i, k + 1) % 28).ToArray();
                     int[] caps = { 42, 58, 74, 86 };
-                    stats[copy] = caps[role] + Hash(s.month, i, 0) % (role == 3 ? 9 : role == 2 ? 10 : 12);
+                    stats[roleIndex] = caps[tier] + Hash(s.month, i, 0) % (tier == 3 ? 9 : tier == 2 ? 10 : 12);
                     return new Employee
                     {
                         id = 100000 + s.month * 32 + i, name = Names[(s.month * 3 + i) % Names.Length],
-                        role = (StaffRole)copy, wage = terms.monthlyWage, reception = stats[0],
+                        role = (StaffRole)roleIndex, wage = terms.monthlyWage, reception = stats[0],
                         cooking = stats[1], cleaning = stats[2], service = stats[3],
                         contract = new EmploymentContract { schema = 1, hiredMonth = s.month, dailyHours = terms.dailyHours, weeklyDaysOff = terms.weeklyDaysOff }
                     };

@@ -28,7 +28,7 @@ namespace DralaRo
                 // 車線や歩道の端が道路脇の旧高さへ戻らないようにします。
                 for (int x = 0; x <= 4; x++)
                     for (int z = 0; z <= 4; z++)
-                        track = Mathf.Max(track, RoadSurface.Ground(land, p.x + (x / 4f - .5f) * 2.3f, p.z + (z / 4f - .5f) * 2.3f) + .09f);
+                        track = Mathf.Max(track, RoadSurface.Ground(land, p.x + (x / 4f - .5f) * StudyRules.CellSize, p.z + (z / 4f - .5f) * StudyRules.CellSize) + .09f);
                 foreach (Vector2Int corner in Corners(cell))
                 {
                     terrainFloor[corner] = Mathf.Max(terrainFloor.GetValueOrDefault(corner, float.NegativeInfinity), track);
@@ -78,7 +78,7 @@ namespace DralaRo
         /// <summary>格子位置を連続した路面高さへ直線補間します。</summary>
         public float Top(float x, float z)
         {
-            float gx = x / 2.3f + 6, gz = z / 2.3f + 5;
+            float gx = x / StudyRules.CellSize + 6, gz = z / StudyRules.CellSize + 5;
             int x0 = Mathf.FloorToInt(gx), z0 = Mathf.FloorToInt(gz);
             float tx = gx - x0, tz = gz - z0;
             return Mathf.Max(Mathf.Lerp(

@@ -154,7 +154,7 @@ namespace DralaRo
             OnsenStyle.Noren(front, new Vector3(door, 1.98f, -.17f), 1.22f, OnsenStyle.Indigo, 3);
             if (font != null) OnsenStyle.Sign(front, "水車そば処", new Vector3(door, 2.25f, -.13f), 1.78f, OnsenStyle.Indigo, font);
             OnsenStyle.Canopy(front, door, 2.5f, 1.94f, .47f);
-            OnsenStyle.Lantern(front, new Vector3(Mathf.Clamp(door + 1.05f, -hw + Floor, hw - Floor), 1.69f, -.17f), .67f);
+            OnsenStyle.Lantern(front, new Vector3(Mathf.Clamp(door + 1.05f, -hw + .22f, hw - .22f), 1.69f, -.17f), .67f);
 
             foreach (float x in new[] { -hw + .06f, hw - .06f })
                 foreach (float z in new[] { -hd, hd })
@@ -201,7 +201,7 @@ namespace DralaRo
             Box(bench, "紺の細い座布", new Vector3(0f, .556f, 0f), new Vector3(.91f, .025f, .31f), OnsenStyle.Indigo);
             for (int i = 0; i < 3; i++)
                 Round(t, "川岸の自然石", PrimitiveType.Sphere, new Vector3(.95f, .02f, -1.95f + i * .32f),
-                    new Vector3(.3f, Floor, .27f), OnsenStyle.Stone);
+                    new Vector3(.3f, .22f, .27f), OnsenStyle.Stone);
         }
 
         static void Interior(Transform room, float door)
@@ -287,16 +287,16 @@ namespace DralaRo
         {
             Transform t = root.transform;
             // Posts, braces and bearings for the wheel axle.
-            foreach (float y in new[] { 2.13f, 3.37f })
+            foreach (float x in new[] { 2.13f, 3.37f })
             {
-                Box(t, "自然の川底へ立つ水車軸受の柱", new Vector3(y, .25f, 0f), new Vector3(.15f, 1.86f, .19f), Dark);
+                Box(t, "自然の川底へ立つ水車軸受の柱", new Vector3(x, .25f, 0f), new Vector3(.15f, 1.86f, .19f), Dark);
                 foreach (float side in new[] { -1f, 1f })
-                    Beam(t, "軸受柱の斜めの控え", new Vector3(y, -.57f, side * .78f), new Vector3(y, 1.18f, 0f), .12f, Wood);
-                Box(t, "水車軸受の鉄の台", new Vector3(y, 1.1f, 0f), new Vector3(.13f, .26f, .31f), Iron);
+                    Beam(t, "軸受柱の斜めの控え", new Vector3(x, -.57f, side * .78f), new Vector3(x, 1.18f, 0f), .12f, Wood);
+                Box(t, "水車軸受の鉄の台", new Vector3(x, 1.1f, 0f), new Vector3(.13f, .26f, .31f), Iron);
             }
             // Timber frame of the channel below the wheel.
-            foreach (float y in new[] { 2.02f, 3.37f })
-                Box(t, "自然水面をふさがない水路の木枠", new Vector3(y, -.27f, 0f), new Vector3(.13f, .17f, 4.2f), Wood);
+            foreach (float x in new[] { 2.02f, 3.37f })
+                Box(t, "自然水面をふさがない水路の木枠", new Vector3(x, -.27f, 0f), new Vector3(.13f, .17f, 4.2f), Wood);
             CylinderX(t, "石臼まで一本につながる水車の軸", new Vector3(1.82f, 1.1f, 0f), .19f, 3.24f, Wood);
             CylinderX(t, "壁にある水車軸の受け金具", new Vector3(1.01f, 1.1f, 0f), .34f, .25f, Iron);
 

@@ -11,7 +11,7 @@ namespace DralaRo
     /// </summary>
     public static class GuestFacilityArt
     {
-        const float F = .22f;
+        const float Floor = .22f;
         /// <summary>Suspension height of the cabin at its stopped position at a station deck. The cabin's
         /// hanger rests directly on the cable, so this value is also the cable height the head must share.</summary>
         public const float RopewaySuspensionHeight = 2.28f;
@@ -76,8 +76,8 @@ namespace DralaRo
                     float y = .33f + level * .48f;
                     Box(rack, "自動棚の受け台", new(0, y, 0), new(bayWidth + .08f, .07f, aisleDepth), Dark);
                     for (int column = 0; column < 4; ++column)
-                        for (int swap = -1; swap <= 1; swap += 2)
-                            StockTote(rack, new(swap * bayWidth * .255f, y + .2f, -aisleDepth * .5f + (column + .5f) * aisleDepth / 4), bayWidth * .38f, side < 0 ? Cream : Blue);
+                        for (int slot = -1; slot <= 1; slot += 2)
+                            StockTote(rack, new(slot * bayWidth * .255f, y + .2f, -aisleDepth * .5f + (column + .5f) * aisleDepth / 4), bayWidth * .38f, side < 0 ? Cream : Blue);
                 }
                 Box(rack, "保管棚の上梁", new(0, 1.79f, 0), new(bayWidth + .16f, .13f, aisleDepth + .12f), Blue);
                 for (int light = 0; light < 3; ++light)
@@ -100,7 +100,7 @@ namespace DralaRo
             motion.travel = trackZ1 - trackZ0;
             motion.Track(carriage);
 
-            Transform belt = Group(machine, "自動入出庫コンベヤ", new(0, F, -d * .3f));
+            Transform belt = Group(machine, "自動入出庫コンベヤ", new(0, Floor, -d * .3f));
             Conveyor(belt, d * .3f);
             Transform loadingTote = Group(belt, "コンベヤ上を流れる荷箱", new(0, .7f, -d * .105f));
             StockTote(loadingTote, Vector3.zero, .52f, Cream);
@@ -120,7 +120,7 @@ namespace DralaRo
                 float x = side * w * .32f, z = -d * .34f;
                 Box(p, "入出庫を操作する制御盤", new(x, .73f, z), new(.82f, 1.02f, .48f), Blue);
                 BookingScreen(p, new(x, 1.42f, z - .1f), .55f);
-                InnActivityPoint.Add(p, new(x, F, z - .68f), Vector3.forward, GuestPose.Work);
+                InnActivityPoint.Add(p, new(x, Floor, z - .68f), Vector3.forward, GuestPose.Work);
             }
         }
 
@@ -178,7 +178,7 @@ namespace DralaRo
             repaired.localPosition = new(0, 1.22f, -.05f); repaired.localScale = Vector3.one * .85f;
             motion.arm = RepairArm(machine, new(-w * .32f - .58f, 1.21f, -d * .2f + .28f));
             motion.Track(motion.arm);
-            InnActivityPoint.Add(p, new(-w * .32f, F, -d * .2f - 1), Vector3.forward, GuestPose.Work);
+            InnActivityPoint.Add(p, new(-w * .32f, Floor, -d * .2f - 1), Vector3.forward, GuestPose.Work);
 
             Transform supplies = Group(p, "交換バッテリーと洗浄カートリッジ", new(w * .34f, 0, -d * .18f));
             Box(supplies, "補給品の収納庫", new(0, .86f, 0), new(1.04f, 1.28f, .67f), Dark);
@@ -188,7 +188,7 @@ namespace DralaRo
                     Box(supplies, "交換用バッテリー", new(slot * .28f, .54f + shelf * .55f, -.36f), new(.21f, .38f, .14f), White);
                     Box(supplies, "バッテリーの残量灯", new(slot * .28f, .62f + shelf * .55f, -.44f), new(.11f, .055f, .015f), Green);
                 }
-            InnActivityPoint.Add(p, new(w * .34f, F, -d * .18f - .8f), Vector3.forward, GuestPose.Work);
+            InnActivityPoint.Add(p, new(w * .34f, Floor, -d * .18f - .8f), Vector3.forward, GuestPose.Work);
 
             for (int side = -1; side <= 1; side += 2)
                 Box(p, "清掃機の出動方向", new(side * .16f, .248f, -d * .32f), new(.055f, .014f, .39f), Blue).transform.localRotation = Quaternion.Euler(0, side * 40, 0);
@@ -229,7 +229,7 @@ namespace DralaRo
         {
             if (MoreGuestFacilities.Outdoor(b.kind)) return CreateOutdoor(b, entry, font);
             var def = StudyRules.Def(b.kind);
-            float width = def.w * 2.3f - .6f, depth = def.h * 2.3f - .6f;
+            float width = def.w * StudyRules.CellSize - .6f, depth = def.h * StudyRules.CellSize - .6f;
             var root = new GameObject(def.name);
             Transform body = Group(root.transform, "用途に合わせた建築", Vector3.zero);
             Vector3 toward = Mathf.Abs(entry.x) / (width * .5f) > Mathf.Abs(entry.z) / (depth * .5f) ? new(Mathf.Sign(entry.x), 0, 0) : new(0, 0, Mathf.Sign(entry.z));
@@ -280,7 +280,7 @@ namespace DralaRo
                 Box(sign, "排気筒の笠", new(width * .28f, 3.68f, depth * .26f), new(.46f, .09f, .46f), Dark);
             }
             Transform interior = Group(body, "室内設備", Vector3.zero);
-            var exporter = interior.gameObject.AddComponent<InnInteriorRoot>(); exporter.kind = b.kind; exporter.width = width; exporter.depth = depth;
+            var interiorRoot = interior.gameObject.AddComponent<InnInteriorRoot>(); interiorRoot.kind = b.kind; interiorRoot.width = width; interiorRoot.depth = depth;
             FacilityInteriorArt.FinishExisting(interior, width, depth, b.kind);
             FacilityInteriorArt.CutawayRim(interior, width, depth, door, doorway);
             switch (b.kind)
@@ -295,7 +295,7 @@ namespace DralaRo
                 default: MoreInterior(interior, width, depth, b.kind); break;
             }
             var visual = root.AddComponent<FacilityVisual>();
-            visual.localUse = body.TransformPoint(new Vector3(door, F, -depth * .5f + .65f)); visual.localLook = Vector3.zero;
+            visual.localUse = body.TransformPoint(new Vector3(door, Floor, -depth * .5f + .65f)); visual.localLook = Vector3.zero;
             return root;
         }
 
@@ -334,18 +334,18 @@ namespace DralaRo
         static Transform Seat(Transform p, Vector3 at, Color c, float height = .4f, bool back = true)
         {
             Transform g = Group(p, "使える腰掛け", at);
-            Soft(g, "座面", new(0, F + height - .06f, 0), new(.6f, .12f, .58f), c);
+            Soft(g, "座面", new(0, Floor + height - .06f, 0), new(.6f, .12f, .58f), c);
             foreach (float x in new[] { -.2f, .2f }) foreach (float z in new[] { -.18f, .18f })
-                    Box(g, "椅子の脚", new(x, F + height * .38f, z), new(.055f, height * .76f, .055f), Wood);
-            if (back) Soft(g, "背もたれ", new(0, F + height + .24f, .25f), new(.6f, .48f, .07f), c);
+                    Box(g, "椅子の脚", new(x, Floor + height * .38f, z), new(.055f, height * .76f, .055f), Wood);
+            if (back) Soft(g, "背もたれ", new(0, Floor + height + .24f, .25f), new(.6f, .48f, .07f), c);
             return g;
         }
 
         static void Table(Transform p, Vector3 at, Vector2 size, Color c, float height = .78f)
         {
-            Soft(p, "天板", at + Vector3.up * (F + height), new(size.x, .09f, size.y), c);
+            Soft(p, "天板", at + Vector3.up * (Floor + height), new(size.x, .09f, size.y), c);
             foreach (float x in new[] { -.5f, .5f }) foreach (float z in new[] { -.5f, .5f })
-                    Box(p, "机の脚", at + new Vector3(x * (size.x - .2f), F + height * .48f, z * (size.y - .2f)), new(.065f, height - .05f, .065f), Wood);
+                    Box(p, "机の脚", at + new Vector3(x * (size.x - .2f), Floor + height * .48f, z * (size.y - .2f)), new(.065f, height - .05f, .065f), Wood);
         }
 
         static void Cup(Transform p, Vector3 at, Color c) { Round(p, "茶器", at, new(.13f, .06f, .13f), c); Round(p, "茶器の中", at + Vector3.up * .065f, new(.105f, .008f, .105f), Dark); }
@@ -353,22 +353,22 @@ namespace DralaRo
         static void Shelf(Transform p, Vector3 at, float width, float height, float depth)
         {
             Transform g = Group(p, "棚板が見える収納", at);
-            Box(g, "棚の背板", new(0, F + height * .5f, depth * .5f - .025f), new(width, height, .05f), Wood);
-            foreach (float x in new[] { -1f, 1f }) Box(g, "棚の側板", new(x * (width * .5f - .025f), F + height * .5f, 0), new(.05f, height, depth), Wood);
+            Box(g, "棚の背板", new(0, Floor + height * .5f, depth * .5f - .025f), new(width, height, .05f), Wood);
+            foreach (float x in new[] { -1f, 1f }) Box(g, "棚の側板", new(x * (width * .5f - .025f), Floor + height * .5f, 0), new(.05f, height, depth), Wood);
             for (int i = 0; i < 3; ++i) Box(g, "棚板", new(0, .28f + i * (height - .12f) * .5f, 0), new(width, .055f, depth), Wood);
         }
 
         static void Tennis(Transform p, float w, float d)
         {
             Box(p, "卓球コートの床", new(0, .232f, .15f), new(w - .55f, .015f, d - .6f), new(.43f, .54f, .46f));
-            Table(p, new(0, 0, .12f), new(RopewayLaneRadius, 1.9f), Green, .76f);
+            Table(p, new(0, 0, .12f), new(1.35f, 1.9f), Green, .76f);
             for (int side = -1; side <= 1; side += 2)
                 Box(p, "卓球台の白線", new(side * .63f, 1.03f, .12f), new(.024f, .012f, 1.82f), White);
             Box(p, "ネット", new(0, 1.13f, .12f), new(1.39f, .18f, .018f), Dark);
             for (int i = -6; i <= 6; ++i) Box(p, "ネットの網目", new(i * .1f, 1.14f, .106f), new(.008f, .14f, .008f), White);
             Round(p, "卓球の白球", new(.31f, 1.07f, -.18f), Vector3.one * .07f, White, PrimitiveType.Sphere);
             foreach (float z in new[] { -1.33f, 1.57f })
-                InnActivityPoint.Add(p, new(0, F, z), z < 0 ? Vector3.forward : Vector3.back, GuestPose.Work);
+                InnActivityPoint.Add(p, new(0, Floor, z), z < 0 ? Vector3.forward : Vector3.back, GuestPose.Work);
 
             Transform shelf = Group(p, "ラケットとタオルの棚", new(-w * .5f + .23f, 0, .35f));
             shelf.localRotation = Quaternion.Euler(0, -90, 0); Shelf(shelf, Vector3.zero, 1.05f, 1.25f, .26f);
@@ -387,10 +387,10 @@ namespace DralaRo
             {
                 Transform sofa = Seat(p, new(side * (w * .5f - .57f), 0, .1f), new(.38f, .32f, .4f), .4f);
                 sofa.localRotation = Quaternion.Euler(0, -side * 90, 0);
-                InnActivityPoint.Add(sofa, new(0, F, 0), Vector3.back, GuestPose.Drink, .4f, sofa);
+                InnActivityPoint.Add(sofa, new(0, Floor, 0), Vector3.back, GuestPose.Drink, .4f, sofa);
             }
             Table(p, new(0, 0, .1f), new(.86f, .75f), Dark, .56f);
-            Cup(p, new(-.22f, .86f, .06f), White); Cup(p, new(F, .86f, .18f), White);
+            Cup(p, new(-.22f, .86f, .06f), White); Cup(p, new(.22f, .86f, .18f), White);
             Box(p, "画面を支えるAVラック", new(0, .54f, d * .5f - .3f), new(1.6f, .64f, .38f), Dark);
             Box(p, "モニターの脚", new(0, .98f, d * .5f - .18f), new(.13f, .34f, .12f), Dark);
             Box(p, "カラオケの大画面", new(0, 1.44f, d * .5f - .16f), new(1.45f, .85f, .1f), Dark);
@@ -404,7 +404,7 @@ namespace DralaRo
                 Round(p, "スピーカーの振動板", new(side * .98f, 1.44f, d * .5f - .37f), new(.21f, .02f, .21f), Blue, PrimitiveType.Cylinder).transform.localRotation = Quaternion.Euler(90, 0, 0);
             }
             Box(p, "マイクスタンド", new(.7f, .63f, d * .17f), new(.045f, .78f, .045f), Dark); Round(p, "マイク", new(.7f, 1.07f, d * .17f), new(.12f, .13f, .12f), Dark, PrimitiveType.Capsule);
-            InnActivityPoint.Add(p, new(.55f, F, -.86f), Vector3.forward, GuestPose.Greet);
+            InnActivityPoint.Add(p, new(.55f, Floor, -.86f), Vector3.forward, GuestPose.Greet);
         }
 
         static void Kids(Transform p, float w, float d)
@@ -421,9 +421,9 @@ namespace DralaRo
             for (int i = 0; i < 3; ++i) Box(slide, "すべり台の段", new(0, .37f + i * .27f, .66f - i * .14f), new(.47f, .12f, .23f), Wood);
             foreach (float s in new[] { -1f, 1f }) Box(slide, "滑り面の縁", new(s * .28f, .7f, -.35f), new(.055f, .12f, 1.1f), Gold).transform.localRotation = Quaternion.Euler(-35, 0, 0);
             for (int i = 0; i < 3; ++i) Soft(p, "積み木", new((i - 1) * .29f, .37f, d * .5f - .52f), Vector3.one * .27f, mat[i]);
-            foreach (int side in new[] { -1, 1 }) InnActivityPoint.Add(p, new(side * .53f, F, -.5f), Vector3.forward, GuestPose.Browse, .12f);
+            foreach (int side in new[] { -1, 1 }) InnActivityPoint.Add(p, new(side * .53f, Floor, -.5f), Vector3.forward, GuestPose.Browse, .12f);
             Transform sofa = Seat(p, new(-w * .5f + .58f, 0, -d * .5f + .78f), Blue, .4f);
-            InnActivityPoint.Add(sofa, new(0, F, 0), Vector3.forward, GuestPose.Rest, .4f, sofa);
+            InnActivityPoint.Add(sofa, new(0, Floor, 0), Vector3.forward, GuestPose.Rest, .4f, sofa);
         }
 
         static void Wagashi(Transform p, float w, float d)
@@ -435,7 +435,7 @@ namespace DralaRo
                 Box(p, "菓子づくりの板", new(x, 1.05f, .4f), new(.62f, .028f, .42f), Cream);
                 for (int j = -1; j <= 1; ++j) Round(p, "作りかけの練り切り", new(x + j * .16f, 1.12f, .4f), new(.13f, .07f, .13f), j == 0 ? Red : j < 0 ? Green : White, PrimitiveType.Sphere);
                 Box(p, "菓子のへら", new(x + .31f, 1.08f, .24f), new(.035f, .018f, .3f), Wood);
-                InnActivityPoint.Add(p, new(x, F, -.36f), Vector3.forward, GuestPose.Work);
+                InnActivityPoint.Add(p, new(x, Floor, -.36f), Vector3.forward, GuestPose.Work);
             }
             Shelf(p, new(0, 0, d * .5f - .32f), w - .65f, 1.5f, .43f);
             for (int row = 0; row < 2; ++row) for (int i = 0; i < 7; ++i)
@@ -450,11 +450,11 @@ namespace DralaRo
         {
             Transform bench = Group(p, stone ? "温石の休憩ベンチ" : "施術リクライニングチェア", at);
             bench.localRotation = Quaternion.Euler(0, yaw, 0);
-            Soft(bench, "ベンチの土台", new(0, .42f, 0), new(.82f, .4f, RopewayLaneRadius), stone ? Dark : Wood);
+            Soft(bench, "ベンチの土台", new(0, .42f, 0), new(.82f, .4f, 1.35f), stone ? Dark : Wood);
             Soft(bench, "座面のマット", new(0, .65f, -.13f), new(.76f, .08f, .94f), color);
             Soft(bench, "傾いた背もたれ", new(0, .92f, .46f), new(.76f, .66f, .11f), color).transform.localRotation = Quaternion.Euler(-17, 0, 0);
             Soft(bench, "頭の枕とタオル", new(0, 1.24f, .51f), new(.6f, .12f, .17f), White);
-            InnActivityPoint.Add(bench, new(0, F, -.15f), Vector3.back, GuestPose.Rest, .47f, bench);
+            InnActivityPoint.Add(bench, new(0, Floor, -.15f), Vector3.back, GuestPose.Rest, .47f, bench);
         }
 
         static void Stone(Transform p, float w, float d)
@@ -464,7 +464,7 @@ namespace DralaRo
             Transform linen = Group(p, "温浴着の収納", new(-w * .5f + .25f, 0, d * .3f)); linen.localRotation = Quaternion.Euler(0, -90, 0);
             Shelf(linen, Vector3.zero, .68f, 1.4f, .35f);
             for (int i = 0; i < 2; ++i) Soft(linen, "畳んだ温浴着", new(0, .38f + i * .64f, -.02f), new(.49f, .15f, .28f), i == 0 ? Cream : Green);
-            Box(p, "温度計の支柱", new(0, .99f, d * .5f - .1f), new(.06f, 1.56f, .06f), Dark); Box(p, "壁の温度計", new(0, 1.79f, d * .5f - .1f), new(.34f, F, .04f), Dark);
+            Box(p, "温度計の支柱", new(0, .99f, d * .5f - .1f), new(.06f, 1.56f, .06f), Dark); Box(p, "壁の温度計", new(0, 1.79f, d * .5f - .1f), new(.34f, .22f, .04f), Dark);
             Box(p, "温度の表示", new(0, 1.79f, d * .5f - .13f), new(.23f, .07f, .012f), Gold);
         }
 
@@ -474,7 +474,7 @@ namespace DralaRo
             Box(p, "施術席の目隠し", new(0, .97f, .62f), new(.08f, 1.42f, 1.62f), Cream);
             Transform cart = Group(p, "タオルとオイルのワゴン", new(-w * .5f + .33f, 0, -.78f));
             Table(cart, Vector3.zero, new(.48f, .52f), Wood, .6f);
-            for (int i = 0; i < 3; ++i) Soft(cart, "巻いたタオル", new(0, .96f - .02f + i * .09f, 0), new(.36f, .08f, F), White);
+            for (int i = 0; i < 3; ++i) Soft(cart, "巻いたタオル", new(0, .96f - .02f + i * .09f, 0), new(.36f, .08f, .22f), White);
             Transform shelf = Group(p, "施術用の小物棚", new(w * .5f - .26f, 0, -.65f)); shelf.localRotation = Quaternion.Euler(0, 90, 0);
             Shelf(shelf, Vector3.zero, .7f, .95f, .32f);
             for (int row = 0; row < 2; ++row) for (int i = -1; i <= 1; ++i)
@@ -506,7 +506,7 @@ namespace DralaRo
             Box(alcove, "床の間の独立背板", new(0, 1.15f, .13f), new(2f, 1.86f, .06f), Wood);
             Box(alcove, "掛軸", new(0, 1.35f, -.08f), new(.61f, 1.12f, .028f), Cream);
             Box(alcove, "掛軸の墨", new(0, 1.4f, -.1f), new(.1f, .52f, .012f), Dark);
-            Round(alcove, "花器", new(.66f, .58f, 0), new(.21f, F, .21f), Blue);
+            Round(alcove, "花器", new(.66f, .58f, 0), new(.21f, .22f, .21f), Blue);
             Box(alcove, "生け花の枝", new(.66f, .92f, 0), new(.025f, .45f, .025f), Green);
         }
 
@@ -519,7 +519,7 @@ namespace DralaRo
                 Box(desk, "申請書の束", new(-.42f, 1.03f, 0), new(.57f, .1f, .43f), White);
                 Box(desk, "申請書の表紙", new(-.42f, 1.09f, 0), new(.55f, .015f, .41f), Green);
                 BookingScreen(desk, new(.62f, 1.28f, .12f), .45f);
-                Transform guest = Seat(p, new(0, 0, -d * .23f), Green); InnActivityPoint.Add(p, guest.localPosition + Vector3.up * F, Vector3.forward, GuestPose.Rest, .4f, guest);
+                Transform guest = Seat(p, new(0, 0, -d * .23f), Green); InnActivityPoint.Add(p, guest.localPosition + Vector3.up * Floor, Vector3.forward, GuestPose.Rest, .4f, guest);
 
                 Transform records = Group(p, "共済の契約記録", new(0, 0, d * .5f - .32f));
                 Shelf(records, Vector3.zero, w - .65f, 1.55f, .48f);
@@ -535,26 +535,26 @@ namespace DralaRo
             Shelf(storage, Vector3.zero, w * .29f, 1.6f, d * .48f);
             for (int row = 0; row < 3; ++row) for (int i = -1; i <= 1; ++i)
                     StockTote(storage, new(i * w * .08f, .46f + row * .52f, -d * .14f), w * .07f, i == 0 ? Blue : Cream);
-            Transform sortLine = Group(p, "店舗別に仕分ける搬送台", new(0, F, -d * .05f));
+            Transform sortLine = Group(p, "店舗別に仕分ける搬送台", new(0, Floor, -d * .05f));
             Conveyor(sortLine, d * .47f);
             Transform crate = Group(sortLine, "仕分け中の荷箱", new(0, .7f, -d * .15f));
             StockTote(crate, Vector3.zero, .52f, Cream);
             var sorter = sortLine.gameObject.AddComponent<AutomationFacilityMotion>();
             sorter.load = crate; sorter.beltTravel = d * .28f; sorter.Track(crate);
 
-            Transform cart = Group(p, "共同配送の小型電動運搬車", new(-w * .28f, F, -d * .1f));
-            Box(cart, "運搬車の荷台", new(0, .45f, .38f), new(1.15f, F, 1.65f), Blue);
+            Transform cart = Group(p, "共同配送の小型電動運搬車", new(-w * .28f, Floor, -d * .1f));
+            Box(cart, "運搬車の荷台", new(0, .45f, .38f), new(1.15f, .22f, 1.65f), Blue);
             Box(cart, "運搬車の運転席", new(0, .78f, -.65f), new(1.15f, 1.1f, .72f), White);
             Box(cart, "運転席の前窓", new(0, 1f, -1.025f), new(.94f, .42f, .025f), Blue);
             for (int axle = -1; axle <= 1; axle += 2)
                 for (int side = -1; side <= 1; side += 2)
-                    Round(cart, "運搬車のタイヤ", new(axle * .6f, F, side * .67f), new(.42f, .11f, .42f), Dark, PrimitiveType.Cylinder).transform.localRotation = Quaternion.Euler(0, 0, 90);
+                    Round(cart, "運搬車のタイヤ", new(axle * .6f, Floor, side * .67f), new(.42f, .11f, .42f), Dark, PrimitiveType.Cylinder).transform.localRotation = Quaternion.Euler(0, 0, 90);
             for (int load = -1; load <= 1; ++load) StockTote(cart, new(0, .73f, .3f + load * .45f), .7f, Cream);
 
             Table(p, new(-w * .29f, 0, d * .36f), new(1.7f, .72f), Wood, .76f);
             BookingScreen(p, new(-w * .29f, 1.3f, d * .36f), .55f);
-            InnActivityPoint.Add(p, new(-w * .29f, F, d * .36f - .85f), Vector3.forward, GuestPose.Work);
-            InnActivityPoint.Add(p, new(w * .29f, F, -d * .33f), Vector3.forward, GuestPose.Work);
+            InnActivityPoint.Add(p, new(-w * .29f, Floor, d * .36f - .85f), Vector3.forward, GuestPose.Work);
+            InnActivityPoint.Add(p, new(w * .29f, Floor, -d * .33f), Vector3.forward, GuestPose.Work);
         }
         static void Shield(Transform p, Vector3 at, bool side = false)
         {
@@ -581,12 +581,12 @@ namespace DralaRo
         {
             if (k == BuildingKind.ReceptionLobby)
             {
-                Table(p, new(w * F, 0, d * .18f), new(w * .4f, .65f), Wood, 1);
+                Table(p, new(w * .22f, 0, d * .18f), new(w * .4f, .65f), Wood, 1);
                 Box(p, "受付端末", new(w * .24f, 1.43f, d * .13f), new(.52f, .43f, .055f), Dark);
-                Box(p, "鍵の仕分け棚", new(w * F, 1.45f, d * .5f - .3f), new(w * .4f, .65f, .17f), Wood);
+                Box(p, "鍵の仕分け棚", new(w * .22f, 1.45f, d * .5f - .3f), new(w * .4f, .65f, .17f), Wood);
                 for (int i = 0; i < 8; ++i) Box(p, "部屋番号の札", new(w * .08f + i * .13f, 1.48f, d * .5f - .4f), new(.08f, .23f, .035f), Gold);
-                InnActivityPoint.Add(p, new(w * .2f, F, d * .18f - .75f), Vector3.forward, GuestPose.Greet);
-                for (int i = 0; i < 3; ++i) { Transform s = Seat(p, new(-w * .29f, 0, (i - 1) * .82f), Green); s.localRotation = Quaternion.Euler(0, 90, 0); InnActivityPoint.Add(p, s.localPosition + Vector3.up * F, Vector3.right, GuestPose.Rest, .4f, s); }
+                InnActivityPoint.Add(p, new(w * .2f, Floor, d * .18f - .75f), Vector3.forward, GuestPose.Greet);
+                for (int i = 0; i < 3; ++i) { Transform s = Seat(p, new(-w * .29f, 0, (i - 1) * .82f), Green); s.localRotation = Quaternion.Euler(0, 90, 0); InnActivityPoint.Add(p, s.localPosition + Vector3.up * Floor, Vector3.right, GuestPose.Rest, .4f, s); }
                 Table(p, new(-.1f * w, 0, 0), new(.65f, 1.6f), Wood, .48f);
             }
             else if (InnExpansion.Dining(k) || k == BuildingKind.StaffCanteen)
@@ -601,7 +601,7 @@ namespace DralaRo
                     {
                         Transform s = Seat(p, new(side * w * .32f, 0, z), priv ? Plum : Green);
                         s.localRotation = Quaternion.Euler(0, -side * 90, 0);
-                        InnActivityPoint.Add(p, s.localPosition + Vector3.up * F, new(-side, 0, 0), GuestPose.Eat, .4f, s);
+                        InnActivityPoint.Add(p, s.localPosition + Vector3.up * Floor, new(-side, 0, 0), GuestPose.Eat, .4f, s);
                         Cup(p, new(side * .32f, .98f, z), White);
                         Round(p, "食事の皿", new(side * .58f, .96f, z), new(.35f, .025f, .27f), White);
                     }
@@ -620,7 +620,7 @@ namespace DralaRo
                 {
                     Table(p, new(side * w * .27f, 0, d * .15f), new(.65f, .42f), Wood, .9f);
                     Round(p, "卓上灰皿", new(side * w * .27f, 1.2f, d * .15f), new(.18f, .035f, .18f), Dark, PrimitiveType.Cylinder);
-                    InnActivityPoint.Add(p, new(side * w * .27f, F, -d * .18f), Vector3.forward, GuestPose.Rest);
+                    InnActivityPoint.Add(p, new(side * w * .27f, Floor, -d * .18f), Vector3.forward, GuestPose.Rest);
                 }
             }
             else if (k == BuildingKind.LinenStore)
@@ -628,7 +628,7 @@ namespace DralaRo
                 Shelf(p, new(0, 0, d * .5f - .31f), w - .6f, 1.68f, .42f);
                 for (int level = 0; level < 3; ++level) for (int i = 0; i < 6; ++i) for (int pile = 0; pile < 2; ++pile)
                             Soft(p, "畳んだタオルと浴衣", new((i - 2.5f) * (w - .8f) / 6f, .37f + level * .72f + pile * .08f, d * .5f - .34f), new((w - .9f) / 7f, .07f, .29f), i % 2 == 0 ? Cream : White);
-                InnActivityPoint.Add(p, new(0, F, -.3f), Vector3.forward, GuestPose.Work);
+                InnActivityPoint.Add(p, new(0, Floor, -.3f), Vector3.forward, GuestPose.Work);
             }
             else if (k == BuildingKind.ColdStore)
             {
@@ -637,9 +637,9 @@ namespace DralaRo
                     Box(p, "業務用冷蔵庫", new(side * w * .27f, 1.05f, d * .24f), new(w * .34f, 1.72f, .75f), new(.65f, .7f, .68f));
                     Box(p, "断熱扉の継目", new(side * w * .27f, 1.07f, d * .24f - .39f), new(.025f, 1.5f, .018f), Dark);
                     Box(p, "扉の取手", new(side * w * .27f - .12f, 1.12f, d * .24f - .43f), new(.055f, .42f, .06f), Dark);
-                    InnActivityPoint.Add(p, new(side * w * .27f, F, d * .24f - .88f), Vector3.forward, GuestPose.Work);
+                    InnActivityPoint.Add(p, new(side * w * .27f, Floor, d * .24f - .88f), Vector3.forward, GuestPose.Work);
                 }
-                Box(p, "食材の搬入台車", new(0, .35f, -d * F), new(.8f, F, .65f), Wood);
+                Box(p, "食材の搬入台車", new(0, .35f, -d * .22f), new(.8f, .22f, .65f), Wood);
             }
             else if (k == BuildingKind.MaintenanceRoom)
             {
@@ -651,7 +651,7 @@ namespace DralaRo
                     Round(p, "工具の頭", new(i * .29f, 1.68f, d * .5f - .25f), new(.15f, .035f, .15f), White, PrimitiveType.Cylinder).transform.localRotation = Quaternion.Euler(90, 0, 0);
                 }
                 Box(p, "配電盤", new(-w * .5f + .28f, 1, -d * .05f), new(.3f, 1.27f, .7f), White);
-                InnActivityPoint.Add(p, new(0, F, d * .25f - .85f), Vector3.forward, GuestPose.Work);
+                InnActivityPoint.Add(p, new(0, Floor, d * .25f - .85f), Vector3.forward, GuestPose.Work);
             }
         }
 
@@ -661,7 +661,7 @@ namespace DralaRo
             {
                 for (int side = -1; side <= 1; side += 2)
                 {
-                    Transform seat = Seat(p, new(side * w * .26f, 0, d * .2f), Wood, .43f, true); InnActivityPoint.Add(p, seat.localPosition + Vector3.up * F, Vector3.back, GuestPose.Rest, .43f, seat);
+                    Transform seat = Seat(p, new(side * w * .26f, 0, d * .2f), Wood, .43f, true); InnActivityPoint.Add(p, seat.localPosition + Vector3.up * Floor, Vector3.back, GuestPose.Rest, .43f, seat);
                 }
                 if (k == BuildingKind.ArrivalSquare)
                 { Box(p, "案内地図の支柱", new(0, 1, d * .32f), new(.14f, 1.7f, .14f), Wood); Box(p, "温泉街の案内図", new(0, 1.5f, d * .32f), new(1.5f, .94f, .09f), Cream); for (int i = 0; i < 3; ++i) Box(p, "案内図の通り", new((i - 1) * .36f, 1.5f, d * .32f - .06f), new(.08f, .65f, .02f), Green); }
@@ -695,8 +695,8 @@ namespace DralaRo
                     Box(stall, "屋台の販売台", new(0, .69f, 0), new(sw, 1, .64f), Wood);
                     Box(stall, "日除けの屋根", new(0, 1.78f, 0), new(sw + .2f, .12f, 1.25f), i % 2 == 0 ? Red : Green);
                     foreach (float s in new[] { -1f, 1f }) Box(stall, "屋台の柱", new(s * (sw * .5f - .08f), 1.03f, .3f), new(.08f, 1.6f, .08f), Wood);
-                    for (int j = -1; j <= 1; ++j) Round(stall, k == BuildingKind.MarketSquare ? "朝採りの果物" : "屋台の商品", new(j * sw * .23f, 1.26f, -.05f), new(F, .13f, F), k == BuildingKind.MarketSquare ? Gold : White, PrimitiveType.Sphere);
-                    InnActivityPoint.Add(p, new(x, F, d * .23f - .85f), Vector3.forward, GuestPose.Browse);
+                    for (int j = -1; j <= 1; ++j) Round(stall, k == BuildingKind.MarketSquare ? "朝採りの果物" : "屋台の商品", new(j * sw * .23f, 1.26f, -.05f), new(.22f, .13f, .22f), k == BuildingKind.MarketSquare ? Gold : White, PrimitiveType.Sphere);
+                    InnActivityPoint.Add(p, new(x, Floor, d * .23f - .85f), Vector3.forward, GuestPose.Browse);
                 }
                 if (k == BuildingKind.FestivalSquare)
                 {
@@ -751,15 +751,15 @@ namespace DralaRo
                 for(int j=0;j<3;j++)Box(g,"ゲーム画面の図形",new((j-1)*.14f,1.41f,-.1f),new(.08f,.08f,.015f),j==0?Gold:White);
                 Soft(g,"操作パネル",new(0,1.08f,-.22f),new(.71f,.1f,.35f),Dark);Round(g,"レバー",new(-.18f,1.21f,-.23f),Vector3.one*.1f,Red,PrimitiveType.Sphere);
                 for(int j=0;j<3;j++)Round(g,"操作ボタン",new(.05f+j*.1f,1.15f,-.25f),new(.065f,.025f,.065f),Gold,PrimitiveType.Cylinder);
-                InnActivityPoint.Add(p,new(i*w*.26f,F,d*.5f-RopewayLaneRadius),Vector3.forward,GuestPose.Work);
+                InnActivityPoint.Add(p,new(i*w*.26f,Floor,d*.5f-1.35f),Vector3.forward,GuestPose.Work);
             }
         }
         static void BoardGames(Transform p,float w,float d)
         {
             foreach(float x in new[]{-w*.23f,w*.23f}){Table(p,new(x,0,.28f),new(.86f,.9f),Wood,.68f);Box(p,"ボードゲームの盤",new(x,.96f,.28f),new(.55f,.025f,.55f),Green);
                 for(int i=0;i<6;i++)Round(p,"盤上の駒",new(x+(i%3-1)*.15f,1.01f,.15f+i/3*.25f),new(.065f,.065f,.065f),i%2==0?Red:Gold,PrimitiveType.Cylinder);
-                foreach(int s in new[]{-1,1}){Transform seat=Seat(p,new(x,0,.28f+s*.82f),Blue);seat.localRotation=Quaternion.Euler(0,s<0?180:0,0);InnActivityPoint.Add(seat,new(0,F,0),Vector3.back,GuestPose.Work,.4f,seat);}}
-            Shelf(p,new(0,0,d*.5f-F),w-.65f,1.1f,.28f);
+                foreach(int s in new[]{-1,1}){Transform seat=Seat(p,new(x,0,.28f+s*.82f),Blue);seat.localRotation=Quaternion.Euler(0,s<0?180:0,0);InnActivityPoint.Add(seat,new(0,Floor,0),Vector3.back,GuestPose.Work,.4f,seat);}}
+            Shelf(p,new(0,0,d*.5f-.22f),w-.65f,1.1f,.28f);
             for(int i=0;i<6;i++)Box(p,"ボードゲームの箱",new((i-2.5f)*w*.12f,.92f,d*.5f-.24f),new(w*.09f,.25f,.23f),i%2==0?Red:Green);
         }
         static void Billiards(Transform p,float w,float d)
@@ -770,12 +770,12 @@ namespace DralaRo
             foreach(float x in new[]{-w*.33f,w*.09f})foreach(float z in new[]{-.73f,.15f,1.03f})Round(p,"ビリヤードのポケット",new(x,1.13f,z),new(.14f,.015f,.14f),Dark,PrimitiveType.Cylinder);
             OnsenStyle.Beam(p,"壁のキュー",new(-w*.43f,.28f,d*.38f),new(-w*.35f,1.63f,d*.38f),.026f,.026f,"Siding",Wood);
             for(int i=0;i<7;i++)Round(p,"ビリヤード球",new(-w*.12f+(i%3-1)*.14f,1.14f,.15f+i/3*.14f),Vector3.one*.075f,i%2==0?Gold:Red,PrimitiveType.Sphere);
-            InnActivityPoint.Add(p,new(-w*.12f,F,-1.25f),Vector3.forward,GuestPose.Work);
+            InnActivityPoint.Add(p,new(-w*.12f,Floor,-1.25f),Vector3.forward,GuestPose.Work);
             Transform rack=Group(p,"ダーツ台",new(w*.32f,0,d*.5f-.27f));
             Box(rack,"ダーツ台の支柱",new(0,1,0),new(.09f,1.56f,.12f),Wood);
             Box(rack,"ダーツの背板",new(0,1.47f,0),new(.83f,.94f,.09f),Wood);
             for(int i=3;i>=1;i--)Round(rack,"ダーツの的",new(0,1.5f,-.07f-(4-i)*.01f),new(i*.19f,.012f,i*.19f),i%2==0?Red:Dark,PrimitiveType.Cylinder).transform.localRotation=Quaternion.Euler(90,0,0);
-            InnActivityPoint.Add(p,new(w*.32f,F,-.3f),Vector3.forward,GuestPose.Greet);
+            InnActivityPoint.Add(p,new(w*.32f,Floor,-.3f),Vector3.forward,GuestPose.Greet);
         }
         static void Photo(Transform p,float w,float d)
         {
@@ -784,16 +784,16 @@ namespace DralaRo
             Box(back,"記念撮影の背景紙",new(0,1.15f,-.01f),new(w-1f,1.65f,.025f),new(.68f,.73f,.76f));
             Box(p,"撮影用の敷布",new(0,.232f,.4f),new(w-.8f,.015f,1.4f),new(.77f,.79f,.74f));
             Transform tripod=Group(p,"三脚のカメラ",new(0,0,-.82f));
-            foreach(float x in new[]{-.23f,.23f})OnsenStyle.Beam(tripod,"三脚の脚",new(x,F,.13f),new(0,1.07f,0),.035f,.035f,"Timber",null);
-            OnsenStyle.Beam(tripod,"三脚の後脚",new(0,F,-.27f),new(0,1.07f,0),.035f,.035f,"Timber",null);
+            foreach(float x in new[]{-.23f,.23f})OnsenStyle.Beam(tripod,"三脚の脚",new(x,Floor,.13f),new(0,1.07f,0),.035f,.035f,"Timber",null);
+            OnsenStyle.Beam(tripod,"三脚の後脚",new(0,Floor,-.27f),new(0,1.07f,0),.035f,.035f,"Timber",null);
             Box(tripod,"カメラ本体",new(0,1.19f,0),new(.39f,.24f,.2f),Dark);
             Round(tripod,"撮影レンズ",new(0,1.19f,.16f),new(.18f,.1f,.18f),Dark,PrimitiveType.Cylinder).transform.localRotation=Quaternion.Euler(90,0,0);
             foreach(float x in new[]{-w*.35f,w*.35f}){Box(p,"撮影照明の支柱",new(x,.93f,.6f),new(.045f,1.42f,.045f),Dark);Soft(p,"撮影用の照明",new(x,1.67f,.6f),new(.45f,.36f,.08f),White);}
-            InnActivityPoint.Add(p,new(0,F,.58f),Vector3.back,GuestPose.Greet);
+            InnActivityPoint.Add(p,new(0,Floor,.58f),Vector3.back,GuestPose.Greet);
         }
         static void Lounge(Transform p,float w,float d)
         {
-            foreach(float x in new[]{-w*.28f,w*.28f}){Transform sofa=Seat(p,new(x,0,.2f),new(.48f,.64f,.65f));InnActivityPoint.Add(sofa,new(0,F,0),Vector3.back,GuestPose.Rest,.4f,sofa);}
+            foreach(float x in new[]{-w*.28f,w*.28f}){Transform sofa=Seat(p,new(x,0,.2f),new(.48f,.64f,.65f));InnActivityPoint.Add(sofa,new(0,Floor,0),Vector3.back,GuestPose.Rest,.4f,sofa);}
             Table(p,new(0,0,-.28f),new(.6f,.48f),Wood,.44f);Cup(p,new(0,.74f,-.28f),White);
             Shelf(p,new(0,0,d*.5f-.23f),w-.65f,1.1f,.3f);Round(p,"湯上がりの給水器",new(0,1.53f,d*.5f-.23f),new(.32f,.2f,.32f),Blue);Box(p,"給水器の蛇口",new(0,1.41f,d*.5f-.45f),new(.055f,.06f,.17f),Dark);
         }
@@ -809,38 +809,38 @@ namespace DralaRo
         {
             for(int i=-1;i<=1;i++){float x=i*w*.27f;Table(p,new(x,0,d*.25f),new(w*.23f,.65f),Cream,.7f);
                 if(i==0){Round(p,"古い甕",new(x,1.21f,d*.25f),new(.35f,.26f,.35f),Wood);Round(p,"甕の口",new(x,1.48f,d*.25f),new(.2f,.02f,.2f),Dark);}
-                else{Box(p,"古い暮らしの道具",new(x,1.08f,d*.25f),new(.48f,.21f,.34f),Wood);Box(p,"展示説明板",new(x,1.02f,d*.25f-.25f),new(.32f,.12f,.025f),White);}InnActivityPoint.Add(p,new(x,F,-.12f),Vector3.forward,GuestPose.Browse);}
-            Transform g=Group(p,"村の歴史の展示",new(0,0,d*.5f-.13f));Box(g,"展示の背板",new(0,RopewayLaneRadius,0),new(w-.7f,RopewayLaneRadius,.07f),Wood);Box(g,"昔の盆地の図",new(0,RopewayLaneRadius,-.06f),new(w-.95f,1.1f,.035f),Cream);
+                else{Box(p,"古い暮らしの道具",new(x,1.08f,d*.25f),new(.48f,.21f,.34f),Wood);Box(p,"展示説明板",new(x,1.02f,d*.25f-.25f),new(.32f,.12f,.025f),White);}InnActivityPoint.Add(p,new(x,Floor,-.12f),Vector3.forward,GuestPose.Browse);}
+            Transform g=Group(p,"村の歴史の展示",new(0,0,d*.5f-.13f));Box(g,"展示の背板",new(0,1.35f,0),new(w-.7f,1.35f,.07f),Wood);Box(g,"昔の盆地の図",new(0,1.35f,-.06f),new(w-.95f,1.1f,.035f),Cream);
             for(int i=-2;i<=2;i++)Box(g,"図の里山",new(i*.38f,1.3f+Mathf.Abs(i)*.08f,-.09f),new(.25f,.2f,.025f),Green);
         }
         static void Screen(Transform p,float w,float d)
         {Box(p,"スクリーンを支える枠",new(0,1.38f,d*.5f-.17f),new(w-.65f,1.65f,.14f),Dark);Box(p,"映写スクリーン",new(0,1.38f,d*.5f-.26f),new(w-.9f,1.38f,.025f),new(.68f,.72f,.76f));foreach(float x in new[]{-w*.3f,w*.3f})Box(p,"スクリーンの支持脚",new(x,.65f,d*.5f-.16f),new(.08f,.86f,.1f),Dark);for(int i=-1;i<=1;i++)Box(p,"上映される山の風景",new(i*.42f,1.4f+Mathf.Abs(i)*.09f,d*.5f-.29f),new(.39f,.28f,.012f),i==0?Green:Blue);}
         static void Theater(Transform p,float w,float d)
-        {Box(p,"映画室のカーペット",new(0,.23f,0),new(w-.25f,.015f,d-.25f),Plum);Screen(p,w,d);foreach(float z in new[]{-.9f,.43f})for(int i=-1;i<=1;i++){Transform s=Seat(p,new(i*w*F,0,z),new(.4f,.29f,.36f));s.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(s,new(0,F,0),Vector3.back,GuestPose.Rest,.4f,s);}}
+        {Box(p,"映画室のカーペット",new(0,.23f,0),new(w-.25f,.015f,d-.25f),Plum);Screen(p,w,d);foreach(float z in new[]{-.9f,.43f})for(int i=-1;i<=1;i++){Transform s=Seat(p,new(i*w*.22f,0,z),new(.4f,.29f,.36f));s.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(s,new(0,Floor,0),Vector3.back,GuestPose.Rest,.4f,s);}}
         static void Buffet(Transform p,float w,float d)
         {float f=d*.5f-.58f;Table(p,new(0,0,f),new(w-.85f,.72f),Cream,.8f);for(int i=-3;i<=3;i++){float x=i*(w-.95f)/7f;Soft(p,"料理のトレー",new(x,1.09f,f),new(.62f,.05f,.47f),Dark);for(int j=0;j<3;j++)Round(p,"料理と果物",new(x+(j-1)*.15f,1.17f,f),Vector3.one*.13f,j==0?Red:j==1?Green:Gold,PrimitiveType.Sphere);}
-            foreach(float x in new[]{-w*.26f,w*.26f}){Table(p,new(x,0,-.42f),new(1.15f,1),Wood,.7f);foreach(int s in new[]{-1,1}){Transform c=Seat(p,new(x,0,-.42f+s*.9f),Blue);c.localRotation=Quaternion.Euler(0,s<0?180:0,0);InnActivityPoint.Add(c,new(0,F,0),Vector3.back,GuestPose.Eat,.4f,c);Cup(p,new(x+.3f,1.01f,-.42f+s*.22f),White);}}}
+            foreach(float x in new[]{-w*.26f,w*.26f}){Table(p,new(x,0,-.42f),new(1.15f,1),Wood,.7f);foreach(int s in new[]{-1,1}){Transform c=Seat(p,new(x,0,-.42f+s*.9f),Blue);c.localRotation=Quaternion.Euler(0,s<0?180:0,0);InnActivityPoint.Add(c,new(0,Floor,0),Vector3.back,GuestPose.Eat,.4f,c);Cup(p,new(x+.3f,1.01f,-.42f+s*.22f),White);}}}
         static void Laptop(Transform p,Vector3 at){Box(p,"ノートPCの台",at,new(.42f,.025f,.3f),Dark);Box(p,"ノートPCの画面",at+new Vector3(0,.14f,.12f),new(.42f,.27f,.025f),Dark).transform.localRotation=Quaternion.Euler(-12,0,0);Box(p,"PCの表示",at+new Vector3(0,.15f,.1f),new(.34f,.2f,.012f),Blue);}
         static void Conference(Transform p,float w,float d)
-        {Screen(p,w,d);foreach(float z in new[]{-.85f,.45f})foreach(float x in new[]{-w*.24f,w*.24f}){Table(p,new(x,0,z),new(w*.3f,.53f),Wood,.74f);Box(p,"研修のノート",new(x,1.02f,z),new(.32f,.02f,.23f),White);Transform seat=Seat(p,new(x,0,z-.55f),Blue);seat.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(seat,new(0,F,0),Vector3.back,GuestPose.Work,.4f,seat);}}
+        {Screen(p,w,d);foreach(float z in new[]{-.85f,.45f})foreach(float x in new[]{-w*.24f,w*.24f}){Table(p,new(x,0,z),new(w*.3f,.53f),Wood,.74f);Box(p,"研修のノート",new(x,1.02f,z),new(.32f,.02f,.23f),White);Transform seat=Seat(p,new(x,0,z-.55f),Blue);seat.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(seat,new(0,Floor,0),Vector3.back,GuestPose.Work,.4f,seat);}}
         static void WorkRoom(Transform p,float w,float d)
-        {foreach(float x in new[]{-w*.24f,w*.24f}){Table(p,new(x,0,.52f),new(w*.35f,.72f),Wood,.74f);Laptop(p,new(x,1.03f,.55f));Transform seat=Seat(p,new(x,0,-.18f),Green);seat.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(seat,new(0,F,0),Vector3.back,GuestPose.Work,.4f,seat);}
+        {foreach(float x in new[]{-w*.24f,w*.24f}){Table(p,new(x,0,.52f),new(w*.35f,.72f),Wood,.74f);Laptop(p,new(x,1.03f,.55f));Transform seat=Seat(p,new(x,0,-.18f),Green);seat.localRotation=Quaternion.Euler(0,180,0);InnActivityPoint.Add(seat,new(0,Floor,0),Vector3.back,GuestPose.Work,.4f,seat);}
             Shelf(p,new(0,0,d*.5f-.24f),w-.7f,1.2f,.3f);for(int i=0;i<6;i++)Box(p,"作業資料のファイル",new((i-2.5f)*.2f,1.01f,d*.5f-.26f),new(.14f,.32f,.24f),i%2==0?Green:White);}
 
         static GameObject CreateOutdoor(Building b,Vector3 entry,TMP_FontAsset font)
         {
-            var def=StudyRules.Def(b.kind);float width=def.w*2.3f-.6f,depth=def.h*2.3f-.6f;
+            var def=StudyRules.Def(b.kind);float width=def.w*StudyRules.CellSize-.6f,depth=def.h*StudyRules.CellSize-.6f;
             var root=new GameObject(def.name);Transform body=Group(root.transform,"屋外の遊びと休憩",Vector3.zero);
             Vector3 toward=Mathf.Abs(entry.x)/(width*.5f)>Mathf.Abs(entry.z)/(depth*.5f)?new(Mathf.Sign(entry.x),0,0):new(0,0,Mathf.Sign(entry.z));if(toward.sqrMagnitude<.5f)toward=Vector3.back;
             body.localRotation=Quaternion.LookRotation(-toward);Vector3 local=Quaternion.Inverse(body.localRotation)*entry;if(toward.x!=0)(width,depth)=(depth,width);
-            var root2=body.gameObject.AddComponent<InnInteriorRoot>();root2.kind=b.kind;root2.width=width;root2.depth=depth;
+            var interiorRoot=body.gameObject.AddComponent<InnInteriorRoot>();interiorRoot.kind=b.kind;interiorRoot.width=width;interiorRoot.depth=depth;
             Box(body,"屋外施設の整えた基盤",new(0,.05f,0),new(width,.3f,depth),OnsenStyle.Stone);Box(body,"芝と親水広場の地面",new(0,.21f,0),new(width-.04f,.04f,depth-.04f),b.kind==BuildingKind.RiverPlay?new(.72f,.7f,.6f):new(.52f,.63f,.38f));
             float door=Mathf.Clamp(local.x,-width*.5f+.85f,width*.5f-.85f);
             Fence(body,new(-width*.5f+.12f,0,-depth*.5f+.12f),new(door-.67f,0,-depth*.5f+.12f));Fence(body,new(door+.67f,0,-depth*.5f+.12f),new(width*.5f-.12f,0,-depth*.5f+.12f));Fence(body,new(-width*.5f+.12f,0,-depth*.5f+.12f),new(-width*.5f+.12f,0,depth*.5f-.12f));Fence(body,new(width*.5f-.12f,0,-depth*.5f+.12f),new(width*.5f-.12f,0,depth*.5f-.12f));Fence(body,new(-width*.5f+.12f,0,depth*.5f-.12f),new(width*.5f-.12f,0,depth*.5f-.12f));
             Transform gate=Group(body,"屋外施設の門",new(door,0,-depth*.5f+.11f));foreach(float x in new[]{-.7f,.7f})Box(gate,"門の柱",new(x,1.05f,0),new(.12f,1.75f,.12f),Wood);OnsenStyle.Sign(gate,def.name,new(0,1.91f,0),1.7f,Green,font);
             var frontDoor=Group(root.transform,"街施設の共通入口",body.TransformPoint(new(door,0,-depth*.5f)));frontDoor.localRotation=body.localRotation;
             if(b.kind==BuildingKind.PettingFarm)Farm(body,width,depth);else if(b.kind==BuildingKind.RiverPlay)River(body,width,depth,door);else Dogs(body,width,depth);
-            var visual=root.AddComponent<FacilityVisual>();visual.localUse=body.TransformPoint(new Vector3(door,F,-depth*.5f+.6f));visual.localLook=Vector3.zero;return root;
+            var visual=root.AddComponent<FacilityVisual>();visual.localUse=body.TransformPoint(new Vector3(door,Floor,-depth*.5f+.6f));visual.localLook=Vector3.zero;return root;
         }
         static void Fence(Transform p,Vector3 a,Vector3 b)
         {float length=Vector3.Distance(a,b);if(length<.03f)return;int count=Mathf.Max(1,Mathf.CeilToInt(length/.75f));
@@ -858,20 +858,20 @@ namespace DralaRo
             Box(g,"動物のしっぽ",new(0,.71f,-.38f),new(.06f,.27f,.06f),c).transform.localRotation=Quaternion.Euler(-25,0,0);
             if(!dog)foreach(float x in new[]{-.08f,.08f})Box(g,"ヤギの角",new(x,1.13f,.29f),new(.055f,.19f,.055f),Wood);}
         static void Farm(Transform p,float w,float d)
-        {float line=.52f,pen=d*.5f-.3f;Fence(p,new(-w*.4f,0,line),new(w*.4f,0,line));for(int i=-1;i<=1;i++){Animal(p,new(i*w*.23f,0,Mathf.Lerp(line,pen,.55f)),false,180+i*24);InnActivityPoint.Add(p,new(i*w*F,F,line-.52f),Vector3.forward,GuestPose.Work);}
+        {float line=.52f,pen=d*.5f-.3f;Fence(p,new(-w*.4f,0,line),new(w*.4f,0,line));for(int i=-1;i<=1;i++){Animal(p,new(i*w*.23f,0,Mathf.Lerp(line,pen,.55f)),false,180+i*24);InnActivityPoint.Add(p,new(i*w*.22f,Floor,line-.52f),Vector3.forward,GuestPose.Work);}
             Transform haybox=Group(p,"牧草と水の飼槽",new(w*.28f,0,pen-.35f));Box(haybox,"飼槽の木枠",new(0,.42f,0),new(1.12f,.4f,.47f),Wood);Box(haybox,"飼槽の牧草",new(0,.62f,0),new(.98f,.035f,.35f),Gold);
-            Shade(p,new(-w*.26f,0,pen-.7f),w*.31f,1.1f);for(int i=0;i<3;i++)Round(p,"小屋のわら束",new(-w*.26f+(i-1)*.25f,.45f,pen-.7f),new(.28f,F,.3f),Gold);
-            Transform seat=Seat(p,new(w*.34f,0,-d*.27f),Wood);InnActivityPoint.Add(seat,new(0,F,0),Vector3.forward,GuestPose.Rest,.4f,seat);}
+            Shade(p,new(-w*.26f,0,pen-.7f),w*.31f,1.1f);for(int i=0;i<3;i++)Round(p,"小屋のわら束",new(-w*.26f+(i-1)*.25f,.45f,pen-.7f),new(.28f,.22f,.3f),Gold);
+            Transform seat=Seat(p,new(w*.34f,0,-d*.27f),Wood);InnActivityPoint.Add(seat,new(0,Floor,0),Vector3.forward,GuestPose.Rest,.4f,seat);}
         static void Dogs(Transform p,float w,float d)
-        {Animal(p,new(-w*.2f,0,d*F),true,145);Animal(p,new(w*F,0,d*.26f),true,200);for(int i=-2;i<=2;i++)Box(p,"犬のジグザグ運動ポール",new(i*w*.13f,.48f,d*.25f),new(.065f,.52f,.065f),i%2==0?Red:White);
+        {Animal(p,new(-w*.2f,0,d*.22f),true,145);Animal(p,new(w*.22f,0,d*.26f),true,200);for(int i=-2;i<=2;i++)Box(p,"犬のジグザグ運動ポール",new(i*w*.13f,.48f,d*.25f),new(.065f,.52f,.065f),i%2==0?Red:White);
             foreach(float x in new[]{-.5f,.5f})Box(p,"飛越バーの脚",new(x,.5f,.05f),new(.075f,.56f,.075f),Blue);Box(p,"低い飛越バー",new(0,.58f,.05f),new(1.12f,.065f,.065f),White);
-            Round(p,"犬の水皿",new(w*.37f,.29f,-d*.12f),new(.34f,.06f,.34f),Blue);Shade(p,new(-w*.32f,0,-d*.2f),1.05f,.95f);for(int side=-1;side<=1;side+=2)InnActivityPoint.Add(p,new(side*w*.16f,F,-d*.2f),Vector3.forward,GuestPose.Greet);}
+            Round(p,"犬の水皿",new(w*.37f,.29f,-d*.12f),new(.34f,.06f,.34f),Blue);Shade(p,new(-w*.32f,0,-d*.2f),1.05f,.95f);for(int side=-1;side<=1;side+=2)InnActivityPoint.Add(p,new(side*w*.16f,Floor,-d*.2f),Vector3.forward,GuestPose.Greet);}
         static void River(Transform p,float w,float d,float door)
-        {float pool=w*.72f,water=d*.38f,center=d*F;Box(p,"親水区画の石底",new(0,.245f,center),new(pool,.05f,water),new(.55f,.61f,.58f));Box(p,"浅い水遊び区画",new(0,.28f,center),new(pool-.12f,.025f,water-.12f),new(.34f,.65f,.67f));
+        {float pool=w*.72f,water=d*.38f,center=d*.22f;Box(p,"親水区画の石底",new(0,.245f,center),new(pool,.05f,water),new(.55f,.61f,.58f));Box(p,"浅い水遊び区画",new(0,.28f,center),new(pool-.12f,.025f,water-.12f),new(.34f,.65f,.67f));
             foreach(float side in new[]{-1f,1f}){Box(p,"親水区画の石縁",new(side*pool*.5f,.32f,center),new(.12f,.2f,water+.12f),OnsenStyle.Stone);
                 Box(p,"水遊びの前後の縁",new(0,.28f,center+side*water*.5f),new(pool,.12f,.12f),OnsenStyle.Stone);}
-            for(int i=-2;i<=2;i++){Round(p,"浅瀬の丸石",new(i*pool*.15f,.3f,center+water*F),new(.21f,.08f,.15f),OnsenStyle.Stone,PrimitiveType.Sphere);
-                InnActivityPoint.Add(p,new(i*pool*.15f,F,center-water*.5f-.43f),Vector3.forward,GuestPose.Wash);}
+            for(int i=-2;i<=2;i++){Round(p,"浅瀬の丸石",new(i*pool*.15f,.3f,center+water*.22f),new(.21f,.08f,.15f),OnsenStyle.Stone,PrimitiveType.Sphere);
+                InnActivityPoint.Add(p,new(i*pool*.15f,Floor,center-water*.5f-.43f),Vector3.forward,GuestPose.Wash);}
             Shade(p,new((door<0?1:-1)*(w*.5f-.62f),0,-d*.5f+.48f),1.1f,.8f);Box(p,"川遊びの道具箱",new(w*.35f,.42f,-d*.26f),new(.52f,.4f,.46f),Wood);}
 
         static Vector3[] ChamferRing(float width, float depth, float cut, float y)
@@ -1143,7 +1143,7 @@ namespace DralaRo
                 entry.x < -2.8f ? -2.08f : -2.46f, 0,
                 entry.x < -2.8f ? (entry.z <= 0 ? 1.24f : -1.24f) : .1f));
             Box(ticket, "窓口の腰壁", new(0, .64f, 0), new(1.12f, .79f, 1.24f), Cream);
-            Box(ticket, "窓口のガラス", new(0, RopewayLaneRadius, 0),
+            Box(ticket, "窓口のガラス", new(0, 1.35f, 0),
                 new(1.03f, .64f, 1.15f), CabinBlue);
             Box(ticket, "乗車券のカウンター", new(0, 1, -.69f),
                 new(1.25f, .1f, .29f), Wood);
@@ -1153,7 +1153,7 @@ namespace DralaRo
                 .82f, Green, font);
             Transform seat = Seat(p, new(entry.x > 2.8f ? 2.24f : 2.53f, 0,
                 entry.x > 2.8f ? (entry.z <= 0 ? 1.24f : -1.24f) : -.1f), Green);
-            InnActivityPoint.Add(p, seat.localPosition + Vector3.up * F, Vector3.forward,
+            InnActivityPoint.Add(p, seat.localPosition + Vector3.up * Floor, Vector3.forward,
                 GuestPose.Rest, .4f, seat);
             var visual = root.AddComponent<RopewayStationVisual>();
             visual.head = Group(p, "ケーブルに向く駅の機械部", Vector3.up * 3.95f);
@@ -1174,10 +1174,10 @@ namespace DralaRo
             // The cable is deliberately continuous across the drive wheel's groove.
             for (int i = 0; i < 16; i++)
             {
-                float a = i * Mathf.PI / 16, z = (i + 1) * Mathf.PI / 16;
+                float a = i * Mathf.PI / 16, nextAngle = (i + 1) * Mathf.PI / 16;
                 MetalLink(visual.head, "駆動輪を回り込むロープ",
                     new(Mathf.Cos(a) * RopewayLaneRadius, 0, -.48f - Mathf.Sin(a) * RopewayLaneRadius),
-                    new(Mathf.Cos(z) * RopewayLaneRadius, 0, -.48f - Mathf.Sin(z) * RopewayLaneRadius),
+                    new(Mathf.Cos(nextAngle) * RopewayLaneRadius, 0, -.48f - Mathf.Sin(nextAngle) * RopewayLaneRadius),
                     .038f, CableNavy);
             }
             foreach (int side in new[] { -1, 1 })
@@ -1263,7 +1263,7 @@ namespace DralaRo
                     Box(p, "予約受付のキーボード", new(x, 1.05f, d * .12f - .19f),
                         new(.58f, .025f, .17f), Dark);
                     Transform seat = Seat(p, new(x, 0, d * .14f - .85f), Green);
-                    InnActivityPoint.Add(p, seat.localPosition + Vector3.up * F,
+                    InnActivityPoint.Add(p, seat.localPosition + Vector3.up * Floor,
                         Vector3.forward, GuestPose.Work, .4f, seat);
                     Box(p, "受付用の電話", new(x + .42f, 1.07f, d * .12f), new(.23f, .09f, .3f), White);
                 }
@@ -1351,7 +1351,7 @@ namespace DralaRo
             {
                 Box(t, "個室の間仕切り", new(side * w * .3f, .86f, 0),
                     new(w * .37f, 1.28f, .08f), Cream);
-                Box(t, "廊下との腰壁", new(side * w * .18f, .67f, d * F),
+                Box(t, "廊下との腰壁", new(side * w * .18f, .67f, d * .22f),
                     new(.06f, .9f, d * .25f), Wood);
             }
             Box(t, "玄関の靴棚", new(w * .36f, .64f, -d * .43f), new(.9f, .84f, .35f), Wood);

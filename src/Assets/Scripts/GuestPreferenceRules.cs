@@ -95,7 +95,7 @@ namespace DralaRo
                         PartyWeights[
                             (int)party][i])
                     .ToArray();
-            int target2 =
+            int targetIndex =
                 target switch
                 {
                     ServicePurposeTarget.HotSpring => 0,
@@ -105,9 +105,9 @@ namespace DralaRo
                     ServicePurposeTarget.Walking => 4,
                     _ => -1
                 };
-            if (target2 >= 0)
+            if (targetIndex >= 0)
             {
-                w[target2] *= 2.2f;
+                w[targetIndex] *= 2.2f;
             }
             float pick =
                 Draw(

@@ -46,7 +46,7 @@ namespace DralaRo
             < 0 => HorseGameBoomPhase.None,
             0 => HorseGameBoomPhase.Rising,
             < 3 => HorseGameBoomPhase.Peak,
-            < 6 => HorseGameBoomPhase.Cooling,
+            < TransientMonths => HorseGameBoomPhase.Cooling,
             _ => HorseGameBoomPhase.Regulars
         };
 
@@ -121,11 +121,11 @@ namespace DralaRo
             ValidateReport(report);
             var boom = report.horseGameBoom;
             if (boom?.Valid != true) return;
-            int prevoperatingMonths = save.horseGameBoom?.schema == 1 ? save.horseGameBoom.operatingMonths : 0;
-            int prevstart = save.horseGameBoom?.schema == 1 ? save.horseGameBoom.startMonth : -1;
-            bool valid = boom.month == save.month && boom.operatingMonths == prevoperatingMonths + (boom.connected ? 1 : 0)
-                && (prevstart < 0 || boom.startMonth == prevstart)
-                && (prevstart >= 0 || boom.startMonth < 0 || (boom.startMonth == save.month && prevoperatingMonths >= 3 && boom.connected));
+            int previousOperatingMonths = save.horseGameBoom?.schema == 1 ? save.horseGameBoom.operatingMonths : 0;
+            int previousStart = save.horseGameBoom?.schema == 1 ? save.horseGameBoom.startMonth : -1;
+            bool valid = boom.month == save.month && boom.operatingMonths == previousOperatingMonths + (boom.connected ? 1 : 0)
+                && (previousStart < 0 || boom.startMonth == previousStart)
+                && (previousStart >= 0 || boom.startMonth < 0 || (boom.startMonth == save.month && previousOperatingMonths >= RequiredOperatingMonths && boom.connected));
             if (!valid) throw new InvalidDataException("競馬場ブームの月次進行が一致しません。");
         }
 
@@ -170,18 +170,18 @@ namespace DralaRo
                 return;
             }
             if (state.schema != 1 || state.operatingMonths < 0 || state.operatingMonths > save.month
-                || state.startMonth < -1 || state.startMonth >= save.month || state.startMonth >= 0 && (state.startMonth < 3 || state.operatingMonths < 4))
+                || state.startMonth < -1 || state.startMonth >= save.month || state.startMonth >= 0 && (state.startMonth < RequiredOperatingMonths || state.operatingMonths < 4))
                 throw new InvalidDataException("競馬場ブームの保存情報が不正です。");
-            HorseGameBoomReport prevhistory = null;
+            HorseGameBoomReport previousBoom = null;
             foreach (var report in (save.history ?? new List<MonthReport>()).Where(r => r?.horseGameBoom?.Valid == true).OrderBy(r => r.month))
             {
                 ValidateReport(report);
                 var boom = report.horseGameBoom;
-                if (prevhistory != null && (boom.operatingMonths < prevhistory.operatingMonths || (prevhistory.startMonth >= 0 && boom.startMonth != prevhistory.startMonth)
-                    || (prevhistory.startMonth < 0 && boom.startMonth >= 0 && (boom.startMonth <= prevhistory.month || (boom.month == prevhistory.month + 1 && boom.startMonth != boom.month)))
-                    || (boom.month == prevhistory.month + 1 && boom.operatingMonths != prevhistory.operatingMonths + (boom.connected ? 1 : 0))))
+                if (previousBoom != null && (boom.operatingMonths < previousBoom.operatingMonths || (previousBoom.startMonth >= 0 && boom.startMonth != previousBoom.startMonth)
+                    || (previousBoom.startMonth < 0 && boom.startMonth >= 0 && (boom.startMonth <= previousBoom.month || (boom.month == previousBoom.month + 1 && boom.startMonth != boom.month)))
+                    || (boom.month == previousBoom.month + 1 && boom.operatingMonths != previousBoom.operatingMonths + (boom.connected ? 1 : 0))))
                     throw new InvalidDataException("競馬場ブームの営業履歴がつながっていません。");
-                prevhistory = boom;
+                previousBoom = boom;
             }
             if (last != null && (last.operatingMonths != state.operatingMonths || last.startMonth != state.startMonth))
                 throw new InvalidDataException("競馬場ブームの保存と営業履歴が一致しません。");

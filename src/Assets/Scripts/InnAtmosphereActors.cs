@@ -67,7 +67,7 @@ namespace DralaRo
             private readonly List<int>[] faces;
             private readonly List<Vector3> vertices = new List<Vector3>();
             public Geometry(int colors) { faces = new List<int>[colors]; for (int i = 0; i < colors; i++) faces[i] = new List<int>(); }
-            public int V(Vector3 v) { float yz = new Vector2(v.x, v.z).magnitude; if (yz > 1.065f) { v.x *= 1.065f / yz; v.z *= 1.065f / yz; } vertices.Add(v); return vertices.Count - 1; }
+            public int V(Vector3 v) { float xz = new Vector2(v.x, v.z).magnitude; if (xz > 1.065f) { v.x *= 1.065f / xz; v.z *= 1.065f / xz; } vertices.Add(v); return vertices.Count - 1; }
             public void T(int a, int b, int c, int color = 0) { faces[color].Add(a); faces[color].Add(b); faces[color].Add(c); }
             // 薄くても面が消えないよう両面を持つ（葉や花弁に使う）。
             public void DoubleTri(Vector3 a, Vector3 b, Vector3 c, int color) { int p = V(a), q = V(b), r = V(c); T(p, q, r, color); p = V(a); q = V(b); r = V(c); T(p, r, q, color); }
@@ -91,8 +91,7 @@ namespace DralaRo
                 for (int s = 0; s < path.Length; s++)
                 {
                     Vector3 tangent = (path[Mathf.Min(s + 1, path.Length - 1)] - path[Mathf.Max(s - 1, 0)]).normalized;
-                    Vector3 side = tangent;
-                    Vector3 x = Vector3.Cross(side, Mathf.Abs(side.y) > 0.93f ? Vector3.forward : Vector3.up).normalized;
+                    Vector3 x = Vector3.Cross(tangent, Mathf.Abs(tangent.y) > 0.93f ? Vector3.forward : Vector3.up).normalized;
                     Vector3 z = Vector3.Cross(tangent, x);
                     float radius = Mathf.Lerp(start, end, s / (float)(path.Length - 1));
                     for (int i = 0; i < sides; i++)
@@ -305,18 +304,18 @@ namespace DralaRo
                     float a = i * 2.4f + variant * 0.3f, side = i == 0 ? 0 : 0.27f + R() * 0.15f, height = 2.4f + R() * 0.5f;
                     Vector3 at = Polar(a, side, -0.13f), lean = Polar(a, 0.08f, 0);
                     wood.Tube(new Vector3[] { at, at + Vector3.up * (height * 0.5f) + lean * 0.3f, at + Vector3.up * height + lean }, 0.041f, 0.027f, 1, 8);
-                    for (float height2 = 0.21f; height2 < height - 0.08f; height2 += 0.32f)
+                    for (float nodeHeight = 0.21f; nodeHeight < height - 0.08f; nodeHeight += 0.32f)
                     {
-                        Vector3 node = at + Vector3.up * height2 + lean * (height2 / height);
+                        Vector3 node = at + Vector3.up * nodeHeight + lean * (nodeHeight / height);
                         wood.Tube(new Vector3[] { node, node + Vector3.up * 0.025f }, 0.047f, 0.047f, 0, 8);
-                        if (height2 < height * 0.43f) continue;
-                        float spin = a + height2 * 3f; Vector3 tip = node + Polar(spin, 0.36f, 0.12f);
+                        if (nodeHeight < height * 0.43f) continue;
+                        float spin = a + nodeHeight * 3f; Vector3 tip = node + Polar(spin, 0.36f, 0.12f);
                         Branch(node, node + Polar(spin, 0.18f, 0.16f), tip, 0.012f, 0.004f, 1);
                         for (int leaf = 0; leaf < 7; leaf++)
                         {
-                            float t = leaf / 6f; Vector3 at2 = Vector3.Lerp(node, tip, t);
-                            int side2 = leaf % 2 == 0 ? -1 : 1;
-                            detail.Leaf(at2, Polar(spin + side2 * .7f, 1, -.2f), .23f + J(.05f), .04f, 1 + leaf % 2);
+                            float t = leaf / 6f; Vector3 leafAt = Vector3.Lerp(node, tip, t);
+                            int leafSide = leaf % 2 == 0 ? -1 : 1;
+                            detail.Leaf(leafAt, Polar(spin + leafSide * .7f, 1, -.2f), .23f + J(.05f), .04f, 1 + leaf % 2);
                         }
                     }
                 }

@@ -105,10 +105,10 @@ namespace DralaRo
                 {
                     Vector3 a = toRoot.MultiplyPoint3x4(vertices[triangles[i]]);
                     Vector3 c = toRoot.MultiplyPoint3x4(vertices[triangles[i + 2]]);
-                    Vector3 z = toRoot.MultiplyPoint3x4(vertices[triangles[i + 1]]);
-                    Vector3 normal = Vector3.Cross(z - a, c - a);
+                    Vector3 second = toRoot.MultiplyPoint3x4(vertices[triangles[i + 1]]);
+                    Vector3 normal = Vector3.Cross(second - a, c - a);
                     if (normal.sqrMagnitude < 0.00001f || normal.normalized.y < 0.4f) continue;
-                    partTriangles.Add(new Triangle(a, z, c));
+                    partTriangles.Add(new Triangle(a, second, c));
                     partArea += Mathf.Abs(normal.y) * 0.5f;
                 }
                 if (roofPart)
@@ -123,9 +123,9 @@ namespace DralaRo
                 else
                 {
                     string name = part.name;
-                    bool material = name.Contains("木") || name.Contains("デッキ") || name.Contains("桟橋") || name.Contains("柵") ||
+                    bool wooden = name.Contains("木") || name.Contains("デッキ") || name.Contains("桟橋") || name.Contains("柵") ||
                         materials.Any(m => m && (m.name.Contains("Timber") || m.name.Contains("Siding") || m.name.Contains("Wood")));
-                    float weighted = partArea * (material ? 100f : 1f);
+                    float weighted = partArea * (wooden ? 100f : 1f);
                     if (weighted > bestBody)
                     {
                         bestBody = weighted;
@@ -145,7 +145,7 @@ namespace DralaRo
             else
             {
                 BuildingDef d = StudyRules.Def(b.kind);
-                anchor = new Vector3(-d.w * 2.3f * 0.32f, Mathf.Max(0.3f, localBounds.max.y * 0.55f), d.h * 2.3f * 0.3f);
+                anchor = new Vector3(-d.w * StudyRules.CellSize * 0.32f, Mathf.Max(0.3f, localBounds.max.y * 0.55f), d.h * StudyRules.CellSize * 0.3f);
                 roofBounds = new Bounds(anchor, new Vector3(0.95f, 0.02f, 0.72f));
             }
             if (race)
@@ -342,9 +342,9 @@ namespace DralaRo
                 new Triangle(anchor + new Vector3(-.6f, 0, -.45f), anchor + new Vector3(-.6f, 0, .45f), anchor + new Vector3(.6f, 0, .45f)),
                 new Triangle(anchor + new Vector3(-.6f, 0, -.45f), anchor + new Vector3(.6f, 0, .45f), anchor + new Vector3(.6f, 0, -.45f))
             };
-            foreach (Triangle source0 in source)
+            foreach (Triangle triangle in source)
             {
-                List<Vector3> polygon = new List<Vector3> { source0.a, source0.b, source0.c };
+                List<Vector3> polygon = new List<Vector3> { triangle.a, triangle.b, triangle.c };
                 for (int p = 0; p < 8 && polygon.Count > 0; p++)
                 {
                     float angle = p * Mathf.PI * 0.25f; float nx = Mathf.Cos(angle) / ex, nz = Mathf.Sin(angle) / ez;

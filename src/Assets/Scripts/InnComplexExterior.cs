@@ -110,11 +110,11 @@ namespace DralaRo
                 {
                     var key = (wing.level, fine);
                     if (!sharedFacade.TryGetValue(key, out Wing owner)) { sharedFacade[key] = wing; continue; }
-                    Vector2Int normal = new(Mathf.FloorToInt(fine.x / (float)Subdivisions), Mathf.FloorToInt(fine.y / (float)Subdivisions));
-                    if (wing.cells.Contains(normal) && !owner.cells.Contains(normal)) { owner.fine.Remove(fine); sharedFacade[key] = wing; }
+                    Vector2Int cell = new(Mathf.FloorToInt(fine.x / (float)Subdivisions), Mathf.FloorToInt(fine.y / (float)Subdivisions));
+                    if (wing.cells.Contains(cell) && !owner.cells.Contains(cell)) { owner.fine.Remove(fine); sharedFacade[key] = wing; }
                     else wing.fine.Remove(fine);
                 }
-            if (floor >= 0) foreach (Wing wing in Wings) wing.fine.RemoveWhere(p => coveredCells.Contains(new Vector2Int(Mathf.FloorToInt(p.x / 8f), Mathf.FloorToInt(p.y / 8f))));
+            if (floor >= 0) foreach (Wing wing in Wings) wing.fine.RemoveWhere(p => coveredCells.Contains(new Vector2Int(Mathf.FloorToInt(p.x / (float)Subdivisions), Mathf.FloorToInt(p.y / (float)Subdivisions))));
             foreach (Wing wing in Wings) Prepare(wing, false);
             outside = new GameObject("連続屋根と外装").transform; outside.SetParent(transform, false);
             foreach (Wing w in Wings) { Roof(w); AddRoofAccents(w); }
@@ -124,7 +124,7 @@ namespace DralaRo
             outside.gameObject.AddComponent<InnCombinedOwner>().meshes = outside.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh)
                 .Where(m => m != null && !original.Contains(m)).Distinct().ToArray();
         }
-        private static Vector2 Point(int x, int z) => new((x / (float)Subdivisions - 6f) * 2.3f, (z / (float)Subdivisions - 5f) * 2.3f);
+        private static Vector2 Point(int x, int z) => new((x / (float)Subdivisions - 6f) * StudyRules.CellSize, (z / (float)Subdivisions - 5f) * StudyRules.CellSize);
         private static Vector3 XYZ(Vector2 p, float y) => new(p.x, y, p.y);
         private static void Prepare(Wing wing, bool fill = true)
         {
@@ -175,15 +175,15 @@ namespace DralaRo
             if (wing.mainEntry && wing.level == 0 && wing.exposedCells.Contains(new Vector2Int(5, 0)))
             {
                 Vector3 d = StudyWorld.Position(5, 0);
-                float long_t = 1f - Mathf.SmoothStep(0, 1, Mathf.Clamp01((p.y - d.z - 1.5f) / 2.5f));
+                float along = 1f - Mathf.SmoothStep(0, 1, Mathf.Clamp01((p.y - d.z - 1.5f) / 2.5f));
                 float side = Mathf.Clamp01(1 - Mathf.Abs(p.x - d.x) / 1.4375f);
-                h = Mathf.Max(h, wing.eave + .92f * side * long_t);
+                h = Mathf.Max(h, wing.eave + .92f * side * along);
             }
             return h;
         }
         public float RoofHeight(Vector3 p)
         {
-            Vector2Int cell = new(Mathf.RoundToInt(p.x / 2.3f + 5.5f), Mathf.RoundToInt(p.z / 2.3f + 4.5f));
+            Vector2Int cell = new(Mathf.RoundToInt(p.x / StudyRules.CellSize + 5.5f), Mathf.RoundToInt(p.z / StudyRules.CellSize + 4.5f));
             return wingAt.TryGetValue(cell, out Wing w) ? w.maxY : 2.2f;
         }
         private void Roof(Wing wing) => JoinedRoof(wing);
@@ -211,8 +211,8 @@ namespace DralaRo
                 Vector2Int c = kv.Key; int l = kv.Value; bool upper = coveredCells.Contains(c);
                 float eaveHeight = upper ? 2.8f : l == 2 ? 3.89f : l == 0 ? 1.67f : 2.25f;
                 Vector3 centre = StudyWorld.Position(c.x, c.y);
-                if (viewFloor <= 0) Box(outside, "つながった石積み基礎", centre + new Vector3(0, -.13f, 0), new Vector3(2.3f, .28f, 2.3f), "Stone", new Color(.40f, .42f, .37f));
-                else Box(outside, "階間の木造床組み", centre + new Vector3(0, -.015f, 0), new Vector3(2.3f, .16f, 2.3f), "Timber", Timber);
+                if (viewFloor <= 0) Box(outside, "つながった石積み基礎", centre + new Vector3(0, -.13f, 0), new Vector3(StudyRules.CellSize, .28f, StudyRules.CellSize), "Stone", new Color(.40f, .42f, .37f));
+                else Box(outside, "階間の木造床組み", centre + new Vector3(0, -.015f, 0), new Vector3(StudyRules.CellSize, .16f, StudyRules.CellSize), "Timber", Timber);
                 foreach (Vector2Int d in Directions)
                 {
                     bool neighbour = levels.TryGetValue(c + d, out int nl);
@@ -234,7 +234,7 @@ namespace DralaRo
                     if (bridge)
                     {
                         Genkan(face);
-                        if (upper) Box(face, "上階を支える玄関の上壁", new Vector3(0, (1.8f + eaveHeight) / 2, 0), new Vector3(2.3f, eaveHeight - 1.8f, .12f), "Plaster", Plaster);
+                        if (upper) Box(face, "上階を支える玄関の上壁", new Vector3(0, (1.8f + eaveHeight) / 2, 0), new Vector3(StudyRules.CellSize, eaveHeight - 1.8f, .12f), "Plaster", Plaster);
                         continue;
                     }
                     float y = 2.3f;
@@ -322,11 +322,11 @@ namespace DralaRo
         private bool AccentFits(Wing wing, Vector2 front, Vector2 inward, float width, float depth, RoofAccent ignore = null)
         {
             Vector2 side = new(inward.y, -inward.x); const float testStep = .2f;
-            for (float long_t = -.18f; long_t <= depth + .19f; long_t += testStep)
-                for (float side_t = -width / 2 - .18f; side_t <= width / 2 + .19f; side_t += testStep)
+            for (float along = -.18f; along <= depth + .19f; along += testStep)
+                for (float across = -width / 2 - .18f; across <= width / 2 + .19f; across += testStep)
                 {
-                    Vector2 at = front + side * side_t + inward * long_t;
-                    if (!wing.exposedCells.Contains(new Vector2Int(Mathf.FloorToInt(at.x / 2.3f + 6f), Mathf.FloorToInt(at.y / 2.3f + 5f)))) return false;
+                    Vector2 at = front + side * across + inward * along;
+                    if (!wing.exposedCells.Contains(new Vector2Int(Mathf.FloorToInt(at.x / StudyRules.CellSize + 6f), Mathf.FloorToInt(at.y / StudyRules.CellSize + 5f)))) return false;
                     if (RoofCovered(wing, at)) return false;
                     foreach (Vector2Int covered in coveredCells)
                     {
@@ -361,21 +361,21 @@ namespace DralaRo
             {
                 float span = Vector2.Distance(side.a, side.b);
                 if (span < 6.8f) continue;
-                Vector2 outward = (side.b - side.a).normalized; Vector2 normal = new(-outward.y, outward.x);
+                Vector2 along = (side.b - side.a).normalized; Vector2 normal = new(-along.y, along.x);
                 Vector2 mid = (side.a + side.b) * .5f + normal * .6f;
-                Vector2Int outsideCell = new(Mathf.FloorToInt(mid.x / 2.3f + 6f), Mathf.FloorToInt(mid.y / 2.3f + 5f));
+                Vector2Int outsideCell = new(Mathf.FloorToInt(mid.x / StudyRules.CellSize + 6f), Mathf.FloorToInt(mid.y / StudyRules.CellSize + 5f));
                 if (!wing.exposedCells.Contains(outsideCell)) normal = -normal;
                 int bays = Mathf.Clamp(Mathf.FloorToInt(span / 6f), 1, 3);
                 for (int i = 0; i < bays && accents < maximum; i++)
                 {
                     Vector2 at = Vector2.Lerp(side.a, side.b, (i + .5f) / bays) + normal * .9f;
                     bool ventBay = Mathf.Abs(Mathf.RoundToInt(at.x * 7 + at.y * 11) + Mathf.Max(0, viewFloor)) % 2 == 0;
-                    float cornice = ventBay ? 2.25f : 1.75f, height = 1.4f;
-                    if (!AccentFits(wing, at, normal, cornice, height)) continue;
+                    float width = ventBay ? 2.25f : 1.75f, depth = 1.4f;
+                    if (!AccentFits(wing, at, normal, width, depth)) continue;
                     Vector2 tangent = new(normal.y, -normal.x); float eave = Height(wing, at);
-                    if (Height(wing, at + normal * height) - eave < .3f) continue;
-                    if (Mathf.Abs(Height(wing, at + tangent * cornice / 2) - eave) > .08f || Mathf.Abs(Height(wing, at - tangent * cornice / 2) - eave) > .08f) continue;
-                    var a = new RoofAccent { wing = wing, kind = ventBay ? "横長の連子窓" : "千鳥破風風の格子小窓", front = at, inward = normal, width = cornice, depth = height };
+                    if (Height(wing, at + normal * depth) - eave < .3f) continue;
+                    if (Mathf.Abs(Height(wing, at + tangent * width / 2) - eave) > .08f || Mathf.Abs(Height(wing, at - tangent * width / 2) - eave) > .08f) continue;
+                    var a = new RoofAccent { wing = wing, kind = ventBay ? "横長の連子窓" : "千鳥破風風の格子小窓", front = at, inward = normal, width = width, depth = depth };
                     BuildRoofAccent(a, roof, walls, wood, glass, metal, false); RoofAccents.Add(a); accents++;
                 }
                 if (accents >= maximum) break;
@@ -476,8 +476,8 @@ namespace DralaRo
             foreach (Vector2Int cell in wing.fine.OrderBy(p => p.y).ThenBy(p => p.x))
             {
                 Vector2Int leftTop = cell, rightTop = cell + Vector2Int.right, rightBottom = cell + Vector2Int.one, leftBottom = cell + Vector2Int.up;
-                float distance = Height(wing, (Point(cell.x, cell.y) + Point(cell.x + 1, cell.y + 1)) / 2);
-                if (Mathf.Abs((Sample(leftTop).y + Sample(rightBottom).y) / 2 - distance) <= Mathf.Abs((Sample(rightTop).y + Sample(leftBottom).y) / 2 - distance))
+                float centerHeight = Height(wing, (Point(cell.x, cell.y) + Point(cell.x + 1, cell.y + 1)) / 2);
+                if (Mathf.Abs((Sample(leftTop).y + Sample(rightBottom).y) / 2 - centerHeight) <= Mathf.Abs((Sample(rightTop).y + Sample(leftBottom).y) / 2 - centerHeight))
                 { Tri(leftTop, leftBottom, rightBottom); Tri(leftTop, rightBottom, rightTop); }
                 else { Tri(leftTop, leftBottom, rightTop); Tri(rightTop, leftBottom, rightBottom); }
             }
@@ -536,7 +536,7 @@ namespace DralaRo
             Make("途切れない棟瓦", cap, InnArt.Mat("ComplexRidge", new Color(.32f, .38f, .38f)));
             Make("入隅をつなぐ谷樋", valley, InnArt.Mat("ComplexRoofMetal", Color.Lerp(OnsenStyle.Indigo, Timber, .55f)));
             Make("上階壁際の雨押え", flashing, InnArt.Mat("ComplexRoofMetal", Color.Lerp(OnsenStyle.Indigo, Timber, .55f)));
-            bool BesideCoveredCell(Vector2 sample) => coveredCells.Contains(new Vector2Int(Mathf.FloorToInt(sample.x / 2.3f + 6f), Mathf.FloorToInt(sample.y / 2.3f + 5f)));
+            bool BesideCoveredCell(Vector2 sample) => coveredCells.Contains(new Vector2Int(Mathf.FloorToInt(sample.x / StudyRules.CellSize + 6f), Mathf.FloorToInt(sample.y / StudyRules.CellSize + 5f)));
         }
     }
 }

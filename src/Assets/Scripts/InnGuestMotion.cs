@@ -88,14 +88,14 @@ namespace DralaRo
                 shoes[i].localPosition = new Vector3(side * .09f, .035f + lift, foreAft + .045f); shoes[i].localRotation = Quaternion.identity;
                 if (sitting)
                 {
-                    bool oya = seatHeight < .24f;
-                    legs[i].localPosition = Vector3.Lerp(legs[i].localPosition, new Vector3(side * .09f, seatHeight + (oya ? -.025f : .035f),
-                        oya ? .02f : .14f), seated);
+                    bool floorSeat = seatHeight < .24f;
+                    legs[i].localPosition = Vector3.Lerp(legs[i].localPosition, new Vector3(side * .09f, seatHeight + (floorSeat ? -.025f : .035f),
+                        floorSeat ? .02f : .14f), seated);
                     legs[i].localRotation = Quaternion.Slerp(legs[i].localRotation, Quaternion.identity, seated);
-                    legs[i].localScale = Vector3.Lerp(legs[i].localScale, new Vector3(.11f, .11f, oya ? .28f : .32f), seated);
-                    shins[i].transform.localPosition = new Vector3(side * .09f, oya ? .075f : seatHeight * .5f, oya ? -.16f : .31f);
-                    shins[i].transform.localScale = new Vector3(.1f, oya ? .11f : Mathf.Max(.1f, seatHeight - .03f), oya ? .25f : .11f) * seated;
-                    shoes[i].localPosition = Vector3.Lerp(shoes[i].localPosition, new Vector3(side * .09f, .035f, oya ? -.25f : .34f), seated);
+                    legs[i].localScale = Vector3.Lerp(legs[i].localScale, new Vector3(.11f, .11f, floorSeat ? .28f : .32f), seated);
+                    shins[i].transform.localPosition = new Vector3(side * .09f, floorSeat ? .075f : seatHeight * .5f, floorSeat ? -.16f : .31f);
+                    shins[i].transform.localScale = new Vector3(.1f, floorSeat ? .11f : Mathf.Max(.1f, seatHeight - .03f), floorSeat ? .25f : .11f) * seated;
+                    shoes[i].localPosition = Vector3.Lerp(shoes[i].localPosition, new Vector3(side * .09f, .035f, floorSeat ? -.25f : .34f), seated);
                 }
                 shins[i].SetActive(sitting);
                 float armX = walking ? -side * gait * 16f * swing * (1f - seated) : 0;

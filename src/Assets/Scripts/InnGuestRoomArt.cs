@@ -33,19 +33,19 @@ public static class InnGuestRoomArt {
 
     public static GameObject Create(Building b, Vector3 entry,
         bool standalone, int displayFloor) {
-        var kind = StudyRules.Def(b.kind);
-        float w = kind.w * 2.3f - 0.18f;
-        float d = kind.h * 2.3f - 0.18f;
-        var root = new GameObject(kind.name);
+        var def = StudyRules.Def(b.kind);
+        float w = def.w * StudyRules.CellSize - 0.18f;
+        float d = def.h * StudyRules.CellSize - 0.18f;
+        var root = new GameObject(def.name);
         var interior = Group(root.transform, "通路の入口へ向けた客室",
             Vector3.zero);
-        var local = Mathf.Abs(entry.x) / (w * .5f) > Mathf.Abs(entry.z) / (d * .5f)
+        var outward = Mathf.Abs(entry.x) / (w * .5f) > Mathf.Abs(entry.z) / (d * .5f)
             ? new Vector3(Mathf.Sign(entry.x), 0, 0)
             : new Vector3(0, 0, Mathf.Sign(entry.z));
-        if (local.sqrMagnitude < .5f) local = Vector3.back;
-        interior.localRotation = Quaternion.LookRotation(-local);
+        if (outward.sqrMagnitude < .5f) outward = Vector3.back;
+        interior.localRotation = Quaternion.LookRotation(-outward);
         var localEntry = Quaternion.Inverse(interior.localRotation) * entry;
-        if (local.x != 0) (w, d) = (d, w);
+        if (outward.x != 0) (w, d) = (d, w);
         var art = interior.gameObject.AddComponent<InnInteriorRoot>();
         art.kind = b.kind;
         art.width = w;
@@ -107,7 +107,7 @@ public static class InnGuestRoomArt {
         if (w > d) {
             RoomFloor(p, new Vector3(-w * .25f, 0f, 0f), w * .47f, d - .30f);
             foreach (int side in new[] { -1, 1})
-                Bed(p, new Vector3(w * Floor + side * .6f, 0f, .68f),
+                Bed(p, new Vector3(w * .22f + side * .6f, 0f, .68f),
                     1.00f, 1.94f, 0f, OnsenStyle.Plum);
             Futon(p, new Vector3(-w * .25f, 0f, .82f), 1.02f, 1.88f,
                 OnsenStyle.Tea, "JapaneseWestern");
@@ -196,7 +196,7 @@ public static class InnGuestRoomArt {
         Soft(bed, "ベッドの色布団", new Vector3(0, .71f, -d * .13f),
             new Vector3(w + .015f, .17f, d * .72f), "BedQuilt" + ColorUtility
                 .ToHtmlStringRGB(quilt), quilt);
-        Soft(bed, "ベッドの白い折り返し", new Vector3(0, .80f, d * Floor),
+        Soft(bed, "ベッドの白い折り返し", new Vector3(0, .80f, d * .22f),
             new Vector3(w, .025f, .18f), "Linen", Linen);
         Soft(bed, "ベッドの枕", new Vector3(0, .73f, d * .37f),
             new Vector3(w * .67f, .18f, .30f), "Linen", Linen);
@@ -281,7 +281,7 @@ public static class InnGuestRoomArt {
                 verandaLength * .5f),
             new Vector3(w - .18f, .09f, verandaLength), "Siding",
             OnsenStyle.Siding);
-        for (float x = -w * .5f + Floor; x < w * .5f - .13f; x += .32f)
+        for (float x = -w * .5f + .22f; x < w * .5f - .13f; x += .32f)
             Box(p, "前縁側の板の目地", new Vector3(x, .223f, inner +
                     verandaLength * .5f),
                 new Vector3(.014f, .009f, verandaLength - .08f),
@@ -306,7 +306,7 @@ public static class InnGuestRoomArt {
             Mathf.Min(2.54f, roomW - .64f), 1.13f, 180f);
         OnsenStyle.HipRoof(Group(roof, "離れ専用の低い瓦屋根",
                 new Vector3(roomX, 0f, roomFront)),
-            roomW + .2f, roomD + Floor, 2.30f, .66f);
+            roomW + .2f, roomD + .22f, 2.30f, .66f);
         Box(roof, "前縁側を守る低い瓦庇",
             new Vector3(roomX, 2.13f, inner + verandaLength * .53f),
             new Vector3(roomW + .12f, .10f, verandaLength + .18f), "Slate",
@@ -332,11 +332,11 @@ public static class InnGuestRoomArt {
                 "Siding", OnsenStyle.Siding);
             Garden(p, new Vector3(gardenCx, 0, outerFront + .47f),
                 gardenW, .78f, false);
-            float depthWater = Mathf.Min(1.88f, gardenW - .40f);
-            float wideWater = Mathf.Min(1.86f, deckBack - deckFront - .68f);
+            float widthWater = Mathf.Min(1.88f, gardenW - .40f);
+            float depthWater = Mathf.Min(1.86f, deckBack - deckFront - .68f);
             float waterZ = (deckFront + deckBack) * .5f + .18f;
             PrivateBath(p, new Vector3(gardenCx, 0, waterZ),
-                depthWater, wideWater);
+                widthWater, depthWater);
             Screen(p, new Vector3(gardenCx, 0, deckBack - .04f),
                 gardenW, 1.59f, 0);
             Screen(p, new Vector3(gardenX1 - .04f, 0,
@@ -388,17 +388,16 @@ public static class InnGuestRoomArt {
             var high=Group(exterior, "木組みの上壁", center+local);
             void Panel(float left,float right){
                 float width=right-left; if(width<.035f) return;
-                float z=(left+right)*.5f;
-                Box(low,"漆喰の腰壁",new Vector3(z,.43f,0),new Vector3(width,.42f,.12f),"Plaster",OnsenStyle.Plaster);
-                Box(low,"腰壁の笠木",new Vector3(z,.67f,-.025f),new Vector3(width,.065f,.15f),"Timber",OnsenStyle.Timber);
+                float mid=(left+right)*.5f;
+                Box(low,"漆喰の腰壁",new Vector3(mid,.43f,0),new Vector3(width,.42f,.12f),"Plaster",OnsenStyle.Plaster);
+                Box(low,"腰壁の笠木",new Vector3(mid,.67f,-.025f),new Vector3(width,.065f,.15f),"Timber",OnsenStyle.Timber);
                 if(!full) return;
-                Box(high,"淡い漆喰の上壁",new Vector3(z,1.40f,0),new Vector3(width,1.40f,.12f),"Plaster",OnsenStyle.Plaster);
-                if(width>.95f) OnsenStyle.Window(high,new Vector3(z,1.31f,-.082f),Mathf.Min(1.43f,width-.32f),.82f,false,false);
+                Box(high,"淡い漆喰の上壁",new Vector3(mid,1.40f,0),new Vector3(width,1.40f,.12f),"Plaster",OnsenStyle.Plaster);
+                if(width>.95f) OnsenStyle.Window(high,new Vector3(mid,1.31f,-.082f),Mathf.Min(1.43f,width-.32f),.82f,false,false);
                 for(float x=left+.13f;x<right-.07f;x+=1.26f)
                     Box(high,"上壁の木柱",new Vector3(x,1.40f,-.045f),new Vector3(.085f,1.43f,.12f),"Timber",OnsenStyle.Timber);
             }
-            Quaternion lift = low.localRotation;
-            high.localRotation = lift;
+            high.localRotation = low.localRotation;
             if(side==0 || (bathAccess && side==3)){
                 float opening = side==0 ? door : 0f;
                 Panel(-len*.5f+.06f,opening-.49f);Panel(opening+.49f,len*.5f-.06f);

@@ -135,11 +135,11 @@ namespace MountainInn
                 summary.text = $"到着 {active}/{sim.guests.Count}人\nお帰り {done}/{sim.guests.Count}人\n\n受付待ち {sim.guests.Count(g => g.active && g.phase == GuestPhase.CheckIn && !g.serving && g.path.Count == 0)}人\n食事待ち {sim.guests.Count(g => g.active && g.phase == GuestPhase.Dining && !g.serving && g.path.Count == 0)}人\n温泉待ち {sim.guests.Count(g => g.active && g.phase == GuestPhase.Bath && !g.serving && g.path.Count == 0)}人";
                 liveText.text = string.Join("\n", sim.guests.Where(g => g.active && !g.Done).Take(7).Select(g => g.name + "  " + g.Status));
             }
-            int i2 = game.Selected; Facility f = i2 < 0 ? Facility.Empty : s.plots[i2];
-            selected.text = i2 < 0 ? "区画を選択" : $"区画{i2 + 1} / {InnRules.Names[(int)f]}";
-            selectedNote.text = i2 < 0 ? "区画をクリックすると、\n設備と環境を確認できます。\n\nホイール：拡縮 / Q・E：回転" : InnRules.Description[(int)f] + (f == Facility.Room ? $"\n周辺の居心地：{InnRules.Comfort(s, i2):+0;-0;0}点" : "") + (f == Facility.Empty ? "" : "\n維持 " + InnRules.Money(InnRules.Upkeep[(int)f]) + "/日");
-            if (operating && i2 >= 0) selectedNote.text += "\n利用・待機 " + game.Simulation.guests.Count(g => g.active && !g.Done && g.target == i2) + "人";
-            remove.interactable = setup && i2 >= 0 && f != Facility.Empty;
+            int plot = game.Selected; Facility f = plot < 0 ? Facility.Empty : s.plots[plot];
+            selected.text = plot < 0 ? "区画を選択" : $"区画{plot + 1} / {InnRules.Names[(int)f]}";
+            selectedNote.text = plot < 0 ? "区画をクリックすると、\n設備と環境を確認できます。\n\nホイール：拡縮 / Q・E：回転" : InnRules.Description[(int)f] + (f == Facility.Room ? $"\n周辺の居心地：{InnRules.Comfort(s, plot):+0;-0;0}点" : "") + (f == Facility.Empty ? "" : "\n維持 " + InnRules.Money(InnRules.Upkeep[(int)f]) + "/日");
+            if (operating && plot >= 0) selectedNote.text += "\n利用・待機 " + game.Simulation.guests.Count(g => g.active && !g.Done && g.target == plot) + "人";
+            remove.interactable = setup && plot >= 0 && f != Facility.Empty;
         }
 
         RectTransform Overlay(string title, string subtitle, float width = 920, float height = 670)

@@ -8,7 +8,7 @@ namespace DralaRo
 {
 	// 盆地の地表・川・外周の土・山林・参道。
 	// 建物と道の下は造成し、それ以外は自然の起伏を残して林を茂らせる。
-	// 季節ごとに地面と樹冠の色、針葉樹の雪冠を替える(#167 #169 #170)。
+	// 季節ごとに地面と樹冠の色、針葉樹の雪冠を替える。
 	public sealed class InnLandscape : MonoBehaviour
 	{
 		public const int Seed = 91;
@@ -89,7 +89,7 @@ namespace DralaRo
 			return Mathf.PerlinNoise((x + 256f + ox) * frequency, (z + 256f + oz) * frequency);
 		}
 
-		// 木の揃い方だけを変える。高さの形はここから作らない（#259）。
+		// 木の揃い方だけを変える。高さの形はここから作らない。
 		float Woodland(float x, float z)
 		{
 			var broadArea = Noise(x, z, 0.038f, 301) * 0.72f + Noise(x, z, 0.095f, 503) * 0.28f;
@@ -107,7 +107,7 @@ namespace DralaRo
 			}
 		}
 
-		// 土地を造成し木を増やす仕事を、フレームを分けて進める（#265）。
+		// 土地を造成し木を増やす仕事を、フレームを分けて進める。
 		public IEnumerator UpdateLayoutRoutine(StudySave save, bool force = false)
 		{
 			var nextTerrain = save?.terrain;
@@ -143,7 +143,7 @@ namespace DralaRo
 				foreach (var building in save.buildings.Where(b => b.floor == 0 && TownAmenities.NaturalGround(b.kind)))
 				{
 					var p = StudyWorld.Position(building.x, building.z);
-					plantedPlots.Add(new Rect(p.x - 1.15f, p.z - 1.15f, building.W * 2.3f, building.H * 2.3f));
+					plantedPlots.Add(new Rect(p.x - 1.15f, p.z - 1.15f, building.W * StudyRules.CellSize, building.H * StudyRules.CellSize));
 				}
 			if (save != null)
 				foreach (var building in save.buildings.Where(b => b.floor == 0 && !TownAmenities.NaturalGround(b.kind)))
@@ -157,14 +157,14 @@ namespace DralaRo
 						continue;
 					}
 					var p = StudyWorld.Position(building.x, building.z);
-					var rect = new Rect(p.x - 1.15f, p.z - 1.15f, building.W * 2.3f, building.H * 2.3f);
+					var rect = new Rect(p.x - 1.15f, p.z - 1.15f, building.W * StudyRules.CellSize, building.H * StudyRules.CellSize);
 					(building.kind == BuildingKind.Bridge || building.kind == BuildingKind.Street || building.kind == BuildingKind.MotorRoad ? roads : grading).Add(rect);
 				}
 			if (access?.cells != null)
 				foreach (var cell in access.cells)
 				{
 					var p = StudyWorld.Position(cell.x, cell.y);
-					var rect = new Rect(p.x - 1.15f, p.z - 1.15f, 2.3f, 2.3f);
+					var rect = new Rect(p.x - 1.15f, p.z - 1.15f, StudyRules.CellSize, StudyRules.CellSize);
 					roads.Add(rect);
 				}
 			// 道の無い配置では正面の参道の下を造成する
@@ -181,7 +181,7 @@ namespace DralaRo
 			SetSeason(save?.month ?? 0, true);
 		}
 
-		// 木を刈るのではなく色と積雪だけを変える（#170）。
+		// 木を刈るのではなく色と積雪だけを変える。
 		public void SetSeason(int month, bool force = false)
 		{
 			var season = TownCalendar.Season(month);
@@ -231,12 +231,12 @@ namespace DralaRo
 		}
 
 		// 盆地全体を一枚の地表メッシュにし、川・外周の土・山林を添える。
-		// 造成済みの区画と巡回路は Height が平らに造っている #229 #248。
+		// 造成済みの区画と巡回路は Height が平らに造っている。
 		IEnumerator BuildRoutine()
 		{
 			Mesh mesh = null;
 			List<Vector3> rim = null;
-			// 高さ・傾き・林の濃さで地面の描画材料を分ける #248。
+			// 高さ・傾き・林の濃さで地面の描画材料を分ける。
 			var groundWork = InnGroundMesh.CreateRoutine(Terrain.width * Pitch * 0.5f, Terrain.depth * Pitch * 0.5f, Height,
 				(p, normal) =>
 				{
@@ -259,7 +259,7 @@ namespace DralaRo
 			ground.GetComponent<MeshRenderer>().sharedMaterials = landMaterials;
 			groundCollider = ground.GetComponent<MeshCollider>(); groundCollider.sharedMesh = mesh;
 
-			// 盆地の水面と、外周から下へ垂れる土の壁（#174）
+			// 盆地の水面と、外周から下へ垂れる土の壁
 			var water = new Shape();
 			var soil = new Shape();
 			for (var i = 0; i < rim.Count; i++)
@@ -271,7 +271,7 @@ namespace DralaRo
 			Make("盆地を流れる川", water, "BasinWater", new Color(0.36f, 0.63f, 0.65f));
 			Make("丸い外周の土", soil, "BasinSoil", new Color(0.33f, 0.29f, 0.23f));
 
-			// 山林は幹・針葉・樹冠・雪冠ごとに一つのメッシュへまとめて描く（#274）。
+			// 山林は幹・針葉・樹冠・雪冠ごとに一つのメッシュへまとめて描く。
 			var trunks = new Shape();
 			var caps = new Shape();
 			var crowns = new[] { new Shape(), new Shape() };

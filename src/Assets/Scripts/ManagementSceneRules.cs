@@ -78,8 +78,8 @@ namespace DralaRo
         /// <summary>3年間を終えた時の結末を一作品だけ返す。</summary>
         public static string EndingId(StudySave save)
         {
-            if (save == null || save.sandbox || SurvivalRules.Active(save) || save.month < 36) return null;
-            var records = Completed(save).Where(r => r.month >= 33 && r.month < 36 && (r.assessment?.Valid ?? false)).ToArray();
+            if (save == null || save.sandbox || SurvivalRules.Active(save) || save.month < StudyRules.LastMonth) return null;
+            var records = Completed(save).Where(r => r.month >= 33 && r.month < StudyRules.LastMonth && (r.assessment?.Valid ?? false)).ToArray();
             if (records.Select(r => r.month).Distinct().Count() != 3) return "ending-records";
             if (!InnCompetition.Champion(save)) return "ending-restart";
             return "ending-champion";
@@ -131,7 +131,7 @@ namespace DralaRo
         /// </summary>
         public static string AutoCandidate(StudySave save, ISet<string> deferred)
         {
-            if (save?.storyEvents == null || save.sandbox || SurvivalRules.Active(save) || save.month >= 36) return null;
+            if (save?.storyEvents == null || save.sandbox || SurvivalRules.Active(save) || save.month >= StudyRules.LastMonth) return null;
             var available = Available(save, true);
             return AutomaticOrder.FirstOrDefault(id =>
                 available.Contains(id) && save.storyEvents.unlocked.Contains(id) &&

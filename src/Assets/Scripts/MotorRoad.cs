@@ -26,15 +26,15 @@ namespace DralaRo
             var root = new GameObject(bridge ? "二車線のコンクリート車道橋" : "二車線の車道"); var t = root.transform; 
             var open = Openings(save, b, access); 
             var heightOffset = bridge ? .0975f : .0725f; 
-            Box(t, "車道の路盤", new Vector3(0, bridge ? -.0125f : -.105f, 0), new Vector3(2.3f, bridge ? .2f : .3f, 2.3f), bridge ? "Concrete" : "Bed", Concrete); 
-            var paving = Box(t, "車道のアスファルト", new Vector3(0, heightOffset - .0225f, 0), new Vector3(2.3f, .045f, 2.3f), "Asphalt", Asphalt); 
+            Box(t, "車道の路盤", new Vector3(0, bridge ? -.0125f : -.105f, 0), new Vector3(StudyRules.CellSize, bridge ? .2f : .3f, StudyRules.CellSize), bridge ? "Concrete" : "Bed", Concrete); 
+            var paving = Box(t, "車道のアスファルト", new Vector3(0, heightOffset - .0225f, 0), new Vector3(StudyRules.CellSize, .045f, StudyRules.CellSize), "Asphalt", Asphalt); 
             var surface = PavingMesh(); paving.GetComponent<MeshFilter>().sharedMesh = surface; paving.AddComponent<InnCombinedOwner>().meshes = new[] { surface }; 
             var curbOpenings = new HashSet<Vector2Int>(open); foreach (var direction in StudyRules.Directions) if (WalkableOpening(direction)) curbOpenings.Add(direction); 
             foreach (var (start, end) in RoadJunctionArt.CurbEdges(curbOpenings)) { var span = end - start; var marginCenter = (start + end) * .5f; Box(t, "車道の縁石", new Vector3(marginCenter.x, heightOffset + .052f, marginCenter.y), new Vector3(.12f, .14f, span.magnitude + .003f), "Concrete", Concrete).transform.localRotation = Quaternion.LookRotation(new Vector3(span.x, 0, span.y)); } 
             foreach (var direction in StudyRules.Directions) if (!open.Contains(direction)) { 
                 var east = direction.x == 0; var off = new Vector3(direction.x * 1.085f, heightOffset + .052f, direction.y * 1.085f); 
                 if (bridge && !WalkableOpening(direction)) { 
-                    Box(t, "コンクリ橋の欄干", off + Vector3.up * .49f, east ? new Vector3(2.3f, .11f, .10f) : new Vector3(.10f, .11f, 2.3f), "Concrete", Concrete); 
+                    Box(t, "コンクリ橋の欄干", off + Vector3.up * .49f, east ? new Vector3(StudyRules.CellSize, .11f, .10f) : new Vector3(.10f, .11f, StudyRules.CellSize), "Concrete", Concrete); 
                     foreach (int side in new[] { -1, 1 }) Box(t, "コンクリ橋の欄干柱", new Vector3(direction.x * 1.085f + (east ? side * .96f : 0), heightOffset + .32f, direction.y * 1.085f + (east ? 0 : side * .96f)), new Vector3(.12f, .64f, .12f), "Concrete", Concrete); 
                 } 
             } 
@@ -69,7 +69,7 @@ namespace DralaRo
                 return; 
             } 
             var along = open.Count == 0 ? Vector2.up : (Vector2)directions[0]; var alongForwardCrossings = StudyRules.Directions.Any(d => Vector2.Dot(d, along) == 0 && StudyRules.At(save, building.x + d.x, building.z + d.y) is { } crossing && crossing.floor == 0 && FloorRules.Walkable(crossing.kind) && !IsMotorNode(save, crossing.x, crossing.z)); var across = new Vector2(along.y, -along.x); 
-            var openings = open.Count; var stopForwardMedian = openings <= 1; 
+            var stopForwardMedian = open.Count <= 1; 
             float medianStart = stopForwardMedian ? -.76f : -1.15f; 
             foreach (var offset in new[] { -.72f, 0f, .72f })
                 if (!alongForwardCrossings || Mathf.Abs(offset) >= .1f)
