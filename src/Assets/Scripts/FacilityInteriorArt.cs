@@ -149,9 +149,9 @@ public static class FacilityInteriorArt
     static void Convenience(Transform t,float w,float d)
     {
         var c=Group(t,"奥の冷蔵飲料ケース",new Vector3(0,0,d*.5f-.36f)); int doors=3; float dw=(w-.46f)/doors;
-        for(int d2=0;d2<doors;d2++)
+        for(int door=0;door<doors;door++)
         {
-            float x=(d2-1)*dw; Soft(c,"冷蔵庫の筐体",new Vector3(x,1.04f,0),new Vector3(dw-.025f,1.64f,.43f),Metal);
+            float x=(door-1)*dw; Soft(c,"冷蔵庫の筐体",new Vector3(x,1.04f,0),new Vector3(dw-.025f,1.64f,.43f),Metal);
             Box(c,"ケースの暗い奥",new Vector3(x,1.1f,-.225f),new Vector3(dw-.12f,1.26f,.025f),Glass);
             for(int y=0;y<3;y++) { Box(c,"冷蔵ケースの棚",new Vector3(x,.57f+y*.39f,-.28f),new Vector3(dw-.12f,.035f,.15f),Cream); for(int p=0;p<3;p++) Product(c,new Vector3(x+(p-1)*dw*.23f,.6f+y*.39f,-.29f),p+y,true); }
             Box(c,"縦長の冷蔵庫取手",new Vector3(x+dw*.34f,1.14f,-.34f),new Vector3(.035f,.53f,.035f),White); Box(c,"冷蔵庫の灯り",new Vector3(x,1.7f,-.25f),new Vector3(dw-.15f,.055f,.05f),White);

@@ -8,7 +8,7 @@ namespace DralaRo
         // 実カメラ画像で、視路と机が大きく欠けない上下幅を選び直した画角。
         public const float Lens = 50f;
         // 室内の壁と柱の下端の高さ。
-        private const float F = 0.22f;
+        private const float Floor = 0.22f;
 
         private static Transform Group(Transform p, string name, Vector3 pos)
         {
@@ -194,9 +194,9 @@ namespace DralaRo
             );
             // 蓋は蝶番を軸に回す。
             var hinge = Group(laptop, "PCの蓋の蝶番", new Vector3(0f, 0.012f, 0.04f));
-            var pivottsu = Group(hinge, "PCの開いた画面", new Vector3(0f, 0.125f, 0f));
+            var lid = Group(hinge, "PCの開いた画面", new Vector3(0f, 0.125f, 0f));
             Box(
-                pivottsu,
+                lid,
                 "PCの薄い背面",
                 Vector3.zero,
                 new Vector3(0.4f, 0.25f, 0.018f),
@@ -204,7 +204,7 @@ namespace DralaRo
                 "metal"
             );
             var screen = Box(
-                pivottsu,
+                lid,
                 "画面",
                 new Vector3(0f, 0f, -0.012f),
                 new Vector3(0.35f, 0.205f, 0.008f),
@@ -213,7 +213,7 @@ namespace DralaRo
             for (int i = 0; i < 4; i++)
             {
                 Box(
-                    pivottsu,
+                    lid,
                     "画面の情報行",
                     new Vector3(0f, 0.065f - i * 0.039f, -0.018f),
                     new Vector3(0.25f, 0.009f, 0.004f),
@@ -500,12 +500,12 @@ namespace DralaRo
             {
                 Box(wall, "室内の漆喰壁", new Vector3(
                         s * (w * 0.5f - 0.18f),
-                        F + h * 0.5f,
+                        Floor + h * 0.5f,
                         0f
                     ), new Vector3(0.1f, h, d - 0.27f), Ivory, "plaster");
                 Box(wall, "事務室の前後壁", new Vector3(
                         0f,
-                        F + h * 0.5f,
+                        Floor + h * 0.5f,
                         s * (d * 0.5f - 0.18f)
                     ), new Vector3(w - 0.27f, h, 0.1f), Ivory, "plaster");
                 // 低い腰木は黒い線ではなく、壁との段差を柔らかく見せる木部。
@@ -523,7 +523,7 @@ namespace DralaRo
                 {
                     Box(wall, "柱の木口", new Vector3(
                             s * (w * 0.5f - 0.26f),
-                            F + h * 0.5f,
+                            Floor + h * 0.5f,
                             z * (d * 0.5f - 0.26f)
                         ), new Vector3(0.085f, h, 0.085f), Walnut, "desk");
                 }
@@ -535,12 +535,12 @@ namespace DralaRo
             }
 
             // 窓は外景ではなく、奥壁に組み込んだ和室らしい障子として読めるようにする。
-            float shoL = -0.91f;
-            float shoZ = d * 0.5f - 0.25f;
+            float shojiX = -0.91f;
+            float shojiZ = d * 0.5f - 0.25f;
             Box(
                 wall,
                 "障子の木枠",
-                new Vector3(shoL, 1.8f, shoZ),
+                new Vector3(shojiX, 1.8f, shojiZ),
                 new Vector3(1.28f, 1.05f, 0.055f),
                 Walnut,
                 "desk"
@@ -548,7 +548,7 @@ namespace DralaRo
             Box(
                 wall,
                 "和紙を通した窓",
-                new Vector3(shoL, 1.8f, shoZ - 0.04f),
+                new Vector3(shojiX, 1.8f, shojiZ - 0.04f),
                 new Vector3(1.16f, 0.93f, 0.018f),
                 new Color(0.9f, 0.94f, 0.91f),
                 "window"
@@ -558,7 +558,7 @@ namespace DralaRo
                 Box(
                     wall,
                     "障子の繊細な桟",
-                    new Vector3(shoL + i * 0.29f, 1.8f, shoZ - 0.058f),
+                    new Vector3(shojiX + i * 0.29f, 1.8f, shojiZ - 0.058f),
                     new Vector3(0.018f, 0.94f, 0.018f),
                     Oak,
                     "desk"
@@ -569,7 +569,7 @@ namespace DralaRo
                 Box(
                     wall,
                     "障子の横桟",
-                    new Vector3(shoL, yy, shoZ - 0.058f),
+                    new Vector3(shojiX, yy, shojiZ - 0.058f),
                     new Vector3(1.16f, 0.018f, 0.018f),
                     Oak,
                     "desk"
@@ -578,7 +578,7 @@ namespace DralaRo
             Box(
                 wall,
                 "窓の敷居",
-                new Vector3(shoL, 1.24f, shoZ - 0.07f),
+                new Vector3(shojiX, 1.24f, shojiZ - 0.07f),
                 new Vector3(1.37f, 0.05f, 0.16f),
                 Oak,
                 "desk"

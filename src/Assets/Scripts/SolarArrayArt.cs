@@ -17,7 +17,7 @@ namespace DralaRo {
 
         public static GameObject Create(Building building, Vector3 entrance, TMP_FontAsset font = null) {
             BuildingDef d = StudyRules.Def(building.kind);
-            float w = d.w * 2.3f - .3f, dz = d.h * 2.3f - .3f;
+            float w = d.w * StudyRules.CellSize - .3f, dz = d.h * StudyRules.CellSize - .3f;
             GameObject root = new GameObject(d.name);
             // Turn the facility toward the side of the lot that holds the entrance; when it
             // faces sideways, the lot's width and depth swap.
@@ -31,16 +31,16 @@ namespace DralaRo {
             if (outward.x != 0) {
                 float swap = dz; dz = w; w = swap;
             }
-            float host = Mathf.Clamp(
+            float entranceX = Mathf.Clamp(
                 (Quaternion.Inverse(art.localRotation) * entrance).x,
                 -w * .5f + .72f, w * .5f - .72f);
             Group(root.transform, "街施設の共通入口", entrance).localRotation = art.localRotation;
             Box(art, "パネル敷地の砕石地盤", new Vector3(0, -.025f, 0),
                 new Vector3(w, .18f, dz), Gravel);
-            float hostZ = -dz * .5f + .1f;
-            Box(art, "正門から続く保守通路", new Vector3(0, .084f, hostZ + .6f), new Vector3(w - .36f, .035f, 1.06f),
+            float entranceZ = -dz * .5f + .1f;
+            Box(art, "正門から続く保守通路", new Vector3(0, .084f, entranceZ + .6f), new Vector3(w - .36f, .035f, 1.06f),
                 new Color(.66f, .65f, .55f));
-            Box(art, "街路と接続する保守入口", new Vector3(host, .095f, hostZ + .1f),
+            Box(art, "街路と接続する保守入口", new Vector3(entranceX, .095f, entranceZ + .1f),
                 new Vector3(1.25f, .035f, .38f), OnsenStyle.Stone);
 
             // One shared cell mesh is reused by every module in this lot; the modules stand in
@@ -49,7 +49,7 @@ namespace DralaRo {
             root.AddComponent<InnMeshOwner>().mesh = cells;
             int columns = Mathf.Max(2, Mathf.FloorToInt((w - 1.1f) / 1.98f));
             int rows = Mathf.Max(2, Mathf.FloorToInt((dz - 2.6f) / 2.05f));
-            float firstZ = hostZ + 2.17f;
+            float firstZ = entranceZ + 2.17f;
             for (int r = 0; r < rows; r++) for (int c = 0; c < columns; c++) {
                 float x = (c - (columns - 1) * .5f) * 1.98f;
                 float z = firstZ + r * 2.05f;
@@ -81,11 +81,11 @@ namespace DralaRo {
                 new Color(.80f, .65f, .28f));
             Box(main, "受変電扉の取っ手", new Vector3(.29f, .86f, -.459f), new Vector3(.047f, .18f, .035f), DarkSteel);
 
-            Fence(art, w, dz, host);
+            Fence(art, w, dz, entranceX);
 
             // A small board beside the entrance names the facility.
-            float postX = Mathf.Clamp(host + (host > 0 ? -1 : 1) * 1.02f, -w * .5f + .95f, w * .5f - .95f);
-            Transform sign = Group(art, "入口の設備案内板", new Vector3(postX, 0, hostZ + .15f));
+            float postX = Mathf.Clamp(entranceX + (entranceX > 0 ? -1 : 1) * 1.02f, -w * .5f + .95f, w * .5f - .95f);
+            Transform sign = Group(art, "入口の設備案内板", new Vector3(postX, 0, entranceZ + .15f));
             Box(sign, "案内板の支柱", new Vector3(0, .57f, 0), new Vector3(.095f, 1.09f, .095f), DarkSteel);
             if (font)
                 OnsenStyle.Sign(sign, "自家発電設備", new Vector3(0, 1.05f, 0),

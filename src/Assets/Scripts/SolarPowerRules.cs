@@ -15,8 +15,8 @@ namespace DralaRo {
 
         public bool Valid => schema == 1 && totalArrays >= 0 && activeArrays >= 0 &&
             activeArrays <= totalArrays && upkeepSavings >= 0 && townSceneryPenalty >= 0 &&
-            townSceneryPenalty <= 16 && !float.IsNaN(roomPenalty) &&
-            !float.IsInfinity(roomPenalty) && roomPenalty >= 0 && roomPenalty <= 12;
+            townSceneryPenalty <= SolarPowerRules.MaximumTownPenalty && !float.IsNaN(roomPenalty) &&
+            !float.IsInfinity(roomPenalty) && roomPenalty >= 0 && roomPenalty <= SolarPowerRules.MaximumRoomPenalty;
     }
 
     // Rules for solar arrays: their power lowers the upkeep of other buildings, while the

@@ -63,7 +63,7 @@ tutorialFocusButton=target;tutorialFocusName=target!=null?focus:null;
 guidePlot=plot;
 if(plot.HasValue){
 var plan=game.TutorialGuide.Plan;var cam=game.World.Camera;var center=StudyWorld.Position(plot.Value.x,plot.Value.y);
-center.y=game.World.Interior?.13f+plan.floor*2.8f:game.World.Landscape.Height(center.x,center.z);
+center.y=game.World.Interior?.13f+plan.floor*StudyRules.FloorHeight:game.World.Landscape.Height(center.x,center.z);
 for(int i=0;i<4;i++){Vector3 screen=cam.WorldToScreenPoint(center+GuideTileOffsets[i]);
 RectTransformUtility.ScreenPointToLocalPointInRectangle(shade.rectTransform,screen,null,out guideTile[i]);}
 shade.Tile(guideTile);}

@@ -24,18 +24,18 @@ if(added<=0)return $"営業できる定員は {beds}人 / 日。";
 return $"通路がつながったわ！\u3000この部屋で毎日あと{added}人、宿全体で{beds}人泊まれるわよ。";
 }
 (string title,string body,string action) TutorialPlacementCopy(bool path){
-var path2 = game.TutorialGuide?.Plan;
-if(path2 == null) return ("増築場所を確認しよう","「場所を映す」で宿のそばへ。\n建てられる区画を確認します。","場所を映す\u3000→");
+var plan = game.TutorialGuide?.Plan;
+if(plan == null) return ("増築場所を確認しよう","「場所を映す」で宿のそばへ。\n建てられる区画を確認します。","場所を映す\u3000→");
 if (game.Save.cash < 0 && !game.Save.sandbox) return ("資金を立て直そう","資金が足りないわ。直前の建設を戻すか、案内を閉じて不要な施設を撤去してね。","");
-if(!path2.valid)return("今の宿で営業しよう",path?"ここまで通路を引ける空きがないみたい。今月はつながっている施設で営業しましょ。":"宿のそばに増築できる場所が見つからないわ。今ある施設で営業しましょ。","今の施設で営業\u3000→");
-long cost=path?path2.pathCost:path2.roomCost+path2.pathCost;
+if(!plan.valid)return("今の宿で営業しよう",path?"ここまで通路を引ける空きがないみたい。今月はつながっている施設で営業しましょ。":"宿のそばに増築できる場所が見つからないわ。今ある施設で営業しましょ。","今の施設で営業\u3000→");
+long cost=path?plan.pathCost:plan.roomCost+plan.pathCost;
 if(game.Save.cash<cost)return("建設資金を確認しよう","あと"+StudyRules.Money(cost)+"必要ね。手元は"+StudyRules.Money(game.Save.cash)+"。今月は今の施設でお客さんを迎えましょ。","今の施設で営業\u3000→");
-if(game.World.CurrentFloor!=path2.floor||!game.World.Interior)return($"{(path2.floor+1).ToString()}階の室内を開こう",$"下の「{(path2.floor+1).ToString()}階」を押します。\n案内の枠と通路を、\n同じ階で確認しましょう。",$"{(path2.floor+1).ToString()}階を開く\u3000→");
+if(game.World.CurrentFloor!=plan.floor||!game.World.Interior)return($"{(plan.floor+1).ToString()}階の室内を開こう",$"下の「{(plan.floor+1).ToString()}階」を押します。\n案内の枠と通路を、\n同じ階で確認しましょう。",$"{(plan.floor+1).ToString()}階を開く\u3000→");
 if(!tutorialSitePrepared)return("増築する場所を見よう","和室を置ける場所を探しておいたわ。宿のそばの①まで案内するね。","場所を映す\u3000→");
 if(game.Tool!=(path?BuildingKind.Path:BuildingKind.Room))return path?("「屋内の通路」を選ぼう","和室に入れるように、玄関とつなごう。左下の「建てる」を押してね。","屋内の通路を選ぶ\u3000→"):("「建てる」を開こう","①が新しい和室の場所よ。左下の「建てる」を押してね。","「建てる」を開く\u3000→");
-if(!path&&game.Rotated!=path2.roomRotated)return("建てる前に回転してみよう","入口の矢印を見て。"+StudyKeyBindings.Name(StudyCommand.RotateBuilding)+" キーか下のボタンで、和室をくるっと回してみて。","和室を回転する");
+if(!path&&game.Rotated!=plan.roomRotated)return("建てる前に回転してみよう","入口の矢印を見て。"+StudyKeyBindings.Name(StudyCommand.RotateBuilding)+" キーか下のボタンで、和室をくるっと回してみて。","和室を回転する");
 if(path)return("番号順に通路をつなごう",
-$"地面の「②-1」をクリックしてね。残り{path2.path.Count}マス、合計{StudyRules.Money(path2.pathCost)}。光ったマスをひとつずつつなごう。",
+$"地面の「②-1」をクリックしてね。残り{plan.path.Count}マス、合計{StudyRules.Money(plan.pathCost)}。光ったマスをひとつずつつなごう。",
 "");
 return("①の丸をクリック","地面の①にマウスを合わせて。建物が緑に光ったら左クリックで建設よ。光っているマスに置いてね。","");
 }

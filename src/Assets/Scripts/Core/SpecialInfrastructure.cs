@@ -56,12 +56,12 @@ namespace DralaRo
             r.infrastructure = report;
             var bs = StudyRules.Connected(s).Where(b => !b.fireDamaged).ToArray();
             var t = EconomyTuning.Current(s);
-            long u(long n) => EconomyTuning.Money(JapanEconomy.Scale(n, r.market.wages), t.upkeep);
+            long Upkeep(long n) => EconomyTuning.Money(JapanEconomy.Scale(n, r.market.wages), t.upkeep);
             report.insuranceId = bs.FirstOrDefault(b => b.kind == BuildingKind.InnMutualOffice)?.id ?? 0;
             if (report.insuranceId > 0)
             {
                 long eligible = s.buildings.Where(b => !b.fireDamaged && b.floor == 0 && (b.kind == BuildingKind.Racecourse || (FacilityCatalogue.Offer(b.kind) is { openAir: false, price: > 0 }))).Sum(b => StudyRules.AcquisitionCost(b));
-                report.premium = u(12_000 + SpecialFacilities.Money(eligible * 0.0005m));
+                report.premium = Upkeep(12_000 + SpecialFacilities.Money(eligible * 0.0005m));
                 foreach (var e in r.fire?.events ?? new()) report.awards.Add(new InsuranceAward { buildingId = e.buildingId, gross = e.repairCost, covered = Coverage(e.repairCost) });
             }
             var p = bs.FirstOrDefault(b => b.kind == BuildingKind.JointProcurementCenter && RoadLinked(s, b));
@@ -71,7 +71,7 @@ namespace DralaRo
                 var targets = r.town.facilities.Where(v => v.connected && !v.fireDamaged && v.capacity > 0 && s.buildings.Any(b => b.id == v.buildingId && Participant(b))).ToArray();
                 report.participants = targets.Length;
                 decimal rate = Math.Min(0.12m, report.participants * 0.02m);
-                report.procurementFee = u(18_000 + report.participants * 6_000);
+                report.procurementFee = Upkeep(18_000 + report.participants * 6_000);
                 foreach (var v in targets)
                 {
                     long saved = SpecialFacilities.Money(v.variableCost * rate);
@@ -83,7 +83,7 @@ namespace DralaRo
             var ids = bs.Select(b => b.id).ToHashSet();
             report.ropewayPairs = RopewayRules.Links(s, null).Count(l => ids.Contains(l.a.id) && ids.Contains(l.b.id));
             report.ropewayRides = r.town.trips?.Sum(trip => trip.ropewayRides) ?? 0;
-            report.ropewayCost = report.ropewayPairs > 0 ? u(report.ropewayPairs * 40_000L + report.ropewayRides * 50L) : 0;
+            report.ropewayCost = report.ropewayPairs > 0 ? Upkeep(report.ropewayPairs * 40_000L + report.ropewayRides * 50L) : 0;
             r.finance.infrastructureOperating = report.Cost;
         }
 

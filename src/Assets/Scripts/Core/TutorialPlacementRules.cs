@@ -226,7 +226,7 @@ namespace DralaRo
             if(markers==null)return;
             ClearMarkers();if(!plan.valid)return;
             var vertices=new List<Vector3>();var triangles=new List<int>();
-            float GuideHeight(float x,float z)=>plan.floor*2.8f+.21f+(plan.floor==0?Mathf.Max(0,game.World.Landscape.Height(x,z)):0);
+            float GuideHeight(float x,float z)=>plan.floor*StudyRules.FloorHeight+.21f+(plan.floor==0?Mathf.Max(0,game.World.Landscape.Height(x,z)):0);
             void Ribbon(Vector3 a,Vector3 b,float halfWidth=.045f)
             {
                 var side=Vector3.Cross(Vector3.up,(b-a).normalized)*halfWidth;int start=vertices.Count;
@@ -236,14 +236,14 @@ namespace DralaRo
             }
             void Footprint(int x,int z,int w,int h)
             {
-                var center=StudyWorld.Position(x+(w-1)*.5f,z+(h-1)*.5f);float hw=w*2.3f*.5f-.1f,hd=h*2.3f*.5f-.1f;
+                var center=StudyWorld.Position(x+(w-1)*.5f,z+(h-1)*.5f);float hw=w*StudyRules.CellSize*.5f-.1f,hd=h*StudyRules.CellSize*.5f-.1f;
                 Vector3[] corners={center+new Vector3(-hw,0,-hd),center+new Vector3(hw,0,-hd),center+new Vector3(hw,0,hd),center+new Vector3(-hw,0,hd)};
                 for(int i=0;i<4;i++)for(int segment=0;segment<8;segment++)Ribbon(Vector3.Lerp(corners[i],corners[(i+1)%4],segment/8f),Vector3.Lerp(corners[i],corners[(i+1)%4],(segment+1)/8f));
             }
             void Label(string name,string caption,int x,int z,int w=1,int h=1,float lift=.45f,float size=7,bool bold=false)
             {
                 var go=new GameObject(name){layer=2};go.transform.SetParent(markers,false);
-                var label=go.AddComponent<TMPro.TextMeshPro>();label.font=game.Font;label.fontSharedMaterial=ink;label.UpdateMeshPadding();label.alignment=TMPro.TextAlignmentOptions.Center;label.fontSize=size;label.fontStyle=bold?TMPro.FontStyles.Bold:TMPro.FontStyles.Normal;label.rectTransform.sizeDelta=new(w*2.3f,1);label.textWrappingMode=TMPro.TextWrappingModes.NoWrap;label.raycastTarget=false;label.text=caption;label.color=new(1,.9f,.6f);
+                var label=go.AddComponent<TMPro.TextMeshPro>();label.font=game.Font;label.fontSharedMaterial=ink;label.UpdateMeshPadding();label.alignment=TMPro.TextAlignmentOptions.Center;label.fontSize=size;label.fontStyle=bold?TMPro.FontStyles.Bold:TMPro.FontStyles.Normal;label.rectTransform.sizeDelta=new(w*StudyRules.CellSize,1);label.textWrappingMode=TMPro.TextWrappingModes.NoWrap;label.raycastTarget=false;label.text=caption;label.color=new(1,.9f,.6f);
                 var anchor=StudyWorld.Position(x+(w-1)*.5f,z+(h-1)*.5f);go.transform.position=new(anchor.x,GuideHeight(anchor.x,anchor.z)+lift,anchor.z);
                 label.OnPreRenderText+=_=>LabelOverlay(label);
                 labels.Add(label);

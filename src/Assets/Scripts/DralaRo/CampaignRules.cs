@@ -18,12 +18,12 @@ namespace DralaRo {
         public const float MaximumDemandMultiplier = 1.75f;
         public const float MaximumDayVisitorMultiplier = 1.9f;
         // 保存された月限に合わせて必ず clamp する。保存されたままの契約期間は使わない。
-        public static CampaignPlan Normalize(CampaignPlan p, int monthLimit = 36) {
+        public static CampaignPlan Normalize(CampaignPlan p, int monthLimit = StudyRules.LastMonth) {
             if (p == null || p.schema == 0)
                 return new CampaignPlan { schema = 1, months = 1, scale = 1 };
             if (p.schema != 1)
                 throw new InvalidDataException("広告企画の保存形式が異なります。");
-            monthLimit = Math.Clamp(monthLimit, 1, 12000);
+            monthLimit = Math.Clamp(monthLimit, 1, StudyRules.MaxRecordedMonth);
             int start = Mathf.Clamp(p.startMonth, 0, monthLimit - 1);
             return new CampaignPlan {
                 schema = 1,
@@ -59,7 +59,7 @@ namespace DralaRo {
         }
         public static bool TieUpActive(CampaignPlan p, int month) => p != null && p.schema == 1 &&
             p.tieUp != CampaignTieUp.None && month >= p.startMonth && month < p.startMonth + p.months &&
-            month < 12000;
+            month < StudyRules.MaxRecordedMonth;
         static bool AdvertisingActive(StudySave s, CampaignPlan p) => s != null &&
             s.month < StudyRules.MonthLimit(s) && p.media != CampaignMedia.None && p.budget > 0 &&
             MediaAvailable(s, p.media);
@@ -181,7 +181,7 @@ namespace DralaRo {
                 BuildingKind[] support = open.Where(b => TownEconomy.IsTownFacility(b.kind))
                     .Select(b => b.kind).Distinct().ToArray();
                 if (support.Length > 0)
-                    q.fit *= Mathf.Clamp((float)support.Average(k => GuestSegments.Affinity(k, age)), .65f, 1.15f);
+                    q.fit *= Mathf.Clamp(support.Average(k => GuestSegments.Affinity(k, age)), .65f, 1.15f);
             }
             q.fit = Mathf.Clamp01(q.fit * q.officeFactor);
             return q;
@@ -295,7 +295,7 @@ namespace DralaRo {
         }
         static bool Money(long value) => value >= 0 && value <= MaximumMoney;
         static bool Finite(float value) => !float.IsNaN(value) && !float.IsInfinity(value);
-        public static void ValidateReport(MonthReport r, int monthLimit = 12000) {
+        public static void ValidateReport(MonthReport r, int monthLimit = StudyRules.MaxRecordedMonth) {
             if (r == null) return;
             CampaignReport c = r.campaign;
             if (c == null) return;

@@ -222,7 +222,7 @@ namespace DralaRo
                     || fire.fireDepotDistance != 0 && fire.fireDepotDistance != -1 || fire.coverage != 0 || fire.responseCost != 0 || fire.events?.Count > 0) throw Invalid();
                 return;
             }
-            if (fire.schema != 1 || fire.month != report.month || fire.month < 0 || fire.month >= 12000 || report.town?.safety?.Valid != true
+            if (fire.schema != 1 || fire.month != report.month || fire.month < 0 || fire.month >= StudyRules.MaxRecordedMonth || report.town?.safety?.Valid != true
                 || fire.baseChancePercent != 0 && (fire.baseChancePercent < 15 || fire.baseChancePercent > 60) || fire.chancePercent < 0
                 || fire.chancePercent > fire.baseChancePercent || fire.roll < 0 || fire.roll > 99 || float.IsNaN(fire.coverage)
                 || float.IsInfinity(fire.coverage) || fire.coverage < 0 || fire.coverage > MaximumCoverage || fire.responseCost < 0

@@ -12,7 +12,7 @@ public sealed partial class StudyHud:MonoBehaviour{
     void ShowMonthlySettlement()=>ShowFinance(game.Last);
     void ShowInnCompetition(MonthReport r){
         var review=InnCompetition.Review(game.Save,r);
-        bool reportDay=(r.month+1)%3==0&&review.official&&review.endMonth==r.month+1;
+        bool reportDay=(r.month+1)%InnCompetition.Period==0&&review.official&&review.endMonth==r.month+1;
         ShowCompetition(!reportDay&&!SurvivalRules.Active(game.Save));
     }
     void ShowPolicyCampaignModal(){

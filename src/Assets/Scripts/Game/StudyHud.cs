@@ -50,7 +50,7 @@ public sealed partial class StudyHud:MonoBehaviour{
 
         // Lead with the monthly report from the front desk.
         var review=InnCompetition.Review(game.Save,r);
-        bool reportDay=(r.month+1)%3==0&&review.official&&review.endMonth==r.month+1;
+        bool reportDay=(r.month+1)%InnCompetition.Period==0&&review.official&&review.endMonth==r.month+1;
         var outcomeTitle=Text("OutcomeTitle",town,reportDay?InnCompetition.ReviewName(review):"帳場からの報告",
             new Vector2(0,1),Vector2.one,new Vector2(0,-28),new Vector2(0,0),20,Green,TextAlignmentOptions.Top);
         ReceptionHeading(outcomeTitle);
@@ -98,7 +98,7 @@ public sealed partial class StudyHud:MonoBehaviour{
 
         PaperButton(Button("ResultLedger",modal,"収支の内訳",Vector2.zero,Vector2.zero,new Vector2(42,29),new Vector2(200,84),ShowMonthlySettlement));
         PaperButton(Button("ResultGuests",modal,"お客さんの声",Vector2.zero,Vector2.zero,new Vector2(212,29),new Vector2(376,84),()=>ShowReceptionGuestDetails(r)));
-        PaperButton(Button("ResultCompetition",modal,SurvivalRules.Active(game.Save)?"大会順位表":reportDay?review.endMonth==36?"最終結果発表":$"第{review.endMonth/3}回 結果発表":"品評会",Vector2.zero,Vector2.zero,
+        PaperButton(Button("ResultCompetition",modal,SurvivalRules.Active(game.Save)?"大会順位表":reportDay?review.endMonth==StudyRules.LastMonth?"最終結果発表":$"第{review.endMonth/InnCompetition.Period}回 結果発表":"品評会",Vector2.zero,Vector2.zero,
             new Vector2(388,29),new Vector2(552,84),()=>ShowInnCompetition(r),true,reportDay?Gold:ButtonRest));
         PaperButton(Button("ResultPolicyCampaign",modal,"営業施策",Vector2.zero,Vector2.zero,new Vector2(564,29),new Vector2(712,84),
             ()=>{game.Sound.Sfx(2);ShowPolicyCampaignModal();}));

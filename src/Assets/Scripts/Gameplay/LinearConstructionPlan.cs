@@ -29,10 +29,10 @@ public sealed class LinearConstructionPlan {
         var plan = new LinearConstructionPlan { kind = kind, floor = floor, rotated = singleRotated };
         if (!Supports(kind) || !StudyRules.Inside(start.x, start.y) || !StudyRules.Inside(end.x, end.y)) { plan.reason = "盆地の中で道や柵を並べてください。"; return plan; }
         int dx = end.x - start.x, dz = end.y - start.y;
-        bool thisAxis = Mathf.Abs(dz) > Mathf.Abs(dx) || Mathf.Abs(dz) == Mathf.Abs(dx) && singleRotated;
-        int count = Mathf.Abs(thisAxis ? dz : dx) + 1;
-        if (count > 1) plan.rotated = thisAxis;
-        Vector2Int step = thisAxis ? new Vector2Int(0, Math.Sign(dz)) : new Vector2Int(Math.Sign(dx), 0);
+        bool alongZ = Mathf.Abs(dz) > Mathf.Abs(dx) || Mathf.Abs(dz) == Mathf.Abs(dx) && singleRotated;
+        int count = Mathf.Abs(alongZ ? dz : dx) + 1;
+        if (count > 1) plan.rotated = alongZ;
+        Vector2Int step = alongZ ? new Vector2Int(0, Math.Sign(dz)) : new Vector2Int(Math.Sign(dx), 0);
         plan.previewSave = Route(kind) ? save.ConstructionPreviewCopy() : save;
         long unit = JapanEconomy.ConstructionCost(save, kind, floor); plan.valid = true;
         for (int i = 0; i < count; i++) {

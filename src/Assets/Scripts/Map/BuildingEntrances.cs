@@ -21,7 +21,7 @@ namespace DralaRo
             var wc = StudyWorld.Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f);
             var rel = Quaternion.Euler(0, -b.QuarterTurns * 90, 0) * (StudyWorld.Position(door.x, door.z) - wc);
             var def = StudyRules.Def(b.kind);
-            float hw = def.w * 2.3f * .5f - .09f, hz = def.h * 2.3f * .5f - .09f;
+            float hw = def.w * StudyRules.CellSize * .5f - .09f, hz = def.h * StudyRules.CellSize * .5f - .09f;
             if (Mathf.Abs(rel.x) / hw > Mathf.Abs(rel.z) / hz) return new Vector3(Mathf.Sign(rel.x) * hw, 0, Mathf.Clamp(rel.z, -hz + .56f, hz - .56f));
             return new Vector3(Mathf.Clamp(rel.x, -hw + .56f, hw - .56f), 0, Mathf.Sign(rel.z) * hz);
         }
@@ -31,14 +31,14 @@ namespace DralaRo
             {
                 var dir = FloorRules.StairDirection(b); var outward = new Vector3(-dir.x, 0, -dir.z);
                 var wc = StudyWorld.Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f);
-                return new EntrancePlacement(FloorRules.StairAccessConnected(s, b), wc + outward * 2.21f + Vector3.up * (b.floor * 2.8f), outward);
+                return new EntrancePlacement(FloorRules.StairAccessConnected(s, b), wc + outward * 2.21f + Vector3.up * (b.floor * StudyRules.FloorHeight), outward);
             }
             var ok = FloorRules.TryEntrance(s, b, out var door);
-            var def = StudyRules.Def(b.kind); var p = ok ? LocalPoint(b, door) : Vector3.back * (def.h * 2.3f * .5f - .09f);
-            float hw = def.w * 2.3f * .5f - .09f, hz = def.h * 2.3f * .5f - .09f;
+            var def = StudyRules.Def(b.kind); var p = ok ? LocalPoint(b, door) : Vector3.back * (def.h * StudyRules.CellSize * .5f - .09f);
+            float hw = def.w * StudyRules.CellSize * .5f - .09f, hz = def.h * StudyRules.CellSize * .5f - .09f;
             var baseOutward = Mathf.Abs(p.x) / hw > Mathf.Abs(p.z) / hz ? new Vector3(Mathf.Sign(p.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(p.z));
             var rot = Quaternion.Euler(0, b.QuarterTurns * 90, 0);
-            return new EntrancePlacement(ok, StudyWorld.Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + rot * p + Vector3.up * (b.floor * 2.8f), rot * baseOutward);
+            return new EntrancePlacement(ok, StudyWorld.Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + rot * p + Vector3.up * (b.floor * StudyRules.FloorHeight), rot * baseOutward);
         }
     }
 
@@ -88,7 +88,7 @@ namespace DralaRo
         {
             gameObject.SetActive(true); Placement = default;
             var rot = Quaternion.Euler(0, b.QuarterTurns * 90, 0); var c = StudyWorld.Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f); bool linear = LinearProp(b.kind);
-            var dir = rot * Vector3.back; var p = c + dir * (linear ? .55f : 1.65f); float height = .35f + b.floor * 2.8f;
+            var dir = rot * Vector3.back; var p = c + dir * (linear ? .55f : 1.65f); float height = .35f + b.floor * StudyRules.FloorHeight;
             if (b.floor == 0) for (int i = -2; i <= 2; i++) { var q = linear ? p + rot * Vector3.right * (i * .6f) : c + dir * ((i + 2) * .45f); height = Mathf.Max(height, landscape.Height(q.x, q.z) + 0.24f); }
             axis.gameObject.SetActive(linear); arrow.gameObject.SetActive(!linear);
             if (linear) { axis.SetPositionAndRotation(new Vector3(p.x, height, p.z), rot); foreach (var f in axisFills) f.sharedMaterial = valid ? gold : blocked; }

@@ -24,7 +24,7 @@ namespace DralaRo
         public static GameObject Create(Building b, Vector3 entrance, TMP_FontAsset font)
         {
             var def = StudyRules.Def(b.kind);
-            float w = def.w * 2.3f - .16f, d = def.h * 2.3f - .16f;
+            float w = def.w * StudyRules.CellSize - .16f, d = def.h * StudyRules.CellSize - .16f;
             var root = new GameObject(def.name); var t = root.transform;
             Box(t, "競馬場の芝生の地盤", new Vector3(0, -.02f, 0), new Vector3(w, .16f, d), Turf);
 

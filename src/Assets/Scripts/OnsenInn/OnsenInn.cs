@@ -176,7 +176,7 @@ namespace DralaRo
         {
             var definition = StudyRules.Def(BuildingKind.Racecourse);
             var plan = new Building { kind = BuildingKind.Racecourse };
-            model = InnRacecourseArt.Create(plan, Vector3.back * (definition.h * 2.3f * .5f - .09f), font);
+            model = InnRacecourseArt.Create(plan, Vector3.back * (definition.h * StudyRules.CellSize * .5f - .09f), font);
             model.name = "観戦用の競馬場";
             // A far, isolated slot keeps the course apart from the normal scene.
             model.transform.position = new Vector3(2200, 0, 2200);
@@ -267,8 +267,7 @@ namespace DralaRo
                 runnerMarker.transform.rotation = viewCamera.transform.rotation;
                 runnerMarker.text = final ? $"1着 {focused + 1}\n▼" : $"{focused + 1}\n▼";
             }
-            const int horseCount = 6;
-            for (int index = 0; index < horseCount; index++)
+            for (int index = 0; index < RacingRules.HorseCount; index++)
             {
                 float progress = Mathf.Clamp01(elapsed / receipt.finishSeconds[index]);
                 // A bounded bob gives each horse distinct motion along its lane.
