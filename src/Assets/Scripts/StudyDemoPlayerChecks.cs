@@ -156,7 +156,7 @@ namespace DralaRo
             {
                 Vector3 point = StudyWorld.Position(cell.x, cell.y);
                 point.y = game.World.CurrentFloor == 0
-                    ? game.World.Landscape.Height(point.x, point.z) : 0.13f + game.World.CurrentFloor * 2.8f;
+                    ? game.World.Landscape.Height(point.x, point.z) : 0.13f + game.World.CurrentFloor * StudyRules.FloorHeight;
                 Vector2 screen = (Vector2)game.World.Camera.WorldToScreenPoint(point);
                 void SetMouse(ushort buttons)
                 {
@@ -171,7 +171,7 @@ namespace DralaRo
                 } while (!game.World.ConstructionPreviewVisible && Time.unscaledTime < stop);
                 bool lit = game.World.ConstructionPreviewVisible;
                 Check(lit, "world pointer reaches lit construction site (pointer " +
-                    ((Vector2)mouse.position.ReadValue()) + ", expected " + screen + ", tool " +
+                    mouse.position.ReadValue() + ", expected " + screen + ", tool " +
                     game.Tool + ", current " + (mouse == Mouse.current) + ", enabled " + mouse.enabled +
                     ", over UI " + EventSystem.current.IsPointerOverGameObject() + ")", output);
                 SetMouse(1);
@@ -193,9 +193,9 @@ namespace DralaRo
             void Place(BuildingKind kind)
             {
                 game.Choose(kind);
-                for (int z = -22; z < 32; z++)
+                for (int z = StudyRules.MinZ; z < StudyRules.MinZ + StudyRules.Height; z++)
                 {
-                    for (int x = -29; x < 41; x++)
+                    for (int x = StudyRules.MinX; x < StudyRules.MinX + StudyRules.Width; x++)
                     {
                         if (StudyRules.CanPlace(game.Save, kind, x, z, game.Rotated, out string reason))
                         {

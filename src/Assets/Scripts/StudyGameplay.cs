@@ -108,13 +108,13 @@ namespace DralaRo
                     RefreshRecruitment();
                     if (game.SaveError == null)
                         recruitmentStatus.text = game.Message;
-                }, !game.Locked && !changed && game.Save.cash >= 100000);
+                }, !game.Locked && !changed && game.Save.cash >= RecruitmentRules.HiringFee);
             }
             if (applicants.Length == 0)
             {
                 string message = game.Save.staff.Count >= 12
                     ? "在籍上限（12人）です。"
-                    : RecruitmentRules.HiredThisMonth(game.Save) >= 3
+                    : RecruitmentRules.HiredThisMonth(game.Save) >= RecruitmentRules.MonthlyLimit
                     ? "今月の採用は3人までです。\n翌月に応募者が更新されます。"
                     : "応募している人がいません。\n給与・勤務時間・休日を見直してください。";
                 var none = Row(recruitmentApplicants, "NoApplicants", 132, Pale);
@@ -138,14 +138,14 @@ namespace DralaRo
         {
             var state = RoadTransportRules.Current(game.Save);
             var actual = LatestOperatingReport?.town?.transport;
-            string queue = string.Format(
+            string progress = string.Format(
                 "営業 {0} / 3か月\n延べ来訪 {1:#,0} / 1,000人",
-                Mathf.Min(game.Save.month, 3),
+                Mathf.Min(game.Save.month, RoadTransportRules.RequiredMonths),
                 state.visitors);
             if (state.unlocked
-                && game.Save.month >= 3
-                && state.visitors < 1000)
-                queue += "\n既存の街の道路整備権を引き継いでいます。";
+                && game.Save.month >= RoadTransportRules.RequiredMonths
+                && state.visitors < RoadTransportRules.RequiredVisitors)
+                progress += "\n既存の街の道路整備権を引き継いでいます。";
             string connected = state.unlocked
                 ? "入口道から車道でバス停・駐車場へ接続。" : "条件達成で車道を解放。";
             if (state.unlocked)
@@ -162,7 +162,7 @@ namespace DralaRo
             }
             FlowText(body, "RoadTransportProgress",
                 "<b>道路整備 " + (state.unlocked ? "解放済み" : "未解放")
-                + "</b>\n" + queue + "\n" + connected, 17);
+                + "</b>\n" + progress + "\n" + connected, 17);
             var entry = Row(body, "RoadTransportEntry", 52);
             Button("RoadTransportCatalogue", entry,
                 state.unlocked ? "車道を整備する　→"

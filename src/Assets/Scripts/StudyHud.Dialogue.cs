@@ -14,38 +14,38 @@ namespace DralaRo
         void ShowDialogue(string heading, DialogueBeat[] beats, System.Action done, System.Action back, string finish, Texture2D finalIllustration = null, System.Action skip = null, bool paceHomecoming = false, int startPage = 0)
         {
             // The illustration fills the whole stage (object-fit: cover).
-            ((Component)Modal(heading, 1120, 728)).gameObject.SetActive(false);
+            Modal(heading, 1120, 728).gameObject.SetActive(false);
             RectTransform backdrop = Rect("StoryBackdrop", modal, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            RawImage art = ((Component)Rect("Scenery", backdrop, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero)).gameObject.AddComponent<RawImage>();
-            ((Graphic)art).raycastTarget = false;     // clicks still pass through to the UI
-            AspectRatioFitter cover = ((Component)art).gameObject.AddComponent<AspectRatioFitter>();
+            RawImage art = Rect("Scenery", backdrop, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero).gameObject.AddComponent<RawImage>();
+            art.raycastTarget = false;     // clicks still pass through to the UI
+            AspectRatioFitter cover = art.gameObject.AddComponent<AspectRatioFitter>();
             cover.aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;   // fill all four edges, cropping the overflow
             RawImage standing = null;
             if (System.Linq.Enumerable.Any(beats, beat => { return beat.standingPortrait != null; }))
             {
                 RectTransform portrait = Rect("StandingPortrait", backdrop, new Vector2(0.725f, -0.069f), new Vector2(0.725f, 0.935f), Vector2.zero, Vector2.zero);
                 portrait.pivot = new Vector2(0.5f, 0.5f);
-                standing = ((Component)portrait).gameObject.AddComponent<RawImage>();
-                ((Graphic)standing).raycastTarget = false;
-                AspectRatioFitter standingFit = ((Component)portrait).gameObject.AddComponent<AspectRatioFitter>();
+                standing = portrait.gameObject.AddComponent<RawImage>();
+                standing.raycastTarget = false;
+                AspectRatioFitter standingFit = portrait.gameObject.AddComponent<AspectRatioFitter>();
                 standingFit.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
             RectTransform box = Rect("SpeechBox", modal, new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 0), new Vector2(0, 196));
-            ((Graphic)((Component)box).gameObject.AddComponent<DialogueInkWash>()).raycastTarget = false;
+            box.gameObject.AddComponent<DialogueInkWash>().raycastTarget = false;
             RectTransform stage = Rect("StoryStage", box, new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(-605, 0), new Vector2(605, 228));
             RawImage face = ReportPortrait(stage, Vector2.zero, new Vector2(0, -1), 240);
-            ((Graphic)face).rectTransform.sizeDelta = new Vector2(240, 280);   // give the bust a little extra room
+            face.rectTransform.sizeDelta = new Vector2(240, 280);   // give the bust a little extra room
             RectTransform placePlate = FlatPaper("StoryPlacePlate", modal, new Vector2(0, 1), new Vector2(0, 1), new Vector2(32, -69), new Vector2(210, -29), new Color(0.073f, 0.150f, 0.160f, 0.78f));
             FlatPaper("LocationAccent", placePlate, Vector2.zero, new Vector2(0, 1), new Vector2(0, 7), new Vector2(3, -7), TravelGold);
             TextMeshProUGUI place = Text("StoryPlace", placePlate, "", Vector2.zero, Vector2.one, new Vector2(16, 0), new Vector2(-10, 0), 18, TravelCream, TextAlignmentOptions.MidlineLeft);
             TextMeshProUGUI speaker = Text("DialogueSpeaker", stage, "", new Vector2(0, 1), Vector2.one, new Vector2(250, -52), new Vector2(-12, -10), 23, TravelGold, TextAlignmentOptions.MidlineLeft);
-            ((TMP_Text)speaker).fontStyle = FontStyles.Bold; ((TMP_Text)speaker).lineSpacing = 0;
+            speaker.fontStyle = FontStyles.Bold; speaker.lineSpacing = 0;
             RectTransform rule = FlatPaper("SpeechRule", stage, new Vector2(0, 1), Vector2.one, new Vector2(250, -55), new Vector2(-10, -54), new Color(0.900f, 0.790f, 0.570f, 0.450f));
             RectTransform lines = Scroll("DialogueScroll", stage, new Vector2(250, 53), new Vector2(-5, -66));
-            ScrollRect viewport = ((Component)lines).GetComponentInParent<ScrollRect>();
+            ScrollRect viewport = lines.GetComponentInParent<ScrollRect>();
             RectTransform layout = Row(lines, "DialogueRow", 82, Color.clear);
             TextMeshProUGUI line = Text("DialogueLine", layout, "", Vector2.zero, Vector2.one, new Vector2(0, 0), new Vector2(-6, 0), StudyPreferences.DialoguePoints, TravelCream, TextAlignmentOptions.TopLeft);
-            ((TMP_Text)line).lineSpacing = 3;
+            line.lineSpacing = 3;
             TextMeshProUGUI count = Text("StoryPosition", stage, "", Vector2.zero, Vector2.zero, new Vector2(250, 9), new Vector2(380, 48), 16, new Color(0.810f, 0.840f, 0.790f), TextAlignmentOptions.MidlineLeft);
             int page = Mathf.Clamp(startPage, 0, beats.Length - 1);
             Button next = null;
@@ -60,7 +60,7 @@ namespace DralaRo
                 {
                     string figure = beat.standingPortrait ?? (beat.speaker == "夏希" ? "Natsuki" : beat.speaker == "琴音" ? "Kotone" : null) + "Standing" + beat.expression;
                     standing.texture = figure.StartsWith("Standing") ? null : Resources.Load<Texture2D>("Innkeepers/" + figure);
-                    standing.enabled = standing.texture != null; ((Behaviour)face).enabled = false;
+                    standing.enabled = standing.texture != null; face.enabled = false;
                     if (standing.enabled) standing.GetComponent<AspectRatioFitter>().aspectRatio = (float)standing.texture.width / standing.texture.height;
                 }
                 place.text = beat.place;
@@ -68,7 +68,7 @@ namespace DralaRo
                 line.text = beat.line;
                 count.text = (page == beats.Length - 1 ? "　" : (page + 1) + " / " + beats.Length);
                 Canvas.ForceUpdateCanvases(); viewport.verticalNormalizedPosition = 1;
-                ((Selectable)next).interactable = true;
+                next.interactable = true;
             }
             void Go(int offset) { int from = page; page = Mathf.Clamp(page + offset, 0, beats.Length - 1); if (tableCurtain != null && beats[from].scenery != beats[page].scenery) tableCurtain.ChangeScene(Apply, 0.35f, 0.18f, 0.68f); else Apply(); }
             void Previous()
@@ -91,7 +91,7 @@ namespace DralaRo
             {
                 Text("StoryMouseHint", stage, "右クリックで次へ", Vector2.zero, Vector2.zero, new Vector2(390, 9), new Vector2(584, 48), 16, new Color(0.810f, 0.840f, 0.790f), TextAlignmentOptions.MidlineLeft);
                 RectTransform storyCurtain = Rect("StoryCurtain", modal, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-                tableCurtain = ((Component)storyCurtain).gameObject.AddComponent<StudyStoryCurtain>();
+                tableCurtain = storyCurtain.gameObject.AddComponent<StudyStoryCurtain>();
                 tableCurtain.RightClick = () => Go(1);
             }
             storyBack = Previous;
@@ -107,22 +107,22 @@ namespace DralaRo
         {
             RectTransform rect = FlatPaper(id, parent, new Vector2(1, 0), new Vector2(1, 0),
                 new Vector2(left, 6), new Vector2(right, 49), Color.clear);
-            ((Graphic)((Component)rect).GetComponent<Image>()).raycastTarget = true;
-            Button button = ((Component)rect).gameObject.AddComponent<Button>();
+            rect.GetComponent<Image>().raycastTarget = true;
+            Button button = rect.gameObject.AddComponent<Button>();
             RectTransform face = FlatPaper("MovingFace", rect, Vector2.zero, Vector2.one,
                 Vector2.zero, Vector2.zero, Color.white);
-            ((Selectable)button).targetGraphic = ((Component)face).GetComponent<Image>();
-            ColorBlock colors = ((Selectable)button).colors;
+            button.targetGraphic = face.GetComponent<Image>();
+            ColorBlock colors = button.colors;
             colors.normalColor = primary ? new Color(0.650f, 0.760f, 0.690f, 0.180f) : Color.clear;
             colors.selectedColor = new Color(0.650f, 0.760f, 0.690f, 0.300f);
             colors.highlightedColor = new Color(0.650f, 0.760f, 0.690f, 0.360f);
             colors.pressedColor = new Color(0.650f, 0.760f, 0.690f, 0.500f);
-            ((Selectable)button).colors = colors;
-            ((Component)rect).gameObject.AddComponent<StudyUiLift>().face = face;
+            button.colors = colors;
+            rect.gameObject.AddComponent<StudyUiLift>().face = face;
             TextMeshProUGUI label = Text("Label", rect, caption, Vector2.zero, Vector2.one,
                 new Vector2(4, 0), new Vector2(-4, 0), primary ? 19 : 17, primary ? TravelGold : TravelCream, TextAlignmentOptions.Center);
-            ((TMP_Text)label).lineSpacing = 0;
-            ((UnityEvent)button.onClick).AddListener(new UnityAction(() => action()));
+            label.lineSpacing = 0;
+            button.onClick.AddListener(() => action());
             return button;
         }
 
@@ -133,7 +133,7 @@ namespace DralaRo
         {
             businessRemaining = 0f;
             if (null != businessSubtitle) {
-                ((Component)businessSubtitle).gameObject.SetActive(false);
+                businessSubtitle.gameObject.SetActive(false);
             }
         }
 
@@ -149,25 +149,25 @@ namespace DralaRo
             if (null == businessSubtitle)
             {
                 businessSubtitle = Rect("BusinessSubtitle", root, new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(-350, 195), new Vector2(350, 302));
-                Image background = ((Component)businessSubtitle).gameObject.AddComponent<Image>();
-                ((Graphic)background).color = new Color(0.080f, 0.150f, 0.140f, 0.900f);
-                ((Graphic)background).raycastTarget = false;
-                CanvasGroup group = ((Component)businessSubtitle).gameObject.AddComponent<CanvasGroup>();
+                Image background = businessSubtitle.gameObject.AddComponent<Image>();
+                background.color = new Color(0.080f, 0.150f, 0.140f, 0.900f);
+                background.raycastTarget = false;
+                CanvasGroup group = businessSubtitle.gameObject.AddComponent<CanvasGroup>();
                 group.blocksRaycasts = false;
                 group.interactable = false;
                 businessPortrait = ReportPortrait(businessSubtitle, new Vector2(0, 0.5f), new Vector2(8, -46), 92);
                 businessSpeaker = Text("ReportSpeaker", businessSubtitle, "", new Vector2(0, 1), Vector2.one, new Vector2(20, -34), new Vector2(-20, -9), 19, new Color(0.970f, 0.820f, 0.520f), TextAlignmentOptions.TopLeft);
-                ((TMP_Text)businessSpeaker).fontStyle = FontStyles.Bold;
+                businessSpeaker.fontStyle = FontStyles.Bold;
                 businessLine = Text("ReportSubtitle", businessSubtitle, "", Vector2.zero, Vector2.one, new Vector2(20, 10), new Vector2(-20, -40), 21, Color.white, TextAlignmentOptions.MidlineLeft);
-                ((TMP_Text)businessLine).lineSpacing = 0;
-                ((TMP_Text)businessLine).enableAutoSizing = false;
+                businessLine.lineSpacing = 0;
+                businessLine.enableAutoSizing = false;
             }
             SetReportPortrait(businessPortrait, report.speaker, report.expression);
-            float textLeft = ((Behaviour)businessPortrait).enabled ? 112 : 20;
-            ((TMP_Text)businessSpeaker).rectTransform.offsetMin = new Vector2(textLeft, -34);
-            ((TMP_Text)businessLine).rectTransform.offsetMin = new Vector2(textLeft, 10);
-            ((TMP_Text)businessSpeaker).text = report.speaker + " ／ " + report.title;
-            ((TMP_Text)businessLine).text = report.text;
+            float textLeft = businessPortrait.enabled ? 112 : 20;
+            businessSpeaker.rectTransform.offsetMin = new Vector2(textLeft, -34);
+            businessLine.rectTransform.offsetMin = new Vector2(textLeft, 10);
+            businessSpeaker.text = report.speaker + " ／ " + report.title;
+            businessLine.text = report.text;
             businessRemaining = 8f;
             TickBusinessSubtitle();
         }
@@ -178,17 +178,17 @@ namespace DralaRo
             bool visible = businessRemaining > 0f && !game.World.ConnectionTraceVisible && !ModalOpen && !StudyLoading.Active
                 && !buildOpen && !managementOpen && !game.Tool.HasValue && !TutorialRules.Active(game.Save)
                 && (game.Phase == StudyPhase.Planning || game.Phase == StudyPhase.Operating);
-            ((TMP_Text)businessLine).fontSize = StudyPreferences.DialoguePoints;
+            businessLine.fontSize = StudyPreferences.DialoguePoints;
             float width = Mathf.Min(780f, root.rect.width - 60f);
-            float height = Mathf.Max(107f, ((TMP_Text)businessLine).GetPreferredValues(((TMP_Text)businessLine).text, width - ((TMP_Text)businessLine).rectTransform.offsetMin.x - 20f, float.PositiveInfinity).y + 58f);
-            float bottom = null != newsToast && ((Component)newsToast).gameObject.activeInHierarchy ? 395 : 195;
+            float height = Mathf.Max(107f, businessLine.GetPreferredValues(businessLine.text, width - businessLine.rectTransform.offsetMin.x - 20f, float.PositiveInfinity).y + 58f);
+            float bottom = null != newsToast && newsToast.gameObject.activeInHierarchy ? 395 : 195;
             businessSubtitle.offsetMin = new Vector2(-width / 2f, bottom);
             businessSubtitle.offsetMax = new Vector2(width / 2f, bottom + height);
-            ((Component)businessSubtitle).gameObject.SetActive(visible);
+            businessSubtitle.gameObject.SetActive(visible);
             if (visible)
             {
                 businessRemaining = Mathf.Max(0f, businessRemaining - Time.unscaledDeltaTime);
-                ((Transform)businessSubtitle).SetAsLastSibling();
+                businessSubtitle.SetAsLastSibling();
             }
         }
 
@@ -311,18 +311,18 @@ namespace DralaRo
                 RectTransform row = Row(content, "BusinessRecord_" + report.id, 128, Paper);
                 RawImage portrait = ReportPortrait(row, new Vector2(0, 1), new Vector2(12, -88), 76);
                 SetReportPortrait(portrait, report.speaker, report.expression);
-                int textLeft = ((Behaviour)portrait).enabled ? 100 : 16;
-                TextMeshProUGUI heading = Text("ReportHeading", row, StudyRules.Date(report.month) + " ／ " + report.title + "　" + report.speaker, new Vector2(0, 1), Vector2.one, new Vector2(textLeft, -36), new Vector2(-156, -8), 18, Green); ((TMP_Text)heading).fontStyle = FontStyles.Bold;
+                int textLeft = portrait.enabled ? 100 : 16;
+                TextMeshProUGUI heading = Text("ReportHeading", row, StudyRules.Date(report.month) + " ／ " + report.title + "　" + report.speaker, new Vector2(0, 1), Vector2.one, new Vector2(textLeft, -36), new Vector2(-156, -8), 18, Green); heading.fontStyle = FontStyles.Bold;
                 DialogueBeat[] conversation = ReportConversation(report);
                 Button("ReadReport", row, conversation != null ? "小話を読む" : "読む", new Vector2(1, 1), Vector2.one, new Vector2(-144, -43), new Vector2(-12, -5), () =>
                 {
                     if (conversation != null) ShowEventBeats(report.title + "　" + StudyRules.Date(report.month), conversation, () => { }, ShowStoryLibrary, null, conversation);
                     else ShowBusinessReport(report, ShowStoryLibrary);
                 }, true);
-                TextMeshProUGUI text = Text("ReportText", row, report.text, Vector2.zero, Vector2.one, new Vector2(textLeft, 12), new Vector2(-16, -45), 21, Ink); ((TMP_Text)text).lineSpacing = 0;
+                TextMeshProUGUI text = Text("ReportText", row, report.text, Vector2.zero, Vector2.one, new Vector2(textLeft, 12), new Vector2(-16, -45), 21, Ink); text.lineSpacing = 0;
             }
             Canvas.ForceUpdateCanvases();
-            foreach (Transform child in content) { TextMeshProUGUI textChild = ((Component)child).GetComponentsInChildren<TextMeshProUGUI>().FirstOrDefault(text => ((Object)text).name == "ReportText"); if (textChild != null) ((Component)child).GetComponent<LayoutElement>().preferredHeight = Mathf.Max(128, ((TMP_Text)textChild).preferredHeight + 64); }
+            foreach (Transform child in content) { TextMeshProUGUI textChild = child.GetComponentsInChildren<TextMeshProUGUI>().FirstOrDefault(text => text.name == "ReportText"); if (textChild != null) child.GetComponent<LayoutElement>().preferredHeight = Mathf.Max(128, textChild.preferredHeight + 64); }
             Button("CloseStories", panel, "戻る", new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(-140, 25), new Vector2(140, 75), CloseStories, true);
         }
     }

@@ -143,7 +143,7 @@ namespace DralaRo
                     AwardText("YourInnBadgeText", badge, "あなたの宿", Vector2.zero, Vector2.one, new Vector2(3, 1), new Vector2(-3, -1), 14, Green, TextAlignmentOptions.Center);
                 }
                 var y = -88 - i * 61f;
-                var row = (RectTransform)Button("LeagueInn" + (entry.player ? "Player" : entry.name), board, "", new Vector2(0, 1), Vector2.one, new Vector2(10, y - 55), new Vector2(-10, y), () => ShowLeagueEntry(review, entry), true, entry.player ? new Color(.96f, .88f, .65f) : (Color?)Paper).transform;
+                var row = (RectTransform)Button("LeagueInn" + (entry.player ? "Player" : entry.name), board, "", new Vector2(0, 1), Vector2.one, new Vector2(10, y - 55), new Vector2(-10, y), () => ShowLeagueEntry(review, entry), true, entry.player ? new Color(.96f, .88f, .65f) : Paper).transform;
                 FlattenLeagueButton(row);
                 var content = ButtonContent(row);
                 AwardText("Rank", content, entry.rank + "位", new Vector2(0, 0), new Vector2(0, 1), new Vector2(9, 4), new Vector2(58, -4), 21, Green, TextAlignmentOptions.Center).fontStyle = FontStyles.Bold;
@@ -155,7 +155,7 @@ namespace DralaRo
                 name.textWrappingMode = TextWrappingModes.NoWrap;
                 AwardText("TotalPoints", content, entry.Total + "点" + (entry.player ? "　あなたの宿" : ""), Vector2.zero, Vector2.one, new Vector2(68, 2), new Vector2(-10, -29), 14, Muted);
                 AwardText("EntryArrow", content, "›", new Vector2(1, 0), Vector2.one, new Vector2(-22, 5), new Vector2(-6, -5), 18, Green, TextAlignmentOptions.Center);
-                sequence.rows[i] = ((Component)row).gameObject.AddComponent<CanvasGroup>();
+                sequence.rows[i] = row.gameObject.AddComponent<CanvasGroup>();
             }
             sequence.announcement = AwardText("StageAnnouncement", card, "", new Vector2(0, 1), Vector2.one, new Vector2(32, -692), new Vector2(-326, -649), 23, Green);
             sequence.announcement.richText = false;

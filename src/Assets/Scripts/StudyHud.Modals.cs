@@ -261,12 +261,12 @@ namespace DralaRo
 
         private void ReturnToTitle() { game.RequestTitle(); }
 
-        private struct mr { public List<string> k, l; public List<long> m; }
+        private struct LedgerRows { public List<string> keys, labels; public List<long> amounts; }
 
-        private static void InsertRowBefore(string before, string key, string label, long delta, ref mr rows)
+        private static void InsertRowBefore(string before, string key, string label, long delta, ref LedgerRows rows)
         {
-            int at = rows.k.IndexOf(before);
-            rows.k.Insert(at, key); rows.l.Insert(at, label); rows.m.Insert(at, delta);
+            int at = rows.keys.IndexOf(before);
+            rows.keys.Insert(at, key); rows.labels.Insert(at, label); rows.amounts.Insert(at, delta);
         }
 
         internal static string FormatYen(long v) { return v.ToString("#,0") + " 円"; }

@@ -105,7 +105,7 @@ public sealed partial class StudyHud : MonoBehaviour {
         position.y=Mathf.Clamp(policyScrollOffsets[servicePage],0,Mathf.Max(0,policyScroll.content.rect.height-policyScroll.viewport.rect.height));
         policyScroll.content.anchoredPosition=position;policyScrollOffsets[servicePage]=position.y;
     }
-    public void OpenServicePolicies(int page=-1){OpenPolicyEditor(page<0?5:Mathf.Clamp(page,0,3));}
+    public void OpenServicePolicies(int page=-1){OpenPolicyEditor(page<0?SimplePolicyPage:Mathf.Clamp(page,0,3));}
     public void OpenPublicity(){
         OpenPolicyEditor(4);
         game.ConsiderIdolStory(campaignDraft.tieUp);
@@ -119,11 +119,11 @@ public sealed partial class StudyHud : MonoBehaviour {
         RenderServicePolicies(page);
     }
     void RenderServicePolicies(int page){
-        RememberPolicyScroll();policyScroll=null;if(page==5){RenderSimplePolicies();return;}servicePage=Mathf.Clamp(page,0,4);bool publicity=servicePage==4;RectTransform panel=Modal(publicity?"広報・タイアップ":"経営方針",1240,820);
+        RememberPolicyScroll();policyScroll=null;if(page==SimplePolicyPage){RenderSimplePolicies();return;}servicePage=Mathf.Clamp(page,0,4);bool publicity=servicePage==4;RectTransform panel=Modal(publicity?"広報・タイアップ":"経営方針",1240,820);
         servicePolicyOpen=true;policyResultsOpen=false;
         if(publicity)Text("PublicitySubtitle",panel,"広告出稿と、期間限定の企画を設定します。",new Vector2(0,1),Vector2.one,new Vector2(32,-126),new Vector2(-32,-85),21,Green);
         for(int i=0;!publicity&&i<ServicePages.Length;i++){int index=i;Button tab=Button("ServiceTab"+i,panel,ServicePages[i],new Vector2(0,1),new Vector2(0,1),new Vector2(26+i*300,-129),new Vector2(311+i*300,-82),()=>RenderServicePolicies(index));SetButtonSelected(tab,index==page);}
-        if(!publicity)Button("SimplePolicyBack",panel,"かんたん設定へ",new Vector2(1,1),Vector2.one,new Vector2(-276,-65),new Vector2(-26,-23),()=>RenderServicePolicies(5));
+        if(!publicity)Button("SimplePolicyBack",panel,"かんたん設定へ",new Vector2(1,1),Vector2.one,new Vector2(-276,-65),new Vector2(-26,-23),()=>RenderServicePolicies(SimplePolicyPage));
         RectTransform scroll=Scroll("ServicePolicyList",panel,new Vector2(30,116),new Vector2(-30,-150));
         policyScroll=scroll.GetComponentInParent<ScrollRect>();
         if(page==0)ServicePricePage(scroll);
@@ -143,7 +143,7 @@ public sealed partial class StudyHud : MonoBehaviour {
         RestorePolicyScroll();PatchTutorialPolicy();
     }
     void ApplyServiceDraft(){
-        if(servicePage==5){ApplySimplePolicyDraft();return;}
+        if(servicePage==SimplePolicyPage){ApplySimplePolicyDraft();return;}
         bool ok=servicePage==4?game.SetCampaignPlan(campaignDraft,out string message):game.SetServicePolicy(serviceDraft,out message,policyMealDraft,policyAmenityDraft);
         if(!ok){policyStatus.text=message;policyStatus.color=Red;return;}
         if(servicePage!=4&&ReturnFromTutorialPolicy())return;

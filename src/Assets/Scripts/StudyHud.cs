@@ -91,8 +91,8 @@ namespace DralaRo
             bool scored=reviewRaw!=null&&reviewRaw.samples>0;
             if(hasCurrentReport&&!scored)details=true;
             bool ending=game.Phase==StudyPhase.Ending;
-            bool final=!game.Save.sandbox&&game.Save.month>=36&&
-                reviewRaw!=null&&reviewRaw.endMonth==36;
+            bool final=!game.Save.sandbox&&game.Save.month>=StudyRules.LastMonth&&
+                reviewRaw!=null&&reviewRaw.endMonth==StudyRules.LastMonth;
             bool champion=final&&reviewRaw.official&&InnCompetition.Champion(game.Save);
             RectTransform card=Modal("山里温泉品評会",1240,820);
             leagueOpen=true;
@@ -161,24 +161,24 @@ namespace DralaRo
 
         void LeagueCertificate(RectTransform card,InnLeagueReview review,bool ending,bool champion)
         {
-            bool final=review.official;
+            bool official=review.official;
             RectTransform summary=FlatPaper("LeagueSummary",card,new Vector2(0,0),new Vector2(0,1),new Vector2(26,114),new Vector2(448,-157),new Color(.99f,.98f,.94f));
-            AwardArt("LeagueCertificateFrame",summary,AwardOrnamentKind.CertificateFrame,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero,final?new Color(.55f,.43f,.24f):new Color(.55f,.6f,.52f),final?Gold:Light);
-            AwardArt("LeagueCertificateCrest",summary,AwardOrnamentKind.Crest,new Vector2(.5f,1),new Vector2(.5f,1),new Vector2(-27,-82),new Vector2(27,-28),final?Green:Muted);
-            string title=champion?"表彰状":(final?"審査結果通知":(ending?"参考成績通知":"審査のご案内"));
+            AwardArt("LeagueCertificateFrame",summary,AwardOrnamentKind.CertificateFrame,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero,official?new Color(.55f,.43f,.24f):new Color(.55f,.6f,.52f),official?Gold:Light);
+            AwardArt("LeagueCertificateCrest",summary,AwardOrnamentKind.Crest,new Vector2(.5f,1),new Vector2(.5f,1),new Vector2(-27,-82),new Vector2(27,-28),official?Green:Muted);
+            string title=champion?"表彰状":(official?"審査結果通知":(ending?"参考成績通知":"審査のご案内"));
             AwardText("LeagueCertificateTitle",summary,title,new Vector2(0,1),Vector2.one,new Vector2(28,-146),new Vector2(-28,-94),32,Ink).font=game.Font;
-            string visibleStatus=final?(champion?LeagueRank(review,review.Player):"審査確定"):
+            string visibleStatus=official?(champion?LeagueRank(review,review.Player):"審査確定"):
                 review.reference?"審査記録なし":"実績集計 ・ "+review.samples+" / 3か月";
-            AwardText("LeagueStatus",summary,visibleStatus,new Vector2(0,1),Vector2.one,new Vector2(28,-181),new Vector2(-28,-147),16,final?Green:Muted);
+            AwardText("LeagueStatus",summary,visibleStatus,new Vector2(0,1),Vector2.one,new Vector2(28,-181),new Vector2(-28,-147),16,official?Green:Muted);
             TextMeshProUGUI innName=AwardText("LeagueInnName",summary,LeagueInnName(review.Player),new Vector2(0,1),Vector2.one,new Vector2(30,-237),new Vector2(-30,-192),24,Ink);
             innName.fontStyle=FontStyles.Bold;
             innName.enableAutoSizing=true;
             innName.fontSizeMin=13;
             innName.fontSizeMax=24;
             innName.textWrappingMode=TextWrappingModes.NoWrap;
-            AwardArt("LeagueAwardDecoration",summary,AwardOrnamentKind.Laurel,new Vector2(0,1),Vector2.one,new Vector2(27,-362),new Vector2(-27,-237),new Color(.61f,.48f,.24f)).gameObject.SetActive(final);
+            AwardArt("LeagueAwardDecoration",summary,AwardOrnamentKind.Laurel,new Vector2(0,1),Vector2.one,new Vector2(27,-362),new Vector2(-27,-237),new Color(.61f,.48f,.24f)).gameObject.SetActive(official);
             string place=champion?"総合優勝":LeagueRank(review,review.Player);
-            TextMeshProUGUI placeText=AwardText("LeaguePlace",summary,place,new Vector2(0,1),Vector2.one,new Vector2(45,-348),new Vector2(-45,-246),champion?46:49,final?Green:Muted);
+            TextMeshProUGUI placeText=AwardText("LeaguePlace",summary,place,new Vector2(0,1),Vector2.one,new Vector2(45,-348),new Vector2(-45,-246),champion?46:49,official?Green:Muted);
             placeText.fontStyle=champion?FontStyles.Normal:FontStyles.Bold;
             placeText.enableAutoSizing=true;
             placeText.fontSizeMin=35;
@@ -186,17 +186,17 @@ namespace DralaRo
             placeText.textWrappingMode=TextWrappingModes.NoWrap;
             AwardText("LeagueTotal",summary,$"<b>{review.score.Total}</b><size=18> / 600点</size>",new Vector2(0,1),Vector2.one,new Vector2(42,-412),new Vector2(-42,-357),33,Ink);
             int awardedEnd=review.endMonth>0?review.endMonth:InnCompetition.NextReview(game.Save);
-            AwardText("LeaguePeriod",summary,(final?"審査対象 ":"審査予定 ")+LeaguePeriod(awardedEnd),Vector2.zero,new Vector2(1,0),new Vector2(31,103),new Vector2(-132,141),14,Muted,TextAlignmentOptions.MidlineLeft);
+            AwardText("LeaguePeriod",summary,(official?"審査対象 ":"審査予定 ")+LeaguePeriod(awardedEnd),Vector2.zero,new Vector2(1,0),new Vector2(31,103),new Vector2(-132,141),14,Muted,TextAlignmentOptions.MidlineLeft);
             string deadlineText=game.Save.sandbox?"サンドボックス / 3年の終了なし":
-                (ending?"最終資金 "+StudyRules.Money(game.Save.cash)+(game.Save.cash<0?"\n資金不足で優勝対象外":!final?"\n参考成績":""):
+                (ending?"最終資金 "+StudyRules.Money(game.Save.cash)+(game.Save.cash<0?"\n資金不足で優勝対象外":!official?"\n参考成績":""):
                 "次回 "+StudyRules.Date(InnCompetition.NextReview(game.Save)-1)+"末");
             AwardText("Deadline",summary,deadlineText,Vector2.zero,new Vector2(1,0),new Vector2(31,43),new Vector2(-132,96),15,ending&&game.Save.cash<0?Red:Muted,TextAlignmentOptions.MidlineLeft);
             RectTransform seal=Rect("LeagueOfficialSeal",summary,new Vector2(1,0),new Vector2(1,0),new Vector2(-112,29),new Vector2(-30,111));
             seal.localRotation=Quaternion.Euler(0,0,-8);
-            seal.gameObject.SetActive(final);
+            seal.gameObject.SetActive(official);
             AwardArt("LeagueSealBorder",seal,AwardOrnamentKind.Seal,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero,Vermilion,Vermilion);
             AwardText("LeagueSealText",seal,"審\n査\n済",Vector2.zero,Vector2.one,new Vector2(8,6),new Vector2(-8,-6),16,Vermilion).fontStyle=FontStyles.Bold;
-            if(final)
+            if(official)
             {
                 string key=game.Save.townId+":"+review.endMonth+":"+string.Join(",",review.score.points)+":"+champion;
                 bool animate=key!=lastLeagueRevealKey&&!StudyPreferences.ReduceUiMotion;

@@ -62,9 +62,9 @@ namespace DralaRo
         public void OpenOperatingFacility(BuildingKind kind)
         {
             CloseModal(); CloseAdministration();
-            var connectedIds = StudyRules.Connected(game.Save);
+            var connected = StudyRules.Connected(game.Save);
             var matches = game.Save.buildings.Where(b => kind == BuildingKind.Dining ? InnExpansion.Dining(b.kind) : b.kind == kind)
-                .OrderBy(b => connectedIds.Contains(b) ? 0 : 1);
+                .OrderBy(b => connected.Contains(b) ? 0 : 1);
             var building = matches.FirstOrDefault();
             if (building != null) { game.Selected = building.id; game.World.Focus(building.id); Refresh(); }
             else ShowFacilityHelp(kind, false);

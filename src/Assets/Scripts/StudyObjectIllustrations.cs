@@ -40,7 +40,7 @@ internal static class StudyObjectIllustrations
         => Line(p, colour, width, V(x, y), V(x + 6 * scale, y - 6 * scale), V(x + 20 * scale, y + 10 * scale));
     private static void Steam(StudyIconCanvas p, float x, float y, float h)
         => p.Curve(JadeDark, 2.8f, V(x, y), V(x - 5, y + h * .35f), V(x + 5, y + h * .65f), V(x + 1, y + h));
-    private static void Star(StudyIconCanvas p, float x, float y, float size, Color fill, float edge = 2.6f)
+    private static void Star(StudyIconCanvas p, float x, float y, float size, Color fill, float edge = Edge)
     {
         var pts = new Vector2[10];
         for (var i = 0; i < pts.Length; i++)

@@ -57,16 +57,16 @@ public sealed class OperatingDiagnosticsSnapshot {
 			    report.nights,
 			    report.roomUsage?.Valid == true ? report.roomUsage.kinds.Sum(k => k.personNights * (1 - GuestRoomRules.PrivateBathShare(k.kind))) : 0,
 			    report.nights };
-	    var save1 = report.operatingCapacity;
-	    if (report.specialFacilities?.robotWork > 0 && policy?.Valid == true && save1 != null && save1.schema == 1) coverage[2] = policy.cleaningWork < .001f ? 1 : Mathf.Clamp01(save1.Capacity(2) * days / policy.cleaningWork);
+	    var recordedCapacity = report.operatingCapacity;
+	    if (report.specialFacilities?.robotWork > 0 && policy?.Valid == true && recordedCapacity != null && recordedCapacity.schema == 1) coverage[2] = policy.cleaningWork < .001f ? 1 : Mathf.Clamp01(recordedCapacity.Capacity(2) * days / policy.cleaningWork);
 	    foreach (var department in result.departments) {
 		    int i = department.index; var d = department;
 		    d.hasRecordedLoad = policy?.Valid == true || (i != 2 && i != 4) || report.roomUsage?.Valid == true;
 		    d.recordedLoad = load[i] / days; d.recordedCoverage = Mathf.Clamp01(coverage[i]);
 		    d.wasShort = d.recordedCoverage < .999f && (!d.hasRecordedLoad || d.recordedLoad >= .001f);
-		    d.recordedShortage = d.hasRecordedLoad ? d.recordedLoad * (1 - d.recordedCoverage) : 0; d.hasRecordedCause = save1?.schema == 1;
+		    d.recordedShortage = d.hasRecordedLoad ? d.recordedLoad * (1 - d.recordedCoverage) : 0; d.hasRecordedCause = recordedCapacity?.schema == 1;
 		    if (!d.wasShort) d.cause = "日平均の不足なし"; else if (!d.hasRecordedCause) d.cause = "当時の能力・設備内訳は未記録";
-		    else if (i == 1) { bool staff = save1.cooking + .001f < d.recordedLoad, setting = save1.kitchen + .001f < d.recordedLoad;
+		    else if (i == 1) { bool staff = recordedCapacity.cooking + .001f < d.recordedLoad, setting = recordedCapacity.kitchen + .001f < d.recordedLoad;
 			    d.cause = staff && setting ? "料理担当・厨房の両方が不足" : setting ? "厨房の上限が不足" : "料理担当の能力が不足"; }
 		    else d.cause = i == 5 ? "接続した食事処の上限が不足" : i == 4 ? "接続した浴場の上限が不足" : i == 2 ? "清掃の対応能力が不足" : "担当者の対応能力が不足";
 	    } return result;

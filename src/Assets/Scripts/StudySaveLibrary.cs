@@ -27,7 +27,7 @@ namespace DralaRo
    }
   }
   public string Title=>SurvivalRules.Active(save)?"[サバイバル] "+save.innName:save?.sandbox==true?"[検証] "+save.innName:save?.innName??(exists?"読み込めない記録":backup?"バックアップのみ":"空きスロット");
-  public string Date=>save==null?"":StudyDemo.Complete(save)?"体験版の6か月を終了":SurvivalRules.Active(save)?$"{save.month}か月終了 / "+SurvivalRules.Status(save):save.sandbox?"サンドボックス　"+StudyRules.Date(save.month):save.month<36?StudyRules.Date(save.month):"3年間の営業を終了";
+  public string Date=>save==null?"":StudyDemo.Complete(save)?"体験版の6か月を終了":SurvivalRules.Active(save)?$"{save.month}か月終了 / "+SurvivalRules.Status(save):save.sandbox?"サンドボックス　"+StudyRules.Date(save.month):save.month<StudyRules.LastMonth?StudyRules.Date(save.month):"3年間の営業を終了";
  }
 
  public static partial class StudySaveLibrary

@@ -10,13 +10,13 @@ namespace DralaRo
 	{
 	 m.Clear();
 	 Rect r=GetPixelAdjustedRect();
-	 void Poly(Color l,Vector2[] pts)
+	 void Poly(Color color,Vector2[] pts)
 	 {
 	  int b=m.currentVertCount;
-	  foreach(Vector2 q in pts){m.AddVert(new Vector2(r.xMin+q.x*r.width,r.yMin+q.y*r.height),l,Vector2.zero);}
+	  foreach(Vector2 q in pts){m.AddVert(new Vector2(r.xMin+q.x*r.width,r.yMin+q.y*r.height),color,Vector2.zero);}
 	  for(int i=1;i<pts.Length-1;i++){m.AddTriangle(b,b+i,b+i+1);}
 	 }
-	 void Box(float x,float y,float w,float t,Color u){Poly(u,new[]{new Vector2(x,y),new Vector2(x+w,y),new Vector2(x+w,y+t),new Vector2(x,y+t)});}
+	 void Box(float x,float y,float w,float h,Color color){Poly(color,new[]{new Vector2(x,y),new Vector2(x+w,y),new Vector2(x+w,y+h),new Vector2(x,y+h)});}
 	 Color sky=new Color(.88f,.91f,.83f),mt=new Color(.67f,.76f,.66f),wd=new Color(.32f,.46f,.39f),win=new Color(.96f,.88f,.69f),roof=new Color(.43f,.52f,.43f),paper=new Color(.98f,.96f,.86f);
 	 Box(0,0,1,1,paper);Poly(sky,new[]{new Vector2(0,.20f),new Vector2(0,.6f),new Vector2(.16f,.83f),new Vector2(.31f,.55f),new Vector2(.49f,.89f),new Vector2(.7f,.54f),new Vector2(.9f,.73f),new Vector2(1,.55f),new Vector2(1,.20f)});
 	 Poly(mt,new[]{new Vector2(0,.10f),new Vector2(0,.32f),new Vector2(.2f,.57f),new Vector2(.38f,.35f),new Vector2(.72f,.61f),new Vector2(1,.28f),new Vector2(1,.1f)});

@@ -113,8 +113,8 @@ namespace DralaRo
                 File.WriteAllText(temp, json);
                 if (File.Exists(path))
                 {
-                    string options = backup ? path + ".bak" : path + ".replaced-" + Guid.NewGuid().ToString("N") + ".bak";
-                    File.Replace(temp, path, options);
+                    string backupPath = backup ? path + ".bak" : path + ".replaced-" + Guid.NewGuid().ToString("N") + ".bak";
+                    File.Replace(temp, path, backupPath);
                 }
                 else File.Move(temp, path);
             }

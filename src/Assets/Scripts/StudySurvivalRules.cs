@@ -78,7 +78,7 @@ namespace DralaRo
     {
         public const int GraceMonths=3,FinalMonth=13;
         public static bool Active(StudySave s){return s!=null && s.survival!=null && s.survival.schema==1;}
-        public static bool Ended(StudySave s){return Active(s)?s.survival.outcome!=SurvivalOutcome.Running:s!=null && !s.sandbox && s.month>=36;}
+        public static bool Ended(StudySave s){return Active(s)?s.survival.outcome!=SurvivalOutcome.Running:s!=null && !s.sandbox && s.month>=StudyRules.LastMonth;}
         public static SurvivalRound Last(StudySave s){return Active(s)?s.history.LastOrDefault()?.survival:null;}
         public static int Remaining(StudySave s){return Active(s)?s.survival.rivals.Count(r=>r.eliminatedMonth==0)+(Ended(s)&&s.survival.outcome!=SurvivalOutcome.Winner?0:1):0;}
         public static string Status(StudySave s)
@@ -90,7 +90,7 @@ namespace DralaRo
                 case SurvivalOutcome.Eliminated: return "予選脱落";
                 case SurvivalOutcome.Bankrupt: return "資金不足で終了";
                 case SurvivalOutcome.Finalist: return "決勝終了";
-                default: return s.month<3?"準備 "+(s.month+1)+"/3か月目":s.month==12?"決勝月":"第"+(s.month-2)+"回 脱落審査";
+                default: return s.month<GraceMonths?"準備 "+(s.month+1)+"/3か月目":s.month==12?"決勝月":"第"+(s.month-2)+"回 脱落審査";
             }
         }
         public static StudySave New(int? seed=null) { return Create(seed, 2); }
@@ -122,7 +122,7 @@ namespace DralaRo
         {
             if(!Active(s))return null;
             if(Ended(s)||s.survival.rounds!=s.month||r.assessment==null||!r.assessment.Valid)throw new InvalidOperationException("サバイバルの月次状態が不正です。");
-            var round=new SurvivalRound{schema=1,month=s.month,grace=s.month<3,final=s.month==12,transferredDemand=r.survivalExtraDemand};
+            var round=new SurvivalRound{schema=1,month=s.month,grace=s.month<GraceMonths,final=s.month==12,transferredDemand=r.survivalExtraDemand};
             round.entries.Add(new SurvivalEntry{id=0,name=s.innName,points=(int[])r.assessment.points.Clone(),cash=s.cash+r.SettlementCashChange,investment="あなたの営業実績"});
             foreach(SurvivalRival source in s.survival.rivals.Where(v=>v.eliminatedMonth==0))
             {
@@ -192,7 +192,7 @@ namespace DralaRo
                     bad=round.before!=alive.Count || round.entries.Count!=alive.Count || round.entries.Any(e=>e==null) || !alive.SetEquals(round.entries.Select(e=>e.id));
                     if(bad)break;
                     bad=round.entries.Any(e=>e.points?.Length!=6 || e.points.Any(p=>p<0 || p>100)) ||
-                        round.grace!=(i<3) || round.final!=(i==12);
+                        round.grace!=(i<GraceMonths) || round.final!=(i==12);
                     if(bad)break;
                     var ranked=round.entries.OrderByDescending(e=>e.Total).ToArray();
                     int cutoff=round.final?ranked[0].Total:round.grace?0:ranked[Math.Max(1,ranked.Length-10)-1].Total;

@@ -47,7 +47,7 @@ namespace DralaRo {
     private void RefreshGuides() {
       bool show=game.Tool.HasValue && !game.Locked;  // 建設ツールを持っているときだけ格子を出す。
       if(plotGuides!=null) {
-        plotGuides.gameObject.SetActive(show&&StudyPreferences.ShowGrid); plotGuides.localPosition=Vector3.up*(CurrentFloor*2.8f);
+        plotGuides.gameObject.SetActive(show&&StudyPreferences.ShowGrid); plotGuides.localPosition=Vector3.up*(CurrentFloor*StudyRules.FloorHeight);
         groundGuides.gameObject.SetActive(CurrentFloor==0); upperGuides.gameObject.SetActive(CurrentFloor>0);
       }
       foreach(var (t,b,floor) in labels)   // 内見中か建設中だけ出し、事業看板が出ている間は重ねない。
@@ -64,14 +64,14 @@ namespace DralaRo {
         float roof = TownEconomy.IsTownFacility(b.kind)?
           (b.kind==BuildingKind.PublicBath?4.3f:b.kind==BuildingKind.Footbath||b.kind==BuildingKind.ViewDeck?2.3f:3.3f):
           exteriors[floor].RoofHeight(c)+0.5f;
-        float y = floor*2.8f+(Interior?0.85f:roof);
+        float y = floor*StudyRules.FloorHeight+(Interior?0.85f:roof);
         var tmp = t.GetComponent<TMP_Text>();   // 外観で文字が部屋の箱に埋もれず、内見中はわずかに確認できるようにする
         tmp.fontSizeMin = Interior ? 4 : 9; tmp.fontSizeMax = Interior ? 6.5f : 15; tmp.fontSize = tmp.fontSizeMax;
         Vector3 inward = Vector3.zero;
         if(Interior) {   // 内見中は名札をカメラ側の部屋の端へ出す。
           Vector2 toward=new Vector2(cam.transform.position.x-c.x,cam.transform.position.z-c.z).normalized;
-          float ex=(b.W*2.3f*0.5f+0.1f)/Mathf.Max(0.001f,Mathf.Abs(toward.x));
-          float ez=(b.H*2.3f*0.5f+0.1f)/Mathf.Max(0.001f,Mathf.Abs(toward.y));
+          float ex=(b.W*StudyRules.CellSize*0.5f+0.1f)/Mathf.Max(0.001f,Mathf.Abs(toward.x));
+          float ez=(b.H*StudyRules.CellSize*0.5f+0.1f)/Mathf.Max(0.001f,Mathf.Abs(toward.y));
           inward=new Vector3(toward.x,0,toward.y)*Mathf.Min(ex,ez);
         }
         t.position = new Vector3(c.x, y, c.z)+inward;
@@ -84,7 +84,7 @@ namespace DralaRo {
         child.gameObject.SetActive(false);
         Destroy(child.gameObject);
       }
-      float y=0.3f+CurrentFloor*2.8f;   // 選択枠はすでに見ている階へ置く
+      float y=0.3f+CurrentFloor*StudyRules.FloorHeight;   // 選択枠はすでに見ている階へ置く
       if(groundPreview&&CurrentFloor==0) {
         // 1階の建設プレビューは四隅の地形より上へ上げる。
         foreach(float xx in new[]{x-0.5f,x+w-0.5f}) foreach(float zz in new[]{z-0.5f,z+h-0.5f}) {
@@ -94,9 +94,9 @@ namespace DralaRo {
       }
       foreach(float s in new[]{-1f,1f}) {
         InnArt.Box(parent,"枠",Position(x+(w-1)*0.5f,z+(h-1)*0.5f)+new Vector3(s*w*1.15f,y,0),
-          new Vector3(0.07f,0.05f,h*2.3f),name,color);
+          new Vector3(0.07f,0.05f,h*StudyRules.CellSize),name,color);
         InnArt.Box(parent,"枠",Position(x+(w-1)*0.5f,z+(h-1)*0.5f)+new Vector3(0,y,s*h*1.15f),
-          new Vector3(w*2.3f,0.05f,0.07f),name,color);
+          new Vector3(w*StudyRules.CellSize,0.05f,0.07f),name,color);
       }
     }
     public void Select(int id) {
@@ -104,7 +104,7 @@ namespace DralaRo {
       if (b != null) {
         Outline(marker, b.x, b.z, b.W, b.H, new Color(1, 0.75f, 0.2f), "StudySelect");
         if(!Interior && Complex!=null) {   // 外観選択枠は、その建物の最上階の屋根より少し上だけに置く
-          int top=b.floor+b.Storeys-1; float y=top*2.8f+exteriors[top].RoofHeight(centers[b.id])+0.2f;
+          int top=b.floor+b.Storeys-1; float y=top*StudyRules.FloorHeight+exteriors[top].RoofHeight(centers[b.id])+0.2f;
           if(b.kind==BuildingKind.Street||b.kind==BuildingKind.Bridge||b.kind==BuildingKind.Footbath||b.kind==BuildingKind.ViewDeck) y=0.36f;
           if(b.kind==BuildingKind.Street||b.kind==BuildingKind.Bridge)
             y=RoadSurface.WalkHeight(Landscape,centers[b.id].x,centers[b.id].z,
@@ -134,7 +134,7 @@ namespace DralaRo {
         axis=Vector2.ClampMagnitude(axis,1); Vector3 right=cam.transform.right;
         Vector3 up=Vector3.Cross(right,Vector3.up);
         pan+=(right*axis.x+up*axis.y)*(zoom*Time.unscaledDeltaTime*StudyPreferences.Pan);
-        pan.x=Mathf.Clamp(pan.x,-80,80); pan.z=Mathf.Clamp(pan.z,-60,60);
+        pan.x=Mathf.Clamp(pan.x,-StudyRules.BasinHalfWidth,StudyRules.BasinHalfWidth); pan.z=Mathf.Clamp(pan.z,-StudyRules.BasinHalfDepth,StudyRules.BasinHalfDepth);
         CameraPose();
       }
       int zoomDirection=(StudyKeyBindings.Held(StudyCommand.ZoomOut)?1:0)-(StudyKeyBindings.Held(StudyCommand.ZoomIn)?1:0);
@@ -150,7 +150,7 @@ namespace DralaRo {
     }
     private void CameraPose() {
       cam.orthographicSize = zoom;
-      Vector3 p = pan + new Vector3(0, 0.8f + (Interior ? CurrentFloor*2.8f : 0), 0);
+      Vector3 p = pan + new Vector3(0, 0.8f + (Interior ? CurrentFloor*StudyRules.FloorHeight : 0), 0);
       cam.transform.position = p + Quaternion.Euler(0,yaw,0) * new Vector3(0,65,-65);
       cam.transform.LookAt(p);
       PositionLabels();
@@ -190,7 +190,7 @@ namespace DralaRo {
         Vector2 d=pos-dragLast; dragLast=pos;
         Vector3 right=cam.transform.right, up=Vector3.Cross(right,Vector3.up);
         // 画面のドラッグ量をズームと画面の高さで世界の移動量へ換算する。
-        pan -= (right*d.x+up*d.y)*(zoom*2/cam.pixelHeight*StudyPreferences.Pan); pan.x=Mathf.Clamp(pan.x,-80,80); pan.z=Mathf.Clamp(pan.z,-60,60);
+        pan -= (right*d.x+up*d.y)*(zoom*2/cam.pixelHeight*StudyPreferences.Pan); pan.x=Mathf.Clamp(pan.x,-StudyRules.BasinHalfWidth,StudyRules.BasinHalfWidth); pan.z=Mathf.Clamp(pan.z,-StudyRules.BasinHalfDepth,StudyRules.BasinHalfDepth);
         CameraPose(); return;
       }   // 右ドラッグ中はカメラ操作で、足元の非表示マスを掴んだように数えない
       Ray ray = cam.ScreenPointToRay(pos);
@@ -203,12 +203,12 @@ namespace DralaRo {
         foreach(var corridor in walkSurfaces) if(corridor.Raycast(ray,out var roadHit,600)
           && roadHit.distance<best) { best=roadHit.distance; p=roadHit.point; landHit=true; }
         if(!landHit) { HideConstructionPreview(); return; }
-        gx = Mathf.RoundToInt(p.x / 2.3f + 5.5f); gz = Mathf.RoundToInt(p.z / 2.3f + 4.5f);
+        gx = Mathf.RoundToInt(p.x / StudyRules.CellSize + 5.5f); gz = Mathf.RoundToInt(p.z / StudyRules.CellSize + 4.5f);
       } else {
-        var plane = new Plane(Vector3.up, new Vector3(0, 0.13f+CurrentFloor*2.8f, 0));
+        var plane = new Plane(Vector3.up, new Vector3(0, 0.13f+CurrentFloor*StudyRules.FloorHeight, 0));
         if(!plane.Raycast(ray, out var d)) { HideConstructionPreview(); return; }
         var p = ray.GetPoint(d);
-        gx = Mathf.RoundToInt(p.x / 2.3f + 5.5f); gz = Mathf.RoundToInt(p.z / 2.3f + 4.5f);
+        gx = Mathf.RoundToInt(p.x / StudyRules.CellSize + 5.5f); gz = Mathf.RoundToInt(p.z / StudyRules.CellSize + 4.5f);
       }
       if(guided&&!game.Hud.TutorialAcceptsPlot(gx,gz)) { ShowGuidedRoomOrHide(); return; }  // 案内中は指示したマス以外を受け付けない
       if(!guided&&TickConstructionLine(mouse,gx,gz)) return;
@@ -229,7 +229,7 @@ namespace DralaRo {
         var ends=FloorRules.StairEnds(s); int s0=node==ends[0]?-1:node==ends[1]?1:0;
         if(s0!=0) {   // 階段の両端は段の先へずらした位置に置く。
           var c=Position(s.x+(s.W-1)*0.5f,s.z+(s.H-1)*0.5f); var dir=FloorRules.StairDirection(s);
-          return c+new Vector3(dir.x*s0*1.9f,node.y*2.8f+0.09f,dir.z*s0*1.9f);
+          return c+new Vector3(dir.x*s0*1.9f,node.y*StudyRules.FloorHeight+0.09f,dir.z*s0*1.9f);
         }
       }
       var v=FloorRules.Point(node)+Vector3.up*0.09f;

@@ -56,7 +56,7 @@ public sealed partial class StudyWorld : MonoBehaviour {
     void RefreshLiftVisibility() {
         foreach (LiftCar car in liftCars.Values) {
             if (car.platform != null) {
-                car.platform.gameObject.SetActive(!Interior || car.platform.position.y <= CurrentFloor * 2.8f + 0.5f);
+                car.platform.gameObject.SetActive(!Interior || car.platform.position.y <= CurrentFloor * StudyRules.FloorHeight + 0.5f);
             }
         }
     }
@@ -141,7 +141,7 @@ public sealed partial class StudyWorld : MonoBehaviour {
         }
         if (car.owner == null) {
             car.owner = a;
-            car.pickup = Mathf.Clamp(Mathf.Round((current.y - 0.22f) / 2.8f), 0f, 2f) * 2.8f + 0.13f;
+            car.pickup = Mathf.Clamp(Mathf.Round((current.y - 0.22f) / StudyRules.FloorHeight), 0f, 2f) * StudyRules.FloorHeight + 0.13f;
         }
         Vector2 insideDistance = new Vector2(current.x - car.platform.position.x, current.z - car.platform.position.z);
         float distanceSquared = insideDistance.sqrMagnitude;
@@ -164,7 +164,7 @@ public sealed partial class StudyWorld : MonoBehaviour {
                 return car.landings.Any(g => !g.Closed);
             }
         }
-        int floor = Mathf.Clamp(Mathf.RoundToInt((current.y - 0.09f) / 2.8f), 0, 2);
+        int floor = Mathf.Clamp(Mathf.RoundToInt((current.y - 0.09f) / StudyRules.FloorHeight), 0, 2);
         foreach (InnLiftLanding door in car.landings) {
             door.Request(door.floor == floor);
         }
@@ -392,7 +392,7 @@ public sealed partial class StudyWorld : MonoBehaviour {
     void TickOfficeView() {
         cam.fieldOfView = OfficeRoomLens();
         officeBlend = Mathf.Min(1f, officeBlend + Time.unscaledDeltaTime / 0.45f);
-        float na = Mathf.SmoothStep(0f, 1f, officeBlend);
+        float eased = Mathf.SmoothStep(0f, 1f, officeBlend);
         Mouse mouse = Mouse.current;
         if (!game.Hud.ModalOpen && !OfficeComputerActive && !OfficeComputerTransitioning && mouse != null && mouse.added) {
             Vector2 position = mouse.position.ReadValue();
@@ -429,8 +429,8 @@ public sealed partial class StudyWorld : MonoBehaviour {
             }
         } else {
             cam.transform.SetPositionAndRotation(
-            Vector3.Lerp(officeFrom, officeTarget, na),
-            Quaternion.Slerp(officeFromRotation, officeRotation, na) * Quaternion.Euler(-officeLook.y, officeLook.x, 0f));
+            Vector3.Lerp(officeFrom, officeTarget, eased),
+            Quaternion.Slerp(officeFromRotation, officeRotation, eased) * Quaternion.Euler(-officeLook.y, officeLook.x, 0f));
         }
         preview.gameObject.SetActive(false);
     }
@@ -581,10 +581,10 @@ public sealed partial class StudyWorld : MonoBehaviour {
             return original;
         }
         forward.Normalize();
-        Vector2Int tile = new Vector2Int(Mathf.RoundToInt(current.x / 2.3f + 5.5f),
-            Mathf.RoundToInt(current.z / 2.3f + 4.5f));
-        float ageDistance = party.members.Any(m => m.guest.age == GuestAge.Senior) ? 0.82f : 1f;
-        float baseSpeed = (TownAccess.Reserved(game.Save, tile.x, tile.y) ? 3f : 2.2f) * ageDistance;
+        Vector2Int tile = new Vector2Int(Mathf.RoundToInt(current.x / StudyRules.CellSize + 5.5f),
+            Mathf.RoundToInt(current.z / StudyRules.CellSize + 4.5f));
+        float agePace = party.members.Any(m => m.guest.age == GuestAge.Senior) ? 0.82f : 1f;
+        float baseSpeed = (TownAccess.Reserved(game.Save, tile.x, tile.y) ? 3f : 2.2f) * agePace;
         int destination = PartyDestination(a);
         float multiplier = 1f;
         foreach (Actor mate in party.members) {

@@ -33,14 +33,14 @@ namespace DralaRo {
   }
 
   void ConfigureParking(TransportVehicle vehicle){
-   if(!facilityVisuals.TryGetValue(vehicle.connection.buildingId,out var country))return;
-   var front=country.transform.Find("街路に合わせた正面");
+   if(!facilityVisuals.TryGetValue(vehicle.connection.buildingId,out var lotVisual))return;
+   var front=lotVisual.transform.Find("街路に合わせた正面");
    var lot=front?.Find("駐車場のアスファルト");
    if(lot==null)return;
    var lotWidth=lot.localScale.x+.04f;
    var lotLength=lot.localScale.z+.04f;
-   var front1=front.InverseTransformPoint(vehicle.turnCenter);
-   if(front1.z>=-lotLength*.5f||Mathf.Abs(front1.x)>lotWidth*.5f)return;
+   var localTurn=front.InverseTransformPoint(vehicle.turnCenter);
+   if(localTurn.z>=-lotLength*.5f||Mathf.Abs(localTurn.x)>lotWidth*.5f)return;
    var slots=Mathf.Max(1,Mathf.FloorToInt(lotWidth/1.6f));
    var slotWidth=(lotWidth-.32f)/slots;
    var slot=Enumerable.Range(0,slots).Where(i=>!transportVehicles.Any(v=>v!=vehicle&&v.parkingIn!=null&&v.connection.buildingId==vehicle.connection.buildingId&&v.parkingSlot==i)).DefaultIfEmpty(-1).First();
@@ -50,7 +50,7 @@ namespace DralaRo {
    var floor=lot.localPosition.y+lot.localScale.y*.5f+.008f;
    Vector3 LotPoint(float x,float z)=>front.TransformPoint(new Vector3(x,floor,z));
    var incoming=vehicle.incoming[vehicle.incoming.Count-1];
-   var spaceX=Mathf.Clamp(front1.x,-lotWidth*.5f+.5f,lotWidth*.5f-.5f);
+   var spaceX=Mathf.Clamp(localTurn.x,-lotWidth*.5f+.5f,lotWidth*.5f-.5f);
    var space=LotPoint(spaceX,-lotLength*.5f+.02f);
    var spaceInside=front.InverseTransformPoint(space).x;
    var entry=LotPoint(spaceInside,-lotLength*.32f);
@@ -74,8 +74,8 @@ namespace DralaRo {
 
   Vector3 EntryForward(Vector3Int node){foreach(var d in StudyRules.Directions)if(!StudyRules.Inside(node.x+d.x,node.z+d.y))return new Vector3(-d.x,0,-d.y);return Vector3.forward;}
   Vector3 VehicleGround(Vector3 point){
-   var ix=Mathf.RoundToInt(point.x/2.3f+5.5f);var metre=Mathf.RoundToInt(point.z/2.3f+4.5f);
-   point.y=RoadSurface.WalkHeight(Landscape,point.x,point.z,RoadSurface.WaterSpan(game.Save,ix,metre))-.0235f+.008f;return point;
+   var ix=Mathf.RoundToInt(point.x/StudyRules.CellSize+5.5f);var iz=Mathf.RoundToInt(point.z/StudyRules.CellSize+4.5f);
+   point.y=RoadSurface.WalkHeight(Landscape,point.x,point.z,RoadSurface.WaterSpan(game.Save,ix,iz))-.0235f+.008f;return point;
   }
   List<Vector3> VehicleLane(List<Vector3Int> nodes,bool reverse){
    var route=reverse?nodes.AsEnumerable().Reverse().ToArray():nodes.ToArray();var path=new List<Vector3>();
@@ -83,10 +83,10 @@ namespace DralaRo {
     var node=route[i];var point=Position(node.x,node.z);
     var incoming=i==0&&reverse?-EntryForward(node):i>0?Horizontal(point-Position(route[i-1].x,route[i-1].z)):reverse?-EntryForward(node):EntryForward(node);
     var outgoing=i+1<route.Length?Horizontal(Position(route[i+1].x,route[i+1].z)-point):incoming;if(i==0&&reverse)incoming=outgoing;if(i==route.Length-1&&reverse)outgoing=-EntryForward(node);
-    if(i==0&&!reverse)path.Add(point-Vector3.Cross(Vector3.up,incoming)*TrafficLane-incoming*2.3f);
+    if(i==0&&!reverse)path.Add(point-Vector3.Cross(Vector3.up,incoming)*TrafficLane-incoming*StudyRules.CellSize);
     if(Vector3.Dot(incoming,outgoing)<.9f&&Vector3.Dot(incoming,outgoing)>-.9f)TrafficPaths.RoadCorner(path,point,incoming,outgoing,TrafficLane,.1f);
     else path.Add(point-Vector3.Cross(Vector3.up,incoming)*TrafficLane);
-    if(i==route.Length-1&&reverse)path.Add(point-Vector3.Cross(Vector3.up,outgoing)*TrafficLane+outgoing*2.3f);
+    if(i==route.Length-1&&reverse)path.Add(point-Vector3.Cross(Vector3.up,outgoing)*TrafficLane+outgoing*StudyRules.CellSize);
    }
    return TrafficPaths.Resample(path,.1f).Select(VehicleGround).ToList();
   }

@@ -213,9 +213,9 @@ namespace DralaRo
         void RefreshFacilityStates(bool force=false)
         {
             if (game?.Save==null || models==null || cam==null || game.Font==null) return;
-            int month=game.Save.month, businessScale=game.Save.servicePolicy==null?1:(int)game.Save.servicePolicy.privateBath;
-            if (!force && stateMonth==month && statePrivate==businessScale) return;
-            stateMonth=month; statePrivate=businessScale;
+            int month=game.Save.month, privateBath=game.Save.servicePolicy==null?1:(int)game.Save.servicePolicy.privateBath;
+            if (!force && stateMonth==month && statePrivate==privateBath) return;
+            stateMonth=month; statePrivate=privateBath;
             foreach (var b in game.Save.buildings.Where(b=>TownEconomy.IsTownFacility(b.kind) || GenderDisplayBath(b.kind)))
             {
                 string why=Closure(b);
@@ -224,7 +224,7 @@ namespace DralaRo
                 if (!operationPlaques.TryGetValue(b.id,out var p) && active)
                 {
                     Vector3 center=Position(b.x+(b.W-1)*.5f,b.z+(b.H-1)*.5f);
-                    Vector3 anchor=entrances.TryGetValue(b.id,out var n)?NodePoint(n):center+Vector3.back*(b.H*2.3f*.5f+.15f);
+                    Vector3 anchor=entrances.TryGetValue(b.id,out var n)?NodePoint(n):center+Vector3.back*(b.H*StudyRules.CellSize*.5f+.15f);
                     Vector3 normal=anchor-center;normal.y=0;if(normal.sqrMagnitude<.01f)normal=Vector3.back;normal.Normalize();
                     var root=new GameObject("営業状態の札 #"+b.id).transform; root.SetParent(models,false);
                     root.position=anchor+Vector3.Cross(normal,Vector3.up)*.95f+normal*.12f+Vector3.up*1.55f;
@@ -331,10 +331,10 @@ namespace DralaRo
                         Vector3 lateral=Vector3.Cross(ahead.normalized,Vector3.up);
                         float signedSide=Vector3.Dot(motion,lateral);
                         if (signedSide<0 || (Mathf.Abs(signedSide)<.001f && moved.crowdOrder<neighbour.crowdOrder)) lateral=-lateral;
-                        float step=Mathf.Min(1f*dt,.44f-Mathf.Abs(signedSide));
+                        float step=Mathf.Min(1f*dt,minimum-Mathf.Abs(signedSide));
                         Vector3 next=KeepWalkingOnPath(moved,from,from+lateral*step);
-                        int cellX=Mathf.RoundToInt(next.x/2.3f+5.5f);
-                        int cellZ=Mathf.RoundToInt(next.z/2.3f+4.5f);
+                        int cellX=Mathf.RoundToInt(next.x/StudyRules.CellSize+5.5f);
+                        int cellZ=Mathf.RoundToInt(next.z/StudyRules.CellSize+4.5f);
                         BuildingKind? nextRoad=StudyRules.At(game.Save,cellX,cellZ,0)?.kind;
                         if (nextRoad==BuildingKind.Stairs) continue;
                         if (nextRoad==BuildingKind.Street ||

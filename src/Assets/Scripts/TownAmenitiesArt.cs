@@ -15,7 +15,7 @@ namespace DralaRo {
             if(font==null)font=Resources.Load<TMP_FontAsset>("InnFont");
             GameObject r=new GameObject(StudyRules.Def(b.kind).name);Transform t=r.transform;
             if(TownAmenities.IsLandscape(b.kind)){Landscape(t,b.kind);return r;}
-            BuildingDef def=StudyRules.Def(b.kind);float X=def.w*2.3f-.32f,Z=def.h*2.3f-.32f;
+            BuildingDef def=StudyRules.Def(b.kind);float X=def.w*StudyRules.CellSize-.32f,Z=def.h*StudyRules.CellSize-.32f;
             Vector3 o=Mathf.Abs(entrance.x)/(X*.5f)>Mathf.Abs(entrance.z)/(Z*.5f)?new Vector3(Mathf.Sign(entrance.x),0,0):new Vector3(0,0,Mathf.Sign(entrance.z));if(o.sqrMagnitude<.5f)o=Vector3.back;
             Transform g=OnsenStyle.Group(t,"街路へ向けた正面");g.localRotation=Quaternion.LookRotation(-o);if(o.x!=0){float q=Z;Z=X;X=q;}
             bool mart=b.kind==BuildingKind.ConvenienceStore,police=b.kind==BuildingKind.PoliceBox,toilet=b.kind==BuildingKind.PublicToilet;Transform shell=OnsenStyle.Group(g,"外観の壁");

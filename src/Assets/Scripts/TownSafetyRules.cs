@@ -56,10 +56,10 @@ namespace DralaRo {
                 var distances=Distances(graph,doors[row.buildingId]);
                 double strain=0;foreach(var site in venues){if(!distances.TryGetValue(doors[site.buildingId],out var d)||d>12)continue;
                     strain+=Math.Clamp(site.visits/(days*12.0),0,1)*(1-d/13.0);}strain=Math.Min(1.5,strain);
-                double capacity=row.capacity>0?Math.Clamp((double)row.visits/row.capacity,0,1):1;
-                double overflow=Math.Max(0,row.visits/(double)days-2),overcrowding=Math.Max(0,capacity-.1);
+                double utilization=row.capacity>0?Math.Clamp((double)row.visits/row.capacity,0,1):1;
+                double overflow=Math.Max(0,row.visits/(double)days-2),overcrowding=Math.Max(0,utilization-.1);
                 double pressure=Math.Clamp(overflow/4,0,1);
-                int raw=row.visits<=0?0:(int)Math.Min(1000,Math.Round(overflow*.35+overcrowding*2+strain*1.5*pressure,MidpointRounding.AwayFromZero));
+                int raw=row.visits<=0?0:(int)Math.Min(MaximumVenueIncidents,Math.Round(overflow*.35+overcrowding*2+strain*1.5*pressure,MidpointRounding.AwayFromZero));
                 int police=0,policeDistance=-1;float coverage=0;
                 foreach(var box in boxes){if(!distances.TryGetValue(doors[box.id],out var d))continue;
                     float candidate=MaximumCoverage*(float)Math.Clamp((PoliceRange-d)/10.0,0,1);

@@ -77,18 +77,18 @@ namespace DralaRo
    EconomySnapshot market = report?.market ?? JapanEconomy.Current(s);
 
    EconomyTuning tuning = EconomyTuning.Current(s);
-   long Fla(long amount, float factor) => EconomyTuning.Money(JapanEconomy.Scale(amount, factor), tuning.supplies);
-   r.costs[0] = Fla(r.familyRoomNights * 1_500L, (market.food + market.energy) / 2f);
-   r.costs[1] = r.active[1] ? Fla(staff * 3_000L, market.spending) : 0;
-   r.costs[2] = Fla(r.mealUsers * 6_000L, market.food);
-   r.costs[3] = Fla(r.housingUsers * (p.housing == 1 ? 15_000L : 3_000L), p.housing == 1 ? market.wages : market.energy);
-   r.costs[4] = r.active[4] ? Fla(staff * 800L, market.energy) : 0;
-   r.costs[5] = Fla(r.learningUsers * 5_000L, market.wages);
-   r.costs[6] = r.active[6] ? Fla(staff * 2_000L, market.spending) : 0;
+   long MarketCost(long amount, float factor) => EconomyTuning.Money(JapanEconomy.Scale(amount, factor), tuning.supplies);
+   r.costs[0] = MarketCost(r.familyRoomNights * 1_500L, (market.food + market.energy) / 2f);
+   r.costs[1] = r.active[1] ? MarketCost(staff * 3_000L, market.spending) : 0;
+   r.costs[2] = MarketCost(r.mealUsers * 6_000L, market.food);
+   r.costs[3] = MarketCost(r.housingUsers * (p.housing == 1 ? 15_000L : 3_000L), p.housing == 1 ? market.wages : market.energy);
+   r.costs[4] = r.active[4] ? MarketCost(staff * 800L, market.energy) : 0;
+   r.costs[5] = MarketCost(r.learningUsers * 5_000L, market.wages);
+   r.costs[6] = r.active[6] ? MarketCost(staff * 2_000L, market.spending) : 0;
    for (int i = 0; i < staff; i++)
    {
-    int fit = (i < r.familyRoomNights ? 1 : 0) + (r.active[1] ? 2 : 0) + (i < r.mealUsers ? 4 : 0); int dir = p.housing == 2 && i < r.housingUsers ? 1 : 0;
-    r.fatigueRelief[i] = Math.Min(8, fit + dir + (r.active[4] ? 2 : 0) + (r.active[6] ? 1 : 0));
+    int benefitRelief = (i < r.familyRoomNights ? 1 : 0) + (r.active[1] ? 2 : 0) + (i < r.mealUsers ? 4 : 0); int dormitoryRelief = p.housing == 2 && i < r.housingUsers ? 1 : 0;
+    r.fatigueRelief[i] = Math.Min(8, benefitRelief + dormitoryRelief + (r.active[4] ? 2 : 0) + (r.active[6] ? 1 : 0));
    }
    return r;
   }

@@ -105,7 +105,7 @@ public sealed partial class StudyHud : MonoBehaviour
         simplePolicyDraft=mode;
         var plan=SimpleServicePolicyRules.Build(game.Save,mode);
         serviceDraft=plan.settings;policyMealDraft=plan.mealQuality;policyAmenityDraft=plan.amenityQuality;
-        RenderServicePolicies(5);
+        RenderServicePolicies(SimplePolicyPage);
     }
     void ApplySimplePolicyDraft()
     {
@@ -113,11 +113,11 @@ public sealed partial class StudyHud : MonoBehaviour
         if(!game.SetSimpleServicePolicy(simplePolicyDraft,out error))
         {policyStatus.text=error;policyStatus.color=Red;return;}
         if(ReturnFromTutorialPolicy())return;
-        OpenPolicyEditor(5);policyStatus.text="保存しました。設備・人員・物価に合わせて毎月調整します。";policyStatus.color=Green;
+        OpenPolicyEditor(SimplePolicyPage);policyStatus.text="保存しました。設備・人員・物価に合わせて毎月調整します。";policyStatus.color=Green;
     }
     void RenderSimplePolicies()
     {
-        var content=Modal("経営方針",1240,820);servicePage=5;servicePolicyOpen=true;
+        var content=Modal("経営方針",1240,820);servicePage=SimplePolicyPage;servicePolicyOpen=true;
         Text("SimplePolicyIntro",content,"宿の方向性を選ぶだけ。料金・食事・接客・備品をおまかせ。",new Vector2(0,1),Vector2.one,new Vector2(32,-125),new Vector2(-32,-78),21,Green);
         string[] summaries={"料金を抑えた気軽な滞在。","料金とおもてなしの両立。","料理と接客を大切にした滞在。"};
         for(int i=0;i<3;i++)
@@ -141,14 +141,14 @@ public sealed partial class StudyHud : MonoBehaviour
         var summary=Text("SimplePolicySummary",preview,"",Vector2.zero,Vector2.one,new Vector2(16,14),new Vector2(-16,-12),18,Ink);
         summary.lineSpacing=2;
         var selected=simplePolicyDraft==ServicePolicyMode.Manual?game.Save:SimpleServicePolicyRules.ApplyToCopy(SimplePolicyDraftSave());
-        var current2=simplePolicyDraft==ServicePolicyMode.Manual?ServicePolicyRules.Current(game.Save):
+        var selectedPolicy=simplePolicyDraft==ServicePolicyMode.Manual?ServicePolicyRules.Current(game.Save):
             ServicePolicyRules.Current(selected);
-        string meal=SimpleMealLabel(current2);
+        string meal=SimpleMealLabel(selectedPolicy);
         string difference=simplePolicyDraft==ServicePolicyMode.Manual?
             "3つの方針を選ぶか、詳細設定で個別に変更できます。":
             string.Join("\n",SimpleServicePolicyRules.Build(game.Save,simplePolicyDraft).notes.Take(2));
         summary.text=SimpleServicePolicyRules.Name(simplePolicyDraft)+"\n"+
-            meal+" ／ "+SimpleStyleLabel(current2.service)+"\n"+difference;
+            meal+" ／ "+SimpleStyleLabel(selectedPolicy.service)+"\n"+difference;
         Text("SimplePolicyScope",content,"喫煙・受入条件・交通などのルールは維持。広報は別で設定します。",
             Vector2.zero,new Vector2(1,0),new Vector2(32,115),new Vector2(-32,143),16,Muted);
         policyStatus=Text("PolicyStatus",content,simplePolicyDraft==ServicePolicyMode.Manual?

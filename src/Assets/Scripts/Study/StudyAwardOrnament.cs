@@ -22,7 +22,7 @@ namespace DralaRo
 
         protected override void OnPopulateMesh(VertexHelper mesh)
         {
-            var state = new Inner { mesh = mesh };
+            var state = new OrnamentState { mesh = mesh };
             mesh.Clear();
             state.rect = GetPixelAdjustedRect();
             state.unit = Mathf.Min(state.rect.width, state.rect.height); if (state.unit < 1) return;
@@ -90,21 +90,21 @@ namespace DralaRo
                     break;
             }
         }
-        static float Px(float pixels,ref Inner a)=>Mathf.Min(a.unit*.045f,Mathf.Max(a.stroke,pixels/a.pixelScale));
-        static Vector2 Pt(float x, float y, ref Inner a) => new Vector2(a.rect.xMin + a.rect.width * x, a.rect.yMin + a.rect.height * y);
-        static Vector2 P(float x,float y,ref Inner a)=>a.rect.center+new Vector2(x-.5f,y-.5f)*a.unit;
-        static void Vert(Vector2 p,Color c,ref Inner a)
+        static float Px(float pixels,ref OrnamentState a)=>Mathf.Min(a.unit*.045f,Mathf.Max(a.stroke,pixels/a.pixelScale));
+        static Vector2 Pt(float x, float y, ref OrnamentState a) => new Vector2(a.rect.xMin + a.rect.width * x, a.rect.yMin + a.rect.height * y);
+        static Vector2 P(float x,float y,ref OrnamentState a)=>a.rect.center+new Vector2(x-.5f,y-.5f)*a.unit;
+        static void Vert(Vector2 p,Color c,ref OrnamentState a)
         { p.x = Mathf.Clamp(p.x, a.rect.xMin, a.rect.xMax); p.y = Mathf.Clamp(p.y, a.rect.yMin, a.rect.yMax); a.mesh.AddVert(p, c, Vector2.zero); }
-        static void Seg(Vector2 a,Vector2 b,float width,Color c,ref Inner m)
+        static void Seg(Vector2 a,Vector2 b,float width,Color c,ref OrnamentState m)
         {
             var d=b-a;if(d.sqrMagnitude<1e-6f||width<=0)return;Vector2 n=new Vector2(-d.y,d.x).normalized*(width*.5f);int i=m.mesh.currentVertCount;
             Vert(a-n,c,ref m);Vert(a+n,c,ref m);Vert(b+n,c,ref m);Vert(b-n,c,ref m);
             m.mesh.AddTriangle(i,i+1,i+2);m.mesh.AddTriangle(i,i+2,i+3);
         }
-        static void Diamond(Vector2 a,Vector2 b,Vector2 c,Vector2 d,Color tint,ref Inner m)
+        static void Diamond(Vector2 a,Vector2 b,Vector2 c,Vector2 d,Color tint,ref OrnamentState m)
         { int i=m.mesh.currentVertCount;Vert(a,tint,ref m);Vert(b,tint,ref m);Vert(c,tint,ref m);Vert(d,tint,ref m);
           m.mesh.AddTriangle(i,i+1,i+2);m.mesh.AddTriangle(i,i+2,i+3); }
-        static void Rule(Rect r,float width,Color tint,ref Inner a)
+        static void Rule(Rect r,float width,Color tint,ref OrnamentState a)
         {
             Seg(new Vector2(r.xMin,r.yMin),new Vector2(r.xMax,r.yMin),width,tint,ref a);
             Seg(new Vector2(r.xMax,r.yMin),new Vector2(r.xMax,r.yMax),width,tint,ref a);
@@ -113,7 +113,7 @@ namespace DralaRo
         }
         internal static Vector2 Eval(Vector2 a,Vector2 b,Vector2 c,Vector2 d,float t)
         { float omt=1-t; return omt*omt*omt*a+3*omt*omt*t*b+3*omt*t*t*c+t*t*t*d; }
-        static void Leaf(Vector2 at,Vector2 direction,float length,Color tint,ref Inner m)
+        static void Leaf(Vector2 at,Vector2 direction,float length,Color tint,ref OrnamentState m)
         {
             Vector2 tip=at+direction.normalized*length;Vector2 across=new Vector2(-direction.y,direction.x).normalized*(length*.27f);int i=m.mesh.currentVertCount;
             Vert(at,tint,ref m);
@@ -125,7 +125,7 @@ namespace DralaRo
             for(int j=1;j<5;j++)m.mesh.AddTriangle(i,i+j,i+j+1);
             Color stem=m.ink;stem.a*=.55f;Seg(at,Vector2.Lerp(at,tip,.78f),m.stroke*.55f,stem,ref m);
         }
-        static void Branch(Vector2 a,Vector2 b,Vector2 c,Vector2 d,int segments,float width,Color tint,ref Inner m)
+        static void Branch(Vector2 a,Vector2 b,Vector2 c,Vector2 d,int segments,float width,Color tint,ref OrnamentState m)
         {
             int start=m.mesh.currentVertCount;
             for(int i=0;i<=segments;i++)
@@ -138,15 +138,15 @@ namespace DralaRo
                 if(i!=0){int s=start+(i-1)*2;m.mesh.AddTriangle(s,s+1,s+3);m.mesh.AddTriangle(s,s+3,s+2);}
             }
         }
-        static Vector2 P(float a,float b,ref Inner r,float sx,float sy,Vector2 corner)
+        static Vector2 P(float a,float b,ref OrnamentState r,float sx,float sy,Vector2 corner)
         {
             return corner + new Vector2(sx * a, sy * b) * r.unit;
         }
-        static Vector2 Pt(float x, float y, ref Inner a, float side)
+        static Vector2 Pt(float x, float y, ref OrnamentState a, float side)
         {
             return Pt(side == 0 ? x : 1f - x, y, ref a);
         }
         [StructLayout(LayoutKind.Auto)]
-        struct Inner { public float unit,stroke,pixelScale; public Rect rect; public VertexHelper mesh; public Color ink; }
+        struct OrnamentState { public float unit,stroke,pixelScale; public Rect rect; public VertexHelper mesh; public Color ink; }
     }
 }

@@ -32,7 +32,7 @@ namespace DralaRo
             if (TownDetails.IsLandscape(k)) { g.AddComponent<TownGroundTag>().kind = k; Scenery(t, k); return g; }
             BuildingDef d = StudyRules.Def(k);
             // 入口の方向から正面の向きを決め、1回の回転で入口へ合わせる。
-            float w = d.w * 2.3f - 0.3f, dep = d.h * 2.3f - 0.3f;
+            float w = d.w * StudyRules.CellSize - 0.3f, dep = d.h * StudyRules.CellSize - 0.3f;
             Vector3 dir = Mathf.Abs(entrance.x) / (w * .5f) > Mathf.Abs(entrance.z) / (dep * .5f)
                 ? new Vector3(Mathf.Sign(entrance.x), 0, 0) : new Vector3(0, 0, Mathf.Sign(entrance.z));
             if (dir.sqrMagnitude < .5f) dir = Vector3.back;
