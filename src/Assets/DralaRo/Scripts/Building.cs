@@ -165,7 +165,7 @@ namespace DralaRo
             s.bathWomenShare = 50;
             s.terrain = InnBasinGenerator.Generate(terrainSeed ?? BitConverter.ToInt32(Guid.NewGuid().ToByteArray(), 0));
             void Add(BuildingKind k, int x, int z) => s.buildings.Add(new Building { id = s.nextBuilding++, kind = k, x = x, z = z, investment = StudyRules.Def(k).cost });
-            for (int x = 0; x <= 8; x++) Add(BuildingKind.Path, 5, x);
+            for (int z = 0; z <= 8; z++) Add(BuildingKind.Path, 5, z);
             for (int x = 1; x <= 10; x++) if (x != 5) Add(BuildingKind.Path, x, 4);
             Add(BuildingKind.Room, 1, 2); Add(BuildingKind.Room, 3, 2); Add(BuildingKind.Room, 6, 2); Add(BuildingKind.Room, 8, 2); Add(BuildingKind.Room, 3, 0); Add(BuildingKind.Room, 6, 0);
             Add(BuildingKind.Kitchen, 1, 5); Add(BuildingKind.Dining, 3, 5); Add(BuildingKind.Bath, 6, 5); Add(BuildingKind.StaffRoom, 8, 5); Add(BuildingKind.Garden, 1, 7); Add(BuildingKind.Garden, 10, 3);

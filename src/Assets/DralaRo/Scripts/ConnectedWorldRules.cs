@@ -115,7 +115,7 @@ namespace DralaRo
         // 保存は行わない。
         public static string AutoCandidate(StudySave save, System.Collections.Generic.ISet<string> deferred)
         {
-            if (save?.storyEvents == null || save.sandbox || save.month >= 36) return null;
+            if (save?.storyEvents == null || save.sandbox || save.month >= StudyRules.LastMonth) return null;
             var eligible = Available(save, true);
             return Gates.OrderBy(g => g.calendar > 0 ? 0 : 1).Select(g => g.id)
                 .FirstOrDefault(id => eligible.Contains(id) && save.storyEvents.unlocked.Contains(id)

@@ -77,12 +77,12 @@ namespace DralaRo
             var rotation = Quaternion.Euler(0f,
                 candidate.kind == BuildingKind.Street || candidate.kind == BuildingKind.MotorRoad || candidate.kind == BuildingKind.Path
                     ? 0f : candidate.QuarterTurns * 90f, 0f);
-            var entry = Vector3.back * (StudyRules.Def(candidate.kind).h * 2.3f * 0.5f - 0.09f);
+            var entry = Vector3.back * (StudyRules.Def(candidate.kind).h * StudyRules.CellSize * 0.5f - 0.09f);
             if (EntrancePlacement.HasEntrance(candidate.kind))
             {
                 var resolved = EntrancePlacement.Resolve(save, candidate);
                 entry = Quaternion.Inverse(rotation) *
-                    (resolved.position - center - Vector3.up * (candidate.floor * 2.8f));
+                    (resolved.position - center - Vector3.up * (candidate.floor * StudyRules.FloorHeight));
                 entry.x = Mathf.Round(entry.x * 1000f) * 0.001f; entry.y = 0f;
                 entry.z = Mathf.Round(entry.z * 1000f) * 0.001f;
             }
@@ -91,7 +91,7 @@ namespace DralaRo
                              RoadSurface.WaterSpan(save, candidate.x, candidate.z));
             int road = RoadKey(save, candidate, elevated);
             var nextKey = new GeometryKey(candidate, entry, road);
-            Anchor = center + Vector3.up * (candidate.floor * 2.8f);
+            Anchor = center + Vector3.up * (candidate.floor * StudyRules.FloorHeight);
             if (candidate.floor == 0 && TownAmenities.NaturalGround(candidate.kind))
                 Anchor = new Vector3(center.x, landscape.Height(center.x, center.z) + 0.13f, center.z);
             if (candidate.floor == 0 && elevated)
@@ -331,7 +331,7 @@ namespace DralaRo
             var triangles = new List<int>();
             for (int level = 0; level < 2; level++)
                 for (int y = 0; y <= 8; y++)
-                    for (int x = 0; x <= 8; x++) v.Add(new Vector3((x/8f-0.5f)*2.3f,level,(y/8f-0.5f)*2.3f));
+                    for (int x = 0; x <= 8; x++) v.Add(new Vector3((x/8f-0.5f)*StudyRules.CellSize,level,(y/8f-0.5f)*StudyRules.CellSize));
             for (int y = 0; y < 8; y++) for (int x = 0; x < 8; x++)
             {
                 int i=y*9+x;
@@ -376,7 +376,7 @@ namespace DralaRo
                 {
                     Vector3 center = transform.TransformPoint(part.center);
                     planeHeight = Top(center.x, center.z, landscape, surfacePlan)
-                                  + .0235f - .22f;
+                                  + RoadSurface.FootClearance - .22f;
                 }
                 for (int i = 0; i < part.count; i++)
                 {
@@ -390,8 +390,8 @@ namespace DralaRo
                     }
                     else if (part.fit == Fit.RoadStone)
                     {
-                        Vector3 local = transform.TransformPoint(part.center);
-                        world.y = planeHeight + slopeX * (world.x - local.x) + slopeZ * (world.z - local.z)
+                        Vector3 center = transform.TransformPoint(part.center);
+                        world.y = planeHeight + slopeX * (world.x - center.x) + slopeZ * (world.z - center.z)
                                   - (part.source[i].y < 0f ? .1f : 0f);
                     }
                     else if (part.fit == Fit.RoadCurb) { vertices[index] = matrix.MultiplyPoint3x4(part.source[i]); continue; }
@@ -418,7 +418,7 @@ namespace DralaRo
         }
 
         static float Top(float x, float z, InnLandscape landscape, BridgeSurfacePlan plan) =>
-            plan?.Top(x, z) ?? RoadSurface.WalkHeight(landscape, x, z, false) - .0235f;
+            plan?.Top(x, z) ?? RoadSurface.WalkHeight(landscape, x, z, false) - RoadSurface.FootClearance;
 
         enum Fit { None, Ground, Tree, RoadStone, RoadCurb, RoadLamp, RoadBase, BridgePier, MotorSurface }
         sealed class Part { public int start,count; public Fit fit; public Vector3 center,a,b; public float width,depth; public Vector3[] source; }

@@ -24,10 +24,10 @@ namespace DralaRo
                 if (bevel != null) return bevel;
                 var vertices = new System.Collections.Generic.List<Vector3>();
                 var triangles = new System.Collections.Generic.List<int>();
-                void Quad(Vector3 a, Vector3 g, Vector3 h, Vector3 i)
+                void Quad(Vector3 a, Vector3 b, Vector3 c, Vector3 d)
                 {
                     int first = vertices.Count;
-                    vertices.AddRange(new[] { a, g, h, i });
+                    vertices.AddRange(new[] { a, b, c, d });
                     triangles.AddRange(new[] { first, first + 1, first + 2, first, first + 2, first + 3 });
                 }
                 // 側面。4段の八角形リングを3層の四角形でつなぐ。

@@ -61,7 +61,7 @@ namespace DralaRo
         static GuideInn[] Create()
         {
             var result = new List<GuideInn>();
-            foreach (var local in InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[6] }, 0).Where(e =>
+            foreach (var local in InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[InnCompetition.CategoryCount] }, 0).Where(e =>
                          !e.player).OrderBy(e => e.name, StringComparer.Ordinal).ToArray())
             {
                 var favored = Array.IndexOf(local.points, local.points.Max());
@@ -102,7 +102,7 @@ namespace DralaRo
 
         public static int PublishedMonth(StudySave s, int issue)
         {
-            return Math.Min(StudyRules.MonthLimit(s), (Mathf.Clamp(issue, 0, StudyRules.MonthLimit(s) - 1) + (s.history.Any(r => r.month == issue) ? 1 : 0)) / 3 * 3);
+            return Math.Min(StudyRules.MonthLimit(s), (Mathf.Clamp(issue, 0, StudyRules.MonthLimit(s) - 1) + (s.history.Any(r => r.month == issue) ? 1 : 0)) / InnCompetition.Period * InnCompetition.Period);
         }
         static int Value(float v) { return Mathf.Clamp(Mathf.RoundToInt(v), 5, 98); }
 
@@ -125,12 +125,12 @@ namespace DralaRo
 
         public static List<GuideStanding> Rivals(StudySave save, int end)
         {
-            end = Mathf.Clamp(end / 3 * 3, 0, StudyRules.MonthLimit(save));
+            end = Mathf.Clamp(end / InnCompetition.Period * InnCompetition.Period, 0, StudyRules.MonthLimit(save));
             var market = JapanEconomy.Current(save, Math.Max(0, end - 1));
             var previous = JapanEconomy.Current(save, Math.Max(0, end - 4));
-            var current = InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[6] }, end)
+            var current = InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[InnCompetition.CategoryCount] }, end)
                 .Where(e => !e.player).ToDictionary(e => e.name, StringComparer.Ordinal);
-            var prior = InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[6] }, Math.Max(0, end - 3))
+            var prior = InnCompetition.Standings(new InnAssessment { schema = 1, points = new int[InnCompetition.CategoryCount] }, Math.Max(0, end - 3))
                 .Where(e => !e.player).ToDictionary(e => e.name, StringComparer.Ordinal);
             return Inns.Select(i =>
             {

@@ -122,8 +122,8 @@ namespace DralaRo
                 var progress = Mathf.Clamp01(game.Progress);
                 var pose = TourRoute.Sample(progress);
                 Touring = pose.airborne;
-                var endFade = progress <= 0.08f ? 1f - AirshipTourRoute.Ease(progress / 0.08f)
-                    : progress >= 0.94f ? AirshipTourRoute.Ease((progress - 0.94f) / (1f - 0.94f)) : 0f;
+                var endFade = progress <= AirshipTourRoute.CastOff ? 1f - AirshipTourRoute.Ease(progress / AirshipTourRoute.CastOff)
+                    : progress >= AirshipTourRoute.Moored ? AirshipTourRoute.Ease((progress - AirshipTourRoute.Moored) / (1f - AirshipTourRoute.Moored)) : 0f;
                 airship.SetPositionAndRotation(
                     pose.position + Vector3.up * (Mathf.Sin(age * 0.52f) * 0.12f * endFade),
                     pose.rotation);

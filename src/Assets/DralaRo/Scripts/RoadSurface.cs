@@ -9,7 +9,7 @@ public static class RoadSurface {
     public static bool WaterSpan(StudySave save,int x,int z){
         if(save.terrain==null) return false;
         foreach(float a in new[]{-.45f,0,.45f})foreach(float b in new[]{-.45f,0,.45f}){var p=StudyWorld.Position(x+a,z+b);
-            if(save.terrain.ContinuousGround(p.x/2.5f+(save.terrain.width-1)*.5f,p.z/2.5f+(save.terrain.depth-1)*.5f)<-.335f)return true;}
+            if(save.terrain.ContinuousGround(p.x/InnLandscape.Pitch+(save.terrain.width-1)*.5f,p.z/InnLandscape.Pitch+(save.terrain.depth-1)*.5f)<-.335f)return true;}
         return false;
     }
     public static float Ground(InnLandscape land,float x,float z){
@@ -101,7 +101,7 @@ public static class RoadSurface {
                 }
             }
         }
-        const int segments=8;const float span=2.3f,plate=.045f;var stone=new List<Vector3>();var local=new List<Vector3>();
+        const int segments=8;const float span=StudyRules.CellSize,plate=.045f;var stone=new List<Vector3>();var local=new List<Vector3>();
         var surface=new List<int>();triangles=new List<int>();var root=road.transform;
         for(int z=0;z<=segments;z++)for(int x=0;x<=segments;x++){
             var rim=root.TransformPoint(new Vector3((x/(float)segments-.5f)*span,0,(z/(float)segments-.5f)*span));

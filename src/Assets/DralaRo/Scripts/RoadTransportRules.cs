@@ -138,7 +138,7 @@ namespace DralaRo {
             int likely = bus ? BaseBusVisitors : BaseCarVisitors, cap = bus ? BusVisitorCap : CarVisitorCap;
             int arrivals = (int)Math.Round(Math.Clamp(likely / (1 + minutes / 60.0)
                 * StudyRules.Season(save.month) * Math.Max(0, economy.Travel), 0, cap), MidpointRounding.ToEven);
-            int visitorDays = Math.Clamp(tuning.dayVisitors, 10, 500);
+            int visitorDays = Math.Clamp(tuning.dayVisitors, EconomyTuning.Minimum, EconomyTuning.Maximum);
             return Math.Clamp(EconomyTuning.People(arrivals, visitorDays), 0, (int)((long)cap * visitorDays / 100));
         }
         public static RoadTransportReport Plan(StudySave save) {
@@ -150,7 +150,7 @@ namespace DralaRo {
             report.carVisitors = Visitors(save, report.connections, false);
             return report;
         }
-        static bool Coordinate(Vector3Int node) => node.y == 0 && node.x >= -29 && node.x < 41 && node.z >= -22 && node.z < 32;
+        static bool Coordinate(Vector3Int node) => node.y == 0 && node.x >= StudyRules.MinX && node.x < StudyRules.MinX + StudyRules.Width && node.z >= StudyRules.MinZ && node.z < StudyRules.MinZ + StudyRules.Height;
         public static void ValidateReport(RoadTransportReport snapshot) {
             if (snapshot == null) return;
             if (snapshot.schema == 0) {

@@ -75,9 +75,9 @@ namespace DralaRo
             if (ServicePolicyRules.Active(save))
             {
                 report.servicePolicy = ServicePolicyRules.Plan(
-                    save, Math.Max(report.demand, report.nights), connected, out var v3);
+                    save, Math.Max(report.demand, report.nights), connected, out var roomUsage);
                 report.nights = report.servicePolicy.personNights;
-                return v3;
+                return roomUsage;
             }
             var usage = new MonthlyRoomUsage { schema = 2, days = StudyRules.Days(report.month) };
             foreach (var kind in TrackedKinds(save))
@@ -107,10 +107,10 @@ namespace DralaRo
                 // 種類へ 1 ずつ渡し、宿泊総数を変えない。
                 foreach (var row in usage.kinds)
                     row.personNights = (int)((long)report.nights * row.capacity / report.beds);
-                int allocated = report.nights - usage.kinds.Sum(k => k.personNights);
+                int unallocated = report.nights - usage.kinds.Sum(k => k.personNights);
                 foreach (var row in usage.kinds.Where(k => k.capacity > 0)
                          .OrderByDescending(k => (long)report.nights * k.capacity % report.beds)
-                         .ThenBy(k => k.kind).Take(allocated)) row.personNights++;
+                         .ThenBy(k => k.kind).Take(unallocated)) row.personNights++;
             }
 
             // 旧来の 3 種だけが稼働している月は旧料率つきの総売上を按分し、
@@ -217,7 +217,7 @@ namespace DralaRo
                     || b.transportBuildingId < 0 || b.transportBuildingId == int.MaxValue
                     || b.parkedCars < 0 || b.parkedCars > 2 || b.byBus && (b.transportBuildingId == 0 || b.parkedCars != 0)
                     || (b.transportBuildingId > 0 && !b.byBus && b.parkedCars == 0)
-                    || b.transportRouteNodes < 0 || b.transportRouteNodes > 3780
+                    || b.transportRouteNodes < 0 || b.transportRouteNodes > RoadTransportRules.MaximumRouteNodes
                     || b.transportBuildingId > 0 && b.transportRouteNodes == 0
                     || b.preferenceVersion < 0 || b.preferenceVersion > 1
                     || b.preferenceVersion == 0 && b.party == PartyTarget.Friends
@@ -261,7 +261,7 @@ namespace DralaRo
                         || room.buildingId == int.MaxValue || room.roomIndex < 0
                         || room.roomIndex >= Rooms(room.kind) || room.capacity != PeoplePerRoom(room.kind)
                         || room.people < 1 || room.people > room.capacity
-                        || room.lodgingRevenue < 0 || room.lodgingRevenue > 1000000000000L
+                        || room.lodgingRevenue < 0 || room.lodgingRevenue > ServicePolicyRules.MaximumMoney
                         || b.pets > 0 && !GuestRoomRules.IsDetached(room.kind)
                         || settings.smoking != SmokingPolicy.SmokingRooms && room.smoking
                         || settings.smoking == SmokingPolicy.SmokingRooms && room.smoking != b.smokingRequired)

@@ -90,12 +90,12 @@ namespace DralaRo
         }
         public Vector3 LiftPlatform
         {
-            get { return new Vector3(LiftEntrance.x, head.position.y - 2.28f, LiftEntrance.z); }
+            get { return new Vector3(LiftEntrance.x, head.position.y - GuestFacilityArt.RopewaySuspensionHeight, LiftEntrance.z); }
         }
 
         public void SetCable(float localHeight, Quaternion localHeading, bool linked)
         {
-            localHeight = Mathf.Max(5.2f, localHeight);
+            localHeight = Mathf.Max(GuestFacilityArt.RopewayMinimumCableHeight, localHeight);
             Linked = linked;
             head.localPosition = Vector3.up * localHeight + localHeading * (Vector3.forward * 0.48f);
             head.localRotation = localHeading;
@@ -117,7 +117,7 @@ namespace DralaRo
                 s.y = deckY - footingY;
                 leg.localScale = s;
             }
-            float platformY = localHeight - 2.28f;
+            float platformY = localHeight - GuestFacilityArt.RopewaySuspensionHeight;
             platformSupport.localPosition = Vector3.up * (platformY - 0.1f);
             shaft.parent.localPosition = localHeading * (Vector3.forward * 1.1f);
             shaft.parent.localRotation = localHeading;

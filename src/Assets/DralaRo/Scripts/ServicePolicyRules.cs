@@ -92,9 +92,9 @@ namespace DralaRo
             JsonUtility.ToJson(Normalize(first)) == JsonUtility.ToJson(Normalize(second));
 
         /// <summary>
-        /// Legacy saves predate V6.  Their room rates are already applied
-        /// directly to the visitor pool; installing an identical V5 policy must
-        /// not make the V6 reservation calculation change behavior.
+        /// Legacy saves predate the service policy.  Their room rates are already applied
+        /// directly to the visitor pool; installing an identical policy must
+        /// not make the reservation calculation change behavior.
         /// </summary>
         public static bool IsUnchangedLegacy(StudySave save, ServicePolicySettings settings,
             int mealQuality = -1, int amenityQuality = -1) =>
@@ -156,9 +156,9 @@ namespace DralaRo
                 (p.dinnerEnabled ? p.dinnerPrice * .72f : 0f);
             float exponent = p.purposeTarget == ServicePurposeTarget.Value ? 1.7f : 1.25f;
             float reference = Mathf.Max(3000f, fairValue);
-            float moundPenalty = Mathf.Max(0f, charge / reference - 1f);
+            float overpricePenalty = Mathf.Max(0f, charge / reference - 1f);
             return Mathf.Clamp(Mathf.Pow(14000f * spending / Mathf.Max(1f, charge),
-                    exponent), .15f, 1.8f) / (1f + moundPenalty * moundPenalty * 4f);
+                    exponent), .15f, 1.8f) / (1f + overpricePenalty * overpricePenalty * 4f);
         }
 
         public static float DemandMultiplier(StudySave save, IReadOnlyCollection<Building> connected)
@@ -639,7 +639,7 @@ namespace DralaRo
                              Mathf.Clamp(5f / (p.checkInHour - p.checkOutHour), .65f, 2.5f);
             r.robotCleaningWork = Mathf.Min(r.cleaningWork, SpecialFacilities.RobotWork(save, usage, connected));
             r.cleaningWork -= r.robotCleaningWork;
-            r.receptionWork = (r.arrivalPeople * serviceFactor + r.acceptedParties * ScheduledShuttleDailyWork + r.extensionHours * .1f) *
+            r.receptionWork = (r.arrivalPeople * serviceFactor + r.acceptedParties * .35f + r.extensionHours * .1f) *
                               InnExpansion.ReceptionFactor(connected);
             r.serviceWork = (r.personNights * .25f + (totalBreakfast + totalDinner) * .45f * amenityFactors[r.mealQuality] *
                              InnExpansion.DiningWork(connected)) * serviceFactor +
@@ -738,7 +738,7 @@ namespace DralaRo
                 r.serviceWork += r.dayBathVisitors * .15f;
             }
 
-            float stormPenalty = (totalBreakfast > 0 ? (float)r.unservedBreakfasts / totalBreakfast * 8 : 0) +
+            float unservedMealPenalty = (totalBreakfast > 0 ? (float)r.unservedBreakfasts / totalBreakfast * 8 : 0) +
                                  (totalDinner > 0 ? (float)r.unservedDinners / totalDinner * 12 : 0);
             float diningDemand = r.personNights == 0 ? 0 :
                 (float)usage.reservations.Where(v => v.purpose == GuestPurpose.Food).Sum(v => v.people * v.nights) / r.personNights;
@@ -752,7 +752,7 @@ namespace DralaRo
             r.satisfactionDelta = Mathf.Clamp(Mathf.RoundToInt(residentDining + standard + amenityExpectation +
                 (r.personNights > 0 ? (r.mealQuality - 1) * 3f * (r.breakfastMeals + r.dinnerMeals) / (2 * r.personNights) +
                 (r.amenityQuality - 1) * 2f * r.amenityRentals / r.personNights : 0) -
-                stormPenalty - (p.dinnerEnabled ? 0 : diningDemand * 7) -
+                unservedMealPenalty - (p.dinnerEnabled ? 0 : diningDemand * 7) -
                 Math.Max(0, p.checkInHour - 16) * .7f -
                 Math.Max(0, 10 - p.checkOutHour) * .5f -
                 averageNoise * (p.purposeTarget == ServicePurposeTarget.Quiet ? 10 : 4)), -25, 8);
@@ -858,11 +858,11 @@ namespace DralaRo
                 throw Invalid();
             // The per-room breakdown must describe the same accepted arrivals;
             // otherwise a forged report could carry duplicate occupancy.
-            long legacyPeople = usage.reservations.Sum(v => (long)v.people);
-            long legacyPersonNights = usage.reservations.Sum(v => (long)v.people * v.nights);
-            long legacyRoomNights = usage.reservations.Sum(v => (long)v.rooms.Count * v.nights);
-            if (legacyPeople != r.arrivalPeople || usage.reservations.Count != r.acceptedParties ||
-                legacyPersonNights != r.personNights || legacyRoomNights != r.roomNights ||
+            long reservedPeople = usage.reservations.Sum(v => (long)v.people);
+            long reservedPersonNights = usage.reservations.Sum(v => (long)v.people * v.nights);
+            long reservedRoomNights = usage.reservations.Sum(v => (long)v.rooms.Count * v.nights);
+            if (reservedPeople != r.arrivalPeople || usage.reservations.Count != r.acceptedParties ||
+                reservedPersonNights != r.personNights || reservedRoomNights != r.roomNights ||
                 usage.reservations.Sum(v => v.children) != r.children ||
                 usage.reservations.Sum(v => v.pets) != r.pets)
                 throw Invalid();

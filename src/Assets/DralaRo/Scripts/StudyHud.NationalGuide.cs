@@ -28,7 +28,7 @@ public sealed partial class StudyHud : MonoBehaviour {
         guideSearch.fontAsset=uiFont!=null?uiFont:game.Font; guideSearch.lineType=TMP_InputField.LineType.SingleLine; guideSearch.SetTextWithoutNotify(guideQuery);
         guideSearch.onValueChanged.AddListener(v=>{guideQuery=v;guidePage=0;RefreshGuideRows();});
         Button("ClearGuideSearch",inputRect,"×",new(1,0),Vector2.one,new(-34,2),new(-2,-2),()=>{guideSearch.text="";guideSearch.ActivateInputField();},true,Green);
-        Button("GuideNearPlayer",m,"自分の順位へ",new(0,1),new(0,1),new(610,-309),new(800,-266),()=>{guideRegion=-1;guideQuery="";guidePage=guideEntries.FindIndex(e=>e.player)/8;DrawNationalGuide();});
+        Button("GuideNearPlayer",m,"自分の順位へ",new(0,1),new(0,1),new(610,-309),new(800,-266),()=>{guideRegion=-1;guideQuery="";guidePage=guideEntries.FindIndex(e=>e.player)/NationalInnGuide.PageSize;DrawNationalGuide();});
         Button("GuideTop",m,"上位から見る",new(0,1),new(0,1),new(812,-309),new(998,-266),()=>{guidePage=0;RefreshGuideRows();});
         Button("GuideClear",m,"絞込解除",new(0,1),new(0,1),new(1010,-309),new(1196,-266),()=>{guideRegion=-1;guideQuery="";guidePage=0;DrawNationalGuide();});
         var header=Rect("GuideColumns",m,new(0,1),Vector2.one,new(24,-347),new(-24,-319));
@@ -46,10 +46,10 @@ public sealed partial class StudyHud : MonoBehaviour {
         RefreshGuideRows();
     }
     void RefreshGuideRows() {
-        Clear(guideRows); var rows=NationalInnGuide.Filter(guideEntries,guideRegion,guideQuery).ToArray(); int pages=Mathf.Max(1,(rows.Length+8-1)/8); guidePage=Mathf.Clamp(guidePage,0,pages-1);
+        Clear(guideRows); var rows=NationalInnGuide.Filter(guideEntries,guideRegion,guideQuery).ToArray(); int pages=Mathf.Max(1,(rows.Length+NationalInnGuide.PageSize-1)/NationalInnGuide.PageSize); guidePage=Mathf.Clamp(guidePage,0,pages-1);
         guidePrevious.interactable=guidePage>0;guideNext.interactable=guidePage<pages-1;guidePageText.text=$"{guidePage+1} / {pages}ページ　　{rows.Length:#,0}軒を表示　｜　宿名から詳しく見る";
         if(rows.Length==0)Text("GuideEmpty", guideRows, "見つかりませんでした。地域を『全国』に戻すか、別の言葉で探してみましょう。", Vector2.zero, Vector2.one, new(18,160), new(-18,-130), 22, Green, TextAlignmentOptions.Center);
-        int line=0;foreach(var e in rows.Skip(guidePage*8).Take(8)){
+        int line=0;foreach(var e in rows.Skip(guidePage*NationalInnGuide.PageSize).Take(NationalInnGuide.PageSize)){
             var n=e;float y=-line++*45;var b=Button("GuideInn"+e.inn.id,guideRows,"",new(0,1),Vector2.one,new(0,y-41),new(0,y),()=>{if(n.player)ShowCompetition(true);else ShowGuideDetail(n);},true,e.player?new(1,.88f,.47f):Light);var r=(RectTransform)b.transform;Text("Rank",r,e.rank.ToString("#,0"),Vector2.zero,new(0,1),new(6,1),new(79,-1),23,Green,TextAlignmentOptions.Center).fontStyle=FontStyles.Bold;
             Face("Host",r,new(85,2),new(123,39),e.inn.portrait,0);
             var nameText = Text("GuideInnName",r,e.inn.name+"　<size=13>"+NationalInnGuide.Regions[e.inn.region]+"</size>",Vector2.zero,new(0,1),new(136,4),new(448,-4),20,Ink,TextAlignmentOptions.MidlineLeft);

@@ -50,7 +50,7 @@ namespace DralaRo
             time = Text("Calendar", worldStatus, "", Vector2.zero, Vector2.one, new Vector2(14f, 7f), new Vector2(-14f, -7f), 16, Paper, TextAlignmentOptions.Center);
             viewControls = Panel("ViewControls", root, new Vector2(.5f, 0), new Vector2(.5f, 0), new Vector2(-248, 136), new Vector2(248, 182), Paper);
             Button("Interior", viewControls, "\u5916\u89b3 / \u5ba4\u5185", Vector2.zero, new Vector2(0f, 1f), new Vector2(6f, 6f), new Vector2(138f, -6f), delegate { game.World.ToggleInterior(); });
-            for (var floor = 0; floor < 3; floor++)
+            for (var floor = 0; floor < StudyRules.Floors; floor++)
             {
                 var f = floor;
                 floorButtons.Add(Button("Floor" + floor, viewControls, (floor + 1) + "階", Vector2.zero, new Vector2(0f, 1f), new Vector2(146 + floor * 52, 6), new Vector2(192 + floor * 52, -6), delegate { game.World.SetFloor(f); }));
@@ -65,13 +65,13 @@ namespace DralaRo
 
         Button PictureButton(string name, Transform parent, string label, Vector2 a, Vector2 b, Action action, Color? fill = null)
         {
-            var all = Button(name, parent, label, Vector2.zero, Vector2.zero, a, b, action, color: fill);
-            var text = all.GetComponentInChildren<TextMeshProUGUI>();
+            var button = Button(name, parent, label, Vector2.zero, Vector2.zero, a, b, action, color: fill);
+            var text = button.GetComponentInChildren<TextMeshProUGUI>();
             text.rectTransform.anchorMax = new Vector2(1f, 0f);
             text.rectTransform.offsetMin = new Vector2(3f, 7f);
             text.rectTransform.offsetMax = new Vector2(-3f, 33f);
             text.fontSizeMax = 19f;
-            return all;
+            return button;
         }
 
         void OpenManagement(int page)
@@ -121,10 +121,10 @@ namespace DralaRo
                 Icon("ConnectionWarning", selectionPlaque, 16, new Vector2(124, showsLoan ? 312 : 267), new Vector2(144, showsLoan ? 332 : 287));
                 heading.rectTransform.offsetMin = new Vector2(148, -29);
             }
-            var info2 = Text("Selection", selectionPlaque, info, Vector2.zero, Vector2.one, new Vector2(124, showsLoan ? 143 : 93), new Vector2(-14, -70), 15, null, TextAlignmentOptions.TopLeft);
-            info2.enableAutoSizing = true;
-            info2.fontSizeMin = 13;
-            info2.fontSizeMax = 15;
+            var infoText = Text("Selection", selectionPlaque, info, Vector2.zero, Vector2.one, new Vector2(124, showsLoan ? 143 : 93), new Vector2(-14, -70), 15, null, TextAlignmentOptions.TopLeft);
+            infoText.enableAutoSizing = true;
+            infoText.fontSizeMin = 13;
+            infoText.fontSizeMax = 15;
             Button("Inspect", selectionPlaque, game.Tool.HasValue ? "\u914d\u7f6e\u3092\u7d42\u3048\u308b" : "\u9078\u629e\u3092\u89e3\u9664", Vector2.zero, new Vector2(selected == null ? .65f : .34f, 0),
                 new Vector2(12, 10), new Vector2(-5, 43), delegate { game.Tool = null; game.Selected = -1; game.World.Select(-1); Refresh(); }, active);
             if (selected != null)
@@ -172,7 +172,7 @@ namespace DralaRo
                 return;
             }
             var worldPoint = StudyWorld.Position(selected.x + (selected.W - 1) * .5f, selected.z + (selected.H - 1) * .5f)
-                + Vector3.up * (selected.floor * 2.8f + (game.World.Interior ? 1.8f : selected.Storeys > 1 ? 9f : 5.4f));
+                + Vector3.up * (selected.floor * StudyRules.FloorHeight + (game.World.Interior ? 1.8f : selected.Storeys > 1 ? 9f : 5.4f));
             var screenPoint = game.World.Camera.WorldToScreenPoint(worldPoint);
             var visible = !ModalOpen && !buildOpen && !managementOpen && !game.World.Interior && game.Phase == StudyPhase.Planning && screenPoint.z > 0
                 && screenPoint.x > 100f && screenPoint.x < Screen.width - 100 && screenPoint.y > 205f && screenPoint.y < Screen.height - 95;
@@ -248,7 +248,7 @@ namespace DralaRo
                 ledgerButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = showFigures ? "お客さんの声へ" : "収支の内訳を見る";
             });
             Button("ResultCompetition", modal, "品評会", Vector2.zero, new Vector2(0,0), new Vector2(301,30), new Vector2(511,87), delegate { ShowCompetition(false); });
-            Button("NextMonth", modal, !game.Save.sandbox && game.Save.month >= 36 ? "3年間の結果へ" : "来月もがんばろう！　▶", new Vector2(1,0), new Vector2(1,0), new Vector2(-475,30), new Vector2(-28,87), delegate { game.NextMonth(); });
+            Button("NextMonth", modal, !game.Save.sandbox && game.Save.month >= StudyRules.LastMonth ? "3年間の結果へ" : "来月もがんばろう！　▶", new Vector2(1,0), new Vector2(1,0), new Vector2(-475,30), new Vector2(-28,87), delegate { game.NextMonth(); });
         }
 
         void ResultHint(RectTransform review, MonthReport r)

@@ -24,15 +24,15 @@ body.GetComponent<VerticalLayoutGroup>().spacing=4;
 foreach(var employee in game.Save.staff)StaffRosterRow(employee,report);
 if(staff==0){var empty=Row(body,"NoStaff",110,Paper);Text("NoStaffHelp",empty,"従業員がいません。採用してください。",Vector2.zero,Vector2.one,new Vector2(16,22),new Vector2(-16,-22),20,Green,TextAlignmentOptions.MidlineLeft);}
 }
-void StaffDepartmentCard(StaffRole role,int index,OperatingDiagnosticsSnapshot diagnostic){var laundry=StudyRules.Connected(game.Save);int assigned=game.Save.staff.Count(e=>e.role==role);float capacity=StudyRules.StaffDailyCapacity(game.Save,role);bool washes=role==StaffRole.Cleaning&&laundry.Any(b=>b.kind==BuildingKind.Laundry);if(washes)capacity*=1.25f;
-float kitchenCapacity=laundry.Count(b=>b.kind==BuildingKind.Kitchen)*12f;if(role==StaffRole.Cooking)capacity=Mathf.Min(capacity,kitchenCapacity);
+void StaffDepartmentCard(StaffRole role,int index,OperatingDiagnosticsSnapshot diagnostic){var connected=StudyRules.Connected(game.Save);int assigned=game.Save.staff.Count(e=>e.role==role);float capacity=StudyRules.StaffDailyCapacity(game.Save,role);bool washes=role==StaffRole.Cleaning&&connected.Any(b=>b.kind==BuildingKind.Laundry);if(washes)capacity*=1.25f;
+float kitchenCapacity=connected.Count(b=>b.kind==BuildingKind.Kitchen)*12f;if(role==StaffRole.Cooking)capacity=Mathf.Min(capacity,kitchenCapacity);
 var card=FlatPaper("StaffDepartment"+index,right,new Vector2(index*.25f,1),new Vector2((index+1)*.25f,1),new Vector2(index==0?20:5,-274),new Vector2(index==3?-20:-5,-162),new Color(.922f,.946f,.901f));
 FlatPaper("StaffDepartmentEdge",card,new Vector2(0,1),Vector2.one,new Vector2(0,-3),Vector2.zero,Green);
 Text("StaffDepartmentTitle"+index,card,$"{StudyRules.Roles[index]}　<b>{assigned}人</b>"+(operatingDepartmentFocus==index?"　確認中":""),new Vector2(0,1),Vector2.one,new Vector2(12,-37),new Vector2(-10,-5),17,Green).lineSpacing=0;
 Text("StaffCapacity"+index,card,$"<size=14>部署上限</size>　<b>{capacity:0.#}</b> <size=13>人分 / 日</size>",new Vector2(0,1),Vector2.one,new Vector2(12,-70),new Vector2(-10,-32),24,Green,TextAlignmentOptions.MidlineLeft).lineSpacing=0;
 string basis=role==StaffRole.Cooking?kitchenCapacity==0?"接続した厨房が必要":$"厨房上限 {kitchenCapacity:0.#}人分 / 日":washes?"洗濯室 ×1.25":"担当者の能力合計";
-var env=diagnostic.departments[index];
-if(diagnostic.report!=null)basis+="\n"+StudyRules.Date(diagnostic.report.month)+(env.hasRecordedLoad?$" 負荷 {env.recordedLoad:0.#} / 不足 {env.recordedShortage:0.#}":$" 充足 {env.recordedCoverage:P0}");
+var department=diagnostic.departments[index];
+if(diagnostic.report!=null)basis+="\n"+StudyRules.Date(diagnostic.report.month)+(department.hasRecordedLoad?$" 負荷 {department.recordedLoad:0.#} / 不足 {department.recordedShortage:0.#}":$" 充足 {department.recordedCoverage:P0}");
 Text("StaffStatus"+index,card,basis,Vector2.zero,new Vector2(1,0),new Vector2(12,4),new Vector2(-12,42),12,Muted).lineSpacing=0;
 }
 TextMeshProUGUI StaffCell(string name,Transform parent,string value,int column,int size=17,Color?color=null){var cell=Text(name,parent,value,new Vector2(StaffColumns[column],0),new Vector2(StaffColumns[column+1],1),new Vector2(7,4),new Vector2(-7,-4),size,color,TextAlignmentOptions.MidlineLeft);cell.lineSpacing=0;return cell;}
