@@ -201,7 +201,7 @@ namespace DralaRo {
             float roomDemand = (105f + save.reputation * 2.6f + save.advertising * 55) * seasonEffect *
                                snap.Travel * (tuning.lodgingDemand / 100f) * differentiation;
             roomDemand *= mode == ServicePolicyMode.Premium ? .9f : mode == ServicePolicyMode.Budget ? 1.18f : 1f;
-            float guests = Mathf.Min((float)capacity, Mathf.Max(0f, roomDemand / days));
+            float guests = Mathf.Min(capacity, Mathf.Max(0f, roomDemand / days));
             result.estimatedGuestsPerDay = guests;
 
             float peak = guests * 1.15f;
@@ -223,7 +223,7 @@ namespace DralaRo {
             }
 
             float roomRate0;
-            int roomRate(BuildingKind kind) { return Price(roomRate0 * GuestRoomRules.BaseRateMultiplier(kind), 2000, 100000); }
+            int roomRate(BuildingKind kind) { return Price(roomRate0 * GuestRoomRules.BaseRateMultiplier(kind), ServicePolicyRules.MinimumRate, ServicePolicyRules.MaximumRate); }
             // Availability comes before cost. Never choose a style that would
             // knowingly publish an unavailable reception promise.
             while(style > ServiceStyle.Self && (reception < peak * StyleWork(style) * 1.15f ||

@@ -35,7 +35,7 @@ namespace DralaRo
                 yield return null;
             }
 
-            var deadline = Time.realtimeSinceStartup;
+            var sliceStart = Time.realtimeSinceStartup;
             for (var i = 0; i < save.buildings.Count; i++)
             {
                 var b = save.buildings[i]; var def = StudyRules.Def(b.kind);
@@ -72,7 +72,7 @@ namespace DralaRo
                     if (AdministrationRules.CanOpenComputer(b.kind)) officeModels[b.id] = model.transform;
                     if (EntrancePlacement.HasEntrance(b.kind) && game.Font != null) labels.Add((Label(b), b, b.floor));
                 }
-                if (i % 8 == 7 || Time.realtimeSinceStartup - deadline >= .02f) { yield return null; deadline = Time.realtimeSinceStartup; }
+                if (i % 8 == 7 || Time.realtimeSinceStartup - sliceStart >= .02f) { yield return null; sliceStart = Time.realtimeSinceStartup; }
             }
 
             report?.Invoke("温泉街への入口道と索道を整えています…");
@@ -91,7 +91,7 @@ namespace DralaRo
                         edges.Add((new Vector2Int(x, z), new Vector2Int(x, z + 1))); edges.Add((new Vector2Int(x + 1, z), new Vector2Int(x + 1, z + 1)));
                     }
             plotGuides = new GameObject("建設区画の格子").transform; plotGuides.SetParent(models, false);
-            groundGuides = Corridor(true, edges); upperGuides = Corridor(false, edges);
+            groundGuides = PlotGrid(true, edges); upperGuides = PlotGrid(false, edges);
 
             report?.Invoke("街の眺めを整えています…");
             CurrentFloor = Mathf.Clamp(CurrentFloor, 0, storeys.Count - 1); Complex = exteriors[CurrentFloor];
@@ -105,7 +105,7 @@ namespace DralaRo
             label.transform.SetParent(models, false);
             label.font = game.Font; label.fontSharedMaterial = FacilityLabelInk; label.text = StudyRules.Def(b.kind).name;
             label.enableAutoSizing = true; label.alignment = TextAlignmentOptions.Center; label.textWrappingMode = TextWrappingModes.NoWrap;
-            label.color = new Color(1, .97f, .81f); label.rectTransform.sizeDelta = new Vector2(b.W * 2.3f + 2, 2);
+            label.color = new Color(1, .97f, .81f); label.rectTransform.sizeDelta = new Vector2(b.W * StudyRules.CellSize + 2, 2);
             label.gameObject.SetActive(false);
             return label.transform;
         }

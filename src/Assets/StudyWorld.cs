@@ -61,7 +61,7 @@ namespace DralaRo
         {
             Vector3Int Node(Vector3 location)
             {
-                return new Vector3Int(Mathf.RoundToInt(location.x / 2.3f + 5.5f), 0, Mathf.RoundToInt(location.z / 2.3f + 4.5f));
+                return new Vector3Int(Mathf.RoundToInt(location.x / StudyRules.CellSize + 5.5f), 0, Mathf.RoundToInt(location.z / StudyRules.CellSize + 4.5f));
             }
 
             if (!actor.walkingSteps.Contains(actor.step)) return point;
@@ -139,7 +139,7 @@ namespace DralaRo
         public int ReturnedVisitors { get; private set; }
         public (int id, Vector3 seat, Vector3 forward)[] SeatedVisitors => actors.Where(a => a.usingFacility && a.uses.TryGetValue(a.step - 1, out var use) && use.sit).Select(a => (a.uses[a.step - 1].buildingId, a.model.transform.position, a.model.transform.forward)).ToArray();
 
-        public static Vector3 Position(float x, float z) => new Vector3((x - 5.5f) * 2.3f, .13f, (z - 4.5f) * 2.3f);
+        public static Vector3 Position(float x, float z) => new Vector3((x - 5.5f) * StudyRules.CellSize, .13f, (z - 4.5f) * StudyRules.CellSize);
 
         public void Create(StudyGame g, bool deferLandscape = false)
         {
@@ -251,8 +251,8 @@ namespace DralaRo
                 var outward = new Vector3(-(b.z - a.z), 0, b.x - a.x).normalized * width;
                 result.AddRange(new[] { a - lift, b - lift, a + lift, a + lift - outward, b - lift, b - lift + outward });
             }
-            for (var row = -22; row < 32; row++)
-                for (var column = -29; column < 41; column++)
+            for (var row = StudyRules.MinZ; row < StudyRules.MinZ + StudyRules.Height; row++)
+                for (var column = StudyRules.MinX; column < StudyRules.MinX + StudyRules.Width; column++)
                     if (StudyRules.Inside(column, row))
                     {
                         var c = new Vector2Int(column, row);
@@ -358,8 +358,8 @@ namespace DralaRo
         {
             pan = Vector3.zero;
             var radians = yaw * Mathf.Deg2Rad;
-            var width = Mathf.Abs(Mathf.Cos(radians)) * 80f + Mathf.Abs(Mathf.Sin(radians)) * 60f;
-            var depth = Mathf.Abs(Mathf.Sin(radians)) * 80f + Mathf.Abs(Mathf.Cos(radians)) * 60f;
+            var width = Mathf.Abs(Mathf.Cos(radians)) * StudyRules.BasinHalfWidth + Mathf.Abs(Mathf.Sin(radians)) * StudyRules.BasinHalfDepth;
+            var depth = Mathf.Abs(Mathf.Sin(radians)) * StudyRules.BasinHalfWidth + Mathf.Abs(Mathf.Cos(radians)) * StudyRules.BasinHalfDepth;
             zoom = Mathf.Clamp(Mathf.Max(width / cam.aspect, depth * 0.7072f + 10) * 1.06f, 16, 120);
             CameraPose();
         }
@@ -379,7 +379,7 @@ namespace DralaRo
                 foreach (var b in buildings)
                 {
                     box.Encapsulate(Position(b.x - .5f, b.z - .5f));
-                    box.Encapsulate(Position(b.x + b.W - .5f, b.z + b.H - .5f) + Vector3.up * (b.floor + b.Storeys) * 2.8f);
+                    box.Encapsulate(Position(b.x + b.W - .5f, b.z + b.H - .5f) + Vector3.up * (b.floor + b.Storeys) * StudyRules.FloorHeight);
                 }
                 pan = box.center;
                 var extents = box.extents;

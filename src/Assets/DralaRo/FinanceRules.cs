@@ -78,7 +78,7 @@ namespace DralaRo
                 Any(v=>v<0))
                 throw new InvalidDataException("保存内の月次費用が不正です。");
             if(f.securityCost!=safety)throw new InvalidDataException("月次会計とトラブル対応費が一致しません。");
-            if(f.fireResponseCost!=fire||f.fireRepairCost>1000000000000L)
+            if(f.fireResponseCost!=fire||f.fireRepairCost>TownFireRules.MaximumCost)
                 throw new InvalidDataException("火災費用の会計記録が不正です。");
             if(!RacingRules.ValidCashAmounts(f.raceStake,f.racePayout))
                 throw new InvalidDataException("月次会計の馬券金額が不正です。");
@@ -100,7 +100,7 @@ namespace DralaRo
                 +s.monthFireRepairs-s.monthDemolition-inventoryDelta;
             r.finance=f;
             f.employerCosts=Round(r.wages*.15m);
-            var floor=InnExpansion.Open(s);r.welfare=WelfareRules.Evaluate(s,false,r);
+            var open=InnExpansion.Open(s);r.welfare=WelfareRules.Evaluate(s,false,r);
             f.staffWelfare=r.welfare.TotalCost;
             f.securityCost=r.town?.safety?.Valid==true?r.town.safety.responseCost:0;
             f.fireResponseCost=r.fire?.Valid==true?r.fire.responseCost:0;
@@ -114,9 +114,9 @@ namespace DralaRo
             }
             f.booking=Round(r.lodging*.09m);f.utilities=Cost(60000+r.beds*3500+r.nights*1100,market.energy,tuning.upkeep);
             f.linen=Cost(r.nights*650,market.food,tuning.supplies);
-            if(InnExpansion.ColdFactor(floor)<1)f.utilities+=Cost(8000,market.energy,tuning.upkeep);
+            if(InnExpansion.ColdFactor(open)<1)f.utilities+=Cost(8000,market.energy,tuning.upkeep);
             long basis=AssetBasis(s);f.repairs=Cost(Round(basis*.012m/12),market.construction,tuning.upkeep);
-            if(InnExpansion.Has(floor,BuildingKind.MaintenanceRoom))f.repairs=Round(f.repairs*.8m);
+            if(InnExpansion.Has(open,BuildingKind.MaintenanceRoom))f.repairs=Round(f.repairs*.8m);
             SpecialFacilities.Complete(s,r);
             SpecialInfrastructure.Complete(s,r);
             f.administration=Cost(60000,market.wages,tuning.upkeep)+Round(r.Sales*.012m);

@@ -14,7 +14,7 @@ namespace DralaRo
         public string[] details;
         public string[] hints;
         public string[] criteria;
-        public bool Valid => schema == 1 && points != null && points.Length == 6 && points.All(p => p >= 0 && p <= 100);
+        public bool Valid => schema == 1 && points != null && points.Length == InnCompetition.CategoryCount && points.All(p => p >= 0 && p <= 100);
         public int Total => Valid ? points.Sum() : 0;
     }
     public sealed class InnLeagueEntry
@@ -79,25 +79,25 @@ namespace DralaRo
             int privateBath = rooms.Count(b => GuestRoomRules.PrivateBathShare(b.kind) > 0);
             float garden = rooms.Length == 0 ? 0 : rooms.Average(b => Mathf.Min(2f, connected.Where(g => Vector2Int.Distance(g.Cell, b.Cell) < 4f).Sum(g => TownAmenities.GardenWeight(g.kind)))) / 2f;
             int Count(BuildingKind k) => connected.Count(b => b.kind == k);
-            float Skill(StaffRole role) { var list = s.staff.Where(e => e.role == role).ToArray(); return list.Length == 0 ? 0 : (float)list.Average(e => e.Skill(role) * Mathf.Lerp(1f, 0.55f, e.fatigue / 100f)); }
+            float Skill(StaffRole role) { var list = s.staff.Where(e => e.role == role).ToArray(); return list.Length == 0 ? 0 : list.Average(e => e.Skill(role) * Mathf.Lerp(1f, 0.55f, e.fatigue / 100f)); }
             var facilityKinds = r.town?.facilities.Where(f => f.connected && f.visits > 0).Select(f => { var b = s.buildings.Find(x => x.id == f.buildingId); return b?.kind; }).Where(k => k.HasValue).Select(k => k.Value).Distinct().ToArray() ?? Array.Empty<BuildingKind>();
             int baths = facilityKinds.Count(k => k is BuildingKind.PublicBath or BuildingKind.PrivateBathhouse or BuildingKind.SaunaHouse or BuildingKind.StoneBathhouse or BuildingKind.SteamBathhouse);
             int restaurants = facilityKinds.Count(k => FacilityCatalogue.Category(k) == 2);
-            float staffMeal = s.staff.Count == 0 ? 0 : (float)s.staff.Average(e => Mathf.Min(36, e.experience)) / 36;
+            float experience = s.staff.Count == 0 ? 0 : (float)s.staff.Average(e => Mathf.Min(36, e.experience)) / 36;
             int visitors = (r.town?.dayVisitors ?? 0) + (r.town?.overnightVisitors ?? 0);
             float multi = visitors == 0 ? 0 : Mathf.Clamp01((r.town?.multiStopVisitors ?? 0) / (float)visitors);
             float margin = r.HasFinance ? FinanceMarginTarget : LegacyMarginTarget;
             float profitPoints = r.Sales <= 0 ? 0 : Mathf.Clamp01((float)r.OperatingProfit / ((float)r.Sales * margin));
             float cashMonths = Mathf.Clamp01((s.cash + r.SettlementCashChange) / (Mathf.Max(1f, r.Expenses - (r.HasFinance ? r.finance.depreciation : 0L)) * 3f));
             bool hosted = r.nights > 0; // no hospitality to rate without bookings
-            var a = new InnAssessment { schema = 1, points = new int[6], details = new string[6], hints = new string[6] };
+            var a = new InnAssessment { schema = 1, points = new int[CategoryCount], details = new string[CategoryCount], hints = new string[CategoryCount] };
             a.points[0] = hosted ? Score((40 + s.amenities * 12.5f + quality * 25 + garden * 10f) * r.cleaningRatio) : 0;
             a.points[1] = hosted && Count(BuildingKind.Bath) + Count(BuildingKind.OpenBath) + privateBath > 0
                 ? Score((50 + Mathf.Min(1, Count(BuildingKind.OpenBath)) * 22 + Mathf.Min(3, baths) * 6 + 10 * r.bathRatio) * r.bathRatio) : 0;
             a.points[2] = hosted ? Score((45 + s.meal * 14 + Skill(StaffRole.Cooking) * .22f + Mathf.Min(2, restaurants) * 3.5f) * Mathf.Min(r.cookingRatio, r.diningRatio)) : 0;
             if (r.servicePolicy?.Valid == true && r.servicePolicy.settings.breakfastEnabled && !r.servicePolicy.settings.dinnerEnabled) a.points[2] = Score(a.points[2] * 0.65f);
             if (hosted && r.servicePolicy?.Valid == true && !r.servicePolicy.settings.breakfastEnabled && !r.servicePolicy.settings.dinnerEnabled) a.points[2] = restaurants > 0 ? Score(20 + Mathf.Min(2, restaurants) * 15) : 0;
-            a.points[3] = hosted ? Score((35 + (Skill(StaffRole.Reception)+Skill(StaffRole.Service))*.275f + staffMeal*8 + (Count(BuildingKind.StaffRoom)>0?5:0)) * Mathf.Min(r.receptionRatio, r.serviceRatio)) : 0;
+            a.points[3] = hosted ? Score((35 + (Skill(StaffRole.Reception)+Skill(StaffRole.Service))*.275f + experience*8 + (Count(BuildingKind.StaffRoom)>0?5:0)) * Mathf.Min(r.receptionRatio, r.serviceRatio)) : 0;
             a.points[4] = visitors > 0 ? Score((r.town?.appeal ?? 0) * .5f + garden*25 + multi*25) : 0;
             a.points[5] = Score(profitPoints*40 + cashMonths*30 + r.occupancy*.30f);
             if (r.profit < 0) a.points[5] = Mathf.Min(35, a.points[5]);
@@ -134,7 +134,7 @@ namespace DralaRo
         };
         public static List<InnLeagueEntry> Standings(InnAssessment score, int endMonth)
         {
-            float t = Mathf.Clamp01(endMonth / Period * Period / 36f);
+            float t = Mathf.Clamp01(endMonth / Period * Period / (float)StudyRules.LastMonth);
             var list = rivals.Select((r,index)=>new InnLeagueEntry{name=r.name,style=r.style,portrait=index+2,points=Enumerable.Range(0,Categories.Length).Select(i=>Score(Mathf.Lerp(r.start[i],r.finish[i],t))).ToArray()}).ToList();
             list.Add(new InnLeagueEntry{name="あなたの旅館",style="6部門を育てて総合優勝へ",portrait=1,player=true,points=score.points.ToArray()});
             // Standard competition ranking; the player is listed first among ties.
@@ -153,10 +153,10 @@ namespace DralaRo
             var score = reports.Length > 0 ? Mean(reports.Select(r=>r.assessment).ToArray()) : current?.assessment?.Valid == true ? current.assessment : StudyRules.Forecast(s).assessment;
             return new InnLeagueReview{endMonth=end,samples=reports.Length,official=official,reference=s.sandbox||reports.Length==0,sandbox=s.sandbox,score=score,entries=Standings(score,end)};
         }
-        public static int NextReview(int month) => Mathf.Min(36, (month / Period + 1) * Period);
+        public static int NextReview(int month) => Mathf.Min(StudyRules.LastMonth, (month / Period + 1) * Period);
         public static int NextReview(StudySave s) => s.sandbox ? Math.Min(StudyRules.MonthLimit(s), (s.month / Period + 1) * Period) : NextReview(s.month);
-        public static bool Champion(StudySave s) => s!=null && !s.sandbox && !SurvivalRules.Active(s) && s.month>=36 && s.cash>=0 && Review(s).official && Review(s).Player.rank==1;
-        public static string ReviewName(InnLeagueReview r) => r.sandbox ? "サンドボックス参考採点" : r.official ? r.endMonth==36 ? "最終審査" : $"第{r.endMonth/Period}回 品評会" : r.samples>0 ? $"途中経過（{r.samples}/{Period}か月）" : "参考採点（未確定）";
+        public static bool Champion(StudySave s) => s!=null && !s.sandbox && !SurvivalRules.Active(s) && s.month>=StudyRules.LastMonth && s.cash>=0 && Review(s).official && Review(s).Player.rank==1;
+        public static string ReviewName(InnLeagueReview r) => r.sandbox ? "サンドボックス参考採点" : r.official ? r.endMonth==StudyRules.LastMonth ? "最終審査" : $"第{r.endMonth/Period}回 品評会" : r.samples>0 ? $"途中経過（{r.samples}/{Period}か月）" : "参考採点（未確定）";
         sealed class Rival { public string name, style; public int[] start, finish; public Rival(string n,string s,int[] a,int[] b){name=n;style=s;start=a;finish=b;} }
     }
 }

@@ -13,14 +13,14 @@ namespace DralaRo
         {
             var offer = FacilityCatalogue.Offer(b.kind); var style = FacilityExteriorStyle.For(b.kind);
             var bath=offer!=null&&offer.group==BuildingKind.PublicBath;var tea=offer!=null&&offer.group==BuildingKind.TeaHouse;
-            float width=StudyRules.Def(b.kind).w*2.3f-0.6f,depth=StudyRules.Def(b.kind).h*2.3f-0.6f,height=style.height;
+            float width=StudyRules.Def(b.kind).w*StudyRules.CellSize-0.6f,depth=StudyRules.Def(b.kind).h*StudyRules.CellSize-0.6f,height=style.height;
             var root=new GameObject(StudyRules.Def(b.kind).name);var t=root.transform;
             var facade=OnsenStyle.Group(t,"外観の壁",Vector3.zero);var exterior=OnsenStyle.Group(t,"外観表示",Vector3.zero);
             var towardEntrance=Mathf.Abs(entrance.x)/(width*0.5f)>Mathf.Abs(entrance.z)/(depth*0.5f)?new Vector3(Mathf.Sign(entrance.x),0,0):new Vector3(0,0,Mathf.Sign(entrance.z));
             if(towardEntrance.sqrMagnitude<0.5f)towardEntrance=Vector3.back;
             Box(t,"切石の基礎",new Vector3(0,-0.025f,0),new Vector3(width+0.08f,0.26f,depth+0.08f),"Stone",Stone);
             Box(t,"店と浴場の床",new Vector3(0,0.13f,0),new Vector3(width,0.1f,depth),"Siding",Siding);
-            Transform entranceSide=null;float entranceCenter=0f;float raisedEntrance=b.kind==BuildingKind.ManjuShop?0.44f:0.65f;
+            Transform entranceSide=null;float entranceCenter=0f;float halfDoor=b.kind==BuildingKind.ManjuShop?0.44f:0.65f;
             foreach(var outward in new[]{Vector3.forward,Vector3.back,Vector3.left,Vector3.right})
             {
                 var entranceSideThis=outward==towardEntrance;
@@ -65,22 +65,22 @@ namespace DralaRo
                 }
                 side.localRotation=Quaternion.LookRotation(-outward);
                 var center=entranceSideThis?Mathf.Clamp((Quaternion.Inverse(side.localRotation)*(entrance-side.localPosition)).x,
-                    -length*0.5f+raisedEntrance+0.13f,
-                    length*0.5f-raisedEntrance-0.13f):0f;
+                    -length*0.5f+halfDoor+0.13f,
+                    length*0.5f-halfDoor-0.13f):0f;
                 if(entranceSideThis)
                 {
                     entranceSide=side;entranceCenter=center;
-                    Panel(-length*0.5f,center-raisedEntrance);Panel(center+raisedEntrance,length*0.5f);
+                    Panel(-length*0.5f,center-halfDoor);Panel(center+halfDoor,length*0.5f);
                     Box(side,"入口の上壁",new Vector3(center,(height+1.88f)*0.5f,0),
-                        new Vector3(raisedEntrance*2,height-1.88f,0.12f),"PurposeWall"+b.kind,style.wall);
+                        new Vector3(halfDoor*2,height-1.88f,0.12f),"PurposeWall"+b.kind,style.wall);
                     // One exact local marker keeps the doorway position on the same side wall;
                     // the facility's use point is taken from it.
                     OnsenStyle.Group(t,"街施設の共通入口",side.localPosition+side.localRotation*new Vector3(center,0,0)).localRotation=side.localRotation;
-                    foreach(var open in new float[]{-1,1}){
-                        Box(side,"入口の太い柱",new Vector3(center+open*(raisedEntrance+0.02f),0.99f,-0.035f),new Vector3(0.12f,1.98f,0.18f),"Timber",Timber);
-                        if(b.kind!=BuildingKind.ManjuShop)Box(side,"開いた格子引戸",new Vector3(center+open*0.55f,0.86f,0.05f),new Vector3(0.16f,1.48f,0.075f),"Siding",Siding);
+                    foreach(var sign in new float[]{-1,1}){
+                        Box(side,"入口の太い柱",new Vector3(center+sign*(halfDoor+0.02f),0.99f,-0.035f),new Vector3(0.12f,1.98f,0.18f),"Timber",Timber);
+                        if(b.kind!=BuildingKind.ManjuShop)Box(side,"開いた格子引戸",new Vector3(center+sign*0.55f,0.86f,0.05f),new Vector3(0.16f,1.48f,0.075f),"Siding",Siding);
                     }
-                    Box(side,"通れる敷居",new Vector3(center,0.10f,-0.025f),new Vector3(raisedEntrance*2-0.08f,0.12f,0.24f),"Stone",Stone);
+                    Box(side,"通れる敷居",new Vector3(center,0.10f,-0.025f),new Vector3(halfDoor*2-0.08f,0.12f,0.24f),"Stone",Stone);
                     var accent=style.accent;
                     if(style.noren)Noren(side,new Vector3(center,1.86f,-0.14f),1.22f,accent);
                     if(bath&&style.noren){
@@ -95,11 +95,11 @@ namespace DralaRo
                     Box(side,"軒下の踏み込み",new Vector3(0,0.12f,-0.14f),new Vector3(length-0.1f,0.08f,0.35f),"Stone",Stone);
                 }
                 else Panel(-length*0.5f,length*0.5f);
-                foreach(var open in new float[]{-1,1})Box(side,"外壁の柱",new Vector3(open*(length*0.5f-0.06f),height*0.5f,-0.06f),new Vector3(0.12f,height,0.16f),"Timber",Timber);
+                foreach(var sign in new float[]{-1,1})Box(side,"外壁の柱",new Vector3(sign*(length*0.5f-0.06f),height*0.5f,-0.06f),new Vector3(0.12f,height,0.16f),"Timber",Timber);
                 foreach(var y in new float[]{0.18f,0.78f,height-0.10f})
                 {
                     if(!entranceSideThis||y>1.9f) Box(side,"外壁の横架材",new Vector3(0,y,-0.075f),new Vector3(length,0.075f,0.16f),"Timber",Timber);
-                    else foreach(var run in new[]{new Vector2(-length*0.5f,center-raisedEntrance),new Vector2(center+raisedEntrance,length*0.5f)}) if(run.y>run.x)Box(side,"入口を避けた横架材",new Vector3((run.x+run.y)*0.5f,y,-0.075f),new Vector3(run.y-run.x,0.075f,0.16f),"Timber",Timber);
+                    else foreach(var run in new[]{new Vector2(-length*0.5f,center-halfDoor),new Vector2(center+halfDoor,length*0.5f)}) if(run.y>run.x)Box(side,"入口を避けた横架材",new Vector3((run.x+run.y)*0.5f,y,-0.075f),new Vector3(run.y-run.x,0.075f,0.16f),"Timber",Timber);
                 }
             }
             FacilityExteriorStyle.Roof(exterior,width+0.4f,depth+0.4f,height+0.12f,b.kind,towardEntrance);
@@ -117,7 +117,7 @@ namespace DralaRo
                 interiorRoot.localRotation=Quaternion.LookRotation(-towardEntrance);
                 var interiorWidth=towardEntrance.z!=0?width:depth;
                 var interiorDepth=towardEntrance.z!=0?depth:width;
-                FacilityInteriorArt.CutawayRim(interiorRoot,interiorWidth,interiorDepth,entranceCenter,raisedEntrance);
+                FacilityInteriorArt.CutawayRim(interiorRoot,interiorWidth,interiorDepth,entranceCenter,halfDoor);
                 FacilityInteriorArt.Create(interiorRoot,interiorWidth,interiorDepth,b.kind);
                 root.AddComponent<TownSteam>().Create(new Vector3(0,height+1.95f,0),0.42f);
             }
@@ -126,7 +126,7 @@ namespace DralaRo
                 interiorRoot.localRotation=Quaternion.LookRotation(-towardEntrance);
                 var interiorWidth=towardEntrance.z!=0?width:depth;
                 var interiorDepth=towardEntrance.z!=0?depth:width;
-                FacilityInteriorArt.CutawayRim(interiorRoot,interiorWidth,interiorDepth,entranceCenter,raisedEntrance);
+                FacilityInteriorArt.CutawayRim(interiorRoot,interiorWidth,interiorDepth,entranceCenter,halfDoor);
                 var preserveOriginalArt=b.kind==BuildingKind.SobaShop||b.kind==BuildingKind.RamenShop||
                     b.kind==BuildingKind.CoffeeShop||b.kind==BuildingKind.Izakaya||b.kind==BuildingKind.SteamRestaurant;
                 if(!FacilityCatalogue.IsNew(b.kind)||preserveOriginalArt)

@@ -102,8 +102,8 @@ namespace DralaRo
         // 完全に一致した列車のまま重なる状態を避けます。施設の稼働状態は停留所に現れます。
         void BuildCableFleet(CableLine line){
             line.circuit=new CableCircuit(line);
-            for(int i=0;i<6;i++){
-                var cabin=new CableCabin{root=GuestFacilityArt.RopewayCabin(cableRoot),offset=line.circuit.Duration*i/6f};
+            for(int i=0;i<CableFleetSize;i++){
+                var cabin=new CableCabin{root=GuestFacilityArt.RopewayCabin(cableRoot),offset=line.circuit.Duration*i/CableFleetSize};
                 cabin.root.name="循環ゴンドラ "+line.link.a.id+"-"+(i+1);
                 PlaceCableCabin(line,cabin);cabin.root.gameObject.SetActive(false);line.fleet.Add(cabin);
             }
@@ -157,15 +157,15 @@ namespace DralaRo
         void BuildRopewayLines(){
             RopewayStationVisual Station(Building endpoint)=>storeys[0].Find(StudyRules.Def(endpoint.kind).name+" #"+endpoint.id)?.GetComponent<RopewayStationVisual>();
             cableRoot=new GameObject("温泉街のロープウェー路線").transform;cableRoot.SetParent(models,false);
-            var entrances=FloorRules.Reachable(game.Save);foreach(var link in RopewayRules.Links(game.Save)){
+            var reachable=FloorRules.Reachable(game.Save);foreach(var link in RopewayRules.Links(game.Save)){
                 var pa=Position(link.a.x+(link.a.W-1)*.5f,link.a.z+(link.a.H-1)*.5f);var pb=Position(link.b.x+(link.b.W-1)*.5f,link.b.z+(link.b.H-1)*.5f);
                 var fromStation=Station(link.a);var toStation=Station(link.b);var direction=(pb-pa).normalized;var side=Vector3.Cross(direction,Vector3.up).normalized*1.35f;
                 var blockers=game.Save.buildings.Where(b=>!FloorRules.Walkable(b.kind)&&b.id!=link.a.id&&b.id!=link.b.id).Select(b=>{
-                    var center=Position(b.x+(b.W-1)*.5f,b.z+(b.H-1)*.5f);var roof=(b.floor+b.Storeys)*2.8f;
+                    var center=Position(b.x+(b.W-1)*.5f,b.z+(b.H-1)*.5f);var roof=(b.floor+b.Storeys)*StudyRules.FloorHeight;
                     for(int level=b.floor;level<b.floor+b.Storeys;level++){
                         var visual=storeys[level].Find(StudyRules.Def(b.kind).name+" #"+b.id);
                         if(visual!=null)foreach(var r in visual.GetComponentsInChildren<Renderer>(true))roof=Mathf.Max(roof,r.bounds.max.y);
-                        roof=Mathf.Max(roof,level*2.8f+exteriors[level].RoofHeight(center));
+                        roof=Mathf.Max(roof,level*StudyRules.FloorHeight+exteriors[level].RoofHeight(center));
                     }
                     return(b,center,roof+2.28f+.25f);
                 }).ToArray();
@@ -178,7 +178,7 @@ namespace DralaRo
                 }
                 var path=new Vector3[17];
                 for(int i=0;i<path.Length;i++){float u=i/(float)(path.Length-1);path[i]=Vector3.Lerp(pa+direction*.48f,pb-direction*.48f,u)+Vector3.up*(clear-.22f*Mathf.Sin(u*Mathf.PI));}
-                var cable=new CableLine{link=link,path=path.Select(p=>p-Vector3.up*2.28f).ToArray(),side=side,linked=entrances.Contains(link.from)&&entrances.Contains(link.to)};
+                var cable=new CableLine{link=link,path=path.Select(p=>p-Vector3.up*2.28f).ToArray(),side=side,linked=reachable.Contains(link.from)&&reachable.Contains(link.to)};
                 foreach(var end in new[]{(link.a,direction),(link.b,-direction)}){
                     var station=end.Item1==link.a?fromStation:toStation;if(end.Item1==link.a)cable.a=station;else cable.b=station;
                     if(station!=null)station.SetCable(path[0].y-station.transform.position.y,Quaternion.Inverse(station.transform.rotation)*Quaternion.LookRotation(end.Item2),cable.linked);

@@ -66,16 +66,16 @@ namespace DralaRo
                 return;
             foreach (bool round in new[] { true, false })
                 foreach (var v in b.mealDays)
-                    foreach (bool kind in new[] { false, true })
+                    foreach (bool breakfast in new[] { false, true })
                     {
-                        bool requested = kind ? b.requestBreakfast : b.requestDinner;
+                        bool requested = breakfast ? b.requestBreakfast : b.requestDinner;
                         if (!requested)
                             continue;
-                        bool got = ((kind ? v.breakfastMask : v.dinnerMask) & 1 << member) != 0;
+                        bool got = ((breakfast ? v.breakfastMask : v.dinnerMask) & 1 << member) != 0;
                         if (round != got)
                         {
                             day = v.day;
-                            morning = kind;
+                            morning = breakfast;
                             served = got;
                             missed = !got;
                             return;

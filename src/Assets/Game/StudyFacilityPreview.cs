@@ -22,8 +22,8 @@ public sealed class StudyFacilityPreview:MonoBehaviour {
    if(!pending[i].Item1)pending.RemoveAt(i);else if(pending[i].Item2==kind){pending[i].Item1.texture=texture;pending[i].Item1.enabled=true;pending.RemoveAt(i);}}
  // This generator may render every unlocked specimen, yielding a frame whenever the time slice is used up.
  public IEnumerator Prepare(IEnumerable<BuildingKind> kinds,Action<string> report){var choices=kinds.Where(StudyDemo.CanBuild).Distinct().ToArray();
-  float deadline=Time.realtimeSinceStartup;for(int i=0;i<choices.Length;i++){report?.Invoke("施設の見本を準備しています… "+(i+1)+" / "+choices.Length);Get(choices[i]);
-   if(Time.realtimeSinceStartup-deadline>=.008f){yield return null;deadline=Time.realtimeSinceStartup;}}}
+  float sliceStart=Time.realtimeSinceStartup;for(int i=0;i<choices.Length;i++){report?.Invoke("施設の見本を準備しています… "+(i+1)+" / "+choices.Length);Get(choices[i]);
+   if(Time.realtimeSinceStartup-sliceStart>=.008f){yield return null;sliceStart=Time.realtimeSinceStartup;}}}
  RenderTexture portrait; BuildingKind? portraitKind;
  // The book preview requests one dedicated texture for a chosen facility; the small catalogue cache is left unchanged.
  public Texture GetPortrait(BuildingKind kind){if(!StudyDemo.CanBuild(kind))return null;if(!portrait)portrait=CreateTexture(640,480,"施設図鑑の大きな見本");

@@ -34,9 +34,9 @@ internal static class StudyFigureChecks {
    //Replay the gait cycle and bound the wearer's wooden soles above the floor.
    float maxLift=0; for(int cadence=0;cadence<120;cadence++){wearer.Tick(.007f,.016f,GuestPose.Idle,-1,1); foreach(var t in feet){if(t.localPosition.y<.030f)throw new Exception("Sandal penetrated ground.");maxLift=Mathf.Max(maxLift,t.localPosition.y-.035f);}}
    if(maxLift<.05f)throw new Exception("Missing swing phase.");
-   foreach(var role in Enum.GetValues(typeof(GuestPose)).Cast<GuestPose>()){
-     wearer.Tick(0,.2f,role,role==GuestPose.Drink?.33f:-1,1);
-     if(wearer.Pose!=role||wearer.transform.Find("手に持つ湯呑み").gameObject.activeSelf!=(role==GuestPose.Drink||role==GuestPose.Eat))throw new Exception("Invalid pose or prop: "+role);
+   foreach(var pose in Enum.GetValues(typeof(GuestPose)).Cast<GuestPose>()){
+     wearer.Tick(0,.2f,pose,pose==GuestPose.Drink?.33f:-1,1);
+     if(wearer.Pose!=pose||wearer.transform.Find("手に持つ湯呑み").gameObject.activeSelf!=(pose==GuestPose.Drink||pose==GuestPose.Eat))throw new Exception("Invalid pose or prop: "+pose);
    }
   }
   File.WriteAllText(Path.Combine(output,"people-rig.txt"),"PASS: six guest cohorts and two attendants share the robe mesh with attached face and sandals, grounded gait and swing lift, all eight poses and cup visibility.");

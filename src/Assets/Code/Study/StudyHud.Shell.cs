@@ -65,7 +65,7 @@ namespace DralaRo {
 			leagueBadge.text = scored ? LeagueRank(review, review.Player) + $" <size=16>/ {review.entries.Count}軒</size>" : "営業後に採点";
 			leagueForecast.text = scored ? $"{InnCompetition.ReviewName(review)}　{review.Player.Total}点 / 600点" : "6部門・総合600点で競います";
 			int next = InnCompetition.NextReview(s);
-			leagueSchedule.text = s.sandbox ? "3年の終了なし・検証用の参考値" : s.month >= 36 ? "最終審査を終えました" : $"次の審査　{StudyRules.Date(next - 1)}の営業後";
+			leagueSchedule.text = s.sandbox ? "3年の終了なし・検証用の参考値" : s.month >= StudyRules.LastMonth ? "最終審査を終えました" : $"次の審査　{StudyRules.Date(next - 1)}の営業後";
 		}
 
 		// 外部市場の入口。札には前月からの国内需要の動きを示す。
@@ -117,9 +117,9 @@ namespace DralaRo {
 			var list = Scroll("ConstructionTools", left, new Vector2(12, 110), new Vector2(-12, -82));
 			foreach (var kind in SidebarTools) {
 				if (!ConstructionCatalogue.IsOffered(kind)) continue;
-				var k = kind; var def = StudyRules.Def(kind); bool allowed = StudyDemo.CanBuild(kind);
+				var def = StudyRules.Def(kind); bool allowed = StudyDemo.CanBuild(kind);
 				var row = Row(list, "Tool" + (int)kind, 58, Color.clear);
-				var b = Button("Tool" + (int)kind, row, "", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero, () => { game.Choose(k); buildOpen = false; Refresh(); }, open && allowed);
+				var b = Button("Tool" + (int)kind, row, "", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero, () => { game.Choose(kind); buildOpen = false; Refresh(); }, open && allowed);
 				var label = b.GetComponentInChildren<TextMeshProUGUI>(); label.alignment = TextAlignmentOptions.MidlineLeft; label.fontSizeMax = 16;
 				label.text = def.name + "\n<size=13>" + (allowed ? StudyRules.Money(JapanEconomy.ConstructionCost(game.Save, kind, game.World.CurrentFloor)) + (LinearConstructionPlan.Supports(kind) ? " / 区画" : "") : "製品版で建設できます") + "</size>";
 				SetButtonSelected(b, game.Tool == kind);

@@ -36,7 +36,7 @@ namespace DralaRo {
 			time.lineSpacing = 0; time.enableAutoSizing = true; time.fontSizeMin = 12; time.fontSizeMax = 15;
 			viewControls = Panel("ViewControls", root, new(.5f, 0), new(.5f, 0), new(-248, 136), new(248, 180), Paper);
 			Button("Interior", viewControls, "外観 / 室内", Vector2.zero, new(0, 1), new(6, 6), new(138, -6), () => game.World.ToggleInterior(), true);
-			for (int i = 0; i < 3; i++) {
+			for (int i = 0; i < StudyRules.Floors; i++) {
 				int floor = i;
 				floorButtons.Add(Button("Floor" + i, viewControls, (i + 1) + "階", Vector2.zero, new(0, 1), new(146 + i * 52, 6), new(192 + i * 52, -6), () => game.World.SetFloor(floor), true));
 			}

@@ -16,8 +16,8 @@ namespace DralaRo {
    Building[] bases=RobotBases(open);
    if(bases.Length==0||usage==null)return 0;
    float work=0;
-   ServicePolicySettings robotPeriod=ServicePolicyRules.Current(s);
-   float robotLoad=Mathf.Clamp(5f/(robotPeriod.checkInHour-robotPeriod.checkOutHour),.65f,2.5f);
+   ServicePolicySettings policy=ServicePolicyRules.Current(s);
+   float robotLoad=Mathf.Clamp(5f/(policy.checkInHour-policy.checkOutHour),.65f,2.5f);
    foreach(Building dock in bases){
     float covered=0;
     if(usage.reservations!=null&&usage.reservations.Count>0){
@@ -46,7 +46,7 @@ namespace DralaRo {
   }
   public static void Complete(StudySave s,MonthReport r){
    SpecialFacilityReport x=r.specialFacilities;if(x?.Valid!=true)return;
-   MonthlyFinance f=r.finance;EconomySnapshot j=r.market;EconomyTuning tuning=EconomyTuning.Current(s);x.bookingBefore=f.booking;
+   MonthlyFinance f=r.finance;EconomySnapshot market=r.market;EconomyTuning tuning=EconomyTuning.Current(s);x.bookingBefore=f.booking;
    if(x.centerId>0){
     if(r.roomUsage?.reservations!=null&&r.roomUsage.reservations.Count>0){
      var d=r.roomUsage.reservations.Where(b=>(b.bookingId&1)==0).ToArray();
@@ -55,7 +55,7 @@ namespace DralaRo {
     f.booking=Money((decimal)Math.Max(0,r.lodging-x.directLodging)*.09m);
     x.bookingSaved=x.bookingBefore-f.booking;
    }
-   x.robotCost=EconomyTuning.Money(JapanEconomy.Scale(Money((decimal)x.robotWork*120m),j.energy),tuning.supplies);f.specialOperating=x.robotCost;
+   x.robotCost=EconomyTuning.Money(JapanEconomy.Scale(Money((decimal)x.robotWork*120m),market.energy),tuning.supplies);f.specialOperating=x.robotCost;
    SupplyReserve stock=x.closing;
    if(x.warehouseId==0){
     if(s.buildings.Any(b=>b.kind==BuildingKind.ReserveWarehouse&&b.fireDamaged))x.stockLoss=stock.Value;else{
@@ -63,8 +63,8 @@ namespace DralaRo {
     x.closing=new SupplyReserve();f.stockLoss=x.stockLoss;f.inventoryDelta=x.InventoryDelta;return;
    }
    // A small reserve mitigates, but does not immunise, supply-price spikes.
-   long fq=r.food/2,uq=f.utilities/2;
-   decimal fu=(decimal)Math.Max(.001f,j.food)*(decimal)tuning.supplies/100m,ef=(decimal)Math.Max(.001f,j.energy)*(decimal)tuning.upkeep/100m;long budget=Math.Max(0,s.cash/4);
+   long foodQuote=r.food/2,utilityQuote=f.utilities/2;
+   decimal foodFactor=(decimal)Math.Max(.001f,market.food)*(decimal)tuning.supplies/100m,energyFactor=(decimal)Math.Max(.001f,market.energy)*(decimal)tuning.upkeep/100m;long budget=Math.Max(0,s.cash/4);
    long Process(long quote,decimal factor,long limit,bool food){
     long units=food?stock.foodUnits:stock.fuelUnits,value=food?stock.foodValue:stock.fuelValue;
     long targetValue=factor>0?Math.Max(0,Money((decimal)quote/factor)):0,used=Math.Min(units,targetValue);
@@ -85,8 +85,8 @@ namespace DralaRo {
     else{stock.fuelUnits=units;stock.fuelValue=value;x.fuelPurchase=cost;x.fuelBoughtUnits=bought;x.fuelUsed=usedValue;x.fuelUsedUnits=used;x.fuelSavings=quote-usedValue-usedCost;}
     return usedValue+usedCost;
    }
-   r.food=r.food-fq+Process(fq,fu,FoodCapacity,true);if(r.servicePolicy?.Valid==true)r.servicePolicy.mealFoodCost=r.food;
-   f.utilities=f.utilities-uq+Process(uq,ef,FuelCapacity,false);
+   r.food=r.food-foodQuote+Process(foodQuote,foodFactor,FoodCapacity,true);if(r.servicePolicy?.Valid==true)r.servicePolicy.mealFoodCost=r.food;
+   f.utilities=f.utilities-utilityQuote+Process(utilityQuote,energyFactor,FuelCapacity,false);
    f.inventoryDelta=x.InventoryDelta;
   }
   public static long Money(decimal v){return (long)Math.Round(v,0,MidpointRounding.AwayFromZero);}
@@ -103,7 +103,7 @@ namespace DralaRo {
    SpecialFacilityReport x=r.specialFacilities;
    if(x==null||x.schema==0){if(r.finance!=null&&(r.finance.specialOperating!=0||r.finance.stockLoss!=0||r.finance.inventoryDelta!=0))throw new InvalidDataException("特別設備の会計記録が欠けています。");return;}
    ValidateStock(x.opening);ValidateStock(x.closing);
-   if(x.schema!=1||x.month!=r.month||x.opening==null||x.closing==null||x.centerId<0||x.warehouseId<0||x.directLodging<0||x.directLodging>r.lodging||x.bookingSaved<0||x.bookingBefore<0||x.bookingSaved>x.bookingBefore||x.robotCost<0||float.IsNaN(x.robotWork)||float.IsInfinity(x.robotWork)||x.robotWork<0||x.robotBases<0||x.robotBases>3||x.robotWork>x.robotBases*SpecialFacilities.RobotDaily*StudyRules.Days(r.month)+.1f)throw new InvalidDataException("特別設備の営業記録が不正です。");
+   if(x.schema!=1||x.month!=r.month||x.opening==null||x.closing==null||x.centerId<0||x.warehouseId<0||x.directLodging<0||x.directLodging>r.lodging||x.bookingSaved<0||x.bookingBefore<0||x.bookingSaved>x.bookingBefore||x.robotCost<0||float.IsNaN(x.robotWork)||float.IsInfinity(x.robotWork)||x.robotWork<0||x.robotBases<0||x.robotBases>StudyRules.Floors||x.robotWork>x.robotBases*SpecialFacilities.RobotDaily*StudyRules.Days(r.month)+.1f)throw new InvalidDataException("特別設備の営業記録が不正です。");
    if(new long[]{x.foodPurchase,x.fuelPurchase,x.foodBoughtUnits,x.fuelBoughtUnits,x.foodUsed,x.fuelUsed,x.foodUsedUnits,x.fuelUsedUnits,x.returnedStock,x.stockLoss}.Any(v=>v<0)||x.opening.Value+x.foodPurchase+x.fuelPurchase-x.foodUsed-x.fuelUsed-x.returnedStock-x.stockLoss!=x.closing.Value||r.finance?.schema!=1||r.finance.inventoryDelta!=x.InventoryDelta||r.finance.specialOperating!=x.robotCost||r.finance.stockLoss!=x.stockLoss||r.finance.booking!=x.bookingBefore-x.bookingSaved||x.bookingBefore!=Money((decimal)r.lodging*.09m)||r.finance.booking!=Money((decimal)(r.lodging-x.directLodging)*.09m)||x.foodUsedUnits>x.opening.foodUnits||x.fuelUsedUnits>x.opening.fuelUnits||x.foodUsed>x.opening.foodValue||x.fuelUsed>x.opening.fuelValue||x.foodBoughtUnits==0!=(x.foodPurchase==0)||x.fuelBoughtUnits==0!=(x.fuelPurchase==0)||(x.warehouseId>0&&(x.opening.foodUnits+x.foodBoughtUnits-x.foodUsedUnits!=x.closing.foodUnits||x.opening.fuelUnits+x.fuelBoughtUnits-x.fuelUsedUnits!=x.closing.fuelUnits))||(x.warehouseId==0&&(x.closing.foodUnits!=0||x.closing.fuelUnits!=0))||x.directDemandLost!=x.demandBeforeDirect-r.demand||x.directDemandLost<0||(x.centerId==0&&(x.directLodging!=0||x.directParties!=0||x.directDemandLost!=0)))throw new InvalidDataException("特別設備の在庫・費用・資金が一致しません。");
   }
   public static FacilityDescription Description(BuildingKind k){

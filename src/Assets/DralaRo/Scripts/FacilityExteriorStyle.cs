@@ -250,10 +250,10 @@ public static class FacilityExteriorStyle
             Transform b = OnsenStyle.Group(roof, "開いた本の屋根看板", new Vector3(width * .20f, eave + .72f, 0));
             foreach (float side in new[] { -1f, 1f })
             {
-                Transform bed = OnsenStyle.Group(b, "本を開いた片側", new Vector3(side * .26f, 0, 0));
-                bed.localRotation = Quaternion.Euler(0, 0, side * 17);
-                Box(bed, "本を開いた表紙", Vector3.zero, new Vector3(.53f, .09f, .70f), "LibraryCover", OnsenStyle.Plum);
-                Box(bed, "看板の本のページ", new Vector3(0, .07f, 0), new Vector3(.45f, .05f, .60f), "Linen", Cream);
+                Transform leaf = OnsenStyle.Group(b, "本を開いた片側", new Vector3(side * .26f, 0, 0));
+                leaf.localRotation = Quaternion.Euler(0, 0, side * 17);
+                Box(leaf, "本を開いた表紙", Vector3.zero, new Vector3(.53f, .09f, .70f), "LibraryCover", OnsenStyle.Plum);
+                Box(leaf, "看板の本のページ", new Vector3(0, .07f, 0), new Vector3(.45f, .05f, .60f), "Linen", Cream);
             }
         }
     }

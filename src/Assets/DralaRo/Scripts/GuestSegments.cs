@@ -53,11 +53,11 @@ namespace DralaRo
 			{
 				if (other.floor != room.floor || other.fireDamaged) continue;
 				var garden = TownAmenities.GardenWeight(other.kind);
-				var free = GuestSegments.Noise(other.kind);
-				if (garden <= 0 && free <= 0) continue;
+				var loudness = GuestSegments.Noise(other.kind);
+				if (garden <= 0 && loudness <= 0) continue;
 				var d = Vector2.Distance(c, Center(other));
 				if (garden > 0) esteem += garden * Mathf.Clamp01(1 - d / GardenRadius);
-				if (free > 0) noise += free * Mathf.Clamp01(1 - d / NoiseRadius);
+				if (loudness > 0) noise += loudness * Mathf.Clamp01(1 - d / NoiseRadius);
 			}
 			return (Mathf.Clamp01(esteem / 2) * MaximumGardenBonus, Mathf.Clamp01(noise) * MaximumNoisePenalty);
 		}

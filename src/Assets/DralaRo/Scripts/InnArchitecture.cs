@@ -16,16 +16,16 @@ public static class InnArchitecture {
         if (b.kind == BuildingKind.RopewayStation) return GuestFacilityArt.CreateRopewayStation(b, entrance ?? Vector3.back * 2.3f);
         if (InnExpansion.Route(b.kind) || InnExpansion.Plaza(b.kind))
             return InnExpansionArt.Create(b, entrance ?? Vector3.back * StudyRules.Def(b.kind).h * 1.15f, displayFloor);
-        if (b.kind == BuildingKind.SolarArray) return SolarArrayArt.Create(b, entrance ?? Vector3.back * (StudyRules.Def(b.kind).h * 2.3f / 2 - .09f));
+        if (b.kind == BuildingKind.SolarArray) return SolarArrayArt.Create(b, entrance ?? Vector3.back * (StudyRules.Def(b.kind).h * StudyRules.CellSize / 2 - .09f));
         if (b.kind is BuildingKind.DetachedRoom or BuildingKind.DetachedBathRoom or BuildingKind.FamilyRoom
             or BuildingKind.SingleRoom or BuildingKind.JapaneseWesternRoom
             or BuildingKind.OpenAirBathRoom)
-            return InnGuestRoomArt.Create(b, entrance ?? Vector3.back * (StudyRules.Def(b.kind).h * 2.3f / 2 - .09f), standalone, displayFloor);
+            return InnGuestRoomArt.Create(b, entrance ?? Vector3.back * (StudyRules.Def(b.kind).h * StudyRules.CellSize / 2 - .09f), standalone, displayFloor);
         if (TownAmenities.IsNew(b.kind)) return TownAmenitiesArt.Create(b, entrance ?? Vector3.back * StudyRules.Def(b.kind).h * 1.15f);
         var def = StudyRules.Def(b.kind);
         var go = new GameObject(def.name);
         Transform t = go.transform;
-        float w = def.w * 2.3f - .18f, d = def.h * 2.3f - .18f;
+        float w = def.w * StudyRules.CellSize - .18f, d = def.h * StudyRules.CellSize - .18f;
         if (b.kind == BuildingKind.Stairs) { Staircase(t); return go; }
         if (b.kind == BuildingKind.Garden) { Garden(t); return go; }
         if (displayFloor <= 0) Box(t, "切石の基礎", new Vector3(0, -.05f, 0), new Vector3(w, .3f, d), "Stone", Stone);
@@ -107,20 +107,20 @@ public static class InnArchitecture {
             }
             high.SetParent(o, false); high.localPosition = wall.localPosition; high.localRotation = wall.localRotation;
             float entryCoordinate = i == 2 ? -entrance.z : i == 1 ? -entrance.x : i == 0 ? entrance.x : entrance.z;
-            float entryRaw = Mathf.Clamp(entryCoordinate, -l * .5f + .56f, l * .5f - .56f);
+            float doorX = Mathf.Clamp(entryCoordinate, -l * .5f + .56f, l * .5f - .56f);
             bool thisEntry = i == entry;
             if (thisEntry) {
                 // 入口の開口を挟んで、壁を左右の部品に分ける。
-                Segment(-l * .5f + .06f, entryRaw - .48f);
-                Segment(entryRaw + .48f, l * .5f - .06f);
-                Box(high, "入口上の梁", new Vector3(entryRaw, (h + 1.78f) * .5f, 0), new Vector3(.98f, h - 1.78f, .14f), "Timber", Timber);
-                entryOpening = high; entryX = entryRaw;
+                Segment(-l * .5f + .06f, doorX - .48f);
+                Segment(doorX + .48f, l * .5f - .06f);
+                Box(high, "入口上の梁", new Vector3(doorX, (h + 1.78f) * .5f, 0), new Vector3(.98f, h - 1.78f, .14f), "Timber", Timber);
+                entryOpening = high; entryX = doorX;
             } else {
                 Segment(-l * .5f + .06f, l * .5f - .06f);
             }
             for (int k = 0; k < 3; k++) {
                 float x = (k - 1) * (l * .5f - .08f);
-                if (thisEntry && Mathf.Abs(x - entryRaw) < .48f) continue; // 入口開口から柱を外す
+                if (thisEntry && Mathf.Abs(x - doorX) < .48f) continue; // 入口開口から柱を外す
                 Box(wall, "腰の柱", new Vector3(x, .63f, -.05f), new Vector3(.1f, .88f, .13f), "Timber", Timber);
                 if (standalone) Box(high, "柱の上部", new Vector3(x, (h + 1.07f) * .5f, -.05f), new Vector3(.1f, h - 1.07f, .13f), "Timber", Timber);
             }
@@ -149,7 +149,7 @@ public static class InnArchitecture {
     }
 
     public static void Staircase(Transform p) {
-        const float rise = 2.8f;
+        const float rise = StudyRules.FloorHeight;
         void SlopedWall(int side) {
             float x = side * .99f, xin = x - .07f, xout = x + .07f, z0 = -1.78f, z1 = 1.78f;
             Vector3 a0 = new Vector3(xin, .08f, z0), a1 = new Vector3(xout, .08f, z0),
@@ -180,11 +180,11 @@ public static class InnArchitecture {
             Box(p, "階段の踏板", new Vector3(0, .08f + y - .05f, z), new Vector3(1.88f, .1f, treadRun + .016f), "Deck", new Color(.58f, .4f, .24f));
             Box(p, "踏板の木口", new Vector3(0, .08f + y - .015f, z - treadRun * .5f), new Vector3(1.9f, .035f, .035f), "Timber", Timber);
         }
-        float pitch = -Mathf.Atan2(rise, 3.56f) * Mathf.Rad2Deg; float rise2 = Mathf.Sqrt(3.56f * 3.56f + rise * rise);
+        float pitch = -Mathf.Atan2(rise, 3.56f) * Mathf.Rad2Deg; float slopeLength = Mathf.Sqrt(3.56f * 3.56f + rise * rise);
         foreach (int s in new[] { -1, 1 }) {
             SlopedWall(s);
             foreach (float offset in new[] { .62f, .98f }) {
-                Box(p, offset < .8f ? "漆喰の腰壁の笠木" : "階段の斜め手摺", new Vector3(s * .99f, .08f + rise * .5f + offset, 0), new Vector3(.14f, .08f, rise2 + .025f), "Timber", Timber)
+                Box(p, offset < .8f ? "漆喰の腰壁の笠木" : "階段の斜め手摺", new Vector3(s * .99f, .08f + rise * .5f + offset, 0), new Vector3(.14f, .08f, slopeLength + .025f), "Timber", Timber)
                     .transform.localRotation = Quaternion.Euler(pitch, 0, 0);
             }
             for (int i = 0; i <= 7; i++) {
@@ -226,12 +226,12 @@ public static class InnArchitecture {
 
     static void Bath(Transform p, float w, float d, bool open) {
         Box(p, "洗い場の石床", new Vector3(0, .23f, 0), new Vector3(w - .24f, .08f, d - .24f), "Stone", Stone);
-        float baths = w * .65f, bathd = d * .64f;
-        Box(p, "湯船の底", new Vector3(.25f, .37f, .18f), new Vector3(baths, .25f, bathd), "Timber", Timber);
-        Box(p, "青緑の湯", new Vector3(.25f, .51f, .18f), new Vector3(baths - .13f, .08f, bathd - .13f), "BathWater", new Color(.3f, .64f, .63f));
+        float tubWidth = w * .65f, tubDepth = d * .64f;
+        Box(p, "湯船の底", new Vector3(.25f, .37f, .18f), new Vector3(tubWidth, .25f, tubDepth), "Timber", Timber);
+        Box(p, "青緑の湯", new Vector3(.25f, .51f, .18f), new Vector3(tubWidth - .13f, .08f, tubDepth - .13f), "BathWater", new Color(.3f, .64f, .63f));
         foreach (int s in new[] { -1, 1 }) {
-            Box(p, "湯船の檜縁", new Vector3(.25f + s * baths * .5f, .59f, .18f), new Vector3(.15f, .24f, bathd + .16f), "Hinoki", new Color(.67f, .53f, .32f));
-            Box(p, "湯船の檜縁", new Vector3(.25f, .59f, .18f + s * bathd * .5f), new Vector3(baths + .16f, .24f, .15f), "Hinoki", new Color(.67f, .53f, .32f));
+            Box(p, "湯船の檜縁", new Vector3(.25f + s * tubWidth * .5f, .59f, .18f), new Vector3(.15f, .24f, tubDepth + .16f), "Hinoki", new Color(.67f, .53f, .32f));
+            Box(p, "湯船の檜縁", new Vector3(.25f, .59f, .18f + s * tubDepth * .5f), new Vector3(tubWidth + .16f, .24f, .15f), "Hinoki", new Color(.67f, .53f, .32f));
         }
         for (int i = 0; i < 2; i++) {
             Box(p, "風呂椅子", new Vector3(-w * .39f, .36f, (i - .5f) * 1.15f), new Vector3(.35f, .25f, .31f), "Hinoki", new Color(.67f, .53f, .32f));
@@ -241,7 +241,7 @@ public static class InnArchitecture {
         if (open) {
             for (int i = 0; i < 9; i++) {
                 float a = i * Mathf.PI / 8;
-                Round(p, "露天の自然石", new Vector3(.25f + Mathf.Cos(a) * (baths * .5f + .12f), .54f, .18f + Mathf.Sin(a) * (bathd * .5f + .1f)), new Vector3(.7f, .6f, .65f), "Stone", Stone)
+                Round(p, "露天の自然石", new Vector3(.25f + Mathf.Cos(a) * (tubWidth * .5f + .12f), .54f, .18f + Mathf.Sin(a) * (tubDepth * .5f + .1f)), new Vector3(.7f, .6f, .65f), "Stone", Stone)
                     .transform.localRotation = Quaternion.Euler(i * 13, i * 29, 8);
             }
             for (float x = -w * .5f + .13f; x < w * .5f; x += .25f)

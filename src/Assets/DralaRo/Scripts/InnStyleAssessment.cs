@@ -67,7 +67,7 @@ namespace DralaRo
                         : PremiumSelfFactor;
             }
         }
-        private static (int facilities, int kinds, float coverage, float satisfactionCoverage) TownDining(
+        private static (int diners, int kinds, float coverage, float satisfactionCoverage) TownDining(
             StudySave save, MonthReport report)
         {
             var foodIds = new HashSet<int>(
@@ -95,7 +95,7 @@ namespace DralaRo
             var settings = serving.settings;
             int promise = (int)mode - 1;
             string label = SimpleServicePolicyRules.Name(mode);
-            score.criteria = Enumerable.Range(0, 6)
+            score.criteria = Enumerable.Range(0, InnCompetition.CategoryCount)
                 .Select(i => InnCompetition.LegacyCriteriaFor(report, i)).ToArray();
             float fairQualityTarget = RoomQualityTarget(mode);
             float satisfactionTarget = SatisfactionTarget(mode);
@@ -150,7 +150,7 @@ namespace DralaRo
                 score.criteria[2] = $"お手頃の食事体験：宿泊客の街飲食利用{Percent(DiningCoverageTarget)}で利用率の目安。"
                     + $"飲食利用率50点、実際に利用した飲食2種類で25点、その利用客の街歩き満足{TownDiningSatisfactionTarget:0}で25点に、利用率の充足を掛けます。"
                     + $"朝食は基本70点＋料理技能{CookSkillTarget:0}で30点に、提供できた割合と調理・食事処の充足を掛けます。街飲食の点と、朝食60%＋街飲食40%の高い方を採用。素泊まりも実利用があれば評価。置いただけ・日帰り客だけの利用は加点しません。";
-                score.hints[2] = town.facilities == 0
+                score.hints[2] = town.diners == 0
                     ? "宿泊客が実際に利用できる飲食店を、歩ける距離と予算で整えましょう。朝食を出す場合は厨房・料理担当・給仕も必要です。"
                     : town.coverage < .95f ? "宿泊客が街で食事を楽しめているか確認。道・距離・予算・店の受入枠を見直せます。"
                     : town.kinds < 2 ? "宿泊客に実際に利用される種類の異なる飲食店を組み合わせましょう。"
@@ -170,7 +170,7 @@ namespace DralaRo
                     : "料理担当の実力と、宿泊客が利用できる街の飲食を育てましょう。";
             }
             score.details[2] = $"{label}・朝食の提供 {breakfastDelivery:P0}・夕食の提供 {dinnerDelivery:P0}\n"
-                + $"料理技能 {cookSkill:F0}・宿泊客の街飲食 {town.facilities}人 / {report.town?.overnightVisitors ?? 0}人"
+                + $"料理技能 {cookSkill:F0}・宿泊客の街飲食 {town.diners}人 / {report.town?.overnightVisitors ?? 0}人"
                 + $"・{town.kinds}種類\n"
                 + $"街飲食の利用率充足 {town.coverage:P0}・食事利用客の街歩き満足の充足 {town.satisfactionCoverage:P0}";
 

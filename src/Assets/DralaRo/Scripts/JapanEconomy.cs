@@ -145,8 +145,8 @@ namespace DralaRo
             return Math.Max(0L, u - Math.Min(u, credit));
         }
         public static long Wage(StudySave s, Employee e, EconomySnapshot m = null)
-        { long w = e.wage; m = m ?? Current(s);
-            return EconomyTuning.Money(Scale(w, m.wages), EconomyTuning.Current(s).wages); }
+        { m = m ?? Current(s);
+            return EconomyTuning.Money(Scale(e.wage, m.wages), EconomyTuning.Current(s).wages); }
         public static int Ticket(EconomySnapshot m, BuildingKind k)
         { return Mathf.RoundToInt(TownEconomy.Price(k) * m.spending); }
         public static int Ticket(StudySave s, EconomySnapshot m, BuildingKind k)

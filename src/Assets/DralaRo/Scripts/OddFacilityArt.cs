@@ -11,7 +11,7 @@ namespace DralaRo{ public static class OddFacilityArt{
  public static bool Supports(BuildingKind k)=>k==BuildingKind.RadioTelescope||k==BuildingKind.AirshipPort||k==BuildingKind.DinosaurMuseum;
  public static GameObject Create(Building b,Vector3 entrance,TMP_FontAsset font){
   var d=StudyRules.Def(b.kind);
-  float w=d.w*2.3f-.3f,dep=d.h*2.3f-.3f;
+  float w=d.w*StudyRules.CellSize-.3f,dep=d.h*StudyRules.CellSize-.3f;
   var root=new GameObject(d.name);
   Vector3 outward=Mathf.Abs(entrance.x)/(w*.5f)>Mathf.Abs(entrance.z)/(dep*.5f)?new Vector3(Mathf.Sign(entrance.x),0,0):new Vector3(0,0,Mathf.Sign(entrance.z));
   if(outward.sqrMagnitude<.1f)outward=Vector3.back;

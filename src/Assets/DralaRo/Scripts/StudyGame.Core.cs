@@ -641,7 +641,7 @@ namespace DralaRo
         {
             if (Save == null || !Save.sandbox || Locked || StudyLoading.Active) return false;
             var before = Save.cash;
-            Save.cash = Math.Max(Save.cash, 1000000000L);
+            Save.cash = Math.Max(Save.cash, SandboxRules.InitialFunds);
             if (!SaveNow())
             {
                 Save.cash = before;
@@ -1158,7 +1158,7 @@ namespace DralaRo
             var cost = target.fireRepairCost;
             var insurance = target.fireInsurance;
             var copayment = SpecialInfrastructure.RepairCopay(target);
-            if (cost < 30000L || cost > 1000000000000L || recovered.monthFireRepairs > 1000000000000L - copayment)
+            if (cost < TownFireRules.MinimumRepairCost || cost > TownFireRules.MaximumCost || recovered.monthFireRepairs > TownFireRules.MaximumCost - copayment)
             { Message = "修繕の記録を確認してください。"; return false; }
             if (recovered.cash < copayment) { Message = "修繕資金が足りません。施設を選ぶと必要額を確認できます。"; return false; }
             recovered.cash -= copayment;

@@ -141,16 +141,15 @@ namespace DralaRo
                         Vector2.zero, Vector2.one, new Vector2(2, 2), new Vector2(-2, -2),
                         13, Muted).lineSpacing = 0;
                 }
-                ConstructionSection selectedSection = section;
                 RectTransform row = Row(catalogueIndex, "IndexSection" + (int)section, 56, Color.clear);
                 string indexLabel = section == ConstructionSection.InnService
                     ? "食事・入浴\n売店" : ConstructionCatalogue.SectionName(section);
                 Button button = Button("CatalogueCategory" + (int)section, row, indexLabel,
                     Vector2.zero, Vector2.one, new Vector2(0, 2), new Vector2(0, -2), () => {
-                        catalogueCategory = (int)selectedSection;
+                        catalogueCategory = (int)section;
                         if (catalogueArea == ConstructionArea.All)
                         {
-                            catalogueArea = ConstructionCatalogue.SectionArea(selectedSection);
+                            catalogueArea = ConstructionCatalogue.SectionArea(section);
                             RefreshCatalogueIndex();
                         }
                         RefreshCatalogue(true); });

@@ -21,12 +21,12 @@ public sealed partial class StudyHud : MonoBehaviour
         var visual=Panel("MovingFace",r,Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero,fill);
         var faceImage=visual.GetComponent<Image>();
         faceImage.raycastTarget=false;
-        var b2=r.gameObject.AddComponent<Button>();
-        b2.targetGraphic=faceImage; b2.interactable=enabled; r.gameObject.AddComponent<StudyUiLift>().face=visual;
-        var c=b2.colors;c.normalColor=Color.white;c.highlightedColor=new Color(1.06f,1.06f,1.04f);
+        var button=r.gameObject.AddComponent<Button>();
+        button.targetGraphic=faceImage; button.interactable=enabled; r.gameObject.AddComponent<StudyUiLift>().face=visual;
+        var c=button.colors;c.normalColor=Color.white;c.highlightedColor=new Color(1.06f,1.06f,1.04f);
         c.pressedColor=new Color(.77f,.83f,.79f);c.selectedColor=Color.white;c.disabledColor=new Color(1,1,1,.32f);
-        c.fadeDuration=.1f;b2.colors=c;
-        b2.onClick.AddListener(()=>action());
+        c.fadeDuration=.1f;button.colors=c;
+        button.onClick.AddListener(()=>action());
         var text=Text("Label",r,label,Vector2.zero,Vector2.one,new Vector2(8,4),new Vector2(-8,-4),18,
             Luminance(fill)<.42f?Paper:Ink,TextAlignmentOptions.Center);
         text.fontStyle=FontStyles.Bold; text.enableAutoSizing=true; text.fontSizeMin=15f; text.fontSizeMax=18f;
@@ -48,8 +48,8 @@ public sealed partial class StudyHud : MonoBehaviour
             icon.raycastTarget=false;
             text.rectTransform.offsetMin=new Vector2(30,4);
         }
-        r.gameObject.AddComponent<StudyUiButtonState>().Bind(b2,text);
-        return b2;
+        r.gameObject.AddComponent<StudyUiButtonState>().Bind(button,text);
+        return button;
     }
     RectTransform Scroll(string name,Transform parent,Vector2 a,Vector2 b)
     {

@@ -170,7 +170,7 @@ namespace DralaRo
             if(StudyKeyBindings.Pressed(StudyCommand.Speed)&&game.Phase==StudyPhase.Operating){game.Speed=game.Speed==1?3:1;Refresh();}
             if(StudyKeyBindings.Pressed(StudyCommand.RotateBuilding)&&game.Tool!=null&&!game.Locked)game.RotateConstruction();
             if(StudyKeyBindings.Pressed(StudyCommand.Interior))game.World.ToggleInterior();
-            for(int floor=0;floor<3;floor++)if(StudyKeyBindings.Pressed(StudyCommand.Floor1+floor))game.World.SetFloor(floor);
+            for(int floor=0;floor<StudyRules.Floors;floor++)if(StudyKeyBindings.Pressed(StudyCommand.Floor1+floor))game.World.SetFloor(floor);
             if(StudyKeyBindings.Pressed(StudyCommand.Home))game.World.Home();
             if(StudyKeyBindings.Pressed(StudyCommand.Overview))game.World.Overview();
         }

@@ -66,7 +66,7 @@ namespace DralaRo
             FlowText(body,"TownFireSummary","<b>防火と施設の復旧</b>\n"+summary+"\n火災休業 "+damaged.Length+"軒。施設を選択して修繕できます。\n消防団の詰所を近い道でつなぐと防火に役立ちます。",17);
             foreach(var b in damaged)
             {
-                int window=b.id;RectTransform repair=Row(body,"FireRecovery"+window,52); Button("LocateFire"+window,repair,StudyRules.Def(b.kind).name+"を確認・修繕　→",Vector2.zero,Vector2.one,new Vector2(8,5),new Vector2(-8,-5),()=>{game.Tool=null;game.World.Focus(window);game.Selected=window;game.World.Select(window);CloseAdministration();});
+                RectTransform repair=Row(body,"FireRecovery"+b.id,52); Button("LocateFire"+b.id,repair,StudyRules.Def(b.kind).name+"を確認・修繕　→",Vector2.zero,Vector2.one,new Vector2(8,5),new Vector2(-8,-5),()=>{game.Tool=null;game.World.Focus(b.id);game.Selected=b.id;game.World.Select(b.id);CloseAdministration();});
             }
         }
         void BuildGameMenuJournal(RectTransform c)
@@ -83,7 +83,7 @@ namespace DralaRo
             JournalText("MenuDate",c,StudyRules.Date(game.Save.month),new(0,1),new(0,1),new(48,-412),new(330,-379),22,Ink);
             string phase=game.Phase==StudyPhase.Operating?"営業中・ひと休み":game.Phase==StudyPhase.Results?"月末の振り返り":game.Phase==StudyPhase.Ending?"歩みの節目":game.Save.month==0?"開業の準備":"営業の準備";
             JournalText("MenuPhase",c,phase,new(0,1),new(0,1),new(48,-447),new(330,-415),17,JournalRed);
-            MenuLedgerRow("手元資金",StudyRules.Money(game.Save.cash),10,-467);
+            MenuLedgerRow("手元資金",StudyRules.Money(game.Save.cash),StudyUiIcon.Coin,-467);
             MenuLedgerRow("宿の評判",game.Save.reputation+" / 100",27,-546);
             JournalRule("MenuGutter",c,new(0,0),new(0,1),new(354,165),new(356,-116),new(.6f,.53f,.38f,.18f));
             var resume=Button("Resume",c,game.Phase==StudyPhase.Operating?"営業へ戻る":"街へ戻る",new(0,1),Vector2.one,new(386,-176),new(-44,-116),CloseModal,true,JournalRed);PaperButton(resume);

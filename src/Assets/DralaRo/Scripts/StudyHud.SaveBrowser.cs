@@ -145,8 +145,8 @@ namespace DralaRo
             catch (Exception e) { saveEntries = new List<StudySaveEntry>(); saveStatus.text = "一覧を開けませんでした：" + e.Message; }
             for (int i = 0; i < 2; i++) SetSettingsButtonChoice(saveTabs[i], saveBrowserAutos == (i == 1), false);
             Clear(saveList); saveRows.Clear();
-            for (int i = 0; i < saveEntries.Count; i++) { int row = i; var entry = saveEntries[i];
-                CreateJournalRow(entry, row);
+            for (int i = 0; i < saveEntries.Count; i++) {
+                CreateJournalRow(saveEntries[i], i);
             }
             if (saveEntries.Count == 0) CreateEmptyJournal();
             if (resetScroll && saveBrowserContinue) saveSelection = Mathf.Max(0, saveEntries.FindIndex(e => e.Valid));

@@ -62,7 +62,7 @@ namespace DralaRo
         private static bool Introduction(string cue) => cue == "childhood-intro" || cue == "daughter-intro";
         private const float autoReadWait = 1.3f;
         private const float autoReadPerLetter = 0.025f;
-        private const string Prefix = "同じ村で育った昔からの腐れ縁。家も近くて、気づけば隣にいた。勝ち気で照れ屋。";
+        private const string ChildhoodPrefix = "同じ村で育った昔からの腐れ縁。家も近くて、気づけば隣にいた。勝ち気で照れ屋。";
         private const string DaughterPrefix = "同じ村で育った元村長の娘。物腰は上品、好奇心は人一倍。昔から、いたずら好き。";
         private PrologueStory story;
         private string recollection, daughterRecollection;
@@ -125,11 +125,10 @@ namespace DralaRo
                 "ReturnRoom","VillageCleared","Street","Genkan","LivingRoom","ChildhoodWelcome","ChildhoodConcern","SchoolMemory",
                 "DaughterCasual","DaughterSerious","DaughterSchoolMemory"})
             {
-                var key = name;
                 StudyLoading.Report("背景と立ち絵を準備しています");
-                var image = Resources.LoadAsync<Texture2D>(StudyPortraitExpressions.DisplayResource("Prologue/" + key)); yield return image;
-                if (image.asset == null) throw new InvalidOperationException("プロローグ素材がありません：" + key);
-                loaded[key] = (Texture2D)image.asset;
+                var image = Resources.LoadAsync<Texture2D>(StudyPortraitExpressions.DisplayResource("Prologue/" + name)); yield return image;
+                if (image.asset == null) throw new InvalidOperationException("プロローグ素材がありません：" + name);
+                loaded[name] = (Texture2D)image.asset;
             }
             foreach (var pair in new[] {
                 ("OnsenDay", "OnsenDay"),
@@ -143,10 +142,9 @@ namespace DralaRo
             }
             foreach (var name in StudyPortraitExpressions.PrologueKeys(parsed))
             {
-                var key = name;
-                var image = Resources.LoadAsync<Texture2D>(StudyPortraitExpressions.DisplayResource(StudyPortraitExpressions.Resource(key))); yield return image;
-                if (image.asset == null) throw new InvalidOperationException("表情の素材がありません：" + key);
-                loaded[key] = (Texture2D)image.asset;
+                var image = Resources.LoadAsync<Texture2D>(StudyPortraitExpressions.DisplayResource(StudyPortraitExpressions.Resource(name))); yield return image;
+                if (image.asset == null) throw new InvalidOperationException("表情の素材がありません：" + name);
+                loaded[name] = (Texture2D)image.asset;
             }
             var regularFontAsset = Resources.Load<TMP_FontAsset>("Prologue/PrologueFont") ?? Resources.Load<TMP_FontAsset>("InnUiFont");
             var noteAsset = Resources.Load<TextAsset>("Prologue/Recollection");
@@ -260,7 +258,7 @@ namespace DralaRo
             memoHeading.color = new Color(1, .977f, .915f);
             memoClip = Rect("MemoryReveal", memoRoot, 0, 89, 740, 108);
             memoClip.gameObject.AddComponent<RectMask2D>();
-            memoBody = Label("MemoryBody", memoClip, Prefix, 2, 0, 400, 2200, 25); memoBody.lineSpacing = 11;
+            memoBody = Label("MemoryBody", memoClip, ChildhoodPrefix, 2, 0, 400, 2200, 25); memoBody.lineSpacing = 11;
             phone = Panel("PhoneCall", stage, 65, 225, 350, 130, new Color(.05f, .12f, .14f, .88f)).gameObject;
             phoneText = Label("PhoneText", phone.transform, "", 22, 20, 305, 100, 23);
             autoButton = Button("PrologueAuto", stage, "自動 OFF", 917, 24, 116, () => { autoMode = !autoMode; RefreshAuto(); });
@@ -449,13 +447,13 @@ namespace DralaRo
                 memoGroup.alpha = Ease(age, 2.55f, sceneCut) * (1 - hide);
                 var recovered = age > 4.92f;
                 memoHeading.text = daughterIntro ? "藤宮 琴音" : "小坂 夏希";
-                memoBody.text = recovered ? (daughterIntro ? daughterRecollection : recollection) : (daughterIntro ? DaughterPrefix : Prefix);
+                memoBody.text = recovered ? (daughterIntro ? daughterRecollection : recollection) : (daughterIntro ? DaughterPrefix : ChildhoodPrefix);
                 memoBody.rectTransform.sizeDelta = new Vector2(recovered ? 680 : 400, 2200);
                 memoBody.rectTransform.anchoredPosition = new Vector2(2f - CharactersPerSecond * recoveredProgress, 0f);
                 memoClip.sizeDelta = new Vector2(740, Mathf.Lerp(108, 437, recoveredProgress));
-                var deskt = Ease(age, 4.92f, .12f);
-                dialogueRoot.anchoredPosition = new Vector2(Mathf.Lerp(79, 680, deskt), -520);
-                dialogue.rectTransform.sizeDelta = new Vector2(Mathf.Lerp(1100, 560, deskt), 125);
+                var dialogueShift = Ease(age, 4.92f, .12f);
+                dialogueRoot.anchoredPosition = new Vector2(Mathf.Lerp(79, 680, dialogueShift), -520);
+                dialogue.rectTransform.sizeDelta = new Vector2(Mathf.Lerp(1100, 560, dialogueShift), 125);
             }
             else memoGroup.alpha = 0;
             if (!intro && !freshScene)

@@ -5,7 +5,7 @@ public static class StudyRules {
     public const int Width=70,Height=54,MinX=-29,MinZ=-22,Floors=3,LastMonth=36;
     public const int MaxRecordedMonth=12000;
     public const int W=Width,H=Height;
-    public static int MonthLimit(StudySave save) => SurvivalRules.Active(save)?13:save!=null&&save.sandbox?MaxRecordedMonth:LastMonth;
+    public static int MonthLimit(StudySave save) => SurvivalRules.Active(save)?SurvivalRules.FinalMonth:save!=null&&save.sandbox?MaxRecordedMonth:LastMonth;
     public const float BasinHalfWidth=80f, BasinHalfDepth=60f;
     public const int TownAppealGoal=75; public const int TownVisitGoal=15000;
     public const float FloorHeight=2.8f,CellSize=2.3f,StaffProductivity=2f;
@@ -99,8 +99,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
 
     public static MonthReport Forecast(StudySave s){
         string[] serviceAdjustments=SimpleServicePolicyRules.Active(s)?SimpleServicePolicyRules.Build(s,s.servicePolicyMode).notes:null;
-        var assessedSave=SimpleServicePolicyRules.ApplyToCopy(s);
-        s=assessedSave;
+        s=SimpleServicePolicyRules.ApplyToCopy(s);
         var market=JapanEconomy.Current(s,null);
         var tuning=EconomyTuning.Current(s);
         var boom=HorseGameBoomRules.Plan(s);
@@ -110,7 +109,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         int beds=connected.Sum(b=>Def(b.kind).beds);int days=Days(s.month);
         float suiteBeds=connected.Where(b=>b.kind==BuildingKind.Suite).Sum(b=>Def(b.kind).beds);
         float quality=beds==0?0:suiteBeds/beds*15+connected.Where(b=>Def(b.kind).beds>0&&b.kind!=BuildingKind.Suite).Sum(b=>Def(b.kind).beds*GuestRoomRules.QualityPoints(s,b,connected))/beds;
-        float view=connected.Where(b=>Def(b.kind).beds>0).Sum(b=>Mathf.Min(3,connected.Where(g=>Vector2Int.Distance(g.Cell,b.Cell)<4).Sum(g=>TownAmenities.GardenWeight(g.kind)))); float view2=(connected.Count(b=>Def(b.kind).beds>0)==0?0:view/connected.Count(b=>Def(b.kind).beds>0)*2)-SolarPowerRules.RoomSceneryPenalty(s,connected);
+        float view=connected.Where(b=>Def(b.kind).beds>0).Sum(b=>Mathf.Min(3,connected.Where(g=>Vector2Int.Distance(g.Cell,b.Cell)<4).Sum(g=>TownAmenities.GardenWeight(g.kind)))); float viewBonus=(connected.Count(b=>Def(b.kind).beds>0)==0?0:view/connected.Count(b=>Def(b.kind).beds>0)*2)-SolarPowerRules.RoomSceneryPenalty(s,connected);
         float LoadRatio(float capacity,float workload)=>workload<.001f?1:Mathf.Clamp01(capacity/workload);
         float localDemand=(1+Mathf.Min(2,connected.Count(b=>b.kind==BuildingKind.OpenBath))*.10f+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.Shop))*.025f)*(1+TownEconomy.DemandBonus(s));
         float modestRate=(14000+s.reputation*35+(s.meal-1)*1800+quality*160)*market.spending;
@@ -126,7 +125,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         if(CampaignRules.Active(s)){float factor=CampaignRules.DemandMultiplier(s);domestic=Mathf.RoundToInt(domestic*factor);inbound=Mathf.RoundToInt(inbound*factor);
             baseDemand=market.Valid?domestic+inbound:Mathf.RoundToInt(demand*factor);}
         int campaignDemand=baseDemand;
-        float fitness=SpecialFacilities.DemandFactor(connected);if(fitness<1){domestic=Mathf.RoundToInt(domestic*fitness);inbound=Mathf.RoundToInt(inbound*fitness);baseDemand=market.Valid?domestic+inbound:Mathf.RoundToInt(baseDemand*fitness);}
+        float directBookingFactor=SpecialFacilities.DemandFactor(connected);if(directBookingFactor<1){domestic=Mathf.RoundToInt(domestic*directBookingFactor);inbound=Mathf.RoundToInt(inbound*directBookingFactor);baseDemand=market.Valid?domestic+inbound:Mathf.RoundToInt(baseDemand*directBookingFactor);}
         var survivalExtra=SurvivalRules.ExtraDemand(s,baseDemand);baseDemand+=survivalExtra;domestic+=survivalExtra;
         int nights=Mathf.Min(baseDemand,beds*days);
         var pre=new MonthReport{month=s.month,beds=beds,nights=nights,demand=baseDemand,market=market,economicTuning=tuning};
@@ -147,8 +146,8 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         float robotWork=policyActive?policyReport.robotCleaningWork:SpecialFacilities.RobotWork(s,roomUse,connected);
         if(robotWork>0){var baseWork=policyActive?policyReport.cleaningWork/days:cleaningWork;cleaning=LoadRatio(StaffDailyCapacity(s,StaffRole.Cleaning)*(connected.Any(b=>b.kind==BuildingKind.Laundry)?1.25f:1)+robotWork/days,baseWork+robotWork/days);}
         float price=policyActive?ServicePolicyRules.AverageRate(s,connected)+(policyReport.personNights>0?((float)policyReport.breakfastMeals*policy.breakfastPrice+(float)policyReport.dinnerMeals*policy.dinnerPrice)/policyReport.personNights:0):s.price;float extra=Mathf.Max(0,price-modestRate)/900;
-        float sat=80+(s.meal-1)*7+(s.amenities-1)*4+quality+view2+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.OpenBath))*5-extra;
-        if(policyActive)sat=80+quality+view2+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.OpenBath))*5-extra+policyReport.satisfactionDelta;
+        float sat=80+(s.meal-1)*7+(s.amenities-1)*4+quality+viewBonus+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.OpenBath))*5-extra;
+        if(policyActive)sat=80+quality+viewBonus+Mathf.Min(1,connected.Count(b=>b.kind==BuildingKind.OpenBath))*5-extra+policyReport.satisfactionDelta;
         sat-=(1-reception)*18+(1-cooking)*25+(1-cleaning)*22+(1-service)*18+(1-bath)*24+(1-dining)*18;
         if(perDay>0&&s.staff.Count>0)sat-=(float)s.staff.Average(e=>e.fatigue)*.08f;
         int satisfaction=nights==0?0:Mathf.Clamp(Mathf.RoundToInt(sat),10,98);
@@ -186,7 +185,7 @@ if(b.kind==BuildingKind.WatermillSoba)doors=doors.Where(p=>WatermillRules.Entran
         if(nights==0){r.diagnosis=r.town.dayVisitors>0?(r.profit<0?"宿泊のない月も旅館の給与・基本維持費がかかり、全体は赤字です。客室を接続するか、余分な施設・宣伝を見直しましょう。 ":"")+r.town.diagnosis:"営業できる客室か街の施設を、玄関から通路でつないでください。";if(r.town.facilities.Any(f=>f.visits>0&&s.buildings.Any(b=>b.id==f.buildingId&&b.kind==BuildingKind.PublicBath)))r.comments.Add("外湯を楽しみに日帰りで訪れました。");if(r.town.multiStopVisitors>0)r.comments.Add("歩いて何軒か回れる温泉通りがよかったです。");if(r.town.revenue>0)r.comments.Add("散策の途中でお店に寄ることができました。");return r;}
         r.comments.Add(policyActive?(policyReport.unservedBreakfasts+policyReport.unservedDinners>0?"予約した食事の提供に不足がありました。":policyReport.dinnerMeals>0?"宿で夕食を楽しめました。":policyReport.breakfastMeals>0?"宿で朝食をとり、日中は街を楽しめました。":"素泊まりを選び、自分の予定で街を楽しめました。"):cooking<.9?"料理の提供に余裕がないようでした。":s.meal==2?"夕食の会席が旅の楽しみになりました。":"温かい夕食をゆっくり楽しめました。");
         r.comments.Add(bath<.9?"お風呂が混んでいました。":connected.Count(b=>b.kind==BuildingKind.OpenBath)>0?"露天風呂からの眺めが印象に残りました。":"温泉に入ってのんびりできました。");
-        r.comments.Add(SolarPowerRules.RoomSceneryPenalty(s,connected)>1?"窓の近くに太陽光パネルが広がり、山里の眺めが少し残念でした。":cleaning<.9?"客室の清掃が気になりました。":extra>6?"設備やサービスに対して料金が高く感じます。":view2>2?"部屋から小庭が見えるのがよかったです。":"落ち着いて過ごせました。");
+        r.comments.Add(SolarPowerRules.RoomSceneryPenalty(s,connected)>1?"窓の近くに太陽光パネルが広がり、山里の眺めが少し残念でした。":cleaning<.9?"客室の清掃が気になりました。":extra>6?"設備やサービスに対して料金が高く感じます。":viewBonus>2?"部屋から小庭が見えるのがよかったです。":"落ち着いて過ごせました。");
         return r;
     }
     public static void Apply(StudySave s,MonthReport r){if(StudyDemo.Complete(s)||SurvivalRules.Ended(s)||s.month>=MonthLimit(s)||r.month!=s.month||s.history.Any(v=>v.month==r.month))throw new InvalidOperationException("この月は精算済みです。");

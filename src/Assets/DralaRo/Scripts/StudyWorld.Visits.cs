@@ -15,7 +15,7 @@ namespace DralaRo
                 actor.route[actor.route.Count - 1] = p + Vector3.Cross(-side, Vector3.up) * .27f;
             int entryWalkIndex = actor.route.Count;
             bool open = GuestSegments.IsRest(b.kind) && b.kind != BuildingKind.AfterBathLounge || b.kind == BuildingKind.ViewDeck || b.kind == BuildingKind.OpenBath || FacilityCatalogue.Offer(b.kind)?.openAir == true;
-            var use = open ? Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + Vector3.up * (b.floor * 2.8f + .15f) : p - side * 1.5f;
+            var use = open ? Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + Vector3.up * (b.floor * StudyRules.FloorHeight + .15f) : p - side * 1.5f;
             var facing = -side; List<Vector3> approach = new(); float seatHeight = -1; GuestPose pose = GuestPose.Rest; int slot = 0;
             if (facilityVisuals.TryGetValue(b.id, out var visual))
             {
@@ -32,7 +32,7 @@ namespace DralaRo
                     var right = point.transform.right;
                     var direction = Vector3.Dot(p - use, right) >= 0f ? 1f : -1f;
                     var center = centers[b.id]; center.y = use.y;
-                    var radius = (Mathf.Abs(right.x) * b.W + Mathf.Abs(right.z) * b.H) * 2.3f * .5f;
+                    var radius = (Mathf.Abs(right.x) * b.W + Mathf.Abs(right.z) * b.H) * StudyRules.CellSize * .5f;
                     var entry = center + right * direction * (radius + .08f);
                     var first = entry + facing * Vector3.Dot(p - center, facing); first.y = use.y; approach.Add(first);
                     var second = entry + facing * Vector3.Dot(viewing - center, facing); second.y = use.y; approach.Add(second);
@@ -63,7 +63,7 @@ namespace DralaRo
                 var rotation = Quaternion.Euler(0, b.rotated ? 90 : 0, 0); var local = Quaternion.Inverse(rotation) * side;
                 var seat = assignedIndex % 3; var band = local.z >= 0 ? 1 : -1; var lateral = (seat - 1) * .66f;
                 slot = 100 + (band > 0 ? 3 : 0) + seat; seatHeight = .48f; pose = GuestPose.Rest;
-                var center = Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + Vector3.up * (b.floor * 2.8f);
+                var center = Position(b.x + (b.W - 1) * .5f, b.z + (b.H - 1) * .5f) + Vector3.up * (b.floor * StudyRules.FloorHeight);
                 if (Mathf.Abs(local.x) > .5f) approach.Add(center + rotation * new Vector3(local.x * (StudyRules.Def(b.kind).w * 1.15f), .09f, band * 1.06f));
                 approach.Add(center + rotation * new Vector3(lateral, .09f, band * 1.06f));
                 use = center + rotation * new Vector3(lateral, .13f, band * .76f);
@@ -71,8 +71,7 @@ namespace DralaRo
             }
             if (b.kind == BuildingKind.Racecourse && facilityVisuals.TryGetValue(b.id, out var racecourse) && racecourse.GetComponent<InnRacecourseScene>() is var scene && scene != null)
             { approach.Clear(); approach.AddRange(scene.VisitorApproach.Select(scene.transform.TransformPoint)); }
-            var entrySide = Vector3.zero;
-            if (open) actor.route.AddRange(approach); else AddIndoor(actor, approach.Select((point, index) => index == 0 ? point + entrySide : point), b.floor);
+            if (open) actor.route.AddRange(approach); else AddIndoor(actor, approach, b.floor);
             if (!open) actor.indoorSteps[actor.route.Count] = b.floor;
             actor.route.Add(use);
             actor.uses[actor.route.Count - 1] = new() { indoors = !open, seatHeight = seatHeight, duration = staffPose != null ? 4.2f : pose == GuestPose.Browse ? 2.4f : pose == GuestPose.Rest ? 3.4f : 3f, facing = facing.sqrMagnitude > .01f ? facing : -side, buildingId = b.id, slot = slot, floor = b.floor, pose = staffPose ?? pose, genderGate = GenderDisplayBath(b.kind) };
@@ -81,7 +80,7 @@ namespace DralaRo
             for (int i = approach.Count - 1; i >= 0; i--)
             {
                 if (!open) actor.indoorSteps[actor.route.Count] = b.floor;
-                actor.route.Add(!open && i == 0 ? approach[i] - entrySide : approach[i]);
+                actor.route.Add(approach[i]);
             }
             if (TownEconomy.IsTownFacility(b.kind)) VisualTownStops.Add(b.id);
             actor.walkingSteps.Add(actor.route.Count);
@@ -109,7 +108,7 @@ namespace DralaRo
                 return;
             }
             bool inside = a.waitingFacility == 0 && (a.usingFacility ? a.activeUse.indoors : a.indoorSteps.ContainsKey(a.step));
-            int floor = a.usingFacility ? a.activeUse.floor : a.indoorSteps.TryGetValue(a.step, out var value) ? value : Mathf.Max(0, Mathf.FloorToInt((a.model.transform.position.y - .13f) / 2.8f));
+            int floor = a.usingFacility ? a.activeUse.floor : a.indoorSteps.TryGetValue(a.step, out var value) ? value : Mathf.Max(0, Mathf.FloorToInt((a.model.transform.position.y - .13f) / StudyRules.FloorHeight));
             bool visible = !a.waitingArrival && !TransportPassengerHidden(a) && (!inside || Interior && floor == CurrentFloor) && (!Interior || floor <= CurrentFloor);
             foreach (var renderer in a.renderers) renderer.enabled = visible;
         }

@@ -13,10 +13,10 @@ namespace DralaRo
 		{
 			if (!visitor || cam == null)
 				return 1f;
-			Vector2Int fromCell = new Vector2Int(Mathf.RoundToInt(from.x / 2.3f + 5.5f),
-				Mathf.RoundToInt(from.z / 2.3f + 4.5f));
-			Vector2Int toCell = new Vector2Int(Mathf.RoundToInt(to.x / 2.3f + 5.5f),
-				Mathf.RoundToInt(to.z / 2.3f + 4.5f));
+			Vector2Int fromCell = new Vector2Int(Mathf.RoundToInt(from.x / StudyRules.CellSize + 5.5f),
+				Mathf.RoundToInt(from.z / StudyRules.CellSize + 4.5f));
+			Vector2Int toCell = new Vector2Int(Mathf.RoundToInt(to.x / StudyRules.CellSize + 5.5f),
+				Mathf.RoundToInt(to.z / StudyRules.CellSize + 4.5f));
 			if (!TownAccess.Reserved(game.Save, fromCell.x, fromCell.y) || !TownAccess.Reserved(game.Save, toCell.x, toCell.y))
 				return 1f;
 			Vector3 a = cam.WorldToViewportPoint(from), b = cam.WorldToViewportPoint(to);
@@ -89,8 +89,8 @@ namespace DralaRo
 					continue;
 				}
 				MovingFrames++;
-				Vector2Int cell = new Vector2Int(Mathf.RoundToInt(target.x / 2.3f + 5.5f),
-					Mathf.RoundToInt(target.z / 2.3f + 4.5f));
+				Vector2Int cell = new Vector2Int(Mathf.RoundToInt(target.x / StudyRules.CellSize + 5.5f),
+					Mathf.RoundToInt(target.z / StudyRules.CellSize + 4.5f));
 				float speed = (a.visitor && TownAccess.Reserved(game.Save, cell.x, cell.y) ? 3f : 2.2f) *
 					Mathf.Lerp(.88f, 1.12f, WalkingVariation(a, 1));
 				if (a.guest != null && !TownAccess.Reserved(game.Save, cell.x, cell.y))
@@ -114,7 +114,7 @@ namespace DralaRo
 				if (!a.inRopeway && !a.indoorSteps.ContainsKey(a.step) && !a.uses.ContainsKey(a.step))
 				{
 					Vector3 q = a.model.transform.position;
-					int x = Mathf.RoundToInt(q.x / 2.3f + 5.5f), z = Mathf.RoundToInt(q.z / 2.3f + 4.5f);
+					int x = Mathf.RoundToInt(q.x / StudyRules.CellSize + 5.5f), z = Mathf.RoundToInt(q.z / StudyRules.CellSize + 4.5f);
 					BuildingKind? kind = StudyRules.At(game.Save, x, z, 0)?.kind;
 					if (kind == BuildingKind.Street || kind == BuildingKind.Bridge || kind == BuildingKind.MotorRoad ||
 						TownAccess.Reserved(game.Save, x, z))
@@ -158,10 +158,10 @@ namespace DralaRo
 				// A guest held to the road surface arrives by horizontal distance.
 				Vector3 remaining = a.model.transform.position - target;
 				if (conveyed) remaining.y = 0;
-				bool corridor = game.Save.buildings.Any(b => (b.kind == BuildingKind.Stairs || b.kind == BuildingKind.Elevator) &&
+				bool stairOrLift = game.Save.buildings.Any(b => (b.kind == BuildingKind.Stairs || b.kind == BuildingKind.Elevator) &&
 					b.Contains(cell.x, cell.y));
 				// Stairs and lifts need a tighter arrival radius than open walking steps.
-				float arrival = a.walkingSteps.Contains(a.step) && !corridor ? .14f : .03f;
+				float arrival = a.walkingSteps.Contains(a.step) && !stairOrLift ? .14f : .03f;
 				if (remaining.sqrMagnitude < arrival * arrival)
 				{
 					if (!a.inRopeway || RopewayArrived(a))
@@ -353,7 +353,7 @@ namespace DralaRo
 		readonly Dictionary<int, Vector3> centers = new Dictionary<int, Vector3>();
 		// The construction grid: each plot edge becomes a thin strip, laid on the terrain for the ground floor
 		// and flat for upper floors.
-		Transform Corridor(bool ground, IEnumerable<(Vector2Int a, Vector2Int b)> edges)
+		Transform PlotGrid(bool ground, IEnumerable<(Vector2Int a, Vector2Int b)> edges)
 		{
 			Dictionary<Vector2, float> heights = new Dictionary<Vector2, float>();
 			List<Vector3> vertices = new();
@@ -365,10 +365,10 @@ namespace DralaRo
 					Vector2 p = Vector2.Lerp(a, b, i / 3f), q = Vector2.Lerp(a, b, (i + 1) / 3f);
 					Vector2 along = (q - p).normalized, side = new Vector2(-along.y, along.x) * .012f;
 					int start = vertices.Count;
-					vertices.Add(CorridorPoint(p - side, p, ground, heights));
-					vertices.Add(CorridorPoint(p + side, p, ground, heights));
-					vertices.Add(CorridorPoint(q + side, q, ground, heights));
-					vertices.Add(CorridorPoint(q - side, q, ground, heights));
+					vertices.Add(PlotGridPoint(p - side, p, ground, heights));
+					vertices.Add(PlotGridPoint(p + side, p, ground, heights));
+					vertices.Add(PlotGridPoint(q + side, q, ground, heights));
+					vertices.Add(PlotGridPoint(q - side, q, ground, heights));
 					triangles.AddRange(new[] { start, start + 1, start + 2, start, start + 2, start + 3 });
 				}
 			}
@@ -380,15 +380,15 @@ namespace DralaRo
 			r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; r.receiveShadows = false;
 			o.AddComponent<InnCombinedOwner>().meshes = new[] { mesh }; return o.transform;
 		}
-		float CorridorHeight(Vector2 p, Dictionary<Vector2, float> heights)
+		float PlotGridHeight(Vector2 p, Dictionary<Vector2, float> heights)
 		{
 			if (heights.TryGetValue(p, out float cached)) return cached;
-			float x = (p.x - 6f) * 2.3f, z = (p.y - 5f) * 2.3f;
+			float x = (p.x - 6f) * StudyRules.CellSize, z = (p.y - 5f) * StudyRules.CellSize;
 			bool hit = Landscape.Raycast(new Ray(new Vector3(x, 100, z), Vector3.down), out Vector3 h);
 			cached = Mathf.Max(-.28f, (hit ? h.y : Landscape.Height(x, z)) + .12f);
 			heights[p] = cached; return cached;
 		}
-		Vector3 CorridorPoint(Vector2 p, Vector2 center, bool ground, Dictionary<Vector2, float> heights)
-			=> new((p.x - 6f) * 2.3f, ground ? CorridorHeight(center, heights) : .13f, (p.y - 5f) * 2.3f);
+		Vector3 PlotGridPoint(Vector2 p, Vector2 center, bool ground, Dictionary<Vector2, float> heights)
+			=> new((p.x - 6f) * StudyRules.CellSize, ground ? PlotGridHeight(center, heights) : .13f, (p.y - 5f) * StudyRules.CellSize);
 	}
 }

@@ -159,7 +159,7 @@ namespace DralaRo
         {
             var market = JapanEconomy.Current(s);
             var tune = EconomyTuning.Current(s);
-            float energyRate = SolarPowerRules.Reduction(s);
+            float solarReduction = SolarPowerRules.Reduction(s);
             var serviceSettings = ServicePolicyRules.Active(s) ? ServicePolicyRules.Current(s) : null;
             // 貸切風呂だけは宿の方針の料金を使う。
             int Ticket(BuildingKind kind) => serviceSettings == null || kind != BuildingKind.PrivateBathhouse ? JapanEconomy.Ticket(s, market, kind)
@@ -194,7 +194,7 @@ namespace DralaRo
                 demandBonus = appeal * .0035f,
                 amenitySupport = sites.Any(v => v.result.connected) ? TownAmenities.Support(s) : 0
             };
-            foreach (var s2 in sites) report.facilities.Add(s2.result);
+            foreach (var site in sites) report.facilities.Add(site.result);
             var buyers = sites.Where(v => v.result.connected && !v.result.fireDamaged && v.result.capacity > 0).ToArray();
             var root = TownAccess.Root(s);
             var entrances = FloorRules.Entrances(s);
@@ -511,7 +511,7 @@ namespace DralaRo
             {
                 var f = site.result;
                 report.totalVisits += f.visits; report.revenue += f.revenue; report.variableCost += f.variableCost;
-                f.contribution = f.revenue - f.variableCost - JapanEconomy.Upkeep(s, site.building.kind, market, energyRate) - f.securityCost;
+                f.contribution = f.revenue - f.variableCost - JapanEconomy.Upkeep(s, site.building.kind, market, solarReduction) - f.securityCost;
             }
             RefreshDiagnosis(s, report);
             if (service?.Valid == true) service.privateBathVisits = sites.Where(v => v.building.kind == BuildingKind.PrivateBathhouse).Sum(v => v.result.visits);

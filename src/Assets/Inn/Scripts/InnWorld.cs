@@ -102,9 +102,9 @@ namespace MountainInn
 
         TextMeshPro Label(Transform parent, string value, Vector3 p, float width, float height, bool billboard = true)
         {
-            GameObject gameObject = new GameObject("表示"); gameObject.transform.SetParent(parent, false); gameObject.transform.localPosition = p;
-            TextMeshPro text = gameObject.AddComponent<TextMeshPro>(); text.font = game.Font; text.text = value; text.fontSize = billboard ? 2.8f : 2.4f; text.color = new Color(.16f, .22f, .20f); text.alignment = TextAlignmentOptions.Center; text.rectTransform.sizeDelta = new Vector2(width, height);
-            if (!billboard) { gameObject.transform.localRotation = Quaternion.Euler(0, 180, 0); text.color = new Color(.95f, .92f, .80f); }
+            GameObject holder = new GameObject("表示"); holder.transform.SetParent(parent, false); holder.transform.localPosition = p;
+            TextMeshPro text = holder.AddComponent<TextMeshPro>(); text.font = game.Font; text.text = value; text.fontSize = billboard ? 2.8f : 2.4f; text.color = new Color(.16f, .22f, .20f); text.alignment = TextAlignmentOptions.Center; text.rectTransform.sizeDelta = new Vector2(width, height);
+            if (!billboard) { holder.transform.localRotation = Quaternion.Euler(0, 180, 0); text.color = new Color(.95f, .92f, .80f); }
             return text;
         }
 

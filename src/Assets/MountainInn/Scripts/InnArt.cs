@@ -110,27 +110,27 @@ namespace MountainInn
         public static GameObject Person(int id, bool staff = false)
         {
             GameObject root = new GameObject(staff ? "従業員" : "宿泊客"); Transform p = root.transform;
-            Color[] ys = { new Color(.42f, .56f, .63f), new Color(.67f, .43f, .37f), new Color(.53f, .61f, .40f), new Color(.58f, .51f, .65f) };
-            Color yk = staff ? Indigo : ys[id % ys.Length]; string yt = staff ? "Staff" : "Yukata" + (id % ys.Length);
-            Color sk = new Color(.89f, .71f, .53f), ink = new Color(.19f, .16f, .13f);
-            InnPersonArt.Part(p, "浴衣", InnPersonArt.Robe, new Vector3(0, .57f, 0), new Vector3(.33f, .32f, .27f), yt, yk);
+            Color[] robeColors = { new Color(.42f, .56f, .63f), new Color(.67f, .43f, .37f), new Color(.53f, .61f, .40f), new Color(.58f, .51f, .65f) };
+            Color robeColor = staff ? Indigo : robeColors[id % robeColors.Length]; string robeMaterial = staff ? "Staff" : "Yukata" + (id % robeColors.Length);
+            Color skin = new Color(.89f, .71f, .53f), ink = new Color(.19f, .16f, .13f);
+            InnPersonArt.Part(p, "浴衣", InnPersonArt.Robe, new Vector3(0, .57f, 0), new Vector3(.33f, .32f, .27f), robeMaterial, robeColor);
             InnPersonArt.Part(p, "帯", InnPersonArt.Belt, new Vector3(0, .50f, 0), new Vector3(.34f, .108f, .29f), "Cream", Cream);
             InnPersonArt.Part(p, "帯結び", InnPersonArt.Belt, new Vector3(0, .50f, -.142f), new Vector3(.16f, .103f, .09f), "Cream", Cream);
             InnPersonArt.Part(p, "浴衣の合わせ襟", InnPersonArt.Collar, new Vector3(0, 0, 0), Vector3.one, "GuestCollar", new Color(.95f, .92f, .80f));
             // Head with hair, brow and mouth strokes.
-            InnPersonArt.Part(p, "頭", InnPersonArt.Face, new Vector3(0, 1.01f, 0), new Vector3(.30f, .32f, .295f), "Skin", sk);
+            InnPersonArt.Part(p, "頭", InnPersonArt.Face, new Vector3(0, 1.01f, 0), new Vector3(.30f, .32f, .295f), "Skin", skin);
             InnPersonArt.Part(p, "髪", InnPersonArt.Hair, new Vector3(0, 1.10f, -.009f), new Vector3(.32f, .22f, .31f), "Hair", ink);
             InnPersonArt.Part(p, "眉と口元", InnPersonArt.Features, new Vector3(0, 0, 0), Vector3.one, "GuestFeatures", new Color(.34f, .21f, .18f));
-            Part(p, "鼻", PrimitiveType.Sphere, new Vector3(0f, .995f, .139f), new Vector3(.038f, .045f, .036f), "Skin", sk);
+            Part(p, "鼻", PrimitiveType.Sphere, new Vector3(0f, .995f, .139f), new Vector3(.038f, .045f, .036f), "Skin", skin);
             for (int a = -1; a <= 1; a += 2)
             {
-                InnPersonArt.Part(p, "袖", InnPersonArt.Sleeve, new Vector3(a * .212f, .59f, 0), new Vector3(.166f, .21f, .19f), yt, yk);
-                InnPersonArt.Part(p, a < 0 ? "LeftLeg" : "RightLeg", InnPersonArt.Leg, new Vector3(a * .09f, .18f, 0), new Vector3(.11f, .34f, .13f), yt, yk);
+                InnPersonArt.Part(p, "袖", InnPersonArt.Sleeve, new Vector3(a * .212f, .59f, 0), new Vector3(.166f, .21f, .19f), robeMaterial, robeColor);
+                InnPersonArt.Part(p, a < 0 ? "LeftLeg" : "RightLeg", InnPersonArt.Leg, new Vector3(a * .09f, .18f, 0), new Vector3(.11f, .34f, .13f), robeMaterial, robeColor);
                 GameObject sandal = InnPersonArt.Part(p, "草履", InnPersonArt.Sandal, new Vector3(a * .090f, .035f, .045f), new Vector3(.14f, .06f, .24f), "Cedar", Cedar);
                 Part(sandal.transform, "足袋", PrimitiveType.Sphere, new Vector3(0, .5f, .015f), new Vector3(.82f, .91f, .76f), "Linen", new Color(.95f, .92f, .83f));
                 InnPersonArt.Part(sandal.transform, "鼻緒", InnPersonArt.Thong, new Vector3(0, 0, 0), Vector3.one, "SandalCord", new Color(.34f, .22f, .17f));
                 Part(p, "目", PrimitiveType.Sphere, new Vector3(a * 0.063f, 1.024f, 0.129f), new Vector3(0.032f, 0.040f, 0.018f), "GuestInk", new Color(0.16f, 0.115f, 0.105f));
-                Part(p, "耳", PrimitiveType.Sphere, new Vector3(a * .143f, 1.008f, .002f), new Vector3(.041f, .069f, .052f), "Skin", sk);
+                Part(p, "耳", PrimitiveType.Sphere, new Vector3(a * .143f, 1.008f, .002f), new Vector3(.041f, .069f, .052f), "Skin", skin);
             }
             if (staff)
             {
