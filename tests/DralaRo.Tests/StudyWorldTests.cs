@@ -49,6 +49,13 @@ namespace DralaRo.Tests
             p.Key("Escape"); Click(p, "上階の未接続　1件");
             Assert.Contains("2階　和室　｜　この階に届く階段・昇降口を確認", p.Show());
             Assert.True(HasMesh(GameObject.Find("上階の接続診断")));
+
+            // A soba shop's interior: its guests eat at the table chairs.
+            Click(p, "Floor0"); Vector2Int soba = Site(BuildingKind.SobaShop);
+            p.Key("B"); p.Seconds(.25f); Click(p, "CatalogueAreaTown"); Click(p, "CatalogueItem" + (int)BuildingKind.SobaShop); Click(p, "PlaceFacility");
+            PickCell(p, soba.x, soba.y);
+            Assert.Equal(BuildingKind.SobaShop, Game.Save.buildings.Last().kind);
+            Assert.Contains(Model(Game.Save.buildings.Last()).GetComponentsInChildren<InnActivityPoint>(), a => a.pose == GuestPose.Eat);
         }
 
         [Fact]
